@@ -1,0 +1,91 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Assertions;
+using UnityEngine.Serialization;
+
+/// <summary>
+/// Simple object pooling. Objects are stored in the memory.
+/// </summary>
+/// <typeparam name="T">Component type.</typeparam>
+public class ObjectPool<T> : MonoBehaviour where T : Component
+{
+    /// <summary>
+    /// Prefab made by the User.
+    /// </summary>
+    [SerializeField] private T prefab;
+
+    /// <summary>
+    /// Capacity controls the initial volume of the pool. If needed, objects will be created in the GetObject method without any errors.
+    /// </summary>
+    [SerializeField] private int capacity = 10;
+
+    /// <summary>
+    /// Holds free objects.
+    /// </summary>
+    private Stack<T> elements;
+
+    /// <summary>
+    /// Set up internal variables.
+    /// </summary>
+    protected void Awake()
+    {
+        // Check the prefab. Assert doesn't affects the release build.
+        Assert.IsNotNull(prefab);
+        
+        // Initialize the stack.
+        elements = new Stack<T>();
+        
+        // Create initial objects according to the capacity.
+        for (int i = 0; i < capacity; ++i)
+        {
+            // Prebuilt objects are inactive and parented under the pool.
+            CreateElement();
+        }
+    }
+
+    /// <summary>
+    /// Return object to the pool.
+    /// Looks like the element is deactivated and pooled.
+    /// </summary>
+    /// <param name="t">Object to return.</param>
+    public virtual void ReturnObject(T t)
+    {
+        // Nothing stops the same object being pushed twice, so two GetObject calls could then
+        // return it.
+        elements.Push(t);
+        t.gameObject.SetActive(false);
+    }
+    
+    /// <summary>
+    /// Get object from the pool.
+    /// </summary>
+    /// <returns>Component.</returns>
+    public T GetObject()
+    {
+        // If no free object, make it.
+        if (elements.Count == 0)
+        {
+            // An empty pool grows by one, so GetObject never fails for lack of objects.
+            CreateElement();
+        }
+        
+        // Get object from the pool.
+        T obj = elements.Pop();
+        // Objects are activated on the way out and deactivated on return, so pooled ones never run
+        // active.
+        obj.gameObject.SetActive(true);
+        return obj;
+    }
+
+    /// <summary>
+    /// Create a new object.
+    /// </summary>
+    void CreateElement()
+    {
+        // Instantiated as a child of the pool, keeping local transform values.
+        T ins = Instantiate(prefab, transform, false);
+        ins.gameObject.SetActive(false);
+        elements.Push(ins);
+    }
+}

@@ -1,0 +1,249 @@
+using System;
+using System.Collections;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class RageBattleMenu : CommonMenu
+{
+	[SerializeField]
+	private TextV2 tryCompleteText;
+
+	[SerializeField]
+	private TextV2 personalGoalText;
+
+	[SerializeField]
+	private TextV2 eventNameText;
+
+	[SerializeField]
+	private TextV2 resultText;
+
+	[SerializeField]
+	private TextV2 bestText;
+
+	[SerializeField]
+	private TextV2 okButtonText;
+
+	[SerializeField]
+	private TextV2 personalGoal;
+
+	[SerializeField]
+	private TextV2 counter;
+
+	[SerializeField]
+	private TextV2 playerLevel;
+
+	[SerializeField]
+	private TextV2 playerNick;
+
+	[SerializeField]
+	private TextV2 result;
+
+	[SerializeField]
+	private Button okButton;
+
+	[SerializeField]
+	private Transform boxTransform;
+
+	[SerializeField]
+	private Transform badgeTransform;
+
+	[SerializeField]
+	private RectTransform barFiller;
+
+	[SerializeField]
+	private CanvasGroup resultPanel;
+
+	[SerializeField]
+	private CanvasGroup okButtonCanvasGroup;
+
+	[SerializeField]
+	private RawImage fade;
+
+	[SerializeField]
+	private Transform content;
+
+	[SerializeField]
+	private Animator waitingIndicator;
+
+	private ShakeAnimation shakeAnim = new ShakeAnimation();
+
+	private Sequence sequence;
+
+	private bool canShowOkButtonFromRequest;
+
+	private int scoreBeforeBattle;
+
+	private int currentBattleScore;
+
+	private int scoreForLootBox;
+
+	/// <summary>
+	/// Fills the labels and starts the score send. Show's counting tween reads counter.text as its
+	/// start value, so Init must run before Show; on the empty text left by Awake, Convert.ToInt32
+	/// throws.
+	/// </summary>
+	public void Init(int scoreBeforeBattle, int currentBattleScore, int scoreForLootBox, int lastBestResult, string playerNick, string playerLevel)
+	{
+		this.scoreBeforeBattle = scoreBeforeBattle;
+		this.currentBattleScore = currentBattleScore;
+		this.scoreForLootBox = scoreForLootBox;
+		this.playerNick.text = playerNick;
+		this.playerLevel.text = playerLevel;
+		counter.text = scoreBeforeBattle.ToString();
+		personalGoal.text = scoreForLootBox.ToString();
+		result.text = currentBattleScore.ToString();
+		// The loot box stays visible only while the pre-battle total is still below the goal.
+		boxTransform.gameObject.SetActive(scoreBeforeBattle < scoreForLootBox);
+		// Strictly greater, so matching the last best result shows no badge.
+		badgeTransform.gameObject.SetActive(currentBattleScore > lastBestResult);
+		SetBarFillerSizeDeltaXByPercent((float)scoreBeforeBattle / (float)scoreForLootBox);
+		// Handlers are attached before the send, so a reply raised during SendEventBattleResults
+		// is still caught.
+		WeeklyEventManager.Instance.StartWaitingIndicator += WeeklyEventManager_StartWaitingIndicator;
+		WeeklyEventManager.Instance.ResultsSuccessfullySent += WeeklyEventManager_ResultsSuccessfullySent;
+		WeeklyEventManager.Instance.ResultsSendFail += WeeklyEventManager_ResultsSendFail;
+		StartCoroutine(CoShowButton());
+		WeeklyEventManager.Instance.SendEventBattleResults(currentBattleScore);
+	}
+
+	protected override void Awake()
+	{
+		base.Awake();
+		tryCompleteText.text = LocalizationManager.Instance.Get("weeklyevent.endBattleMenu.attemptCompleted");
+		personalGoalText.text = string.Format("{0}: ", LocalizationManager.Instance.Get("weeklyevent.endBattleMenu.personalGoal"));
+		eventNameText.text = LocalizationManager.Instance.Get("weeklyevent.menu.Rage");
+		resultText.text = LocalizationManager.Instance.Get("weeklyevent.endBattleMenu.result");
+		bestText.text = LocalizationManager.Instance.Get("weeklyevent.menu.best");
+		okButtonText.text = LocalizationManager.Instance.Get("gui.btn.ok");
+		personalGoal.text = string.Empty;
+		counter.text = string.Empty;
+		playerLevel.text = string.Empty;
+		playerNick.text = string.Empty;
+		result.text = string.Empty;
+		okButton.gameObject.SetActive(false);
+		boxTransform.gameObject.SetActive(false);
+		badgeTransform.gameObject.SetActive(false);
+		barFiller.sizeDelta = Vector2.zero;
+		resultPanel.alpha = 0f;
+		okButtonCanvasGroup.alpha = 0f;
+		fade.color = Color.clear;
+		// Starts at 6x so Show can punch it down to 0.8 and settle at 1.
+		eventNameText.transform.localScale = new Vector3(6f, 6f, 1f);
+		eventNameText.gameObject.SetActive(false);
+		okButton.onClick.AddListener(OnOkButtonClicked);
+	}
+
+	public override void Show()
+	{
+		base.Show();
+		// Plays in order: fade in, title punch with shake, score count, result panel, then OK
+		// button fade. The button stays inactive until the server replies, whatever this timeline
+		// does.
+		sequence = DOTween.Sequence().Append(fade.DOFade(0.6f, 0.6f)).AppendInterval(0.9f)
+			.AppendCallback(delegate
+			{
+				eventNameText.gameObject.SetActive(true);
+				SoundManager.Instance.TryPlayOn(delegate(SoundsBattle m)
+				{
+					m.Star();
+				});
+			})
+			.Append(eventNameText.transform.DOScale(new Vector3(0.8f, 0.8f, 1f), 0.2f).SetEase(Ease.OutSine))
+			.AppendCallback(delegate
+			{
+				shakeAnim.Shake(content, content.localPosition, 1);
+				GameController.Instance.CameraController.ShakeOnBulletShot();
+			})
+			.Append(eventNameText.transform.DOScale(Vector3.one, 0.1f).SetEase(Ease.Linear))
+			.AppendInterval(0.6f)
+			.AppendCallback(delegate
+			{
+				PlayRewardMenuCountingSound(currentBattleScore);
+			})
+			.Append(DOTween.To(() => Convert.ToInt32(counter.text), delegate(int count)
+			{
+				counter.text = count.ToString();
+				SetBarFillerSizeDeltaXByPercent((float)count / (float)scoreForLootBox);
+			}, scoreBeforeBattle + currentBattleScore, 0.2f))
+			.AppendInterval(0.5f)
+			.Append(resultPanel.DOFade(1f, 0.2f))
+			.AppendInterval(0.5f)
+			.Append(okButtonCanvasGroup.DOFade(1f, 0.2f))
+			.OnKill(delegate
+			{
+				// Clearing the field on kill keeps OnDestroy from killing a tween that has already
+				// finished.
+				sequence = null;
+			});
+	}
+
+	private void OnDestroy()
+	{
+		TweenUtils.KillAndNull(ref sequence);
+	}
+
+	private void SetBarFillerSizeDeltaXByPercent(float percent)
+	{
+		// 320 is the full bar width. For example, 150 of 300 gives 160; totals past the goal stay
+		// at 320.
+		barFiller.sizeDelta = new Vector2(Mathf.Clamp(320f * percent, 0f, 320f), 0f);
+	}
+
+	private void PlayRewardMenuCountingSound(int amount)
+	{
+		// At most 5 ticks, whatever the score. This runs on Game.Instance, so the ticks continue
+		// if this menu goes away.
+		Game.Instance.StartCoroutine(CoPlayRewardMenuCounting((amount <= 4) ? amount : 5));
+	}
+
+	private IEnumerator CoPlayRewardMenuCounting(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			SoundManager.Instance.TryPlayOn((SoundsCommon m) => m.PlayRewardMenuCounting());
+			// All ticks fit in about 0.4 s. For example, 3 ticks are about 0.133 s apart. A count
+			// of 0 or less plays nothing.
+			yield return new WaitForSeconds(0.4f / (float)count);
+		}
+	}
+
+	private IEnumerator CoShowButton()
+	{
+		// Polls once per frame until a success or failure reply arrives. Either reply unlocks the
+		// button.
+		while (!canShowOkButtonFromRequest)
+		{
+			yield return null;
+		}
+		okButton.gameObject.SetActive(canShowOkButtonFromRequest);
+		// Handlers are detached here, after the first reply, not in OnDestroy.
+		WeeklyEventManager.Instance.StartWaitingIndicator -= WeeklyEventManager_StartWaitingIndicator;
+		WeeklyEventManager.Instance.ResultsSuccessfullySent -= WeeklyEventManager_ResultsSuccessfullySent;
+		WeeklyEventManager.Instance.ResultsSendFail -= WeeklyEventManager_ResultsSendFail;
+	}
+
+	private void WeeklyEventManager_StartWaitingIndicator()
+	{
+		waitingIndicator.Play(ClipData.HashGreen);
+	}
+
+	private void WeeklyEventManager_ResultsSuccessfullySent()
+	{
+		canShowOkButtonFromRequest = true;
+		waitingIndicator.Play(ClipData.HashOk);
+	}
+
+	private void WeeklyEventManager_ResultsSendFail()
+	{
+		canShowOkButtonFromRequest = true;
+		waitingIndicator.Play(ClipData.HashFailed);
+	}
+
+	private void OnOkButtonClicked()
+	{
+		// The leaderboard is requested before exiting, so the menu load that follows opens it.
+		MapLoader.RequestMenu(MapLoader.RequestedMenu.LeaderboardMenu);
+		GameController.Instance.ExitFromBattle(verdictGUI: false, startLoadMenus: true);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Tutorial {
+    /// <summary>
+    /// Name must match the literal passed in PassAll.
+    /// </summary>
+    public class TutorialEliteUnit : UnscriptedStep {
+        public override string TutorialName {
+            get { return "TutorialEliteUnit"; }
+        }
+    }
+}

@@ -9,7 +9,7 @@ using Plugins;
 using SaveGame;
 using UnityEngine;
 using Amazon;
-using AWSCognito;
+using static AWSCognito;
 using Utils;
 
 public class Analytics : ISaveable

@@ -4,7 +4,7 @@ using UnityEngine;
 /// Bandit types come out of the truck door. Everything else spawns like a zombie, but no deeper
 /// than the truck's safe Z.
 /// </summary>
-public class BanditSpawner : ZombieSpawner {
+public partial class BanditSpawner : ZombieSpawner {
     [SerializeField]
 	private BanditTruckSpawner truckSpawner;
     

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using DG.Tweening;
 using UnityEngine;
+using ZaltaTor.Battle;
 using UnityEngine.Assertions;
 
 /// <summary>

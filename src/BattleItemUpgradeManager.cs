@@ -24,7 +24,23 @@ public class BattleItemUpgradeManager: CommonReader, SaveGame.ISaveable
         Duration,
         LifeTime,
         FireDuration,
-        
+        // Parsed by name from the config, so the order carries no meaning.
+        Health,
+        TickHeal,
+        ManaGenValue,
+        Shots,
+        ExplosionDamageIn,
+        ExplosionDamageOut,
+        ExplosionRadius,
+        TickDamageOut,
+        FreezeDuration,
+        Item_FreezeGrenade_Time,
+        medkit_hpLimit,
+        TurretDamage,
+        TurretAmmo,
+        TurretHealth,
+        GeneratorWaterInterval,
+        GeneratorAttackDamage,
     }
 
 

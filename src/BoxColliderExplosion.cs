@@ -17,7 +17,7 @@ public class BoxColliderExplosion : MonoBehaviour
     /// seconds of fixed time and then destroys itself.
     /// </summary>
     public void Init(
-        CreatureTemplate.CreatureType itemId, int damage, Vector3? overrideColliderSize, bool raiseZombieKilledByBarrel)
+        CreatureTemplate.CreatureType itemId, int damage, Vector3? overrideColliderSize = null, bool raiseZombieKilledByBarrel = true)
     {
         this.itemId = itemId;
         this.explosionCollider = this.gameObject.GetComponent<BoxCollider>();

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using SaveGame;
-using SimpleJSON;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -66,6 +66,24 @@ public class BusPresenter : MonoBehaviour
 		return busPresenter;
 	}
 
+	/// <summary>
+	/// An opponent's bus: the given paint and parts. The seeds choose the skin's random details
+	/// (skin variant, number plates, plate colour); they come from the opponent's name, so the bus
+	/// looks the same on every client, and are kept here for the skin to use.
+	/// </summary>
+	public static BusPresenter Create(BusPresenter prefab, PaintManager.Paint paint, List<OwnedPart> partsDescriptions, int skinSeed, int numPlatesSeed, int plateColorSeed)
+	{
+		BusPresenter busPresenter = Create(prefab, paint: paint, parts: partsDescriptions);
+		busPresenter.SkinSeed = skinSeed;
+		busPresenter.NumPlatesSeed = numPlatesSeed;
+		busPresenter.PlateColorSeed = plateColorSeed;
+		return busPresenter;
+	}
+
+	public int SkinSeed { get; private set; }
+	public int NumPlatesSeed { get; private set; }
+	public int PlateColorSeed { get; private set; }
+
 	private void OnDestroy()
 	{
         // Releases the skin and every part requested through the bundle loader for this presenter.

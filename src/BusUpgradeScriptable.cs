@@ -15,7 +15,7 @@ public class BusUpgradeScriptable : CommonBundleScriptableMenu
 		return shieldPanel;
 	}
 
-	public Sprite GetEmptyButtonSprite(BusSlotButton.ButtonType imageType, bool tap)
+	public Sprite GetEmptyButtonSprite(BusSlotButton.ButtonType imageType, bool isHold = false)
 	{
 		// Paint and wheel slots use the button prefab without an empty state, so they have no
 		// empty sprite.
@@ -24,7 +24,7 @@ public class BusUpgradeScriptable : CommonBundleScriptableMenu
 		// The sprite name is built from the enum name, with a "_Tap" suffix for the pressed look,
 		// and must match a name in the sprite holder.
 		string spriteName = "BusSlot" + imageType;
-		if (tap)
+		if (isHold)
 			spriteName += "_Tap";
 		return emptyButtonsSprites.GetSprite(spriteName);
 	}

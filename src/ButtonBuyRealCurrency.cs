@@ -1,5 +1,5 @@
 using Billing;
-using Billing.ShopUtils;
+using static Billing.ShopUtils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

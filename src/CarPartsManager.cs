@@ -34,6 +34,11 @@ public class CarPartsManager : CommonReader, SaveGame.ISaveable
     public const string PartJsonPrefix = "carpart_";
 
     /// <summary>
+    /// Shield value of a part that cannot be damaged: such parts get no health points.
+    /// </summary>
+    public const int InfinityShield = -1;
+
+    /// <summary>
     /// Categories GetRandomDetail draws from when the caller passes none.
     /// </summary>
     private static readonly HashSet<ItemType> DefaultAvailableCategories = new HashSet<ItemType> { ItemType.CommonItem, ItemType.RareItem };

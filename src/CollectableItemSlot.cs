@@ -1,4 +1,3 @@
-using EasyButtons;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -225,7 +225,7 @@ public static class Colors {
     /// pick up the fade.
     /// </summary>
     public static Tweener TweenParticles(ParticleSystem system, float toValue, float duration,
-        TweenCallback onComplete)
+        TweenCallback onComplete = null)
         => DOTween.ToAlpha(() => system.main.startColor.color,
             x => SetParticlesStartColor(system, x), toValue, duration).OnComplete(onComplete);
 

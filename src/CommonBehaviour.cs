@@ -9,6 +9,17 @@ using Assets.Scripts.Battle;
 /// freeze state, and can be attacked, healed and destroyed.
 /// </summary>
 public interface ICommonBehaviour : IBounds {
+    event WasAttackedDelegate WasAttacked;
+    event Action<ICommonBehaviour, bool> Died;
+    event Action<ICommonBehaviour> FreezeEffectChanged;
+    event CommonBehaviour.AnimationChangedDelegate AnimationChanged;
+
+    Vector3 XYZ { get; set; }
+    Vector2 XZ { get; set; }
+    float Width { get; }
+    float Depth { get; }
+    bool CanBurn { get; }
+
     Vector3 Scale { get; set; }
 
     CreatureInstance Creature { get; }

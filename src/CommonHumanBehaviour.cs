@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Pixelplacement;
 using UnityEngine;
 public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEntity
 {

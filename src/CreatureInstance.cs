@@ -3,8 +3,15 @@ using UnityEngine;
 
 public class CreatureInstance
 {
-	public CreatureInstance(CreatureTemplate template, UnitUpgradeManager.BonusBattle bonus, bool resurrectedUnit = false)
+	/// <summary>
+	/// natural is false for built things (a turret), isPlayerUnit false for objects of no side's
+	/// army (the generator); both are kept as given.
+	/// </summary>
+	public CreatureInstance(CreatureTemplate template, UnitUpgradeManager.BonusBattle bonus = null, bool resurrectedUnit = false,
+		bool natural = true, bool isPlayerUnit = true)
 	{
+		Natural = natural;
+		IsPlayerUnit = isPlayerUnit;
 		if (bonus == null) {
 			bonus = new UnitUpgradeManager.BonusBattle();
 		}
@@ -60,4 +67,6 @@ public class CreatureInstance
 	public CreatureSpeed Speed { get; set; }
 	public int Agility { get; set; }
 	public int Aggression { get; internal set; }
+	public bool Natural { get; private set; }
+	public bool IsPlayerUnit { get; private set; }
 }

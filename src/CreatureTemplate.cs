@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using ZaltaTor.Battle;
 
 /// <summary>
 /// Static description of one fighter kind: cost, stats, damage and resistances. Also holds the
@@ -160,7 +161,13 @@ public class CreatureTemplate
       h_glenn2 = 501,
       h_agent002 = 502,
       h_toadstool = 503,
-      UnCollectibleHumansEnd = 504
+      UnCollectibleHumansEnd = 504,
+      /// <summary>
+      /// The daily quest counts a kill of a kind from IceLord to Executor twice. The range lies past
+      /// every other kind; no template or behaviour of this build uses these two.
+      /// </summary>
+      IceLord = 600,
+      Executor = 601
    }
 
    public enum CreatureUpgradeCategory

@@ -91,6 +91,11 @@ public class Discount
 
         void ProcessDiscounts(ProcessReasons reason);
 
+        /// <summary>
+        /// Starts the discounts that what the map has just unlocked (rank, stars) made available.
+        /// </summary>
+        void ConsumeUnlockables();
+
         int GetDiscountPercent(ServiceTypes serviceType);
 
         string GetDiscountPercentText(ServiceTypes serviceType);

@@ -1,9 +1,9 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using Discount;
+using static Discount;
 using SaveGame;
-using Shop;
+using static Shop;
 
 /// <summary>
 /// Tiered shop-bundle discount: at most one active discount, a cooldown date after it ends, and the

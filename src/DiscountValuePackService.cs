@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Discount;
+using static Discount;
 using SaveGame;
 
 /// <summary>

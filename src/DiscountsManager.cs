@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Discount;
+using static Discount;
 using SaveGame;
-using Shop;
+using static Shop;
 
 public sealed class DiscountsManager : CommonReader, IManager, ISaveable
 {
@@ -125,6 +125,15 @@ public sealed class DiscountsManager : CommonReader, IManager, ISaveable
     {
         foreach (var service in Services.Values)
             service.Process(reason, Now);
+    }
+
+    /// <summary>
+    /// Runs the services once more as on map load, so a discount that has just been unlocked
+    /// starts now rather than on the next map load.
+    /// </summary>
+    public void ConsumeUnlockables()
+    {
+        ProcessDiscounts(ProcessReasons.MapLoader);
     }
 
     /// <summary>

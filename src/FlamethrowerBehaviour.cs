@@ -127,7 +127,7 @@ public class FlamethrowerBehaviour : HumanRangeBehaviour
         }
 
         // In PvP, targets that fully resist the flame damage type are only attacked in melee.
-        var apply = target.GetResist(Damage.Type) >= 1;
+        var apply = target.GetResist(Creature.Weapon.Damage.Type) >= 1;
         return apply;
     }
 }

@@ -193,7 +193,7 @@ public class FlyingRewardAnimator : ScriptableObject
 
         // анимация бафов
         bool buffsWillAnimate = false;
-        for (BuffManager.Type buffType = BuffManager.Type.EnhancedTeam; buffType < BuffManager.Type.COUNT; buffType++)
+        for (BuffManager.Type buffType = BuffManager.Type.EnhancedTeam; buffType < BuffManager.Type.Count; buffType++)
         {
             // Listed last in the OR so every buff type is animated, not cut short after the first
             // true.

@@ -5,6 +5,7 @@ using System.Linq;
 using DG.Tweening;
 using Newtonsoft.Json;
 using UnityEngine;
+using ZaltaTor.Battle;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
 using PRILEVIO.WeeklyEvent.Battle;
@@ -1825,9 +1826,13 @@ public partial class GameController : SceneController {
 
     /// <summary>
     /// Runs at most once per battle; later calls are ignored even with other arguments.
-    /// ExitProcessBegin fires before the optional callback and the fade.
+    /// ExitProcessBegin fires before the optional callback and the fade. The event result menus
+    /// call it by the flags they care about only (no verdict screen, menus to load on the map,
+    /// battle stats to send); this exit has no such steps of its own, so those calls take the
+    /// plain exit to the map with the fade.
     /// </summary>
-    public void ExitFromBattle(bool restart, bool showFade, Action beforeFade = null) {
+    public void ExitFromBattle(bool restart = false, bool showFade = true, Action beforeFade = null,
+        bool verdictGUI = true, bool startLoadMenus = false, bool needShowCommonWindows = true, bool isNeedToSendBattleStat = false) {
         if (ExitProcessStarted) {
             return;
         }

@@ -110,7 +110,7 @@ public class GreenGlow : MonoBehaviour
 	private void StopGlow()
 	{
 		HideImage();
-		tweenerGlow.KillAndNull();
+		TweenUtils.KillAndNull(ref tweenerGlow);
 		if (coBeginMoving != null)
 		{
 			StopCoroutine(coBeginMoving);
@@ -125,7 +125,7 @@ public class GreenGlow : MonoBehaviour
 	{
 		if (tweenerGlow != null)
 		{
-			tweenerGlow.KillAndNull();
+			TweenUtils.KillAndNull(ref tweenerGlow);
 			coBeginMoving = StartCoroutine(CoBeginMoving());
 		}
 	}

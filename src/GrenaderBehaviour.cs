@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using ZaltaTor.Battle;
 
 public class GrenaderBehaviour : HumanBehaviour
 {

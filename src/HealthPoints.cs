@@ -13,7 +13,7 @@ public class HealthPoints
       Shield
    }
 
-   public HealthPoints(int max, int shieldMax)
+   public HealthPoints(int max, int shieldMax = 0)
    {
       this.Max = max;
       this.Current = max;
@@ -116,9 +116,10 @@ public class HealthPoints
 
    /// <summary>
    /// Damage hits the shield first. Without pastShield, any excess beyond the shield is lost, and
-   /// HP drops only when the shield is already empty. Current never goes below 0.
+   /// HP drops only when the shield is already empty. Current never goes below 0. A critical hit is
+   /// already doubled by the caller; isCritical does not change the amount.
    /// </summary>
-   public void Subtract(int val, bool pastShield = false)
+   public void Subtract(int val, bool pastShield = false, bool isCritical = false)
    {
       if (val < 0)
       {

@@ -12,7 +12,12 @@ public static class HttpUtils
     /// Returns 0 whenever there are no headers, no STATUS entry, or the line cannot be parsed, so 0
     /// means unknown rather than a real HTTP code.
     /// </summary>
-    public static int GetStatusCode(UnityEngine.WWW www)
+    public static int GetStatusCode(this UnityWebRequest request)
+    {
+        return (int)request.responseCode;
+    }
+
+    public static int GetStatusCode(this UnityEngine.WWW www)
     {
         if (www.responseHeaders == null)
             return 0;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaltaTor.Battle;
 
 public class HumanSpawner : CarsDoorSpawner<BattleBus>
 {

@@ -212,7 +212,7 @@ public class InboxMenu : WindowMenu
 				Stamina = panelsToAccept.Count * staminaInRequest,
 			};
 
-		r.Give(apply: true, displayReward: true, randomSeed: DropManager.RandomSeed.Common);
+		r.Give(animate: true, markAsGiven: true, seed: DropManager.RandomSeed.Common);
 		Analytics.Instance.LogRewardReceived("FBAcceptFuelAll", r);
 
 		Vector3[] wc = new Vector3[4];
@@ -321,7 +321,7 @@ public class InboxMenu : WindowMenu
 				Stamina = WebConfigParams.Instance.StaminaPerFacebookRequest,
 			};
 
-		r.Give(apply: true, displayReward: true, randomSeed: DropManager.RandomSeed.Common);
+		r.Give(animate: true, markAsGiven: true, seed: DropManager.RandomSeed.Common);
 		Analytics.Instance.LogRewardReceived("FBAcceptFuelOne", r);
 		
 		Vector3[] wc = new Vector3[4];

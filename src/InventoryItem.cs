@@ -1,5 +1,6 @@
 /// <summary>
-/// Pairs an item with how many of it are held.
+/// One inventory entry: an item and how many copies of it are held. A value type, so ItemStorage
+/// can change the count of a copy and write it back without touching the original entry.
 /// </summary>
 public struct InventoryItem
 {
@@ -9,6 +10,7 @@ public struct InventoryItem
         Count = count;
     }
 
-    public CollectableItem Item { get; set; }
-    public int Count { get; set; }
+    public CollectableItem Item;
+
+    public int Count;
 }

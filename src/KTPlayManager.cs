@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Leaderboards;
-using ModestTree;
 using UnityEngine;
 
 public class KTPlayManager : CommonReader, SaveGame.ISaveable, IKTPlayManager

@@ -81,6 +81,14 @@ public class MapController : SceneController
 		get { return mapGenerator; }
 	}
 
+	/// <summary>
+	/// The generator that draws the map's cells; MapLoader waits on it before showing the map.
+	/// </summary>
+	public MapGenerator MapContentGenerator
+	{
+		get { return mapGenerator; }
+	}
+
 	public Map Map
 	{
 		get { return map; }
@@ -526,7 +534,9 @@ public class MapController : SceneController
 		None,
 		Default,
 		BlackCamera,
-		HideBgUI
+		HideBgUI,
+		KTPLAY_CLOSED,
+		KTPLAY_SHOWN
 	}
 
 	public Sprite logoSprite ;

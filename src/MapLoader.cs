@@ -211,7 +211,7 @@ public class MapLoader : MonoBehaviour
     IEnumerator CoAwaitSyncAndConsumePromoIAPs()
     {
         bool syncStarted = false;
-        if(!string.IsNullOrEmpty(Leaderboards.LeaderboardService.Instance.PlayerId) || FacebookManager.FbLogin.State != FacebookManager.FBState.None)
+        if(!string.IsNullOrEmpty(Leaderboards.LeaderboardService.Instance.PlayerId) || FacebookManager.FbLogin.State != FbLogin.LoginState.LoggedOut)
         {
             bool fbChecked = false;
             FacebookManager.FbLogin.CheckFBAccessTokenValidity(possibleSync => {
@@ -402,7 +402,7 @@ public class MapLoader : MonoBehaviour
         if (!MenuManager.Instance.GetMenu<AssistantPackShopMenu>().IsShowing)
             MenuManager.Instance.Present<AssistantPackShopMenu>(m =>
             {
-                m.Init(AssistantPackShopMenu.OpenState.ValuePack);
+                m.Init(AssistantPackShopMenu.OpenState.ValuePack, false);
             }, MenuManager.PresentMenuOptions.HideAllMenus);
     }
 

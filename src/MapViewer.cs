@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Infrastructure.Singleton;
 using DG.Tweening;
-using MarchingBytes;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -169,6 +168,8 @@ public class MapViewer : MonoBehaviour
     private Image mapBackground;
 
     public bool IsAnimatingReward { get; set; }
+
+    public MapHighlighter Highlighter { get; private set; } = new MapHighlighter();
 
     private void Awake()
     {

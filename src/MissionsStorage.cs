@@ -430,6 +430,21 @@
 
     public MissionInfo FirstMission { get { return GetMission(1); } }
 
+    /// <summary>
+    /// True right after a battle whose first win completed every mission of its set (the set's
+    /// season).
+    /// </summary>
+    public bool DidLastSeasonEnd {
+      get {
+        if (this.LastMissionResult != MissionResult.Win || this.LastWonMissionId == 0) {
+          return false;
+        }
+        var mission = GetMission(this.LastWonMissionId);
+        var missionData = GetMissionData(this.LastWonMissionId, false);
+        return mission != null && missionData != null && missionData.Wins == 1 && TilesStorage.Instance.GetMissions(mission.SetId).All(this.IsMissionCompleted);
+      }
+    }
+
     public IEnumerable<MissionData> AllMissionsData {
       get {
         return this.missionsData.Values;
@@ -963,7 +978,7 @@
       var missionInfo = new MissionInfo();
       // Keys look like "mission_12", giving id 12. A duplicate id makes Add throw.
       missionInfo.Id = Convert.ToInt32(unparsedKey.Split('_')[1]);
-      bool isSuccessfull = ParseJson2Mission(missionInfo, (Dictionary<String, Object>)value);
+      bool isSuccessfull = ParseJson2Mission(missionInfo, (Dictionary<String, object>)value);
       if (isSuccessfull) {
         this.Missions.Add(missionInfo.Id, missionInfo);
       }

@@ -150,7 +150,7 @@ public class NewUpdateMenu : CommonMenu
             Migration.Instance.ClaimPacks();
             QuestReward questReward = new QuestReward();
             questReward.Packs[Shop.Box.Shop_Box1] = packsToGive;
-            rewardPanel.AnimateFlyingReward(questReward, null, animateStars: false);
+            rewardPanel.AnimateFlyingReward(questReward, null, false);
         }
     }
 }

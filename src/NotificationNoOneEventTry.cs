@@ -13,7 +13,7 @@ public class NotificationNoOneEventTry : Notification
         get
         {
             return (WeeklyEventManager.Instance.Me != null && 
-                (!WeeklyEventManager.Instance.Me.Attempt.HasValue || WeeklyEventManager.Instance.Me.Attempt <= 0));
+                WeeklyEventManager.Instance.Me.Attempt <= 0);
         }
     }
 

@@ -1,5 +1,5 @@
 using System;
-using Discount;
+using static Discount;
 
 
 public class NotificationShopBundleEnd : Notification

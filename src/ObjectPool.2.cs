@@ -5,21 +5,9 @@ using UnityEngine.UI;
 /// <summary>
 /// Reuses inactive instances of prefab; returned objects are parented under this pool.
 /// </summary>
-public class ObjectPool<T> : MonoBehaviour where T : MonoBehaviour
+public partial class ObjectPool<T> : MonoBehaviour where T : Component
 {
-  [SerializeField]
-  private T prefab = null;
-  
   Stack<T> pool = new Stack<T>();
-
-  private void Awake()
-  {
-    // Keeps the pool's own object out of any parent layout group.
-    if (GetComponent<LayoutElement>() == null)
-    {
-      gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
-    }
-  }
 
   public T Get()
   {

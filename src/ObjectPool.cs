@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Serialization;
+using UnityEngine.UI;
 
 /// <summary>
 /// Simple object pooling. Objects are stored in the memory.
 /// </summary>
 /// <typeparam name="T">Component type.</typeparam>
-public class ObjectPool<T> : MonoBehaviour where T : Component
+public partial class ObjectPool<T> : MonoBehaviour where T : Component
 {
     /// <summary>
     /// Prefab made by the User.
@@ -30,6 +31,12 @@ public class ObjectPool<T> : MonoBehaviour where T : Component
     /// </summary>
     protected void Awake()
     {
+        // Keeps the pool's own object out of any parent layout group.
+        if (GetComponent<LayoutElement>() == null)
+        {
+          gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+        }
+
         // Check the prefab. Assert doesn't affects the release build.
         Assert.IsNotNull(prefab);
         
@@ -44,19 +51,6 @@ public class ObjectPool<T> : MonoBehaviour where T : Component
         }
     }
 
-    /// <summary>
-    /// Return object to the pool.
-    /// Looks like the element is deactivated and pooled.
-    /// </summary>
-    /// <param name="t">Object to return.</param>
-    public virtual void ReturnObject(T t)
-    {
-        // Nothing stops the same object being pushed twice, so two GetObject calls could then
-        // return it.
-        elements.Push(t);
-        t.gameObject.SetActive(false);
-    }
-    
     /// <summary>
     /// Get object from the pool.
     /// </summary>

@@ -15,7 +15,7 @@ public class OfferIndicator : MonoBehaviour
   private TextV2 discount;
   private bool checkNewUntits;
 
-  public void Init(CreatureTemplate.CreatureType creature, bool checkNewUntits)
+  public void Init(CreatureTemplate.CreatureType creature, bool checkNewUntits = false)
   {
     this.creature = creature;
     this.checkNewUntits = checkNewUntits;

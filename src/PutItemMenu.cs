@@ -129,7 +129,7 @@ public class PutItemMenu : CommonMenu
         {
             headerText.text = options.HeaderText;
         }
-        corners.Init(options.Corner, mainContent, false, true);
+        this.corners.Init(options.Corner, mainContent, false, true);
         mainContent.transform.localPosition = options.ArrowPosition;
         // Resets the scroll view to the top of the list.
         scroller.normalizedPosition = new Vector2(0f, 1f);

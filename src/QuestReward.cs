@@ -725,7 +725,7 @@ public partial class QuestReward
 
         foreach (var paint in Paints)
         {
-            PaintManager.Instance.UnlockPaint(paint);
+            PaintManager.Instance.UnlockPaint(paint, false);
         }
         
         // units

@@ -66,6 +66,36 @@ public class QuestsPanel : MonoBehaviour {
 	}
 
 
+	private bool isExpanded = true;
+
+	/// <summary>
+	/// A collapsed panel keeps its buttons but shows none and takes no taps.
+	/// </summary>
+	public bool IsExpanded {
+		get { return isExpanded; }
+		set {
+			isExpanded = value;
+			scrollCanvasGroup.alpha = value ? 1f : 0f;
+			scrollCanvasGroup.blocksRaycasts = value;
+		}
+	}
+
+	/// <summary>
+	/// Drops the buttons of quests that ended while the panel was inactive and could not animate
+	/// them away (see HideButton).
+	/// </summary>
+	public void ClearQuests() {
+		for (int i = visibleButtons.Count - 1; i >= 0; i--) {
+			BaseQuestButton button = visibleButtons[i];
+			if (button == null || !button.IsInteractable) {
+				visibleButtons.RemoveAt(i);
+				if (button != null) {
+					Destroy(button.gameObject);
+				}
+			}
+		}
+	}
+
 	//--------------------------------------------------------------------------
 	private void Awake() {
 		// Holding container for new buttons, a child of the panel and not of the scroll content.

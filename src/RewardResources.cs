@@ -1,5 +1,4 @@
 using Billing;
-using I2.Loc;
 using System;
 using System.Collections.Generic;
 using System.Linq;

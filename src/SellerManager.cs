@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 using SaveGame;
-using CI.QuickSave;
 
 public class SellerManager : CommonReader, ISaveable
 {

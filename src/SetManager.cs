@@ -282,6 +282,14 @@ public class SetManager : CommonReader, ISaveable
 		return AvailableSets.Any(id => !showedSets.Contains(id));
 	}
 
+	/// <summary>
+	/// True when a set has become available that the player has not been shown yet.
+	/// </summary>
+	public bool DidLoadNewSet()
+	{
+		return AvailableSets.Any(id => !showedSets.Contains(id));
+	}
+
 	public int NewAwalibleSet()
 	{
 		// Last() throws if no set is available, and "last" is the highest id because AvailableSets
@@ -392,4 +400,8 @@ public class SetManager : CommonReader, ISaveable
 	List<int> showedSetCompletedMenu;
 	List<int> claimedRewardSets;
 	static SetManager instance = new SetManager();
+
+	SetManager() : base(string.Empty)
+	{
+	}
 }

@@ -240,7 +240,7 @@ public class SetSelectCard : MonoBehaviour
 		// The claim button is hidden first, so it cannot be pressed twice while the reward is
 		// given.
 		claimButton.gameObject.SetActive(false);
-		reward.Give(withIcons: true, expectingColectableBox: true, DropManager.RandomSeed.Common);
+		reward.Give(animate: true, markAsGiven: true, DropManager.RandomSeed.Common);
 		SetManager.Instance.ClaimReward(SetId);
 		rewardPanel.GetInstance<RewardPanel>().AnimateFlyingReward(reward, null);
 		// UpdateCard runs after ClaimReward, so the card shows the claimed state.

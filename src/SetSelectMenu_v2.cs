@@ -1,8 +1,5 @@
 using System;
-using AssetBundles;
 using DG.Tweening;
-using DarkTonic.MasterAudio;
-using RTLTMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

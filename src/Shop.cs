@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Billing;
-using Discount;
+using static Discount;
 using SaveGame;
 using UnityEngine;
 
@@ -72,7 +72,10 @@ public class Shop : CommonReader, ISaveable
   {
     Shop_Box1,
     LegBox,
-    Count
+    Count,
+    // Other names: the common box is Shop_Box1; COUNT is the end marker Count.
+    common = Shop_Box1,
+    COUNT = Count
   }
 
   public enum ShopBundleCategory
@@ -296,6 +299,10 @@ public class Shop : CommonReader, ISaveable
   /// ClearLoadedItems, so members that touch them are not usable before those run.
   /// </summary>
   private static Shop instance = new Shop();
+
+  private Shop() : base(string.Empty)
+  {
+  }
 
   /// <summary>
   /// A SortedDictionary, so OnSave writes boxes in enum order and the saved string stays stable

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MissionInfo;
+using static MissionInfo;
 
 public class SimpleMissionObject : MonoBehaviour, MissionObjectsManager.IMissionObject
 {

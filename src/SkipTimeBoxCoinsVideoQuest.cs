@@ -73,7 +73,7 @@ public class SkipTimeBoxCoinsVideoQuest : VideoQuest
         }
 
         var box = TimeBoxes.Instance.BoxInfoWithSpeedUp;
-        if (box == null || box.State != TimeBoxInfo.TimeBoxState.Opening)
+        if (box == null || box.State != TimeBoxes.BoxState.Opening)
         {
             LogFormatIf(log, "box is not opening");
             return false;

@@ -29,6 +29,6 @@ public class SoundStorageDestroy : MonoBehaviour
   {
     bundleToInstance.Remove(bundle);
 
-    loader.UnloadBundle(bundle);
+    loader.UnloadBundle(bundle, true);
   }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public abstract class Spawner : MonoBehaviour
+public abstract partial class Spawner : MonoBehaviour
 {
     [SerializeField] private BattleUnit battleUnitPrefab;
 
@@ -506,7 +506,9 @@ public abstract class Spawner : MonoBehaviour
     {
         Stopped,
         Starting,
-        Active
+        Active,
+        // The name ZombieSpawner checks for a spawner that does not spawn.
+        Inactive = Stopped
     }
 
     public class SpawnInfo

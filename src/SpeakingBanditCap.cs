@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using MissionInfo;
+using static MissionInfo;
 
 
 public class SpeakingBanditCap : MonoBehaviour, MissionObjectsManager.IMissionObject

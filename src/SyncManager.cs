@@ -33,7 +33,9 @@ public class SyncManager : ISaveable
         Stage2,
         Stage3,
         Ok,
-        Failed
+        Failed,
+        // Final state like Failed: the sign-in has to be renewed before syncing again.
+        NeedToLogBackin
     }
 
     private readonly TimeSpan syncTimeInterval = TimeSpan.FromSeconds(10);

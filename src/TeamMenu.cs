@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using DG.Tweening;
-using DarkTonic.MasterAudio;
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;

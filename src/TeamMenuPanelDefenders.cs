@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using JetBrains.Annotations;
 
 [UsedImplicitly]
 public class TeamMenuPanelDefenders : MonoBehaviour

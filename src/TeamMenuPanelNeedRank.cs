@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using JetBrains.Annotations;
 
 [UsedImplicitly]
 public class TeamMenuPanelNeedRank : MonoBehaviour

@@ -4,6 +4,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using JetBrains.Annotations;
 
 [UsedImplicitly]
 public class TeamMenuPanelUnitToUse : MonoBehaviour

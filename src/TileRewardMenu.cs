@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using JetBrains.Annotations;
 
 [UsedImplicitly]
 public class TileRewardMenu  : EnterTheTileMenu

@@ -74,13 +74,13 @@ public static class TileUtils
     }
 
     public static Vector2
-    GetDownLeftCoord(Vector2 fromCoord)
+    GetDownLeftCoord(this Vector2 fromCoord)
     {
         return fromCoord + new Vector2(-1.0f, 0.0f);
     }
 
     public static Vector2
-    GetDownRightCoord(Vector2 fromCoord)
+    GetDownRightCoord(this Vector2 fromCoord)
     {
         return fromCoord + new Vector2(0.0f, -1.0f);
     }

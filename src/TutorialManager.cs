@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Tutorial;
 using Debug = UnityEngine.Debug;
 
 public class TutorialManager : MonoBehaviour

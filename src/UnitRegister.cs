@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public class UnitRegister
+public class UnitRegister : IUnitRegister
 {
     HashSet<ICommonBehaviour> leftUnits = new HashSet<ICommonBehaviour>();
     HashSet<ICommonBehaviour> rightUnits = new HashSet<ICommonBehaviour>();

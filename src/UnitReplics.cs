@@ -46,7 +46,13 @@ public class UnitReplics
 
 		SoldierCapSpecial,
 
-		Radio
+		Radio,
+
+		// The names the units use for the same lines.
+		HumanMeleeSwing = HumanMelee,
+		HumanDeath = HumanDead,
+		BanditMeleeSwing = BanditMelee,
+		BanditDeath = BanditDead
 	}
 
 	#endregion

@@ -1,5 +1,5 @@
 using System;
-using CreatureTemplate;
+using static CreatureTemplate;
 using UnityEngine;
 
 public class UnitShootingUtils {

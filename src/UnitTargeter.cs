@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CreatureTemplate;
+using static CreatureTemplate;
 using UnityEngine;
 
 public class UnitTargeter {
@@ -384,7 +384,7 @@ public class UnitTargeter {
         return false;
     }
 
-    public bool IsTargetInMeleeZone(ICommonBehaviour target, float reduceZoneByX) {
+    public bool IsTargetInMeleeZone(ICommonBehaviour target, float reduceZoneByX = 0f) {
         if (target == null) return false;
         // The reduction is capped so that at least 0.1 of the zone always remains.
         if (reduceZoneByX > MeleeZoneX - 0.1f) reduceZoneByX = MeleeZoneX - 0.1f;

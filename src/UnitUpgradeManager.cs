@@ -15,6 +15,12 @@ public class UnitUpgradeManager : CommonReader, ISaveable
         Speed = (byte)3,
         Fortune = (byte)4,
         Count,
+        // Shown on the characteristic panels only. They stay after Count, which sizes the saved
+        // upgrade records.
+        WeaponDamage,
+        Damage,
+        AttackCooldown,
+        Durability,
     }
 
     public class UnitUpgradeRequirement

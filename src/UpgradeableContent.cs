@@ -118,6 +118,15 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 
 	protected virtual void RecreateSlots() { }
 
+	/// <summary>
+	/// Rebuilds the view from the current state; subclasses draw their essence.
+	/// </summary>
+	public virtual void Refresh() { }
+
+	protected virtual bool CanShowUpgradeTutorialBalloon() { return false; }
+
+	protected virtual void OnUpgradeButtonClicked() { }
+
 	#region Upgrade
 	protected virtual void OnUpgradeAnimationCompleted()
 	{

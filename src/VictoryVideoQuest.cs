@@ -174,7 +174,7 @@ public class VictoryVideoQuest : VideoQuest
         }
     }
 
-    public override QuestReward ClaimReward(bool animate)
+    public override QuestReward ClaimReward(bool animate = true)
     {
         // The flags are cleared only after the base claim has read Reward, which depends on them.
         var reward = base.ClaimReward(animate);

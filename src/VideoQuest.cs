@@ -193,9 +193,9 @@ public abstract class VideoQuest : SpecialQuest, IDisposable
         }
     }
 
-    public abstract bool CheckVideoAvailability(bool log);
+    public abstract bool CheckVideoAvailability(bool log = false);
 
-    public virtual QuestReward ClaimReward(bool animate)
+    public virtual QuestReward ClaimReward(bool animate = true)
     {
         Debug.LogFormat("{0} ClaimReward", GetType());
         // Claiming twice throws instead of giving the reward again.

@@ -1,4 +1,3 @@
-using GameDataEditor;
 using System;
 using System.Collections;
 using UnityEngine;

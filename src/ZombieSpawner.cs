@@ -8,7 +8,7 @@ using UnityEngine;
 /// Spawns the zombie team's units: an optional start wave, random zombies from mission settings,
 /// and wave groups that share a band of road width so each group arrives together.
 /// </summary>
-public class ZombieSpawner : Spawner
+public partial class ZombieSpawner : Spawner
 {
     private const float StartGroupSpawnMinX = 82;
     private const float StartGroupSpawneMaxX = 360;
@@ -88,7 +88,7 @@ public class ZombieSpawner : Spawner
         this.skeletonSpawner = this.GetComponent<SkeletonSpawner>();
     }
 
-    public void InitZombieSpawner(UnitTeam team, Transform baseTransform, bool allowSpawnRandomZombies)
+    public void InitZombieSpawner(UnitTeam team, Transform baseTransform = null, bool allowSpawnRandomZombies = false)
     {
         this.Init(team);
         this.baseTransform = baseTransform;
@@ -170,7 +170,7 @@ public class ZombieSpawner : Spawner
         }
     }
 
-    public void BeginSpawn(string startWave, string spawnUnderRoad, string mainWave, string finalWave, int missionTimeSeconds)
+    public void BeginSpawn(string startWave, string spawnUnderRoad, string mainWave, string finalWave = null, int missionTimeSeconds = -1)
     {
         // Calling again while spawning does nothing, so waves and the main coroutine are never
         // started twice.

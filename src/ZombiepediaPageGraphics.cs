@@ -9,6 +9,8 @@ public class ZombiepediaPageGraphics : Graphic {
 
     public const int Width = 194;
     public const int Height = 256;
+    public const int PageWidth = Width;
+    public const int PageHeight = Height;
 
     [SerializeField] private Texture customTexture;
 

@@ -127,9 +127,11 @@ namespace SaveGame
         /// </summary>
         /// <param name="mode">Mode.</param>
         /// <param name="saveEvenIfSavingIsDisabled">If true, the data will be saved even if Settings.LocalSave.IsSavingDisabled is set.</param>
+        /// <param name="reportToServer">If false, the save is only logged locally, not reported through the device logger (the sync's own saves).</param>
         public void SaveUserData(string reason,
                                             SaveMode mode = SaveMode.LocalAndServer,
-                                            bool saveEvenIfSavingIsDisabled = false)
+                                            bool saveEvenIfSavingIsDisabled = false,
+                                            bool reportToServer = true)
         {
             // Once crashed, including after a too-new save version was seen, nothing is written.
             if (Game.Instance.IsCrashed)
@@ -169,7 +171,7 @@ namespace SaveGame
             }
 
             // Save the data.
-            Save(this.Saveables, reason, mode);
+            Save(this.Saveables, reason, mode, reportToServer);
         }
 
         /// <summary>
@@ -240,9 +242,12 @@ namespace SaveGame
         /// </summary>
         /// <param name="saveables">Saveables.</param>
         /// <param name="mode">Mode.</param>
-        private void Save(IEnumerable<ISaveable> saveables, string reason, SaveMode mode)
+        private void Save(IEnumerable<ISaveable> saveables, string reason, SaveMode mode, bool reportToServer)
         {
-            Plugins.IOSLogger.Log(string.Format("SaveGameService.Save, mode={0}, reason \"{1}\"", mode, reason));
+            if (reportToServer)
+                Plugins.IOSLogger.Log(string.Format("SaveGameService.Save, mode={0}, reason \"{1}\"", mode, reason));
+            else
+                Debug.Log(string.Format("SaveGameService.Save, mode={0}, reason \"{1}\"", mode, reason));
 
             // A mode that skips one side still gives saveables a saver for it,
             // SaveGameSavers.Default, so OnSave can write to both without null checks.

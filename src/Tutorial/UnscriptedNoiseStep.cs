@@ -54,7 +54,7 @@ namespace Tutorial {
             // Marked passed at start, so it will not repeat even if the player leaves mid-step.
             MakePassed();
 
-            Stripes.Show(isImmediate: true);
+            Stripes.Show(animate: false);
             FadeController.InstantHideFade();
             Driver.BeginAppearing();
             DisableUI();
@@ -69,7 +69,7 @@ namespace Tutorial {
         }
 
         private void OnDriverStartDisappear() {
-            Stripes.Hide(isImmediate: true);
+            Stripes.Hide(animate: false);
             Balloon.Hide();
             // UI comes back as soon as the guide starts leaving, before it has fully gone.
             EnableUI();

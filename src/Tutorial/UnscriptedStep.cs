@@ -56,7 +56,7 @@ namespace Tutorial {
             // Marked passed at start, so leaving mid-step still counts as done.
             MakePassed();
 
-            Stripes.Show(isImmediate: true);
+            Stripes.Show(animate: false);
             FadeController.InstantHideFade();
             Driver.BeginAppearing();
             DisableUI();
@@ -68,7 +68,7 @@ namespace Tutorial {
         }
 
         private void OnDriverStartDisappear() {
-            Stripes.Hide(isImmediate: true);
+            Stripes.Hide(animate: false);
             Balloon.Hide();
             EnableUI();
         }

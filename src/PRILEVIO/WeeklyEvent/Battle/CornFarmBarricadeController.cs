@@ -107,8 +107,8 @@ namespace PRILEVIO.WeeklyEvent.Battle
 
                     // Loot lands 100 to 199 units left of the barricade, at a depth between 0 and
                     // 93.
-                    int targetX = UnityEngine.Random.Range(-200, -100);
-                    float targetZ = UnityEngine.Random.Range(0f, 93f);
+                    int targetX = global::UnityEngine.Random.Range(-200, -100);
+                    float targetZ = global::UnityEngine.Random.Range(0f, 93f);
                     loot.transform.position = new Vector3(GameController.BarricadePosition.x + targetX, 0f, targetZ);
                     loot.Init(pair.Key, pair.Value, 1.5f, true);
                 }

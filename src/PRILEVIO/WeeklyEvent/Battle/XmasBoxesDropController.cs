@@ -71,7 +71,7 @@ namespace PRILEVIO.WeeklyEvent.Battle
                 return;
 
             // dropChance is a percent from 0 to 100 against a roll of 0 to 99.
-            if (UnityEngine.Random.Range(0, 100) >= dropChance)
+            if (global::UnityEngine.Random.Range(0, 100) >= dropChance)
                 return;
             
             ++droppedBoxes;
@@ -79,7 +79,7 @@ namespace PRILEVIO.WeeklyEvent.Battle
             loot.Init(BattleLoot.InBattleItemType.XmasBox, 1);
             // The integer Range(-8, 8) gives -8 to 7, so the box lands up to 8 units from the
             // zombie on X and Z.
-            loot.transform.position = common.XYZ + new Vector3(UnityEngine.Random.Range(-8, 8), 0f, UnityEngine.Random.Range(-8, 8));
+            loot.transform.position = common.XYZ + new Vector3(global::UnityEngine.Random.Range(-8, 8), 0f, global::UnityEngine.Random.Range(-8, 8));
 
             loot.Claimed += OnLootClaimed;
         }

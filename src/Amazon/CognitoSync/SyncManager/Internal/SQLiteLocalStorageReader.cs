@@ -137,7 +137,7 @@ namespace Amazon.CognitoSync.SyncManager.Internal
         /// Binds values in the order the names appear in the query text, so parameters must be
         /// given in that order; fewer values than names throws.
         /// </summary>
-        private static void BindData(SqliteCommand command, params Object[] parameters)
+        private static void BindData(SqliteCommand command, params object[] parameters)
         {
             string queryString = command.CommandText;
 

@@ -1,0 +1,7 @@
+/// <summary>
+/// What the loading screen reports back to its presenter.
+/// </summary>
+public interface ILoadScreenPresenter
+{
+    void OnButtonClicked();
+}

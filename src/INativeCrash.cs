@@ -1,0 +1,7 @@
+/// <summary>
+/// Forces a crash in the platform's native code, to test crash reporting.
+/// </summary>
+public interface INativeCrash
+{
+    void Crash();
+}

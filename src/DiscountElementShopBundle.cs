@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Linq;
+using Fentedor;
 
 public sealed class DiscountElementShopBundle : Discount.IElement
 {

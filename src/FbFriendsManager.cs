@@ -11,16 +11,33 @@ using UnityEngine.Networking;
 /// </summary>
 public class FbFriend
 {
-    public FbFriend(string name, string id, string pictureUrl)
+    /// <summary>
+    /// Profile picture in the shape the Graph API gives it: its address and pixel size.
+    /// </summary>
+    public class Picture
+    {
+        public class Asset
+        {
+            public string url;
+            public int width;
+            public int height;
+        }
+
+        public Asset asset;
+    }
+
+    public FbFriend(string name, string id, string pictureUrl, int pictureWidth = 0, int pictureHeight = 0)
     {
         Name = name;
         Id = id;
         PictureUrl = pictureUrl;
+        picture = new Picture { asset = new Picture.Asset { url = pictureUrl, width = pictureWidth, height = pictureHeight } };
     }
 
     public string Name { get; private set; }
     public string Id { get; private set; }
     public string PictureUrl { get; private set; }
+    public Picture picture { get; private set; }
 
     public override int GetHashCode()
     {
@@ -139,13 +156,13 @@ public class FbFriends : FbComponent
     IEnumerator CoLoadFriendList()
     {
         // Only the first page is read, with up to 2000 friends.
-        var url = FacebookManager.GraphUrlBase + FbLogin.AccessToken.UserId + "/friends?fields=name,id,picture.type(large)&limit=2000";
+        var url = FacebookManager.GraphUrlBase + FacebookManager.FbLogin.UserId + "/friends?fields=name,id,picture.type(large)&limit=2000";
 
         using (var webRequest = UnityWebRequest.Get(url))
         {
             // Stored so OnLogout can abort it; cleared again on success or failure.
             request = webRequest;
-            webRequest.SetRequestHeader("Authorization", "OAuth " + FbLogin.AccessToken.Token);
+            webRequest.SetRequestHeader("Authorization", "OAuth " + FacebookManager.FbLogin.AccessToken);
             yield return webRequest.SendWebRequest();
 
             // On failure, HasFriendList stays false, so LoadFriendList may be called again.
@@ -173,8 +190,10 @@ public class FbFriends : FbComponent
                 {
                     pictureUrl = pictureData["url"].ToString();
                 }
+                int pictureWidth = pictureData["width"] != null ? pictureData["width"].ToObject<int>() : 0;
+                int pictureHeight = pictureData["height"] != null ? pictureData["height"].ToObject<int>() : 0;
 
-                var friend = new FbFriend(name, id, pictureUrl);
+                var friend = new FbFriend(name, id, pictureUrl, pictureWidth, pictureHeight);
 
                 // Keying by id means a repeated id overwrites the earlier entry.
                 friends[id] = friend;
@@ -209,6 +228,11 @@ public class FbFriends : FbComponent
         // Loading is marked finished before the has-list event, so its handlers see both states
         // updated.
         SetFriendListState(true);
+    }
+
+    public FbFriend GetFriend(string fbId)
+    {
+        return GetFriendById(fbId);
     }
 
     public FbFriend GetFriendById(string fbId)

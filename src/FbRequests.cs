@@ -1,4 +1,3 @@
-using Core.State;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

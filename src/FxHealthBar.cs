@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DAZW;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

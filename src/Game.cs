@@ -255,7 +255,7 @@ public class Game : MonoBehaviour
 
         // Sets the code page SharpZipLib uses for entry names, globally for all zip work done
         // later.
-        ZipConstants.DefaultCodePage = 0;
+        ZipStrings.CodePage = 0;
 
         AndroidAdvertisingId.Init();
 

@@ -1733,7 +1733,7 @@ public partial class GameController : SceneController {
             }
         }
         else if (Settings.Mode == Mode.PvP) {
-            if (Settings.PVPSettings.CurrentMode == PVPBattleSettings.BattleMode.Cup) {
+            if (Settings.PVPSettings.CurrentMode == PVPBattleSettings.BattleMode.User) {
                 Analytics.Instance.LogEventPVPBattle(Settings.PVPSettings, defeatedCurrentEnemy == true ? 1 : 0);
 
                 PVPBattleGui.ShowBattleResult(BattleState, () => {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ou.SaveUtils;
 
 public class InGameCurrenciesList : SortedList<InGameCurrencies, int>
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using System;
+using Fentedor;
 
 /// <summary>
 /// Enemy that leaps onto a ranged defender standing outside its base, is untouchable while

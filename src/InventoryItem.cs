@@ -1,6 +1,5 @@
 /// <summary>
-/// One inventory entry: an item and how many copies of it are held. A value type, so ItemStorage
-/// can change the count of a copy and write it back without touching the original entry.
+/// Pairs an item with how many of it are held.
 /// </summary>
 public struct InventoryItem
 {
@@ -10,7 +9,6 @@ public struct InventoryItem
         Count = count;
     }
 
-    public CollectableItem Item;
-
-    public int Count;
+    public CollectableItem Item { get; set; }
+    public int Count { get; set; }
 }

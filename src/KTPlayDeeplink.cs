@@ -8,7 +8,7 @@ using UnityEngine;
 /// Drives one deeplink open at a time through check, sign-in, start-up, waiting and opening,
 /// reporting each step through OpeningProcess.
 /// </summary>
-public class KTPlayDeeplink
+public partial class KTPlayDeeplink
 {
     public enum OpeningStatus
     {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Athame.CrossPromotion;
 using UnityEngine;
 
 /// <summary>

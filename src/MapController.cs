@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
+using Valdavio;
 
 /// <summary>
 /// Scene controller for the map; only one is expected, reachable through Instance while the map

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Infrastructure.Singleton;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;

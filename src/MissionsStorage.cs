@@ -4,6 +4,7 @@
   using System.Collections.Generic;
   using System.Linq;
   using UnityEngine;
+  using Fentedor;
 
   // Для МИССИЙ
   public class MissionsStorage : CommonReader, ISaveable {

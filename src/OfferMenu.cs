@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Fentedor;
 using static UnitAbilitiesManager;
 
 /// <summary>

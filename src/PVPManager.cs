@@ -99,6 +99,10 @@ public class PVPManager : ISaveable
     /// </summary>
     public void RequestState()
     {
+        // Before the profile is loaded there is nothing to ask for; PVPScheduler asks once it is.
+        if (ConfigAndDateLoader.Instance.AllLoadStatus != ConfigAndDateLoader.LoadOperation.Success)
+            return;
+
         if (!Leaderboards.LeaderboardService.Instance.IsAuthenticated)
         {
             SetAvailability(PVPAvailability.Unavailable);
@@ -216,6 +220,7 @@ public class PVPManager : ISaveable
     /// </summary>
     private IEnumerator CoExecuteCommand(string command, JObject args, CancellationToken token, Action<JObject> onSuccess, Action<long> onFailed)
     {
+        PVPServerPasswordHandler.Instance.EnsurePassword();
         args["cmd"] = command;
         args["userId"] = Leaderboards.LeaderboardService.Instance.PlayerId;
         args["password"] = PVPServerPasswordHandler.Instance.Password;

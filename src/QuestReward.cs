@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Fentedor.MapEvents;
 using UnityEngine;
 using EnumUtils = Fentedor.EnumUtils;
 

@@ -6,7 +6,6 @@ using Amazon.CognitoSync.SyncManager;
 using Crypt;
 using Facebook.Unity;
 using Leaderboards;
-using Torralio.Facebook;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugins;

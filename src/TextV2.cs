@@ -1,4 +1,3 @@
-using SOLVEREX;
 using PRILEVIO.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Fentedor;
 
 public class TipsManager : CommonReader, SaveGame.ISaveable
 {

@@ -1,4 +1,3 @@
-using SimpleCore.Utils;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

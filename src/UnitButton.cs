@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using PaymentSystem;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Billing;
-using Common;
-using Common.Extensions;
 using DG.Tweening;
 using DG.Tweening.Core;
 using JetBrains.Annotations;

@@ -23,5 +23,17 @@ namespace Fentedor
             // Enum.TryParse also accepts any number, so "42" must name a defined member too.
             return Enum.IsDefined(typeof(T), result) ? result : defaultValue;
         }
+
+        /// <summary>
+        /// The member whose value is value, or defaultValue when no member has it. ignoreCase has
+        /// no effect on a number.
+        /// </summary>
+        public static T TryParse<T>(int value, T defaultValue, bool ignoreCase) where T : struct
+        {
+            if (!Enum.IsDefined(typeof(T), value))
+                return defaultValue;
+
+            return (T)Enum.ToObject(typeof(T), value);
+        }
     }
 }

@@ -1,14 +1,14 @@
 using UnityEngine;
 
 namespace Valdavio {
-    public class BalloonMessageManager : MonoBehaviour {
+    public partial class BalloonMessageManager : MonoBehaviour {
         [SerializeField]
         private BalloonMessage prefabMessage;
 
         /// <summary>
         /// overlap equal to float.MinValue means use the default offset: 3 units, or 4 for Bottom.
         /// </summary>
-        public BalloonMessage SpawnBalloon(string message, Transform parent, Corners.CornerType cornerType, bool closeOnClick, float overlap, bool closeOnScroll, bool fitToScreen = false) {
+        public BalloonMessage SpawnBalloon(string message, Transform parent, Corners.CornerType cornerType, bool closeOnClick = false, float overlap = float.MinValue, bool closeOnScroll = false, bool fitToScreen = false, float MsgDuration = 0f) {
             var balloon = Object.Instantiate(prefabMessage);
             if(parent != null) {
                 var rectTransform = (RectTransform)balloon.transform;
@@ -36,6 +36,8 @@ namespace Valdavio {
                 rectTransform.anchoredPosition = centeredPosition;
             }
             balloon.Init(cornerType, message, closeOnClick, true, closeOnScroll, fitToScreen);
+            if(MsgDuration > 0f)
+                StartCoroutine(CoCloseAfter(balloon, MsgDuration));
             return balloon;
         }
 

@@ -130,7 +130,7 @@ public class Analytics : ISaveable
 
         // Production logs warnings only. Other builds log Info in the editor and nothing on
         // devices.
-        AWSKinesisFirehose.LogLevel firehoseLogLevel = Game.IsProduction ? AWSKinesisFirehose.LogLevel.Warning :
+        AWSKinesisFirehose.LogLevel firehoseLogLevel = Game.IsProduction ? AWSKinesisFirehose.LogLevel.Warnings :
             (Application.isEditor ? AWSKinesisFirehose.LogLevel.Info : AWSKinesisFirehose.LogLevel.None);
 
         if (Platform.IsAndroid)
@@ -343,7 +343,7 @@ public class Analytics : ISaveable
         }
 
         PrivacyManager privacyManager = PrivacyManager.Instance;
-        if (privacyManager.PrivacyState == PrivacyManager.State.NotAccepted)
+        if (privacyManager.PrivacyState == PrivacyManager.State.NeedAccept)
         {
             // The closure captures the arguments as they are, so null parameters and an empty
             // kinesisName are resolved only when it replays after acceptance.
@@ -391,7 +391,7 @@ public class Analytics : ISaveable
         }
 
         PrivacyManager privacyManager = PrivacyManager.Instance;
-        if (privacyManager.PrivacyState == PrivacyManager.State.NotAccepted)
+        if (privacyManager.PrivacyState == PrivacyManager.State.NeedAccept)
         {
             // When deferred here, the global parameters are the ones computed at call time, not at
             // replay time.

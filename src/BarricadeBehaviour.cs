@@ -72,7 +72,7 @@ public class BarricadeBehaviour : CommonBaseBehaviour
 
 	public void InitCampaignBarricade(UnitTeam team)
 	{
-		InitBarricade(team, GameController.Settings.Mission.HP);
+		InitBarricade(team, (int)GameController.Settings.Mission.HP);
 		InitCampaignSprites(GameController.Settings.Mission);
 	}
 

@@ -143,7 +143,7 @@ public abstract class BaseTutorialStep : MonoBehaviour
                 {
                     foreach (var buff in buffs)
                     {
-                        buff.ToggleActiveReason(BuffButton.ActiveReason.ActiveByTutorial);
+                        buff.ToggleActiveReason(BuffButton.ActiveReason.ActiveByTutorial, true);
                     }
                 }
             }

@@ -714,8 +714,8 @@ public class BillBehaviour : HumanRangeBehaviour
     {
         bus.Presenter.Skin.SetDoorTopAnimation
             (isOpen
-             ? BusSkin.DoorTopAnimation.Opening
-             : BusSkin.DoorTopAnimation.Closing);
+             ? BusSkin.DoorTopAnimation.open
+             : BusSkin.DoorTopAnimation.close);
         bus.Presenter.Skin.DoorTop.Playing = true;
         do
         {

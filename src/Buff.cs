@@ -23,7 +23,7 @@ public class Buff
 
             var buff = new Buff();
 
-            if (!BuffManager.ParseBuff(args[0], out var type, logError: true))
+            if (!BuffManager.ParseBuff(args[0], out var type, logWarning: true))
                 return null;
 
             buff.Type = type;

@@ -192,7 +192,7 @@ public class BuffActionsManager : IDisposable {
     }
 
     private IEnumerator BuffUnits() {
-        List<ICommonBehaviour> enemyUnits = GameController.Instance.UnitRegister.LeftUnits;
+        IEnumerable<ICommonBehaviour> enemyUnits = GameController.Instance.UnitRegister.LeftUnits;
         // Buffs one unit every 1/30 s. It iterates the live LeftUnits list, so the list changing
         // during the waits can break the enumeration.
         foreach(ICommonBehaviour beh in enemyUnits) {

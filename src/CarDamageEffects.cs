@@ -41,7 +41,7 @@ public class CarDamageEffects : MonoBehaviour
 	/// Each fire entry adds three effects: fire at the front and smoke at the front and back. The
 	/// smoke stops at zero HP and is handed to Kill instead of being destroyed.
 	/// </summary>
-	public void InitFireAndSmoke(FxBlackSmoke prefabSmoke, CarDamageEffects.FireAndSmokeInitInfo[] fires, Transform front, Transform back, int dirX)
+	public void InitFireAndSmoke(FxBlackSmoke prefabSmoke, CarDamageEffects.FireAndSmokeInitInfo[] fires, Transform front, Transform back, int dirX = 1)
 	{
 		List<CarDamageEffects.Info> list = new List<CarDamageEffects.Info>();
 		foreach (CarDamageEffects.FireAndSmokeInitInfo fireAndSmokeInitInfo in fires)

@@ -38,7 +38,7 @@ public class CardMenu : UpgradeableMenu<CreatureTemplate.CreatureType>
     /// </summary>
     /// <param name="unitId">The unit ID.</param>
     /// <param name="denySwipe">Whether swipe is denied.</param>
-    public void SetUnit(CreatureTemplate.CreatureType unitId, bool denySwipe)
+    public void SetUnit(CreatureTemplate.CreatureType unitId, bool denySwipe = false)
     {
         Debug.LogFormat("CardMenu SetUnit: {0}", unitId);
 

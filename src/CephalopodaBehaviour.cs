@@ -187,9 +187,9 @@ public class CephalopodaBehaviour : ZombieBehaviour
 
 			// Burning is applied even when the direct hit rounds to zero damage.
 			GameController.Instance.FireManager.MakeRepeatDamage(
-				Unit: unit,
-				Interval: FireManager.DefaultInterval,
-				Damage: BattleParams.Instance.CephalopodaFireRepeatDamage
+				target: unit,
+				interval: FireManager.DefaultInterval,
+				damageValue: BattleParams.Instance.CephalopodaFireRepeatDamage
 			);
 		}
 

@@ -205,7 +205,7 @@ public static class Colors {
     /// </summary>
     public static Color ChangeAlpha(Color color, float alpha)
     => new Color(color.r, color.g, color.b, alpha);
-    public static Color Clone(Color color) => new Color(color.r, color.g, color.b, color.a);
+    public static Color Clone(this Color color) => new Color(color.r, color.g, color.b, color.a);
 
     /// <summary>
     /// ParticleSystem modules are structs, so the gradient is copied, changed and assigned back;

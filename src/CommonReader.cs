@@ -12,6 +12,11 @@ public abstract class CommonReader
 
     public abstract void ClearLoadedItems();
 
+    protected CommonReader()
+        : this(string.Empty)
+    {
+    }
+
     public CommonReader(string itemPrefix)
     {
         ItemPrefix = itemPrefix;
@@ -88,7 +93,7 @@ public abstract class CommonReader
     /// <summary>
     /// A missing key returns the default. With warn set, it also logs a warning.
     /// </summary>
-    public object GetValue(Dictionary<string, object> dict, string key, object defaultValue, bool warn = true)
+    public object GetValue(Dictionary<string, object> dict, string key, object defaultValue = null, bool warn = true)
     {
         object value;
         if (TryGetDictionaryValue(dict, key, out value))

@@ -80,7 +80,7 @@ public class FxCreatureCorpse : MonoBehaviour
         CorpseLifeTimeEnded(this);
     }
 
-    public void Hide(bool fade)
+    public void Hide(bool fade = true)
     {
         if (destroyed)
         {

@@ -726,7 +726,7 @@ public partial class GameController : SceneController {
 
             InitPVPTeams();
 
-            FadeController.SetFadeDuration(defaultFadeDuration: 0.4f);
+            FadeController.SetFadeDuration(duration: 0.4f);
 
             InitPVPBuses(Settings.PVPSettings.CurrentEnemy.BusPaint, Settings.PVPSettings.CurrentEnemy.EquippedParts, Settings.PVPSettings.CurrentEnemy.UserId);
             SoundManager.Instance.TryGetSoundManager<SoundsBattle>();

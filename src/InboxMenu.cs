@@ -59,7 +59,7 @@ public class InboxMenu : WindowMenu
 		// is correct before any event arrives.
 		Subscribe();
 
-		FacebookManager.FbRequests.LoadInbox(forceReload: false);
+		FacebookManager.FbRequests.LoadInbox(force: false);
 	}
 
 	public override void Hide()

@@ -11,7 +11,8 @@ public class KTPlayStarter : MonoBehaviour
 	public enum OnCompleteBehaviour
 	{
 		None,
-		LBLoginBeforeTryShow
+		LBLoginBeforeTryShow,
+		LoginIfNeeded
 	}
 
 	private OnCompleteBehaviour onCompleteBehaviour;

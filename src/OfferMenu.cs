@@ -204,7 +204,7 @@ public class OfferMenu : WindowMenu
         }
         if (timer.gameObject.activeInHierarchy)
         {
-            timer.Init(CurrentBundle, endlessTimer: false, Discount.ServiceTypes.ShopBundle);
+            timer.Init(CurrentBundle, emptyText: false, Discount.ServiceTypes.ShopBundle);
         }
         if (smallTopLabel.gameObject.activeInHierarchy)
         {

@@ -206,7 +206,7 @@ public class PossibleRewards : CommonReader
 			{
 			case LoadMode.RewardWeightColumns:
 			{
-				Dictionary<string, object> values = GetValues(dict, $"{base.ItemPrefix}_{i}", logIfMissing: false);
+				Dictionary<string, object> values = GetValues(dict, $"{base.ItemPrefix}_{i}", warn: false);
 				if (values == null)
 				{
 					// Leaves the switch; the break after it then ends the loop.

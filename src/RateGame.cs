@@ -109,7 +109,7 @@ public class RateGame : SaveGame.ISaveable
 
 		SpecialQuestManager.Instance.RateGameQuest.ResetQuest ();
 		
-		HelpShiftHandler.Instance.ShowConversationDialog (HelpShiftHandler.DialogType.Rate);
+		HelpShiftHandler.Instance.ShowConversationDialog ("Rate");
 	}
 
 	public void RateLater()

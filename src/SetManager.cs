@@ -400,8 +400,4 @@ public class SetManager : CommonReader, ISaveable
 	List<int> showedSetCompletedMenu;
 	List<int> claimedRewardSets;
 	static SetManager instance = new SetManager();
-
-	SetManager() : base(string.Empty)
-	{
-	}
 }

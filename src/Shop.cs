@@ -300,10 +300,6 @@ public class Shop : CommonReader, ISaveable
   /// </summary>
   private static Shop instance = new Shop();
 
-  private Shop() : base(string.Empty)
-  {
-  }
-
   /// <summary>
   /// A SortedDictionary, so OnSave writes boxes in enum order and the saved string stays stable
   /// between saves.

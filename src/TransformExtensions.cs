@@ -89,7 +89,7 @@ public static class TransformExtensions
     /// <summary>
     /// Sets rect transform's position such that it's pivot is set to given parameter
     /// </summary>
-    public static RectTransform SetPivot (this RectTransform t, Vector2 pivot)
+    public static RectTransform SetPivot (RectTransform t, Vector2 pivot)
     {
         // Moves localPosition by (old pivot − new pivot) × rect size, so the rect stays where it
         // was on screen. For example, a 100×50 rect going from pivot (0.5,0.5) to (0,0) moves by

@@ -1104,7 +1104,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
         // that was just reached.
         int newLevel = UnitUpgradeManager.Instance.GetRecord(UnitId).CurrentRank + 1;
 
-        UnitUpgradeManager.Instance.Upgrade(UnitId, Menu.ReservedItems);
+        UnitUpgradeManager.Instance.Upgrade(UnitId, (UnitReservedItems)Menu.ReservedItems);
 
         UnitUpgradePanel newPanel = AddUpgradePanel();
         newPanel.Init(ItemsTarget, EssenceId, newLevel);

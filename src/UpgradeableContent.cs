@@ -279,7 +279,7 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 	{
 		QuestReward cost = new QuestReward();
 		cost.Currencies[InGameCurrencies.Coins] = upgradeCost;
-		if (!Billing.ShopUtils.TrySpendCurrency(cost, playSound: true))
+		if (!Billing.ShopUtils.TrySpendCurrency(cost))
 			return false;
 
 		SoundManager.Instance.TryPlayOn<SoundsMap>((m) => m.Upgrade());
@@ -303,7 +303,7 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 		SetCostForButtonWithGlow(InGameCurrencies.Coins, upgradeCost, buttonUpgrade, cost, isGrayscaleActive);
 	}
 
-	protected void SetCostForButtonWithGlow(InGameCurrencies currency, CostNameplate nameplate, Button button, int cost, bool isGrayscaleActive)
+	protected void SetCostForButtonWithGlow(InGameCurrencies currency, CostNameplate nameplate, Button button, int cost, bool isGrayscaleActive = false)
 	{
 		GreenButton buttonUpgradeWithGlow = button as GreenButton;
 		if (buttonUpgradeWithGlow != null)
@@ -320,7 +320,7 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 	/// apart; only the last slot's callback starts part two, so with zero slots part two never runs
 	/// and the menu stays locked.
 	/// </summary>
-	protected void AnimateUpgrade(bool animateParamPanels, bool animateNextItemSlots, Dictionary<UnitUpgradeManager.UpgradeType, TextV2> nextValueTexts)
+	protected void AnimateUpgrade(bool animateParamPanels, bool animateNextItemSlots, Dictionary<UnitUpgradeManager.UpgradeType, TextV2> nextValueTexts = null)
 	{
 		if (isAnimating)
 			return;

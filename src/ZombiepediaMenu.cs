@@ -1004,7 +1004,8 @@ public class ZombiepediaMenu : WindowMenu
     {
         None = 0,
         Left = 1,
-        Right = 2
+        Right = 2,
+        Both = 3
     }
 
     public enum PagePositionType

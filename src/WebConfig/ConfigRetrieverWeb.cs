@@ -59,22 +59,24 @@ namespace WebConfig
         {
             // The request is disposed when the coroutine ends, but the field still points at it,
             // so a later Retrieve call throws.
-            using (request = UnityWebRequest.Get(Options.Address))
+            using (request = UnityWebRequest.Get(CurrentOptions.Address))
             {
                 // The cast truncates, so a timeout of 2.9 seconds becomes 2; values under one
                 // second give 0, which UnityWebRequest treats as no timeout.
-                request.timeout = (int) Options.DownloadTimeout.TotalSeconds;
+                request.timeout = (int) CurrentOptions.DownloadTimeout.TotalSeconds;
                 yield return request.SendWebRequest();
                 // Set before the result check so Progress reaches 1 on failure too.
                 done = true;
                 if (request.isNetworkError || request.result != UnityWebRequest.Result.Success)
                 {
-                    onComplete(new RetrieveResult(false, "nework error or result != success"));
+                    Debug.LogWarning("ConfigRetrieverWeb: nework error or result != success");
+                    onComplete(RetrieveResult.Failed);
                     yield break;
                 }
                 // Bytes are copied out before the using block disposes the request.
                 WWWBytes = request.downloadHandler.data;
-                onComplete(new RetrieveResult(true));
+                Json = GetJsonFromBytes(WWWBytes, CurrentOptions.IsCrypted);
+                onComplete(Json != null ? RetrieveResult.Success : RetrieveResult.Failed);
             }
         }
     }

@@ -44,5 +44,6 @@ namespace Helpshift
         public void login(HelpshiftUser user) { LoggedInUser = user; }
         public void showFAQs(Dictionary<string, object> configMap) { RequestedScreens.Add(new KeyValuePair<string, Dictionary<string, object>>("faq", configMap)); }
         public void showConversation(Dictionary<string, object> configMap) { RequestedScreens.Add(new KeyValuePair<string, Dictionary<string, object>>("conversation", configMap)); }
+        public void onApplicationQuit() { }
     }
 }

@@ -95,6 +95,7 @@ namespace UnityEngine
         }
 
         public void SetMatrix(string name, Matrix4x4 value) { m_Values[Shader.PropertyToID(name)] = value; }
+        public void SetMatrix(int nameID, Matrix4x4 value) { m_Values[nameID] = value; }
         public Matrix4x4 GetMatrix(string name) { return Get(Shader.PropertyToID(name), Matrix4x4.identity); }
 
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }

@@ -82,8 +82,8 @@ namespace PRILEVIO.WeeklyEvent.Battle
             // objects are destroyed.
             while (Time.fixedTime - startTime < 1f) { yield return null; }
 
-            UnityEngine.Object.Destroy(barricade.ParticleContainer);
-            UnityEngine.Object.Destroy(barricade.gameObject);
+            global::UnityEngine.Object.Destroy(barricade.ParticleContainer);
+            global::UnityEngine.Object.Destroy(barricade.gameObject);
 
         }
 
@@ -103,7 +103,7 @@ namespace PRILEVIO.WeeklyEvent.Battle
 
                 foreach (KeyValuePair<CollectableItem, int> pair in reward.Items)
                 {
-                    FxLootItem loot = UnityEngine.Object.Instantiate(gameController.BattleEffects.FxLootItem);
+                    FxLootItem loot = global::UnityEngine.Object.Instantiate(gameController.BattleEffects.FxLootItem);
 
                     // Loot lands 100 to 199 units left of the barricade, at a depth between 0 and
                     // 93.

@@ -60,7 +60,7 @@ namespace PRILEVIO.WeeklyEvent.Battle
             if (Random.Range(0, 100) >= dropChance)
                 return;
 
-            FxLoot loot = UnityEngine.Object.Instantiate(gameController.BattleEffects.FxLoot);
+            FxLoot loot = global::UnityEngine.Object.Instantiate(gameController.BattleEffects.FxLoot);
             loot.Init(BattleLoot.InBattleItemType.Coins, coinsCount);
 
             int targetX = Random.Range(-200, -100);

@@ -75,7 +75,7 @@ namespace PRILEVIO.WeeklyEvent.Battle
                 return;
             
             ++droppedBoxes;
-            FxLoot loot = UnityEngine.Object.Instantiate(GameController.Instance.BattleEffects.FxLoot);
+            FxLoot loot = global::UnityEngine.Object.Instantiate(GameController.Instance.BattleEffects.FxLoot);
             loot.Init(BattleLoot.InBattleItemType.XmasBox, 1);
             // The integer Range(-8, 8) gives -8 to 7, so the box lands up to 8 units from the
             // zombie on X and Z.

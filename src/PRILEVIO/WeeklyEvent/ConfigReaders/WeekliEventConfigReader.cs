@@ -13,7 +13,7 @@ namespace PRILEVIO.WeeklyEvent.ConfigReaders
 
         public int PersonalScoreForLootBox { get; private set; }
 
-        public CornFarmReader(): base(prefix: "weeklyEvent_cornFarm_")
+        public CornFarmReader(): base(itemPrefix: "weeklyEvent_cornFarm_")
         {}
 
         public class BarricadeLevelData
@@ -110,7 +110,7 @@ namespace PRILEVIO.WeeklyEvent.ConfigReaders
         public XmasReader Xmas { get; private set; }
         public WeeklyEventData EventData { get; private set; }
 
-        public GeneralReader(): base(prefix: "weeklyEvent_")
+        public GeneralReader(): base(itemPrefix: "weeklyEvent_")
         { }
 
         /// <summary>

@@ -306,7 +306,7 @@ public class Shop : CommonReader, ISaveable
   /// </summary>
   private SortedDictionary<Box, int> unopenedAssistantPacks;
 
-  private Dictionary<Box, PossibleRewards> shopRewards;
+  private Dictionary<Box, PossibleRewards> shopRewards = new Dictionary<Box, PossibleRewards>();
 
   /// <summary>
   /// While this flag is set, AddUnopenedPack defers its events. ResumeEventPacksChanged then raises

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using SaveGame;
@@ -108,6 +109,7 @@ public class DropManager:ISaveable
     public void OnLoad(ILoader loaderLocal, ILoader loaderServer)
     {
         BinaryFormatter bf = new BinaryFormatter();
+        bf.SurrogateSelector = RandomSurrogate.WhereNotSerializable();
         bf.Binder = new RandomOnlyBinder();
         // Common is always reseeded fresh and never saved; None never gets a generator, so using
         // it throws KeyNotFoundException.
@@ -138,6 +140,7 @@ public class DropManager:ISaveable
     public void OnSave(ISaver saverLocal, ISaver saverServer)
     {
         BinaryFormatter bf = new BinaryFormatter();
+        bf.SurrogateSelector = RandomSurrogate.WhereNotSerializable();
         foreach (var item in randomGenerators)
         {
             if (item.Key == RandomSeed.None || item.Key == RandomSeed.Common)
@@ -153,6 +156,36 @@ public class DropManager:ISaveable
             }
             string serialized = Convert.ToBase64String(dataToSerialize);
             saverServer.SaveItem("DropManager.Random." + item.Key.ToString(), serialized);
+        }
+    }
+    /// <summary>
+    /// Runtimes whose System.Random is not [Serializable] (Mono's newer class libraries) get a surrogate
+    /// that writes and reads its private state fields, so saved generators survive as they do elsewhere.
+    /// </summary>
+    sealed class RandomSurrogate : ISerializationSurrogate
+    {
+        static readonly FieldInfo[] Fields = typeof(Random).GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
+
+        public static SurrogateSelector WhereNotSerializable()
+        {
+            if (typeof(Random).IsSerializable)
+                return null;
+            var selector = new SurrogateSelector();
+            selector.AddSurrogate(typeof(Random), new StreamingContext(StreamingContextStates.All), new RandomSurrogate());
+            return selector;
+        }
+
+        public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+        {
+            foreach (var f in Fields)
+                info.AddValue(f.Name, f.GetValue(obj));
+        }
+
+        public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+        {
+            foreach (var f in Fields)
+                f.SetValue(obj, info.GetValue(f.Name, f.FieldType));
+            return obj;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace SaveGame
                 if (type == typeof(DateTime))
                 {
                     if (token.Type == JTokenType.Integer)
-                        value = (T)(object)new DateTime((long)token);
+                        value = (T)(object)DateTime.FromBinary((long)token);
                     else if (token.Type == JTokenType.Date)
                         value = (T)(object)(DateTime)token;
                     else

@@ -108,7 +108,7 @@ namespace UnityEngine
 
         public void LoadImageIntoTexture(Texture2D tex) { if (tex != null && isDone) tex.LoadImage(bytes); }
 
-        /// <summary>The downloaded asset bundle (its file's bytes; no assets can be read from them here).</summary>
+        /// <summary>The downloaded asset bundle: a placeholder bundle file read as AssetBundle.LoadFromMemory does.</summary>
         public AssetBundle assetBundle
         {
             get

@@ -1,0 +1,66 @@
+// Test support: each game start runs in a fresh AppDomain, as a new process would, so the game's static
+// singletons start anew; the host (host/GameHost.cs) does the engine's part as in `dotnet run --project host`.
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class TestGame
+{
+    /// A new empty save folder.
+    public static string NewSaveDir()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// Runs body (a static method) in a fresh AppDomain; assertion failures come back as they are.
+    public static void Fresh(Action body)
+    {
+        if (body.Target != null) throw new ArgumentException("Fresh takes a static method");
+        var domain = AppDomain.CreateDomain("game-" + Guid.NewGuid().ToString("N"), null,
+            new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+        try
+        {
+            var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+            runner.Run(body.Method.DeclaringType.AssemblyQualifiedName, body.Method.Name);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    public sealed class Runner : MarshalByRefObject
+    {
+        public void Run(string type, string method)
+        {
+            var m = Type.GetType(type, true).GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            try { m.Invoke(null, null); }
+            catch (TargetInvocationException e) { throw new Exception(e.InnerException.ToString()); }
+        }
+    }
+
+    /// Starts the game from its first scene and runs frames until the map scene's controller has started
+    /// and the config, date and save have loaded, or fails after maxFrames.
+    public static void StartToMap(string saveDir, int maxFrames = 1500)
+    {
+        GameHost.Start(saveDir);
+        RunUntil(() => MapController.Instance != null && ConfigAndDateLoader.Instance.IsConfigLoaded && SaveGame.SaveGameService.Instance.IsLoaded, maxFrames, "the map to load");
+    }
+
+    /// Runs frames until the condition holds; fails with what it waited for after maxFrames.
+    public static void RunUntil(Func<bool> done, int maxFrames, string what)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            if (done()) return;
+            GameHost.Run(1);
+        }
+        Assert.True(done(), "waited " + maxFrames + " frames for " + what);
+    }
+}

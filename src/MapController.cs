@@ -237,6 +237,7 @@ public class MapController : SceneController
 	// Use this for initialization
 	void Start ()
 	{
+		SyncManager.Instance.IsAllowedToWriteLocalOnSync = true;
 		YAdsController.ShowBanner("POSITION_TOP");
 
 		loadScreenPresenter = new LoadScreenPresenter(loadScreen);

@@ -27,6 +27,7 @@ public class RectTransformChanger : MonoBehaviour
         get { return rectParamsIndex; }
         set
         {
+            if (rectParams.Count == 0) { rectParamsIndex = value; return; } // no layouts set up: nothing to switch
             if (value < 0 || value >= rectParams.Count)
             {
                 throw new ArgumentOutOfRangeException("value", value, "RectTransformChanger on " + gameObject.name + " has " + rectParams.Count + " layouts");

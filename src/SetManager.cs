@@ -7,7 +7,7 @@ using SaveGame;
 
 public class SetManager : CommonReader, ISaveable
 {
-	public event Action SetChanged;
+	public event Action SetChanged = delegate { };
 	static public SetManager Instance { get { return instance; } }
 	
 	public const int MaxSetCount = 8;

@@ -1052,7 +1052,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
         int cost = UnitsManager.Instance.GetCost(creature.UnitId);
         QuestReward spendReward = new QuestReward();
         spendReward.Currencies[creature.BuyCondition.Currency] = cost;
-        if (!ShopUtils.TrySpendCurrency(spendReward)) {
+        if (!ShopUtils.TrySpendCurrency(spendReward, true, false)) {
             return;
         }
         UnitsManager.UnitBuyMethod unitBuyMethod = UnitsManager.Instance.IGCToUBM(creature.BuyCondition.Currency);

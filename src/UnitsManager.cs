@@ -1052,7 +1052,7 @@ public class UnitsManager : CommonReader, SaveGame.ISaveable
 
 	public UnitsManager.UnitBuyMethod IGCToUBM(InGameCurrencies currency)
 	{
-		if (currency == InGameCurrencies.Gold)
+		if (currency == InGameCurrencies.Gold || currency == InGameCurrencies.Coins)
 		{
 			return UnitsManager.UnitBuyMethod.Coins;
 		}

@@ -279,7 +279,7 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 	{
 		QuestReward cost = new QuestReward();
 		cost.Currencies[InGameCurrencies.Coins] = upgradeCost;
-		if (!Billing.ShopUtils.TrySpendCurrency(cost))
+		if (!Billing.ShopUtils.TrySpendCurrency(cost, true, false))
 			return false;
 
 		SoundManager.Instance.TryPlayOn<SoundsMap>((m) => m.Upgrade());

@@ -18,6 +18,17 @@ public static class TestGame
         return dir;
     }
 
+    /// A save folder shared by the fresh domains of one test (kept in the process environment, which all
+    /// domains see): call NewSharedSaveDir() before the first Fresh, read SharedSaveDir inside each.
+    public static string NewSharedSaveDir()
+    {
+        var dir = NewSaveDir();
+        Environment.SetEnvironmentVariable("GAME_TEST_SAVE_DIR", dir);
+        return dir;
+    }
+
+    public static string SharedSaveDir => Environment.GetEnvironmentVariable("GAME_TEST_SAVE_DIR");
+
     /// Runs body (a static method) in a fresh AppDomain; assertion failures come back as they are.
     public static void Fresh(Action body)
     {

@@ -1,0 +1,288 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+public class QuestsEventsSocialTests
+{
+    // DailyQuestManager is internal to the game's assembly: its public members are reached by name.
+    static object DailyQuests => Type.GetType("DailyQuestManager, Game", true).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+    static T Daily<T>(string property) => (T)DailyQuests.GetType().GetProperty(property).GetValue(DailyQuests);
+    // What QuestUnitMenu's OK button calls for the daily quest.
+    static QuestReward ClaimDailyReward() => (QuestReward)DailyQuests.GetType().GetMethod("ClaimReward").Invoke(DailyQuests, null);
+
+    static int FirstMissionId => MissionsStorage.Instance.FirstMission.Id;
+
+    // Job 16: the bundled config's quest_1 (win 3 missions, reward "coins 50") is picked by the daily timer;
+    // each mission win counts, and the reward is given on the first claim only.
+    [Fact]
+    public void DailyQuestCountsWinsAndItsRewardIsClaimedOnce() => TestGame.Fresh(DailyQuest);
+
+    static void DailyQuest()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.RunUntil(() => Daily<bool>("HasQuest"), 300, "the daily quest to be picked");
+        Assert.Equal("0/3", Daily<string>("ProgressText"));
+        int coins = MoneyManager.Instance.Coins;
+
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 1, 100);
+        Assert.Equal("1/3", Daily<string>("ProgressText"));
+        Assert.Null(ClaimDailyReward());
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 2, 100);
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 2, 100);
+        Assert.True(Daily<bool>("IsComplete"));
+
+        var reward = ClaimDailyReward();
+        Assert.Equal(50, reward.Currencies[InGameCurrencies.Coins]);
+        Assert.Equal(coins + 50, MoneyManager.Instance.Coins);
+        Assert.False(Daily<bool>("HasQuest"));
+        Assert.Null(ClaimDailyReward());
+        Assert.Equal(coins + 50, MoneyManager.Instance.Coins);
+    }
+
+    // Job 16: a fuel reward goes through StaminaManager (held in the stash while the reward flies, so the
+    // bar shows it later); a reward is given once.
+    [Fact]
+    public void QuestRewardGivesFuelThroughStaminaManagerOnce() => TestGame.Fresh(FuelReward);
+
+    static void FuelReward()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        int fuel = StaminaManager.Instance.Stamina;
+        int coins = MoneyManager.Instance.Coins;
+
+        var reward = QuestReward.Parse("stamina 5;coins 7");
+        reward.Give(true, true, DropManager.RandomSeed.Common);
+
+        Assert.Equal(fuel + 5, StaminaManager.Instance.Stamina);
+        Assert.Equal(fuel, StaminaManager.Instance.StaminaVisual);
+        Assert.Equal(coins + 7, MoneyManager.Instance.Coins);
+        Assert.Throws<InvalidOperationException>(() => reward.Give(true, true, DropManager.RandomSeed.Common));
+        Assert.Equal(fuel + 5, StaminaManager.Instance.Stamina);
+    }
+
+    // Job 17: the ad stand-in offers no ad, so the coins video can't be played, nothing waits to be claimed
+    // and a claim is refused; the victory ad break still lets its listeners go on; YAds' coins come only
+    // from the SDK's answer, which never comes.
+    [Fact]
+    public void VideoQuestGivesNothingWithoutAFinishedVideo() => TestGame.Fresh(VideoQuests);
+
+    static void VideoQuests()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        // 3 stars reach param_VideoUnlockStars, so only the ad decides.
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        int coins = MoneyManager.Instance.Coins;
+        var video = SpecialQuestManager.Instance.CoinsVideo;
+
+        Assert.False(AdManager.Instance.IsAdAvailable(AdManager.Zone.CoinsQuest));
+        Assert.False(video.CheckVideoAvailability(false));
+        video.PlayVideo(); // QuestUnitMenu's watch-video button
+        GameHost.Run(30);
+        Assert.False(video.IsWaitingForClaim);
+        Assert.Throws<InvalidOperationException>(() => video.ClaimReward(true));
+        Assert.Equal(coins, MoneyManager.Instance.Coins);
+
+        // A second 3-star win of a 3-star mission is when the victory ad break may show.
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        int finished = 0;
+        AdBreakManager.Instance.AdFinished += () => finished++;
+        Assert.False(AdBreakManager.Instance.CanShowAd);
+        AdBreakManager.Instance.ShowAd();
+        Assert.Equal(1, finished);
+
+        // BarButton's coins offer.
+        YAdsController.ShowVideo(1, "coins", () => MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000));
+        GameHost.Run(5);
+        Assert.Equal(coins, MoneyManager.Instance.Coins);
+    }
+
+    // Job 18: the event's id, theme and state follow the weekly cycle counted from the code's starting
+    // point; the rewards table comes from the config; a finished event battle makes a reward due although
+    // the weekly-events server can't be reached, and the reward menu shows once the active part is over.
+    [Fact]
+    public void WeeklyEventFollowsItsScheduleAndTheUnreachableServer() => TestGame.Fresh(WeeklyEvent);
+
+    static void WeeklyEvent()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var manager = WeeklyEventManager.Instance;
+        var data = manager.EventData;
+
+        var elapsed = ConfigAndDateLoader.Instance.NTPBasedDate - new DateTime(2017, 6, 23, 1, 0, 0);
+        var week = TimeSpan.FromDays(7);
+        int cycle = (int)(elapsed.Ticks / week.Ticks);
+        var intoCycle = elapsed - TimeSpan.FromTicks(week.Ticks * cycle);
+        var state = intoCycle < TimeSpan.FromHours(78) ? WeeklyEventData.EventStates.Active
+            : intoCycle < TimeSpan.FromHours(79.5) ? WeeklyEventData.EventStates.RewardWaiting
+            : intoCycle < TimeSpan.FromHours(144) ? WeeklyEventData.EventStates.Inactive
+            : WeeklyEventData.EventStates.Preparation;
+        var themes = new[] { WeeklyEventManager.EventTypes.CornFarm, WeeklyEventManager.EventTypes.WallMart, WeeklyEventManager.EventTypes.Rage };
+        Assert.Equal(cycle, data.CurrentEventId);
+        Assert.Equal(themes[cycle % 3], data.EventType);
+        Assert.Equal(state, data.EventState);
+
+        Assert.Equal(100, WeeklyEventManager.EventRewards.GetReward(10).Currencies[InGameCurrencies.Coins]);
+        Assert.Null(WeeklyEventManager.EventRewards.GetReward(11));
+
+        // WeeklyEventMenu's start buttons: nobody is signed in to the leaderboard, so no start is asked for.
+        bool authorized = false;
+        manager.StartEventBattleAuthorized += free => authorized = true;
+        manager.RequestStartEventBattle();
+        Assert.True(manager.AllCommandsExecuted);
+
+        // CornFarmBattleMenu.Init posts the battle's score.
+        bool failed = false;
+        manager.ResultsSendFail += () => failed = true;
+        manager.SendEventBattleResults(12);
+        Assert.False(manager.AllCommandsExecuted);
+        TestGame.RunUntil(() => failed, 900, "the weekly-events server to fail");
+        Assert.True(manager.AllCommandsExecuted);
+        Assert.False(authorized);
+        bool eventOver = state == WeeklyEventData.EventStates.Inactive || state == WeeklyEventData.EventStates.Preparation;
+        Assert.Equal(eventOver, manager.NeedShowRewardMenu);
+
+        manager.WeeklyEventRewardClaimed(); // WeeklyEventRewardMenu
+        Assert.False(manager.NeedShowRewardMenu);
+    }
+
+    // Job 19: a profile that had won a mission before the book held anything gets its mission's
+    // creatures registered on load; the book turns to the new creature's spread and marks it visited;
+    // pages turn two at a time and stop at the first page.
+    [Fact]
+    public void ZombiepediaUnlocksMetCreaturesAndTurnsPages()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(ZombiepediaWinMission);
+        TestGame.Fresh(ZombiepediaReload);
+    }
+
+    static void ZombiepediaWinMission()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.True(ZombiepediaManager.Instance.Available);
+        Assert.Equal(0, ZombiepediaManager.Instance.UnitsUnlockedCount);
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        GameHost.Stop();
+    }
+
+    static void ZombiepediaReload()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var book = ZombiepediaManager.Instance;
+        Assert.True(book.UnitsUnlockedCount > 0);
+        Assert.True(book.HaveNotVisitedUnits);
+        var unit = book.NotVisitedUnits.First();
+
+        int page = book.GetNewUnitPage();
+        Assert.Equal(0, page % 2);
+        book.NavigateToNewUnit(); // ZombiepediaMenu opens at the new creature
+        Assert.Equal(page, book.LastPage);
+        Assert.Contains(book.CreaturesAtPages().Skip(2).Take(2), p => p.UnitType == unit);
+        book.MarkCurrentPagesAsVisited();
+        Assert.DoesNotContain(unit, book.NotVisitedUnits);
+
+        book.NavigateToPage(2);
+        book.ChangePage(false);
+        Assert.Equal(0, book.LastPage);
+        Assert.True(book.FirstPageReached());
+        book.ChangePage(false);
+        Assert.Equal(0, book.LastPage);
+    }
+
+    // Job 32: nobody is signed in, so PvP stays unavailable and asking for opponents (server unreachable)
+    // gives none; the deck goes out and an opponent's comes back in the same byte layout; a league end
+    // passed by the server clock is reported once and wants its reminder until the PvP menu is opened.
+    [Fact]
+    public void PvpDeckLayoutAndLeagueEndWithoutTheServer() => TestGame.Fresh(Pvp);
+
+    static void Pvp()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var pvp = PVPManager.Instance;
+        Assert.Equal(PVPManager.PVPAvailability.Unavailable, pvp.PVPAvailabilityState);
+
+        bool answered = false;
+        PVPBattleSettings settings = null;
+        pvp.RequestOpponents(PVPBattleSettings.BattleMode.User, new PVPManager.CancellationToken(), s => { answered = true; settings = s; });
+        TestGame.RunUntil(() => answered, 900, "the PvP server to fail");
+        Assert.Null(settings);
+
+        // As PVPManager.SendDeck writes the deck and ParseEnemy reads an opponent's (here standing in the back slots).
+        var deck = UnitsManager.Instance.UnitsSelectedForBattle.Select((type, slot) => new PVPUnit(type, (byte)(5 + slot))).ToList();
+        Assert.NotEmpty(deck);
+        JArray sent = PVPUnitsSerializer.Serialize(deck, PVPUnitsSerializer.PVPUnitsSerializerOptions.WithUpgradeRates);
+        Assert.Equal(deck.Count * 6, sent.Count);
+        var back = PVPUnitsSerializer.Deserialize(sent.Select(t => (byte)(int)t).ToArray(), PVPUnitsSerializer.PVPUnitsSerializerOptions.WithUpgradeRates);
+        Assert.Equal(deck.Select(u => u.CreatureType), back.Select(u => u.CreatureType));
+        Assert.Equal(deck.Select(u => u.Position), back.Select(u => u.Position));
+        Assert.Equal(deck.Select(u => UnitUpgradeManager.Instance.GetRecord(u.CreatureType).CurrentRank), back.Select(u => u.UnitLevel));
+
+        int ended = 0;
+        PVPScheduler.Instance.LeagueEnded += () => ended++;
+        PVPScheduler.Instance.SetLeagueEnd(ConfigAndDateLoader.Instance.NTPBasedDate.AddMinutes(-1));
+        TestGame.RunUntil(() => PVPScheduler.Instance.NeedShowNotification, 120, "the league end");
+        GameHost.Run(60);
+        Assert.Equal(1, ended);
+        PVPScheduler.Instance.NotificationShown();
+        Assert.False(PVPScheduler.Instance.NeedShowNotification);
+    }
+
+    // Job 33: the Facebook stand-in answers not signed in: no token (which counts as nothing to check),
+    // the login button leaves the player logged out, the inbox waits for a friend list that needs a login,
+    // and an app request to a friend comes back unsent.
+    [Fact]
+    public void FacebookFollowsTheNotSignedInAnswer() => TestGame.Fresh(Facebook);
+
+    static void Facebook()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var login = FacebookManager.FbLogin;
+        Assert.Equal(FbLogin.LoginState.LoggedOut, login.State);
+        Assert.Equal(string.Empty, login.AccessToken);
+        bool? valid = null;
+        login.CheckFBAccessTokenValidity(v => valid = v);
+        Assert.True(valid);
+
+        login.LoginWithDefaultReadPermissions(); // WeeklyEventMenu's FB login button
+        GameHost.Run(10);
+        Assert.Equal(FbLogin.LoginState.LoggedOut, login.State);
+
+        FacebookManager.FbRequests.LoadInbox(true);
+        GameHost.Run(10);
+        Assert.False(FacebookManager.FbFriends.HasFriendList);
+        Assert.False(FacebookManager.FbRequests.IsLoadingInbox);
+        Assert.Empty(FacebookManager.FbRequests.Inbox);
+
+        bool? sent = null;
+        FacebookManager.FbRequests.SendRequest(FbRequests.RequestMode.AskFuel, new[] { new FbFriend("Ann", "42", null) }, ok => sent = ok);
+        Assert.False(sent);
+        Assert.Empty(FacebookManager.FbRequests.GetPermittedFriends(FbRequests.RequestMode.AskFuel));
+    }
+
+    // Job 36: the set-discussion deep links come from the config; with the stand-in (KTPlay not
+    // available here) an open fails as an invalid environment at once, so the map does not wait for it,
+    // and the KTPlay button instantiates nothing, so no rewards are dispatched.
+    [Fact]
+    public void KTPlayDeepLinkFromConfigFailsOutsideItsEnvironment() => TestGame.Fresh(KTPlayDeepLink);
+
+    static void KTPlayDeepLink()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var ktplay = KTPlayManager.Instance;
+        Assert.Equal("1", ktplay.GameDeepLinkToKTplayID["SetDiscussion_1"]);
+
+        var process = ktplay.Deeplink.Open(new KTPlayDeeplink.SetDiscussionOptions(1));
+        Assert.Equal(KTPlayDeeplink.OpeningStatus.Failed, process.Status);
+        Assert.Equal(KTPlayDeeplink.FailedReason.InvalidEnviroment, process.Failure);
+        Assert.False(KTPlayDeeplink.Instance.HasOpeningProcess);
+
+        int coins = MoneyManager.Instance.Coins;
+        ktplay.RequestShow(); // BottomButtonsPanel's KTPlay button
+        ktplay.ReActivate();
+        GameHost.Run(10);
+        Assert.False(ktplay.ObjectInstantiated);
+        Assert.Equal(coins, MoneyManager.Instance.Coins);
+    }
+}

@@ -1,0 +1,402 @@
+// Jobs 28-31, 34, 35, 37, 38, 43: notifications, language, settings and pause, tutorial, analytics,
+// achievements, privacy, rate the game, links. Each start runs in a fresh AppDomain (TestGame.Fresh).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Amazon.KinesisFirehose;
+using UnityEngine;
+using Xunit;
+
+public class ServicesSettingsTests
+{
+    /// Quits as a phone does: the game goes to the background first, where it saves (SaveGameService
+    /// saves on Game.ApplicationPaused), then the engine quits.
+    static void SaveAndQuit()
+    {
+        EngineLoop.Pause(true);
+        GameHost.Stop();
+    }
+
+    static List<string> CaptureLog()
+    {
+        var lines = new List<string>();
+        Application.logMessageReceived += (text, stack, type) => { lock (lines) lines.Add(text); };
+        return lines;
+    }
+
+    // Job 28: going to the background (Game.OnApplicationPause -> NotificationManager) schedules the
+    // reminders the state calls for: spent fuel gives a "fuel full" reminder due when the fuel refills.
+    // With notifications switched off (ProfileMenu's toggle handler) all reminders are cleared instead.
+    [Fact]
+    public void PauseSchedulesTheFuelReminderUnlessNotificationsAreOff() => TestGame.Fresh(PauseSchedulesTheFuelReminder_);
+
+    static void PauseSchedulesTheFuelReminder_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var log = CaptureLog();
+        StaminaManager.Instance.Remove(10);
+        var due = StaminaManager.Instance.GetTimeUntilStaminaFill();
+        Assert.True(due > TimeSpan.FromSeconds(1));
+
+        EngineLoop.Pause(true);
+        var scheduled = log.Where(l => l.StartsWith("Scheduling notification")).ToList();
+        var fuel = Assert.Single(scheduled, l => l.Contains("{\"id\":\"StaminaFull\"}"));
+        var fireAfter = double.Parse(fuel.Substring(fuel.IndexOf("FireAfter: ") + 11).Split('s')[0]);
+        Assert.InRange(fireAfter, due.TotalSeconds - 5, due.TotalSeconds);
+
+        EngineLoop.Pause(false);
+        log.Clear();
+        Settings.Instance.LocalSave.IsNotificationsEnabled = false;
+        Assert.False(NotificationManager.Instance.CanSendNotifications);
+        EngineLoop.Pause(true);
+        Assert.DoesNotContain(log, l => l.StartsWith("Scheduling notification"));
+        Assert.Contains("IOSUIApplication.CancelAllLocalNotifications", log);
+        GameHost.Stop();
+    }
+
+    // Job 29: the language chosen in the language menu (LanguageSelectMenu sets
+    // LocalizationManager.CurrentLanguage) gives that language's texts and fonts, and comes back after a
+    // restart. A first launch takes the device's language, zh when the device's one is not offered.
+    [Fact]
+    public void ChosenLanguageIsShownAndSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(ChooseLanguage_);
+        TestGame.Fresh(LanguageReloaded_);
+    }
+
+    static void ChooseLanguage_()
+    {
+        EngineLoop.SystemLanguage = SystemLanguage.Japanese;
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.Equal(LocalizationManager.Language.Chinese, LocalizationManager.Instance.CurrentLanguage);
+        Assert.Equal(FontsController.FontsLibraryType.Asian, Game.Instance.FontsController.CurrentLibrary);
+
+        LocalizationManager.Instance.CurrentLanguage = LocalizationManager.Language.French;
+        Assert.Equal("Chargement...", LocalizationManager.Instance.Get("gui.loadingBarText"));
+        Assert.Equal(FontsController.FontsLibraryType.Eu, Game.Instance.FontsController.CurrentLibrary);
+        // A key without a French text shows the key itself.
+        Assert.Equal("tip.loading.1", LocalizationManager.Instance.Get("tip.loading.1"));
+        SaveAndQuit();
+    }
+
+    static void LanguageReloaded_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.Equal(LocalizationManager.Language.French, LocalizationManager.Instance.CurrentLanguage);
+        Assert.Equal("Chargement...", LocalizationManager.Instance.Get("gui.loadingBarText"));
+        GameHost.Stop();
+    }
+
+    // Job 30: the settings the profile menu's toggles change (ProfileMenu.OnMusicChanged, OnTipsChanged,
+    // OnNotificationsToggleChanged) and the player's name are saved and come back after a restart.
+    [Fact]
+    public void ChangedSettingsAreSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(ChangeSettings_);
+        TestGame.Fresh(SettingsReloaded_);
+    }
+
+    static void ChangeSettings_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var local = Settings.Instance.LocalSave;
+        Assert.True(local.IsMusicOn && local.IsTipsEnabled && local.IsNotificationsEnabled);
+        local.IsMusicOn = false;
+        local.IsTipsEnabled = false;
+        local.IsNotificationsEnabled = false;
+        Settings.Instance.PlayerName = "Tester";
+        SaveAndQuit();
+    }
+
+    static void SettingsReloaded_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var local = Settings.Instance.LocalSave;
+        Assert.False(local.IsMusicOn);
+        Assert.False(local.IsTipsEnabled);
+        Assert.False(local.IsNotificationsEnabled);
+        Assert.True(local.IsSoundOn);
+        Assert.Equal("Tester", Settings.Instance.PlayerName);
+        GameHost.Stop();
+    }
+
+    // Job 30: pausing the battle (PauseMenu.Show sets GameController.IsBattlePaused) stops the battle's
+    // fixed steps; resuming (PauseMenu.Hide) starts them again at the battle speed.
+    [Fact]
+    public void PauseStopsTheBattle() => TestGame.Fresh(PauseStopsTheBattle_);
+
+    static void PauseStopsTheBattle_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        MapController.Instance.LoadBattle(MissionsStorage.Instance.FirstMission);
+        TestGame.RunUntil(() => GameController.Instance != null, 600, "the battle scene");
+        int steps = 0;
+        GameController.Instance.FixedUpdateEvent += () => steps++;
+        TestGame.RunUntil(() => steps > 0, 300, "the battle's fixed steps");
+
+        GameController.Instance.IsBattlePaused = true;
+        Assert.Equal(0f, Time.timeScale);
+        steps = 0;
+        GameHost.Run(30);
+        Assert.Equal(0, steps);
+
+        GameController.Instance.IsBattlePaused = false;
+        Assert.Equal(GameController.Instance.BattleSpeed, Time.timeScale);
+        GameHost.Run(30);
+        Assert.True(steps > 0);
+        GameHost.Stop();
+    }
+
+    // Job 31: the start-mission tutorial advances only on its missions in their order (1, 102, 103;
+    // a win of mission 1 reports to it through MissionsStorage.AddMissionWin), is passed once, and
+    // passed tutorials are remembered after a restart.
+    [Fact]
+    public void TutorialStepsRunInOrderAndAreRemembered()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(PassTutorial_);
+        TestGame.Fresh(TutorialReloaded_);
+    }
+
+    static void PassTutorial_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var storage = TutorialStorage.Instance;
+        var startMission = (TutorialStartMission)storage.GetTutorialWithCounter(TutorialStorage.TutorialStartMissionKey);
+        var passed = new List<string>();
+        storage.TutorialPassed += passed.Add;
+        Assert.Equal(1, startMission.WaitingMission);
+
+        storage.UpdateTutorial(TutorialStorage.TutorialStartMissionKey, 102); // out of order: no step
+        Assert.Equal(0, startMission.Current);
+        MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 3, 100);
+        Assert.Equal(1, startMission.Current);
+        storage.UpdateTutorial(TutorialStorage.TutorialStartMissionKey, 103);
+        Assert.Equal(1, startMission.Current);
+        storage.UpdateTutorial(TutorialStorage.TutorialStartMissionKey, 102);
+        storage.UpdateTutorial(TutorialStorage.TutorialStartMissionKey, 103);
+        Assert.True(storage.IsTutorialPassed(TutorialStorage.TutorialStartMissionKey));
+
+        Assert.False(storage.IsTutorialPassed(TutorialStorage.TutorialBuyUnit));
+        storage.UpdateTutorial(TutorialStorage.TutorialBuyUnit);
+        storage.UpdateTutorial(TutorialStorage.TutorialBuyUnit);
+        Assert.Equal(new[] { TutorialStorage.TutorialStartMissionKey, TutorialStorage.TutorialBuyUnit }, passed);
+        SaveAndQuit();
+    }
+
+    static void TutorialReloaded_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var storage = TutorialStorage.Instance;
+        Assert.True(storage.IsTutorialPassed(TutorialStorage.TutorialStartMissionKey));
+        Assert.True(storage.IsTutorialPassed(TutorialStorage.TutorialBuyUnit));
+        Assert.False(storage.IsTutorialPassed(TutorialStorage.TutorialUnitsUpgrade));
+        Assert.Equal(0, storage.GetTutorialWithCounter(TutorialStorage.TutorialStaminaTile).Current);
+        GameHost.Stop();
+    }
+
+    static List<string> ReceivedRecords()
+    {
+        lock (AmazonKinesisFirehoseClient.ReceivedRecords)
+            return AmazonKinesisFirehoseClient.ReceivedRecords.Select(r => Encoding.UTF8.GetString(r.Data)).ToList();
+    }
+
+    // Job 34: the package signature can't be verified here (AndroidSignChecker answers "not verified"),
+    // so the game counts as modified and Analytics.Init turns analytics off: no Firehose is made and
+    // events go nowhere.
+    [Fact]
+    public void AnalyticsIsOffWhileTheSignatureIsUnverified() => TestGame.Fresh(AnalyticsOff_);
+
+    static void AnalyticsOff_()
+    {
+        var dir = TestGame.NewSaveDir();
+        TestGame.StartToMap(dir);
+        Assert.True(Game.IsModified);
+        Analytics.Instance.LogEventCompletedTutorial(1, 2);
+        GameHost.Run(30);
+        Assert.Empty(ReceivedRecords());
+        Assert.False(Directory.Exists(Path.Combine(dir, "firehose")));
+        GameHost.Stop();
+    }
+
+    // Job 34: the Firehose queue Analytics writes to (AWSKinesisFirehose): the first record goes to the
+    // stream at once; a record within the next minute waits in the queue file; a forced record takes
+    // the queue with it as one newline-separated record, in order.
+    [Fact]
+    public void FirehoseSendsQueuedRecordsInBatches() => TestGame.Fresh(FirehoseBatches_);
+
+    static void FirehoseBatches_()
+    {
+        var dir = TestGame.NewSaveDir();
+        TestGame.StartToMap(dir); // runs the frames that hand the stream's answers to the main thread
+        var firehose = new AWSKinesisFirehose("key", "secret", "TestStream", Amazon.RegionEndpoint.USEast1);
+        try
+        {
+            var queue = Path.Combine(dir, "firehose", "TestStream.log");
+            firehose.PutRecord("{\"event\":\"first\"}");
+            TestGame.RunUntil(() => ReceivedRecords().Count == 1, 100, "the first record");
+            Assert.Equal("{\"event\":\"first\"}\n", ReceivedRecords()[0]);
+
+            firehose.PutRecord("{\"event\":\"second\"}");
+            firehose.PutRecord("");
+            TestGame.RunUntil(() => File.Exists(queue) && File.ReadAllText(queue).Contains("second"), 100, "the queued record");
+            GameHost.Run(10);
+            Assert.Single(ReceivedRecords());
+
+            firehose.PutRecord("{\"event\":\"third\"}", force: true);
+            TestGame.RunUntil(() => ReceivedRecords().Count == 2, 100, "the forced batch");
+            Assert.Equal("{\"event\":\"second\"}\n{\"event\":\"third\"}\n", ReceivedRecords()[1]);
+            Assert.All(AmazonKinesisFirehoseClient.ReceivedRecords, r => Assert.Equal("TestStream", r.DeliveryStreamName));
+        }
+        finally
+        {
+            firehose.Dispose();
+        }
+        GameHost.Stop();
+    }
+
+    // Job 37: consent withdrawn (PrivacyWithdrawMenu's Yes) and given again (PrivacyAcceptMenu's OK,
+    // which raises Accepted once) is saved with the player's data; PrivacyManager.OnLoad reads every
+    // save back as accepted.
+    [Fact]
+    public void ConsentIsWithdrawnGivenAndSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(WithdrawConsent_);
+        TestGame.Fresh(ConsentReloaded_);
+    }
+
+    static void WithdrawConsent_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var log = CaptureLog();
+        var privacy = PrivacyManager.Instance;
+        Assert.Equal(PrivacyManager.State.AcceptedByUser, privacy.PrivacyState);
+        int accepted = 0;
+        privacy.Accepted += () => accepted++;
+
+        privacy.WithdrawConsent();
+        Assert.Equal(PrivacyManager.State.NeedAccept, privacy.PrivacyState);
+        privacy.Accept();
+        privacy.Accept();
+        Assert.Equal(1, accepted);
+        Assert.Equal(PrivacyManager.State.AcceptedByUser, privacy.PrivacyState);
+
+        privacy.WithdrawConsent();
+        SaveAndQuit();
+        Assert.Contains(log, l => l.StartsWith("SyncManager, set value to Cognito:") && l.Contains("\"Privacy.IsAccepted\":0"));
+    }
+
+    static void ConsentReloaded_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState);
+        GameHost.Stop();
+    }
+
+    // Job 35: this build is neither iOS nor Google Play Games, so the leaderboard is the Game Center
+    // stand-in, nobody is signed in and achievements are off: the profile menu's achievements button
+    // (AuthenticateAndExecuteActionOrShowWarning) shows the warning instead of the achievements, and a
+    // three-star win posts nothing.
+    [Fact]
+    public void AchievementsFollowTheNotSignedInLeaderboard() => TestGame.Fresh(AchievementsNotSignedIn_);
+
+    static void AchievementsNotSignedIn_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var log = CaptureLog();
+        // LeaderboardService is internal to the game's assembly: reached by reflection.
+        var type = typeof(Game).Assembly.GetType("Leaderboards.LeaderboardService");
+        var service = type.GetProperty("Instance").GetValue(null);
+        Func<string, bool> flag = name => (bool)type.GetProperty(name).GetValue(service);
+        Assert.True(flag("IsGameCenter"));
+        Assert.False(flag("IsAuthenticated"));
+        Assert.False(AchievementService.Instance.IsFeatureEnabled);
+
+        bool shown = false;
+        Action showAchievements = () => shown = AchievementService.Instance.Show();
+        type.GetMethod("AuthenticateAndExecuteActionOrShowWarning").Invoke(service, new object[] { showAchievements });
+        Assert.False(shown);
+        Assert.Contains("WarningMessageManager.ShowMessage 'gui.playGames.noLoginView'", log);
+
+        MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 3, 100);
+        Assert.DoesNotContain(log, l => l.StartsWith("AchievementService.Post") || l.StartsWith("Posting achs"));
+        GameHost.Stop();
+    }
+
+    // Job 38: wins count toward the rate prompt and are saved; the tenth win asks once; "later" starts
+    // the count again; "rate" opens the store's review page (Application.OpenURL) and ends the asking.
+    [Fact]
+    public void RatePromptShowsAfterTenWinsAndRemembersTheAnswer()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(NineWins_);
+        TestGame.Fresh(TenthWinAsks_);
+    }
+
+    static void Win(int times)
+    {
+        for (int i = 0; i < times; i++)
+            MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 1, 100);
+    }
+
+    static void NineWins_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Win(9);
+        Assert.False(RateGame.Instance.NeedRate);
+        SaveAndQuit();
+    }
+
+    static void TenthWinAsks_()
+    {
+        EngineLoop.Platform = RuntimePlatform.Android; // the platform that has a review address
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        int asked = 0;
+        RateGame.Instance.NeedRateChanged += () => asked++;
+        Win(1);
+        Assert.True(RateGame.Instance.NeedRate);
+        Win(1);
+        Assert.Equal(1, asked);
+
+        RateGame.Instance.RateLater(); // RateGameMenu's close button
+        Assert.False(RateGame.Instance.NeedRate);
+        Win(9);
+        Assert.False(RateGame.Instance.NeedRate);
+        Win(1);
+        Assert.True(RateGame.Instance.NeedRate);
+
+        RateGame.Instance.RateYes(); // RateGameMenu's rate button
+        Assert.Equal(new[] { PlatformConstants.WriteReviewAddress }, EngineLoop.OpenedUrls);
+        Assert.True(RateGame.Instance.DidRate);
+        Win(10);
+        Assert.False(RateGame.Instance.NeedRate);
+        Assert.Equal(2, asked);
+        GameHost.Stop();
+    }
+
+    // Job 43: the cross-promotion's download button (CrossPromoMenu -> CrossPromoQuest.OpenLink) opens the
+    // other game's store page where it can't be opened directly, and showing the menu starts the
+    // cooldown before it may appear again.
+    [Fact]
+    public void CrossPromoLinkOpensTheStorePage() => TestGame.Fresh(CrossPromoLinksOpen_);
+
+    static void CrossPromoLinksOpen_()
+    {
+        EngineLoop.Platform = RuntimePlatform.Android;
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var quest = SpecialQuestManager.Instance.CrossPromoQuestDA;
+        Assert.False(DeeplinksManager.Instance.CanOpenDeadahead);
+
+        quest.MenuShowed(); // CrossPromoMenu.Show
+        quest.ShowLater();
+        Assert.False(quest.IsNeedOnPanel());
+        quest.OpenLink(); // CrossPromoMenu's download button, once the menu has hidden
+        Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.torralio.deadahead" }, EngineLoop.OpenedUrls);
+        GameHost.Stop();
+    }
+}

@@ -88,6 +88,7 @@ public class MapLoader : MonoBehaviour
 
         var missionToLoad = GetMissionToLoad();
 
+        StartMapLoadingEffect();
         while (!mapScaleAnimationComplete || !MapController.Instance.MapContentGenerator.AreAllTilesInitialized)
         {
             yield return null;
@@ -145,6 +146,7 @@ public class MapLoader : MonoBehaviour
                 panel.ClearQuests();
                 panel.IsExpanded = i == selectedQuestsPanelIndex;
             }
+            yield return StartCoroutine(MapController.Instance.MapViewer.CoAnimateCompletedMission());
             yield return StartCoroutine(CoAnimateLastOpenedNonMissionTile());
             if(TutorialsStorage.Instance.GetNumberOfTutorialsPerformed() != TutorialsStorage.Instance.GetNumberOfTutorials())
             {

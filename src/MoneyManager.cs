@@ -54,7 +54,7 @@ public class MoneyManager : SaveGame.ISaveable
         {
             // AddCurrencyFromStash writes to currenciesStash while this loop enumerates it. This
             // only holds if that collection tolerates writes during enumeration.
-            foreach (var item in currenciesStash)
+            foreach (var item in currenciesStash.ToList())
             {
                 AddCurrencyFromStash(item.Key, item.Value);
             }

@@ -35,15 +35,10 @@ public static class TestGame
         if (body.Target != null) throw new ArgumentException("Fresh takes a static method");
         var domain = AppDomain.CreateDomain("game-" + Guid.NewGuid().ToString("N"), null,
             new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-        try
-        {
-            var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
-            runner.Run(body.Method.DeclaringType.AssemblyQualifiedName, body.Method.Name);
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        // The domain is not unloaded: Mono can crash unloading a domain whose background threads (web
+        // requests still waiting on unreachable hosts) are running its code. Each start stays small.
+        var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+        runner.Run(body.Method.DeclaringType.AssemblyQualifiedName, body.Method.Name);
     }
 
     public sealed class Runner : MarshalByRefObject

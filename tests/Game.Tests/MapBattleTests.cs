@@ -1,0 +1,158 @@
+// Jobs 5 (pick a mission on the map), 7 (battle results), 22 (fuel) and 26 (buffs), run from the game's start.
+// Jobs 6 (the battle itself) and 42 (map editor) can't run here: the battle scene's blank objects stop
+// GameController.Awake (see the report), and no scene the code loads holds MapEditorController.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MapBattleTests
+{
+    // Job 5: the map's cells are set 1's data (Resources/Sets/1: 36 tiles, missions 1..4); only mission 1, next
+    // to the start, can be tapped open; the battle menu's OK handler (EnterTheBattleMenu.OnButtonOKClicked)
+    // takes the fuel and MapController.LoadBattle loads the Battle scene for that mission.
+    [Fact]
+    public void MapCellsComeFromTheSetAndAnOpenMissionStartsItsBattle() => TestGame.Fresh(PickMission_);
+
+    static void PickMission_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        // The load screen draws the set, then the map and its loader come up.
+        TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map to show");
+        var cells = TilesStorage.Instance.CellCollection;
+        Assert.Equal(36, cells.MainTiles.Count());
+        Assert.Equal(new[] { 1, 2, 3, 4 }, cells.MissionCoords.Select(p => p.Key));
+        Assert.Equal(new Vector2(3, 1), cells.MissionCoords.First(p => p.Key == 2).Value);
+        Assert.All(cells.MissionCoords, p => Assert.Equal(Cell.Type.Mission, cells.GetCell(p.Value).CellType));
+        // MapViewer opens EnterTheBattleMenu for a mission cell from PreGreen on.
+        var open = cells.MissionCoords.Where(p => cells.GetCell(p.Value).CellColor >= Cell.Color.PreGreen).Select(p => p.Key);
+        Assert.Equal(new[] { 1 }, open);
+
+        var mission = MissionsStorage.Instance.Missions[1];
+        int cost = WebConfigParams.Instance.StaminaSpendBattle;
+        int fuel = StaminaManager.Instance.Stamina;
+        Assert.True(cost > 0 && fuel >= cost);
+        StaminaManager.Instance.Remove(cost);
+        MapController.Instance.LoadBattle(mission);
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
+        Assert.Equal("Battle", GameHost.LoadedScenes.Last());
+        Assert.Same(mission, GameController.Settings.Mission);
+        Assert.Equal(GameController.Mode.Campaign, GameController.Settings.Mode);
+        Assert.Equal(fuel - cost, StaminaManager.Instance.Stamina);
+        GameHost.Stop();
+    }
+
+    // Job 22: fuel below full refills one unit per StaminaManager.RefillPeriod of the game's clock (a long
+    // frame moves it on), never above the full tank, and the amount is saved.
+    [Fact]
+    public void FuelTakenRefillsWithTimeUpToFull()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(FuelTaken_);
+        TestGame.Fresh(FuelReloaded_);
+    }
+
+    static void FuelTaken_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var fuel = StaminaManager.Instance;
+        Assert.True(fuel.IsFull);
+        fuel.Remove(3);
+        Assert.Equal(fuel.MaxStamina - 3, fuel.Stamina);
+        EngineLoop.Frame((float)StaminaManager.RefillPeriod.TotalSeconds + 5f);
+        GameHost.Run(1);
+        Assert.Equal(fuel.MaxStamina - 2, fuel.Stamina);
+        EngineLoop.Frame((float)StaminaManager.RefillPeriod.TotalSeconds * 10f);
+        GameHost.Run(1);
+        Assert.Equal(fuel.MaxStamina, fuel.Stamina);
+        fuel.Remove(4);
+        PauseAndQuit();
+    }
+
+    static void FuelReloaded_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.Equal(StaminaManager.Instance.MaxStamina - 4, StaminaManager.Instance.Stamina);
+        GameHost.Stop();
+    }
+
+    // Job 7: a won battle records its stars as GameController.OnBattleEnded does (MissionsStorage.AddMissionWin)
+    // and marks the mission's reward as due once; the record is saved, and a later, poorer win keeps the best.
+    [Fact]
+    public void AWinRecordsItsStarsOnceAndTheyAreSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(Win_);
+        TestGame.Fresh(WinReloaded_);
+    }
+
+    static void Win_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var missions = MissionsStorage.Instance;
+        Assert.Equal(0, missions.GetTotalEarnedStars());
+        missions.AddMissionWin(1, 2, 60);
+        Assert.Equal(1, missions.MissionIdToGiveReward);
+        Assert.Equal(1, missions.GetMissionData(1).Wins);
+        Assert.Equal(2, missions.GetTotalEarnedStars());
+        Assert.Contains(TilesStorage.Instance.CellCollection.RawTappedTiles, t => t.IsMission && t.MissionId == 1);
+        GameHost.Stop();
+    }
+
+    static void WinReloaded_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var missions = MissionsStorage.Instance;
+        Assert.Equal(2, missions.GetMissionData(1).Stars);
+        Assert.Equal(1, missions.GetMissionData(1).Wins);
+        // The map opens the won mission's tile from the save: mission 1 is now green.
+        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        Assert.Contains(1, TilesStorage.Instance.CellCollection.FindClickableMissionIds());
+        missions.AddMissionWin(1, 1, 20);
+        Assert.Equal(2, missions.GetMissionData(1).Stars);
+        Assert.Equal(2, missions.GetTotalEarnedStars());
+        missions.AddMissionWin(1, 3, 100);
+        Assert.Equal(3, missions.GetTotalEarnedStars());
+        Assert.Equal(3, missions.GetMissionData(1).Wins);
+        GameHost.Stop();
+    }
+
+    // Job 26: a buff given to the player is stored and saved; taking more than is held is refused and
+    // leaves the stock as it was (BuffActionsManager takes one per use in battle).
+    [Fact]
+    public void ABuffIsStoredAndSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(BuffStored_);
+        TestGame.Fresh(BuffReloaded_);
+    }
+
+    static void BuffStored_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        var buffs = BuffManager.Instance;
+        int changes = 0;
+        buffs.BuffStorageChanged += () => changes++;
+        buffs.AddBuffToStorage(BuffManager.Type.EnhancedTeam, 2);
+        buffs.AddBuffToStorage(BuffManager.Type.EnhancedTeam, -1);
+        Assert.Throws<InvalidOperationException>(() => buffs.AddBuffToStorage(BuffManager.Type.EnhancedTeam, -2));
+        Assert.Equal(1, buffs.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        Assert.Equal(1, buffs.TotalBuffCount);
+        Assert.Equal(2, changes);
+        PauseAndQuit();
+    }
+
+    static void BuffReloaded_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        GameHost.Stop();
+    }
+
+    /// The game saves when it goes to the background (Game.OnApplicationPause -> SaveGameService), not on quit.
+    static void PauseAndQuit()
+    {
+        EngineLoop.Pause(true);
+        GameHost.Stop();
+    }
+}

@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Billing;
+using UnityEngine;
+using Xunit;
+using Unit = CreatureTemplate.CreatureType;
+
+// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. The menus behind these jobs
+// come from MenuManager's prefab list, which the host leaves empty, so each test makes the calls that
+// the named menu handler makes, in its order.
+public class UnitsBusItemsTests
+{
+    /// Starts to the map; a first start also empties the default purse, so prices show in the balance.
+    static void Start(string dir)
+    {
+        TestGame.StartToMap(dir);
+        if (SaveGame.SaveGameService.Instance.IsFirstLaunch) MoneyManager.Instance.RemoveCurrency(InGameCurrencies.Coins, Coins);
+    }
+
+    /// The player leaves the game (it saves on pause), then the engine quits.
+    static void SaveAndQuit()
+    {
+        EngineLoop.Pause(true);
+        GameHost.Stop();
+    }
+
+    static string Names<T>(IEnumerable<T> values) { return string.Join(" ", values.Select(v => v.ToString()).ToArray()); }
+
+    static int Coins { get { return MoneyManager.Instance.Coins; } }
+
+    static void GiveCoins(int amount) { MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, amount); }
+
+    static CollectableItem Item(string id) { return ItemStorage.Instance.GetAbstractItem(id); }
+
+    static int InInventory(string id)
+    {
+        return ItemStorage.Instance.InventoryWithReservedItems.Where(i => i.Item.Id == id).Sum(i => i.Count);
+    }
+
+    // UnitUpgradeContent.OnButtonHireClicked: affordability check, SetUnitBought spending the price,
+    // then the new fighter is raised to its category's bus level.
+    static bool Hire(Unit unit)
+    {
+        var creature = UnitsManager.Instance.GetCreature(unit);
+        int cost = UnitsManager.Instance.GetCost(unit);
+        var spend = new QuestReward();
+        spend.Currencies[creature.BuyCondition.Currency] = cost;
+        if (!ShopUtils.TrySpendCurrency(spend, true, false)) return false;
+        var method = UnitsManager.Instance.IGCToUBM(creature.BuyCondition.Currency);
+        bool bought = UnitsManager.Instance.SetUnitBought(unit, true, method,
+            () => MoneyManager.Instance.RemoveCurrency(creature.BuyCondition.Currency, cost), cost);
+        if (bought && UnitsManager.IsHumanPerson(unit))
+            UnitUpgradeManager.Instance.Upgrade(unit, UnitsManager.Instance.GetUpgradeCategory(unit), BusManager.Instance.Level);
+        return bought;
+    }
+
+    // Job 8: a locked unit is hired for its price, joins the battle deck, and stays hired after a restart.
+    [Fact]
+    public void HiredUnitIsPaidJoinsTheDeckAndIsSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(HireFirstRun);
+        TestGame.Fresh(HireSecondRun);
+    }
+
+    static void HireFirstRun()
+    {
+        Start(TestGame.SharedSaveDir);
+        var info = UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer);
+        Assert.True(info.IsAllCheckingFlagsLocked(UnitsManager.UnitLockedFlags.NeedSpendInGameCurrency));
+        Assert.False(UnitsManager.Instance.CanBuyUnitForInGameCurrencyNow(Unit.h_farmer));
+        Assert.DoesNotContain(Unit.h_farmer, UnitsManager.Instance.UnitsSelectedForBattle);
+
+        GiveCoins(70);
+        Assert.True(UnitsManager.Instance.CanBuyUnitForInGameCurrencyNow(Unit.h_farmer));
+        Assert.True(Hire(Unit.h_farmer));
+
+        Assert.Equal(20, Coins);
+        Assert.Equal(UnitsManager.UnitUnlockState.Unlocked, UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).State);
+        Assert.Equal("h_naked h_farmer", Names(UnitsManager.Instance.UnitsSelectedForBattle));
+        // A unit is bought once: a second purchase spends nothing.
+        Assert.False(UnitsManager.Instance.SetUnitBought(Unit.h_farmer, true, UnitsManager.UnitBuyMethod.Coins,
+            () => MoneyManager.Instance.RemoveCurrency(InGameCurrencies.Coins, 50), 50));
+        Assert.Equal(20, Coins);
+        SaveAndQuit();
+    }
+
+    static void HireSecondRun()
+    {
+        Start(TestGame.SharedSaveDir);
+        Assert.Equal(20, Coins);
+        Assert.False(UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).IsLocked);
+        Assert.Contains(Unit.h_farmer, UnitsManager.Instance.UnitsSelectedForBattle);
+        GameHost.Stop();
+    }
+
+    // Job 9: with an item in each of the three slots and the coins, an upgrade takes the price and the
+    // items and adds the items' stats; the next level waits for the bus.
+    [Fact]
+    public void UnitUpgradeTakesCostAndItemsAndRaisesStats() => TestGame.Fresh(UnitUpgrade);
+
+    static void UnitUpgrade()
+    {
+        Start(TestGame.NewSaveDir());
+        var naked = UnitsManager.Instance.GetCreature(Unit.h_naked);
+        var reserved = ItemStorage.Instance.UnitReservedItems;
+        GiveCoins(150);
+        Assert.False(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
+        string[] slotItems = { "item_bread", "item_tablets", "item_brush" };   // health, melee, fortune
+        for (int slot = 0; slot < 3; slot++)
+        {
+            ItemStorage.Instance.AddItem(slotItems[slot]);
+            reserved.AddItem(Unit.h_naked, Item(slotItems[slot]), slot);
+        }
+        Assert.True(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
+
+        // UnitUpgradeContent.OnUpgradeUnitButtonClicked, then OnHumanUpgradeAnimationCompleted.
+        var requirement = UnitUpgradeManager.Instance.GetRequirement(Unit.h_naked);
+        Assert.True(requirement.UpgradeLevel <= BusManager.Instance.Level);
+        Assert.True(reserved.CanLevelUp(Unit.h_naked));
+        var cost = new QuestReward();
+        cost.Currencies[InGameCurrencies.Coins] = requirement.UpgradeCost;
+        Assert.True(ShopUtils.TrySpendCurrency(cost, true, false));
+        UnitUpgradeManager.Instance.Upgrade(Unit.h_naked, reserved);
+
+        Assert.Equal(50, Coins);
+        Assert.Equal(1, UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank);
+        Assert.Equal(naked.GetUpgradeableValue(UnitUpgradeManager.UpgradeType.Health) + 1,
+            UnitUpgradeManager.Instance.GetRankValue(naked, UnitUpgradeManager.UpgradeType.Health));
+        var bonus = UnitUpgradeManager.Instance.GetBonusBattle(Unit.h_naked);
+        Assert.Equal(new[] { 1, 1, 3 }, new[] { bonus.Health, bonus.MeleeDamage, bonus.Agility });
+        Assert.All(slotItems, id => Assert.Equal(0, InInventory(id)));
+        Assert.Equal(0, reserved.GetItemsCount(Unit.h_naked));
+
+        // Level 2 needs bus level 2, whatever coins and items the player has.
+        GiveCoins(500);
+        for (int slot = 0; slot < 3; slot++)
+        {
+            ItemStorage.Instance.AddItem(slotItems[slot]);
+            reserved.AddItem(Unit.h_naked, Item(slotItems[slot]), slot);
+        }
+        Assert.False(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
+        GameHost.Stop();
+    }
+
+    // Job 10: a battle item's upgrade takes its cost and moves its parameters to the next level; the
+    // item may not pass the bus level.
+    [Fact]
+    public void BattleItemUpgradeTakesCostAndRaisesItsParameters() => TestGame.Fresh(BattleItemUpgrade);
+
+    static void BattleItemUpgrade()
+    {
+        Start(TestGame.NewSaveDir());
+        var items = BattleItemUpgradeManager.Instance;
+        Assert.True(UnitsManager.Instance.GetUnitUnlockInfo(Unit.item_barrel).IsLocked);   // rank 2 item
+        RankStorage.Instance.AddXP(100);
+        Assert.False(UnitsManager.Instance.GetUnitUnlockInfo(Unit.item_barrel).IsLocked);
+        GiveCoins(80);
+        Assert.True(items.HasResourcesForBattleItemUpgrade(Unit.item_barrel));
+
+        // UnitUpgradeContent.OnUpgradeItemButtonClicked, then OnItemUpgradeAnimationCompleted.
+        Assert.False(items.NeedNewBusLevelToUpgrade(Unit.item_barrel));
+        var cost = new QuestReward();
+        cost.Currencies[InGameCurrencies.Coins] = items.GetUpgradeCost(Unit.item_barrel);
+        Assert.True(ShopUtils.TrySpendCurrency(cost, true, false));
+        items.Upgrade(Unit.item_barrel);
+
+        Assert.Equal(30, Coins);
+        Assert.Equal(1, items.GetCurrentLevel(Unit.item_barrel));
+        Assert.Equal(150f, items.GetParameterValue(Unit.item_barrel, BattleItemUpgradeManager.UpgradeType.HitPoints));
+        Assert.Equal(200f, items.GetNextParameterValue(Unit.item_barrel, BattleItemUpgradeManager.UpgradeType.HitPoints));
+        // Item level 1 at bus level 1: the next upgrade waits for the bus even with the coins.
+        GiveCoins(500);
+        Assert.True(items.NeedNewBusLevelToUpgrade(Unit.item_barrel));
+        Assert.False(items.HasResourcesForBattleItemUpgrade(Unit.item_barrel));
+        GameHost.Stop();
+    }
+
+    // Job 11: the bus upgrade takes its price, raises durability and damage and opens the step slot; a
+    // part put into the slot and a paint unlocked and chosen change the bus, and stay after a restart.
+    [Fact]
+    public void BusUpgradePartAndPaintChangeTheBusAndAreSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(BusFirstRun);
+        TestGame.Fresh(BusSecondRun);
+    }
+
+    static void BusFirstRun()
+    {
+        Start(TestGame.SharedSaveDir);
+        var bus = BusManager.Instance;
+        int partsDurability = bus.GetFeatureValue(BusManager.Feature.Durability, BusManager.FeatureSource.PlacedParts);
+        GiveCoins(300);
+        Assert.False(bus.UpgradeAvailable);   // the bus may not pass the player's rank
+        Assert.False(bus.GetSlot("Step1").IsUnlocked);
+        RankStorage.Instance.AddXP(100);
+
+        // BusUpgradeMenu's upgrade button: rank and coins checked, then BusManager.Upgrade.
+        Assert.True(bus.UpgradeAvailableByRank && bus.UpgradeAvailableByCoins);
+        bus.Upgrade();
+        Assert.Equal(2, bus.Level);
+        Assert.Equal(100, Coins);
+        Assert.Equal(20, bus.GetFeatureValue(BusManager.Feature.Damage, BusManager.FeatureSource.BusLevel));
+        Assert.Equal(200 + partsDurability, bus.GetFeatureValue(BusManager.Feature.Durability));
+        Assert.True(bus.GetSlot("Step1").IsUnlocked);
+
+        // BusSlotButton.OnPutItemMenuItemSelected for a Step slot: a free owned part goes to the slot's position.
+        CarPartsManager.Instance.AddOwnedPart(CarPartId.Step1);
+        Assert.Equal("Step1", Names(bus.GetNewPartsInSlot("Step1").Select(p => p.Id)));
+        var part = CarPartsManager.Instance.GetFreeOwnedPart(CarPartId.Step1);
+        CarPartsManager.Instance.EquipPart(bus.CurrentBus, part, 10);
+        Assert.Equal(210 + partsDurability, bus.GetFeatureValue(BusManager.Feature.Durability));
+        Assert.Empty(bus.GetNewPartsInSlot("Step1"));
+
+        // The paint slot: a locked paint can't be chosen; once unlocked it can.
+        Assert.Throws<InvalidOperationException>(() => PaintManager.Instance.Current = PaintManager.Paint.blue);
+        Assert.Equal(PaintManager.Paint.blue, PaintManager.Instance.UnlockPaint(PaintManager.Paint.blue, false));
+        PaintManager.Instance.Current = PaintManager.Paint.blue;
+        SaveAndQuit();
+    }
+
+    static void BusSecondRun()
+    {
+        Start(TestGame.SharedSaveDir);
+        Assert.Equal(2, BusManager.Instance.Level);
+        Assert.Equal(CarPartId.Step1, CarPartsManager.Instance.GetPartInPosition(BusManager.Instance.CurrentBus, 10).Id);
+        Assert.Equal(PaintManager.Paint.blue, PaintManager.Instance.Current);
+        GameHost.Stop();
+    }
+
+    // Job 27: items are added and removed; an item put into a unit's slot is held back from the free
+    // inventory and from removal, and both stay after a restart.
+    [Fact]
+    public void ItemsAddRemoveAndPutIntoSlotsAreSaved()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(ItemsFirstRun);
+        TestGame.Fresh(ItemsSecondRun);
+    }
+
+    static void ItemsFirstRun()
+    {
+        Start(TestGame.SharedSaveDir);
+        var storage = ItemStorage.Instance;
+        var naked = UnitsManager.Instance.GetCreature(Unit.h_naked);
+        storage.AddItem("item_bread", 2);
+        storage.AddItem("item_tablets");
+        Assert.Equal(3, storage.AvailableItemsCount);
+
+        // UpgradeableContent.OnUpgradeSlotEmptyClicked lists for PutItemMenu only the items that fit
+        // the slot (UnitUpgradeContent.CanInsertItemInSlot); the health slot takes bread, not tablets.
+        var forHealthSlot = storage.AvailableInventory.Where(i => i.Item.IsEffectiveForUnit(naked)
+            && i.Item.GetValue(UnitUpgradeManager.GetUpgradeTypeForSlot(0, naked)) != 0).Select(i => i.Item.Id);
+        Assert.Equal(new[] { "item_bread" }, forHealthSlot);
+        // OnPutItemMenuItemSelected reserves the chosen item in the slot.
+        storage.UnitReservedItems.AddItem(Unit.h_naked, Item("item_bread"), 0);
+        Assert.Equal(1, storage.AvailableInventory.Single(i => i.Item.Id == "item_bread").Count);
+        Assert.Throws<InvalidOperationException>(() => storage.UnitReservedItems.AddItem(Unit.h_naked, Item("item_bread"), 0));
+
+        // Removal takes only free copies: the reserved bread stays.
+        storage.RemoveItem("item_bread", 5);
+        storage.RemoveItem("item_tablets");
+        Assert.Equal(1, InInventory("item_bread"));
+        Assert.Equal(0, InInventory("item_tablets"));
+        Assert.Equal(0, storage.AvailableItemsCount);
+        SaveAndQuit();
+    }
+
+    static void ItemsSecondRun()
+    {
+        Start(TestGame.SharedSaveDir);
+        var storage = ItemStorage.Instance;
+        Assert.Equal(1, InInventory("item_bread"));
+        Assert.Equal("item_bread", storage.UnitReservedItems.GetItem(Unit.h_naked, 0).Id);
+        Assert.Equal(0, storage.AvailableItemsCount);
+        GameHost.Stop();
+    }
+
+    // Job 20: selling to the trader pays the trader's price, which drops with each sale of the same
+    // item, until the day's count limit; crafting takes three items and its cost and gives a rarer item.
+    [Fact]
+    public void TraderBuysWithinItsLimitsAndCraftingTakesItsCost() => TestGame.Fresh(TraderAndCrafting);
+
+    static void TraderAndCrafting()
+    {
+        Start(TestGame.NewSaveDir());
+        var seller = SellerManager.Instance;
+        ItemStorage.Instance.AddItem("item_bread", 4);
+        var paid = new List<int>();
+        // SellMenu.OnSellButtonClicked for each press, while the limit allows.
+        for (int press = 0; press < 4; press++)
+        {
+            var panelItem = new PutItemPanel.CollectableItemsWrapper(Item("item_bread"), InInventory("item_bread"), null);
+            int price = panelItem.Price;
+            if (seller.IsBuyLimitReachedForPrice(price)) break;
+            panelItem.RemoveFromStorage();
+            MoneyManager.Instance.AddCurrencyToStash(InGameCurrencies.Coins, price);
+            seller.AddSellerPurchase(panelItem.NameKey, price);
+            paid.Add(price);
+        }
+        Assert.Equal(new[] { 10, 9, 8 }, paid);   // buyPrice 10, 10% less per repeat, 3 a day at rank 1
+        Assert.Equal(27, Coins);
+        Assert.Equal(1, InInventory("item_bread"));
+        Assert.Equal(100 - 27, seller.MoneyLeft);
+
+        // TraderCraftPanel: cost checked without spending, then CraftingController.Craft, then the reward given.
+        ItemStorage.Instance.AddItem("item_stew");
+        ItemStorage.Instance.AddItem("item_radio");
+        var inputs = new List<CollectableItem> { Item("item_bread"), Item("item_stew"), Item("item_radio") };
+        var crafting = new CraftingController(ItemStorage.Instance);
+        var cost = crafting.GetCraftCost(inputs);
+        Assert.Equal(30, cost.CurrencyAmount);
+        GiveCoins(3);
+        Assert.True(ShopUtils.TrySpendCurrency(cost, true, false));
+        var reward = crafting.Craft(inputs);
+        reward.Give(false);
+
+        Assert.Equal(0, Coins);
+        Assert.All(new[] { "item_bread", "item_stew", "item_radio" }, id => Assert.Equal(0, InInventory(id)));
+        Assert.Equal(1, InInventory("item_fizzy"));   // the only rare health item
+        GameHost.Stop();
+    }
+}

@@ -433,9 +433,13 @@ public class UnitTargeter {
         return targetingInfo.IsEnemyBaseAttacker;
     }
 
+    /// <summary>
+    /// The targets of a human (or turret) owner, given to Init: the other sides' units in the register, read
+    /// lazily once Init has set the owner (as ZombieBehaviour.GetTargets).
+    /// </summary>
     public IEnumerable<ICommonBehaviour> GetHumanTargets() {
-        foreach (ICommonBehaviour t in targets) {
-            if (UnitsManager.IsHumanPersonOrUnCollectibleHuman(t.CreatureType)) yield return t;
+        foreach (ICommonBehaviour t in GameController.Instance.UnitRegister.GetUnitsForOtherTeam(owner.Team)) {
+            yield return t;
         }
     }
 }

@@ -73,6 +73,8 @@ public class QuestsEventsSocialTests
         TestGame.StartToMap(TestGame.NewSaveDir());
         // 3 stars reach param_VideoUnlockStars, so only the ad decides.
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        // The map's start-up routine hands out the win's due reward; the ad checks start after it.
+        TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the win's reward");
         int coins = MoneyManager.Instance.Coins;
         var video = SpecialQuestManager.Instance.CoinsVideo;
 

@@ -231,7 +231,7 @@ namespace UnityEngine
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { Play(stateName, -1, 0f); }
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration) { Play(stateHashName, -1, 0f); }
 
-        /// <summary>True when the controller lists the state, or names no states at all (nothing to check against).</summary>
+        /// <summary>True when the controller lists the state.</summary>
         public bool HasState(int layerIndex, int stateID)
         {
             if (m_Controller == null) return false;
@@ -362,6 +362,7 @@ namespace UnityEngine
 
         internal float LengthOf(int stateHash) { var c = ClipOf(stateHash); return c == null ? 0f : c.length; }
         internal bool IsLooping(int stateHash) { var c = ClipOf(stateHash); return c != null && c.isLooping; }
-        internal bool HasState(int stateHash) { return m_Clips.Length == 0 || ClipOf(stateHash) != null; }
+        // A controller lists the states it has: one naming none has none (the game probes "Melee" + i until one is missing).
+        internal bool HasState(int stateHash) { return ClipOf(stateHash) != null; }
     }
 }

@@ -14,7 +14,8 @@ public static class PositionChecker
     /// </summary>
     public static void CheckBehaviourInClicableZoneLocating(CommonBehaviour behaviour)
     {
-        if (behaviour == null)
+        // A unit appears once it has its creature (CommonUnitBehaviour.Creature's setter checks again).
+        if (behaviour == null || (behaviour is CommonUnitBehaviour && behaviour.Creature == null))
         {
             return;
         }

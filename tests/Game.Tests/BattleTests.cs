@@ -1,7 +1,6 @@
 // Job 7 (battle results, the map's part): the reward of a won mission is given on the map load after the win.
-// Job 6 (the battle itself) can't run here yet: GameController.Awake stops in InitHumanBus, whose bus prefab
-// (BattleBus with its BoxCollider, BusBehaviour, BusPresenter skins, named explosion children) no blank
-// scene object holds; see the report. Job 42: no scene the code loads holds MapEditorController.
+// Job 6: units spawned in the battle scene by the bus's spawner take hits through AttackManager.
+// Job 42: no scene the code loads holds MapEditorController.
 using Xunit;
 
 public class BattleTests
@@ -63,9 +62,7 @@ public class BattleTests
         TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
         MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[1]);
         TestGame.RunUntil(() => GameController.Instance != null && HumanSpawner.Instance != null, 300, "the battle scene");
-        // GameController.InitHumanBus stops in BattleBus.Init (see the report); its next step readies the bus's spawner.
-        var spawner = HumanSpawner.Instance;
-        spawner.InitHumanSpawner(UnitTeam.Left, GameController.Instance.BattleBus, new WaterManager(1));
+        var spawner = GameController.Instance.BattleBus.Spawner; // readied by GameController.InitHumanBus
         var dealer = spawner.SpawnUnit(CreatureTemplate.CreatureType.h_naked, 100, 250, 1, Colors.DefaultUnitColor);
         var target = spawner.SpawnUnit(CreatureTemplate.CreatureType.h_naked, 120, 250, -1, Colors.DefaultUnitColor);
         var hp = target.Creature.HealthPoints;

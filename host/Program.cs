@@ -1,4 +1,5 @@
-// The host's entry point: `dotnet run --project host [-- frames [saveDir]]` starts the game from its first scene.
+// The host's entry point: `dotnet run --project host [-- frames [saveDir]]` starts the game from its first scene,
+// runs the frames, then plays the commands read from standard input (GameHost.Help).
 using System;
 using System.Globalization;
 
@@ -21,6 +22,8 @@ public static class Program
 
         GameHost.Start(saveDir);
         GameHost.Run(frames);
+        // Then a player's taps and drags, one command a line, until the end of the input.
+        GameHost.Play(Console.In);
         GameHost.Stop();
         return 0;
     }

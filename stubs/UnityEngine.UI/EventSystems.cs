@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.EventSystems): event data, handler interfaces and an event system that keeps
-// the selection; there is no pointer input here, so raycasts find nothing.
+// the selection; raycasts find the active graphics whose rect holds the point (the host sends the pointer's events).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -176,7 +176,7 @@ namespace UnityEngine.EventSystems
         public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
     }
 
-    /// <summary>Keeps the current selection. No pointer input exists here, so raycasts return no hits.</summary>
+    /// <summary>Keeps the current selection; raycasts hit the graphics under a screen point.</summary>
     public class EventSystem : UIBehaviour
     {
         private static readonly List<EventSystem> m_EventSystems = new List<EventSystem>();
@@ -234,14 +234,43 @@ namespace UnityEngine.EventSystems
             SetSelectedGameObject(selected, null);
         }
 
-        /// <summary>No raycasters exist here: the list is cleared and stays empty.</summary>
+        /// <summary>The active raycast-target graphics whose rect holds the point, the one drawn on top first;
+        /// a CanvasGroup that does not block raycasts hides its graphics.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            var drawn = EngineLoop.DrawOrder();
+            for (int i = drawn.Count - 1; i >= 0; i--)
+            {
+                var g = drawn[i].GetComponent<UnityEngine.UI.Graphic>();
+                if (g == null || !g.raycastTarget || !g.isActiveAndEnabled || !BlocksRaycasts(g.transform)) continue;
+                var corners = new Vector3[4];
+                g.rectTransform.GetWorldCorners(corners);
+                var p = eventData.position;
+                if (p.x < corners[0].x - 0.5f || p.x > corners[2].x + 0.5f || p.y < corners[0].y - 0.5f || p.y > corners[2].y + 0.5f) continue;
+                raycastResults.Add(new RaycastResult { gameObject = g.gameObject, screenPosition = p, depth = drawn.Count - i, index = raycastResults.Count });
+            }
         }
 
-        public bool IsPointerOverGameObject() { return false; }
-        public bool IsPointerOverGameObject(int pointerId) { return false; }
+        static bool BlocksRaycasts(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && group.enabled && !group.blocksRaycasts) return false;
+                if (group != null && group.enabled && group.ignoreParentGroups) return true;
+            }
+            return true;
+        }
+
+        public bool IsPointerOverGameObject() { return IsPointerOverGameObject(PointerInputModule.kMouseLeftId); }
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            if (Input.touchCount == 0) return false;
+            var hits = new List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
+            return hits.Count > 0;
+        }
 
         protected override void OnEnable()
         {
@@ -441,7 +470,9 @@ namespace UnityEngine.EventSystems
                 {
                     var b = c as Behaviour;
                     if (b != null && !b.isActiveAndEnabled) continue;
-                    functor((T)(object)c);
+                    // As the engine's event system: a handler's exception is logged, and the event goes on.
+                    try { functor((T)(object)c); }
+                    catch (Exception e) { Debug.LogException(e); }
                     handled = true;
                 }
             }

@@ -133,6 +133,33 @@ namespace UnityEngine
             SceneManager.Register(name, build);
         }
 
+        /// The active objects in the order the engine draws them: the roots in order (a root canvas with a higher
+        /// sorting order later), each object before its children, children in sibling order.
+        public static List<GameObject> DrawOrder()
+        {
+            var roots = new List<Transform>();
+            foreach (var r in Engine.s_Roots)
+                if (!r.m_Destroyed && r.gameObject.activeInHierarchy) roots.Add(r);
+            Func<Transform, int> order = t => { var c = t.GetComponent<Canvas>(); return c != null ? c.sortingOrder : 0; };
+            var sorted = new List<Transform>();
+            foreach (var r in roots)
+            {
+                int i = sorted.Count;
+                while (i > 0 && order(sorted[i - 1]) > order(r)) i--;
+                sorted.Insert(i, r);
+            }
+            var list = new List<GameObject>();
+            foreach (var r in sorted) AddDrawn(r, list);
+            return list;
+        }
+
+        static void AddDrawn(Transform t, List<GameObject> list)
+        {
+            if (t.m_Destroyed || !t.gameObject.activeSelf) return;
+            list.Add(t.gameObject);
+            foreach (var c in t.m_Children.ToArray()) AddDrawn(c, list);
+        }
+
         // ---- frames ----
 
         /// Runs one frame: time, scene loads, Start, FixedUpdate steps, Update, coroutines and Invoke,
@@ -177,7 +204,7 @@ namespace UnityEngine
                 Coroutines.RunEndOfFramePhase();
                 Engine.ProcessDestroys();
             }
-            finally { s_InFrame = false; }
+            finally { s_InFrame = false; Input.EndFrame(); }
             if (QuitRequested && !HasQuit) Quit();
         }
 
@@ -219,6 +246,7 @@ namespace UnityEngine
             Engine.Reset();
             SceneManager.Reset();
             Time.Reset();
+            Input.Reset();
             PlayerPrefs.Unload();
             Resources.ClearCache();
             OpenedUrls.Clear();

@@ -1,34 +1,31 @@
-using System.Reflection;
-using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class MenuTests
 {
-    // Menus (issue: MenuManager): a click on a button of the map's bottom panel opens its menu through MenuManager, and the menu's
-    // close button closes it again.
+    // The host's input (issue 16): a tap on a button of the map's bottom panel opens its menu, the screen shows it,
+    // its close button closes it; a name that matches nothing is answered and the game goes on.
     [Fact]
     public void BottomPanelButtonOpensItsMenuAndCloseButtonClosesIt() => TestGame.Fresh(OpenAndClose_);
 
     static void OpenAndClose_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        TestGame.RunUntil(() => MenuManager.Instance != null, 300, "the map's menus");
-        var panel = MenuManager.Instance.BottomButtonsPanel;
-        TestGame.RunUntil(() => panel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
         GameHost.Run(90); // a first start's map then offers the first battle (which hides other menus)
         Assert.Null(MenuManager.Instance.CurrentMenu);
+        Assert.Contains("bottomButtonsPanel/leaderBoardButton", GameHost.Screen());
 
-        // The leaderboard button: with PvP unavailable it opens the PvP info menu.
-        var button = (Button)typeof(BottomButtonsPanel).GetField("leaderBoardButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
-        button.onClick.Invoke();
-        GameHost.Run(30);
-        var menu = Assert.IsType<PVPAvailableMenu>(MenuManager.Instance.CurrentMenu);
-        Assert.True(menu.gameObject.activeInHierarchy);
+        // The leaderboard button: with PvP unavailable it opens the PvP info menu, which covers the panel.
+        Assert.True(GameHost.Tap("bottomButtonsPanel/leaderBoardButton"));
+        Assert.IsType<PVPAvailableMenu>(MenuManager.Instance.CurrentMenu);
+        var screen = GameHost.Screen();
+        Assert.Contains("menus: PVPAvailableMenu", screen);
+        Assert.DoesNotContain("leaderBoardButton", screen);
+        Assert.False(GameHost.Tap("leaderBoardButton"));
 
-        var close = (Button)typeof(WindowMenu).GetProperty("ButtonClose", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
-        close.onClick.Invoke();
+        Assert.True(GameHost.Tap("buttonClose"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
+        Assert.Contains("menus: (none)", GameHost.Screen());
         GameHost.Stop();
     }
 }

@@ -278,8 +278,9 @@ public class UnitsBusItemsTests
         GameHost.Stop();
     }
 
-    // Job 20: selling to the trader pays the trader's price, which drops with each sale of the same
-    // item, until the day's count limit; crafting takes three items and its cost and gives a rarer item.
+    // Job 20: the trader's sell button opens the sell menu, whose sell button sells one bread a tap for the
+    // trader's price, which drops with each sale of the same item, until the day's limit closes the menu.
+    // The trader opens through the call its quest button makes (QuestsPanel: Present<TraderMenu>(Init(false))).
     [Fact]
     public void TraderBuysWithinItsLimitsAndCraftingTakesItsCost() => TestGame.Fresh(TraderAndCrafting);
 
@@ -287,20 +288,25 @@ public class UnitsBusItemsTests
     {
         Start(TestGame.NewSaveDir());
         var seller = SellerManager.Instance;
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
+        GameHost.Run(90); // a first start's map offers the first battle first
         ItemStorage.Instance.AddItem("item_bread", 4);
-        var paid = new List<int>();
-        // SellMenu.OnSellButtonClicked for each press, while the limit allows.
-        for (int press = 0; press < 4; press++)
-        {
-            var panelItem = new PutItemPanel.CollectableItemsWrapper(Item("item_bread"), InInventory("item_bread"), null);
-            int price = panelItem.Price;
-            if (seller.IsBuyLimitReachedForPrice(price)) break;
-            panelItem.RemoveFromStorage();
-            MoneyManager.Instance.AddCurrencyToStash(InGameCurrencies.Coins, price);
-            seller.AddSellerPurchase(panelItem.NameKey, price);
-            paid.Add(price);
-        }
-        Assert.Equal(new[] { 10, 9, 8 }, paid);   // buyPrice 10, 10% less per repeat, 3 a day at rank 1
+        for (int mission = 1; !seller.IsSellerUnlocked; mission++) MissionsStorage.Instance.AddMissionWin(mission, 3, 60);
+        MenuManager.Instance.Present<TraderMenu>(m => m.Init(false));
+        GameHost.Run(15);
+
+        Assert.True(GameHost.Tap("sellButton"));
+        Assert.IsType<SellMenu>(MenuManager.Instance.CurrentMenu);
+        var screen = GameHost.Screen();
+        Assert.Contains("buttonSell \"+10\"", screen);   // buyPrice 10
+        Assert.Contains("itemsCount \"x 4\"", screen);
+        Assert.Contains("textCoins \"100\"", screen);    // the trader's money
+        Assert.True(GameHost.Tap("buttonSell"));
+        Assert.Contains("buttonSell \"+9\"", GameHost.Screen()); // 10% less per repeat
+        Assert.True(GameHost.Tap("buttonSell"));
+        Assert.True(GameHost.Tap("buttonSell"));
+        // 3 a day at rank 1: the third sale closes the sell menu, back to the trader.
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is TraderMenu, 60, "the sell menu to close");
         Assert.Equal(27, Coins);
         Assert.Equal(1, InInventory("item_bread"));
         Assert.Equal(100 - 27, seller.MoneyLeft);

@@ -76,6 +76,39 @@ public class MapBattleTests
         GameHost.Stop();
     }
 
+    // Job 22: with too little fuel for a tile the map presents the fuel menu (MapViewer: Present<StaminaMenu>());
+    // its Facebook panel's button opens the ask-fuel menu, which with nobody signed in lists no friend and
+    // keeps its ask button off, so nothing is sent; it closes to the map (a links menu is not restored).
+    [Fact]
+    public void FuelAskedForFromTheFuelMenuFindsNoFriendWhileSignedOut() => TestGame.Fresh(AskFuel_);
+
+    static void AskFuel_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
+        GameHost.Run(90); // a first start's map offers the first battle first
+        StaminaManager.Instance.Remove(StaminaManager.Instance.Stamina);
+        MenuManager.Instance.Present<StaminaMenu>();
+        GameHost.Run(15);
+        var screen = GameHost.Screen();
+        Assert.Contains("menus: StaminaMenu", screen);
+        Assert.Contains("fuelCount \"0/50\"", screen);
+
+        Assert.True(GameHost.Tap("LinksMenuPanel_facebookFuel/button"));
+        Assert.IsType<AskFuelMenu>(MenuManager.Instance.CurrentMenu);
+        screen = GameHost.Screen();
+        Assert.Contains("textTomorrow \"menu.askfuel.asklimit\"", screen); // no friend to ask
+        Assert.DoesNotContain("AskFuelMenu(Clone)/button ", screen);       // the ask button is off
+        GameHost.Tap("AskFuelMenu(Clone)/button");
+        Assert.IsType<AskFuelMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Empty(FacebookManager.FbRequests.GetPermittedFriends(FbRequests.RequestMode.AskFuel));
+
+        Assert.True(GameHost.Tap("AskFuelMenu(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the menu to close");
+        Assert.Equal(0, StaminaManager.Instance.Stamina);
+        GameHost.Stop();
+    }
+
     // Job 7: a won battle records its stars as GameController.OnBattleEnded does (MissionsStorage.AddMissionWin)
     // and marks the mission's reward as due once; the record is saved, and a later, poorer win keeps the best.
     [Fact]

@@ -56,6 +56,35 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
+    // Job 28: the inbox, opened as its quest button does (QuestsPanel: Present<InboxMenu>()), lists the Facebook
+    // requests it holds: with nobody signed in there are none, so it shows no entry; accept-all with a full
+    // tank warns that the fuel is full; the close button closes it.
+    [Fact]
+    public void TheInboxListsItsEntriesNoneWhileSignedOut() => TestGame.Fresh(Inbox_);
+
+    static void Inbox_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
+        GameHost.Run(90); // a first start's map offers the first battle first
+        var log = CaptureLog();
+        MenuManager.Instance.Present<InboxMenu>();
+        GameHost.Run(15);
+        var screen = GameHost.Screen();
+        Assert.Contains("menus: InboxMenu", screen);
+        Assert.Contains("caption \"menu.Inbox.Title\"", screen);
+        Assert.Contains("buttonAcceptAll \"menu.Inbox.AcceptAll\"", screen);
+        Assert.DoesNotContain("scrollContent/", screen);
+        Assert.Empty(FacebookManager.FbRequests.Inbox);
+        Assert.Contains("DoLoadInbox, friend list not loaded", log);
+
+        Assert.True(GameHost.Tap("buttonAcceptAll"));
+        Assert.Contains("WarningMessageManager.ShowMessage 'menu.Inbox.FuelIsFull'", log);
+        Assert.True(GameHost.Tap("InboxMenu(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the inbox to close");
+        GameHost.Stop();
+    }
+
     // Job 29: the language chosen in the language menu (LanguageSelectMenu sets
     // LocalizationManager.CurrentLanguage) gives that language's texts and fonts, and comes back after a
     // restart. A first launch takes the device's language, zh when the device's one is not offered.

@@ -185,7 +185,9 @@ public class ShopEconomyTests
     }
 
     // Job 21: with one shop bundle offer in the config, the map's load starts it (MapLoader ->
-    // ProcessDiscounts) for its duration; it ends at its end, and after its cooldown comes back.
+    // ProcessDiscounts) for its duration; the offer menu, opened as its quest button does (QuestsPanel:
+    // Present<OfferMenu>(InitActiveShopBundle)), shows it; its buy button goes to the store, which answers
+    // unpaid; the offer ends at its end, and after its cooldown comes back.
     [Fact]
     public void AnOfferAppearsOnItsScheduleAndEnds() => TestGame.Fresh(Offer_);
 
@@ -199,6 +201,25 @@ public class ShopEconomyTests
         var left = DiscountsManager.Instance.GetTimeLeft(Discount.ServiceTypes.ShopBundle, Shop.ShopBundleType.Starter);
         Assert.InRange(left, TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
         var end = service.Current.ExpectedEnd;
+
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
+        GameHost.Run(90); // a first start's map offers the first battle first
+        MenuManager.Instance.Present<OfferMenu>(m => m.InitActiveShopBundle());
+        GameHost.Run(15);
+        var screen = GameHost.Screen();
+        Assert.Contains("menus: OfferMenu", screen);
+        Assert.Contains("saleLabel \"-50%\"", screen);
+        Assert.Contains("titleLabel \"gui.menu.shop.content.title.Starter\"", screen);
+        Assert.Contains("timer \"gui.menu.shop.content.timerText 59date.minute", screen);
+        int coins = Coins;
+        var log = new List<string>();
+        UnityEngine.Application.logMessageReceived += (text, stack, type) => log.Add(text);
+        Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonBuy"));
+        Assert.Contains(log, l => l.StartsWith("NativeAlert.Show store.payments.unavailable"));
+        Assert.False(Shop.Instance.IsShopBundleBought(Shop.ShopBundleType.Starter));
+        Assert.Equal(coins, Coins);
+        Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the offer to close");
 
         // Before its end it stays; at its end it goes, and the cooldown (1 h) keeps the next one away.
         service.Process(Discount.ProcessReasons.MapLoader, end.AddMinutes(-1));

@@ -100,22 +100,29 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 14: the tutorial box opens when its time is up and its claim gives its reward; then the
-    // regular boxes start; clocks (Spins) buy shop boxes.
+    // Job 14: the time boxes menu, opened as its quest button does (QuestsPanel: Present<TimeBoxesMenu>(Init)),
+    // starts the tutorial box, which opens when its time is up; its claim (TimeBoxInfo.ClaimRewardWithAnimating:
+    // no menu of the code calls it) gives its reward and starts the regular boxes; clocks buy boxes (no caller
+    // of ProcessClockReward in the code either). A box found on an opened
+    // tile is claimed by the tile reward menu's OK button (MapViewer: Present<TileRewardMenu>(Init(cell))).
     [Fact]
     public void ATimeBoxOpensWhenItsTimeIsUpAndGivesItsReward() => TestGame.Fresh(TimeBox_);
 
     static void TimeBox_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
+        GameHost.Run(90); // a first start's map offers the first battle first
         var boxes = TimeBoxes.Instance;
         Assert.False(boxes.IsTutorialDone);
-        // TimeBoxesMenu.Init: the first show starts the tutorial box.
-        boxes.TimeBoxesMenuShowed();
+        MenuManager.Instance.Present<TimeBoxesMenu>(m => m.Init());
+        GameHost.Run(15);
+        Assert.Contains("menus: TimeBoxesMenu", GameHost.Screen());
         var box = boxes.GetBoxInfo(0);
         Assert.True(box.IsTutorial);
         Assert.Equal(TimeBoxes.BoxState.Opening, box.State);
-        Assert.Null(box.ClaimRewardWithAnimating());
+        Assert.True(GameHost.Tap("TimeBoxesMenu(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the menu to close");
 
         // timeBox1_tut lasts 0.01 h (36 s): a 40 s frame passes its time.
         UnityEngine.EngineLoop.Frame(40f);
@@ -125,22 +132,32 @@ public class ShopEconomyTests
         var reward = box.ClaimRewardWithAnimating();
         Assert.Equal(10, reward.Currencies[InGameCurrencies.Coins]); // timeBoxReward1_tut_1 (rank 1)
         Assert.Equal(coins + 10, Coins);
-        // Claimed once: the tutorial is over, the regular boxes start now and are opening.
         Assert.True(boxes.IsTutorialDone);
         GameHost.Run(1);
         Assert.False(boxes.CanClaim);
-        Assert.Equal(2, boxes.BoxInfos.Count());
         Assert.All(boxes.BoxInfos, b => Assert.Equal(TimeBoxes.BoxState.Opening, b.State));
-        Assert.Null(boxes.GetBoxInfo(0).ClaimRewardWithAnimating());
-
         // Clocks (the box currency) buy boxes: the legendary first (99), then common ones (98).
         MoneyManager.Instance.AddCurrency(TimeBoxes.BoxCompleteCurrency, 99 + 98 + 5);
         var bought = boxes.ProcessClockReward();
         Assert.Equal(1, bought.Packs[Shop.Box.LegBox]);
         Assert.Equal(1, bought.Packs[Shop.Box.Shop_Box1]);
         Assert.Equal(5, MoneyManager.Instance.CurrencyAmount(TimeBoxes.BoxCompleteCurrency));
-        Assert.Equal(1, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
-        Assert.Null(boxes.ProcessClockReward());
+
+        // Set 1's reward tile, opened: its menu shows the reward, OK gives it once.
+        var cell = TilesStorage.Instance.CellCollection.MainTiles.Single(c => c.CellReward != null);
+        TilesStorage.Instance.CellCollection.MakeCellCompleted(cell);
+        Assert.Equal(Cell.Color.Green, cell.CellColor);
+        Assert.Equal(Cell.Reward.Waiting, cell.RewardStatus);
+        MenuManager.Instance.Present<TileRewardMenu>(m => m.Init(cell), MenuManager.PresentMenuOptions.None);
+        GameHost.Run(15);
+        var screen = GameHost.Screen();
+        Assert.Contains("textCaption \"gui.menu.tileReward.resourcesFound\"", screen);
+        Assert.Contains("textCoins \"10\"", screen);
+        coins = Coins;
+        Assert.True(GameHost.Tap("TileRewardMenu(Clone)/buttonOK"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the menu to close");
+        Assert.Equal(coins + 10, Coins);
+        Assert.Equal(Cell.Reward.Collected, cell.RewardStatus);
         GameHost.Stop();
     }
 

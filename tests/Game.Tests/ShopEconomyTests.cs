@@ -1,5 +1,6 @@
 // Jobs 12-15, 21, 23-25: the shop, real-money purchases, time boxes, roulette, discounts, currencies,
-// player rank and sets, each run from the game's start through the calls the menus' handlers make.
+// player rank and sets, each run from the game's start: jobs 14 and 21 through their menus' buttons, the
+// others through the calls the menus' handlers make.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,9 +6,8 @@ using UnityEngine;
 using Xunit;
 using Unit = CreatureTemplate.CreatureType;
 
-// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. The menus behind these jobs
-// come from MenuManager's prefab list, which the host leaves empty, so each test makes the calls that
-// the named menu handler makes, in its order.
+// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. The tests of jobs 8-11 and 27
+// make the calls that the named menu handler makes, in its order; job 20's test taps the trader's buttons.
 public class UnitsBusItemsTests
 {
     /// Starts to the map; a first start also empties the default purse, so prices show in the balance.
@@ -279,7 +278,8 @@ public class UnitsBusItemsTests
     }
 
     // Job 20: the trader's sell button opens the sell menu, whose sell button sells one bread a tap for the
-    // trader's price, which drops with each sale of the same item, until the day's limit closes the menu.
+    // trader's price, which drops with each sale of the same item, until the day's limit closes the menu;
+    // the craft panel's slots and craft button make three items into a rarer one for the craft cost.
     // The trader opens through the call its quest button makes (QuestsPanel: Present<TraderMenu>(Init(false))).
     [Fact]
     public void TraderBuysWithinItsLimitsAndCraftingTakesItsCost() => TestGame.Fresh(TraderAndCrafting);
@@ -311,17 +311,20 @@ public class UnitsBusItemsTests
         Assert.Equal(1, InInventory("item_bread"));
         Assert.Equal(100 - 27, seller.MoneyLeft);
 
-        // TraderCraftPanel: cost checked without spending, then CraftingController.Craft, then the reward given.
+        // The craft panel: each empty slot's button opens the item list, whose panel puts that item in the
+        // slot; the craft button takes the cost (30) and the three items and gives a rarer one.
         ItemStorage.Instance.AddItem("item_stew");
         ItemStorage.Instance.AddItem("item_radio");
-        var inputs = new List<CollectableItem> { Item("item_bread"), Item("item_stew"), Item("item_radio") };
-        var crafting = new CraftingController(ItemStorage.Instance);
-        var cost = crafting.GetCraftCost(inputs);
-        Assert.Equal(30, cost.CurrencyAmount);
         GiveCoins(3);
-        Assert.True(ShopUtils.TrySpendCurrency(cost, true, false));
-        var reward = crafting.Craft(inputs);
-        reward.Give(false);
+        for (int slot = 0; slot < 3; slot++)
+        {
+            Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));
+            Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
+            Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
+        }
+        Assert.Contains("craftCost/text \"30\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonCraft"));
+        TestGame.RunUntil(() => InInventory("item_fizzy") == 1, 300, "the craft");
 
         Assert.Equal(0, Coins);
         Assert.All(new[] { "item_bread", "item_stew", "item_radio" }, id => Assert.Equal(0, InInventory(id)));

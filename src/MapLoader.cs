@@ -433,6 +433,10 @@ public class MapLoader : MonoBehaviour
 
     void OnAllMenusClosed()
     {
+        foreach (var panel in questPanels)
+        {
+            StartCoroutine(panel.CoAnimateCompletedAndNewQuests());
+        }
     }
 
     void ApplySafeAreaInset()

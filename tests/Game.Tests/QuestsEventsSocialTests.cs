@@ -9,13 +9,15 @@ public class QuestsEventsSocialTests
     // DailyQuestManager is internal to the game's assembly: its public members are reached by name.
     static object DailyQuests => Type.GetType("DailyQuestManager, Game", true).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
     static T Daily<T>(string property) => (T)DailyQuests.GetType().GetProperty(property).GetValue(DailyQuests);
-    // What QuestUnitMenu's OK button calls for the daily quest.
-    static QuestReward ClaimDailyReward() => (QuestReward)DailyQuests.GetType().GetMethod("ClaimReward").Invoke(DailyQuests, null);
 
     static int FirstMissionId => MissionsStorage.Instance.FirstMission.Id;
 
-    // Job 16: the bundled config's quest_1 (win 3 missions, reward "coins 50") is picked by the daily timer;
-    // each mission win counts, and the reward is given on the first claim only.
+    // The quest buttons of the map's quests panels, by the quest's button prefab.
+    const string QuestButton = "questButtonPrefab(Clone)/button";
+
+    // Job 16: the bundled config's quest_1 (win 3 missions, reward "coins 50") is picked by the daily timer and
+    // its button shows on the map's left quests panel; a tap shows its progress; each mission win counts, and
+    // the reward is claimed once from the quest's menu, after which the button goes.
     [Fact]
     public void DailyQuestCountsWinsAndItsRewardIsClaimedOnce() => TestGame.Fresh(DailyQuest);
 
@@ -23,21 +25,31 @@ public class QuestsEventsSocialTests
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
         TestGame.RunUntil(() => Daily<bool>("HasQuest"), 300, "the daily quest to be picked");
-        Assert.Equal("0/3", Daily<string>("ProgressText"));
+        GameHost.Run(30);
+        Assert.Contains("leftQuestsPanel/NewQuestsQueue/" + QuestButton, GameHost.Screen());
         int coins = MoneyManager.Instance.Coins;
 
+        Assert.True(GameHost.Tap(QuestButton));
+        Assert.IsType<QuestUnitMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Contains("\"0/3\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
+
+        // Three won battles, as VictoryMenu records them.
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 1, 100);
-        Assert.Equal("1/3", Daily<string>("ProgressText"));
-        Assert.Null(ClaimDailyReward());
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 2, 100);
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 2, 100);
         Assert.True(Daily<bool>("IsComplete"));
 
-        var reward = ClaimDailyReward();
-        Assert.Equal(50, reward.Currencies[InGameCurrencies.Coins]);
+        Assert.True(GameHost.Tap(QuestButton));
+        Assert.True(GameHost.Tap("buttonClaim"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
         Assert.Equal(coins + 50, MoneyManager.Instance.Coins);
         Assert.False(Daily<bool>("HasQuest"));
-        Assert.Null(ClaimDailyReward());
+        GameHost.Run(30);
+        Assert.DoesNotContain(QuestButton, GameHost.Screen());
+        GameHost.Tap(QuestButton);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
         Assert.Equal(coins + 50, MoneyManager.Instance.Coins);
     }
 

@@ -332,10 +332,9 @@ public class QuestsPanel : MonoBehaviour {
 				// of inserting it at the top.
 				discountButton.LastSibling = true;
 				discountButton.gameObject.SetActive(false);
-				// The freshly created button is sent to HideButton straight away. If it went to
-				// newButtons, it is destroyed there. If it went to visibleButtons, the queued hide
-				// removes it.
-				HideButton(discountButton);
+				// As with the value pack button, it waits inactive in the queue container until
+				// CoAnimateNewQuests brings it in.
+				StartCoroutine(CoAnimateNewQuests());
 			}
 			else {
 				// hide discount button

@@ -54,6 +54,23 @@ public static partial class GameHost
         return true;
     }
 
+    /// A tap on that object (one of several of the same name, told apart as a player tells them by their look);
+    /// false when it is not active and uncovered.
+    public static bool Tap(GameObject go)
+    {
+        var drawn = EngineLoop.DrawOrder();
+        if (go == null || !drawn.Contains(go) || Covered(go, drawn))
+        {
+            Console.WriteLine("no such object: " + (go == null ? "null" : PathOf(go)));
+            return false;
+        }
+        var data = Press(go);
+        Run(1);
+        Release(data, data.position);
+        Run(FramesAfterInput);
+        return true;
+    }
+
     /// A press on the object, a move over some frames to the screen point x,y, a release there, then
     /// FramesAfterInput frames.
     public static bool Drag(string name, float x, float y)

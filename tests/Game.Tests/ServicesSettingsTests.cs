@@ -328,8 +328,9 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 38: wins count toward the rate prompt and are saved; the tenth win asks once; "later" starts
-    // the count again; "rate" opens the store's review page (Application.OpenURL) and ends the asking.
+    // Job 38: wins count toward the rate prompt and are saved; the tenth win puts the rate quest's button on the
+    // map's left quests panel; a tap opens RateGameMenu, whose "later" starts the count again and whose "rate"
+    // opens the store's review page (Application.OpenURL) and ends the asking.
     [Fact]
     public void RatePromptShowsAfterTenWinsAndRemembersTheAnswer()
     {
@@ -344,11 +345,16 @@ public class ServicesSettingsTests
             MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 1, 100);
     }
 
+    // The rate quest's button, told from the other quest buttons by its look.
+    static GameObject RateButton => UnityEngine.Object.FindObjectsOfType<BaseQuestButton>()
+        .Where(b => b.Type == BaseQuestButton.QuestType.RateGame && b.IsInteractable).Select(b => b.Button.gameObject).FirstOrDefault();
+
     static void NineWins_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Win(9);
-        Assert.False(RateGame.Instance.NeedRate);
+        GameHost.Run(30);
+        Assert.Null(RateButton);
         SaveAndQuit();
     }
 
@@ -356,26 +362,28 @@ public class ServicesSettingsTests
     {
         EngineLoop.Platform = RuntimePlatform.Android; // the platform that has a review address
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        int asked = 0;
-        RateGame.Instance.NeedRateChanged += () => asked++;
+        GameHost.Run(30);
         Win(1);
-        Assert.True(RateGame.Instance.NeedRate);
-        Win(1);
-        Assert.Equal(1, asked);
-
-        RateGame.Instance.RateLater(); // RateGameMenu's close button
-        Assert.False(RateGame.Instance.NeedRate);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap(RateButton));
+        Assert.IsType<RateGameMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("buttonClose")); // later
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
+        GameHost.Run(30);
+        Assert.Null(RateButton);
         Win(9);
-        Assert.False(RateGame.Instance.NeedRate);
+        GameHost.Run(30);
+        Assert.Null(RateButton);
         Win(1);
-        Assert.True(RateGame.Instance.NeedRate);
+        GameHost.Run(30);
 
-        RateGame.Instance.RateYes(); // RateGameMenu's rate button
+        Assert.True(GameHost.Tap(RateButton));
+        Assert.True(GameHost.Tap("buttonRate"));
         Assert.Equal(new[] { PlatformConstants.WriteReviewAddress }, EngineLoop.OpenedUrls);
         Assert.True(RateGame.Instance.DidRate);
         Win(10);
-        Assert.False(RateGame.Instance.NeedRate);
-        Assert.Equal(2, asked);
+        GameHost.Run(30);
+        Assert.Null(RateButton);
         GameHost.Stop();
     }
 

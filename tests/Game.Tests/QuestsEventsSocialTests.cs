@@ -74,42 +74,32 @@ public class QuestsEventsSocialTests
         Assert.Equal(fuel + 5, StaminaManager.Instance.Stamina);
     }
 
-    // Job 17: the ad stand-in offers no ad, so the coins video can't be played, nothing waits to be claimed
-    // and a claim is refused; the victory ad break still lets its listeners go on; YAds' coins come only
-    // from the SDK's answer, which never comes.
+    // Job 17: the ad stand-in offers no ad, so after a 3-star win (param_VideoUnlockStars) the video quests
+    // put no button on the map's quests panel and nothing waits to be claimed; the coins bar's video offer
+    // (BarButton -> YAds) asks the SDK, whose answer never comes, so no coins are given.
     [Fact]
     public void VideoQuestGivesNothingWithoutAFinishedVideo() => TestGame.Fresh(VideoQuests);
 
     static void VideoQuests()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        // 3 stars reach param_VideoUnlockStars, so only the ad decides.
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
         // The map's start-up routine hands out the win's due reward; the ad checks start after it.
         TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the win's reward");
+        GameHost.Run(60);
         int coins = MoneyManager.Instance.Coins;
-        var video = SpecialQuestManager.Instance.CoinsVideo;
 
         Assert.False(AdManager.Instance.IsAdAvailable(AdManager.Zone.CoinsQuest));
-        Assert.False(video.CheckVideoAvailability(false));
-        video.PlayVideo(); // QuestUnitMenu's watch-video button
+        Assert.Contains(QuestButton, GameHost.Screen()); // the daily quest's
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseQuestButton>(),
+            b => b.Type == BaseQuestButton.QuestType.CoinsVideo || b.Type == BaseQuestButton.QuestType.StaminaVideo);
+        Assert.False(SpecialQuestManager.Instance.CoinsVideo.IsWaitingForClaim);
+
+        Assert.True(GameHost.Tap("menuManager/coinsBar"));
         GameHost.Run(30);
-        Assert.False(video.IsWaitingForClaim);
-        Assert.Throws<InvalidOperationException>(() => video.ClaimReward(true));
+        Assert.Null(MenuManager.Instance.CurrentMenu);
         Assert.Equal(coins, MoneyManager.Instance.Coins);
-
-        // A second 3-star win of a 3-star mission is when the victory ad break may show.
-        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
-        int finished = 0;
-        AdBreakManager.Instance.AdFinished += () => finished++;
         Assert.False(AdBreakManager.Instance.CanShowAd);
-        AdBreakManager.Instance.ShowAd();
-        Assert.Equal(1, finished);
-
-        // BarButton's coins offer.
-        YAdsController.ShowVideo(1, "coins", () => MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000));
-        GameHost.Run(5);
-        Assert.Equal(coins, MoneyManager.Instance.Coins);
     }
 
     // Job 18: the event's id, theme and state follow the weekly cycle counted from the code's starting

@@ -266,14 +266,28 @@ public class QuestsEventsSocialTests
     }
 
     // Job 36: the set-discussion deep links come from the config; with the stand-in (KTPlay not
-    // available here) an open fails as an invalid environment at once, so the map does not wait for it,
-    // and the KTPlay button instantiates nothing, so no rewards are dispatched.
+    // available here) an open fails as an invalid environment at once, so the map does not wait for it.
+    // With param_KTPlayUnlockStars earned the map's bottom panel shows the KTPlay button; a tap asks the
+    // stand-in to show, which instantiates nothing, so no rewards are dispatched.
     [Fact]
-    public void KTPlayDeepLinkFromConfigFailsOutsideItsEnvironment() => TestGame.Fresh(KTPlayDeepLink);
+    public void KTPlayDeepLinkFromConfigFailsOutsideItsEnvironment()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(KTPlayStars);
+        TestGame.Fresh(KTPlayDeepLink);
+    }
+
+    static void KTPlayStars()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.DoesNotContain("ktplayButton", GameHost.Screen());
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        GameHost.Stop();
+    }
 
     static void KTPlayDeepLink()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         var ktplay = KTPlayManager.Instance;
         Assert.Equal("1", ktplay.GameDeepLinkToKTplayID["SetDiscussion_1"]);
 
@@ -282,11 +296,13 @@ public class QuestsEventsSocialTests
         Assert.Equal(KTPlayDeeplink.FailedReason.InvalidEnviroment, process.Failure);
         Assert.False(KTPlayDeeplink.Instance.HasOpeningProcess);
 
+        TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the win's reward");
+        GameHost.Run(30);
         int coins = MoneyManager.Instance.Coins;
-        ktplay.RequestShow(); // BottomButtonsPanel's KTPlay button
-        ktplay.ReActivate();
-        GameHost.Run(10);
+        Assert.True(GameHost.Tap("bottomButtonsPanel/ktplayButton"));
+        Assert.True(TutorialStorage.Instance.IsTutorialPassed("tutorialKTPlay"));
         Assert.False(ktplay.ObjectInstantiated);
         Assert.Equal(coins, MoneyManager.Instance.Coins);
+        GameHost.Stop();
     }
 }

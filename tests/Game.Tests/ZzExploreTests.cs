@@ -7,6 +7,7 @@ public class ZzExploreTests
     public void Explore() => TestGame.Fresh(Run_);
 
     static void Log(string s) => File.AppendAllText("/tmp/explore/out.txt", s + "\n");
+    static void Tap(string n) { System.Console.WriteLine("#### TAP " + n); Log("tap " + n + ": " + GameHost.Tap(n)); Log(GameHost.Screen()); }
 
     static void Run_()
     {
@@ -16,18 +17,15 @@ public class ZzExploreTests
         GameHost.Run(90);
         int id = MissionsStorage.Instance.FirstMission.Id;
         MissionsStorage.Instance.AddMissionWin(id, 3, 100);
-        MissionsStorage.Instance.AddMissionWin(id, 3, 100);
-        MissionsStorage.Instance.AddMissionWin(id, 3, 100);
         GameHost.Run(60);
-        Log("=== after wins\n" + GameHost.Screen());
-        System.Console.WriteLine("#### TAP");
-        Log("tap: " + GameHost.Tap("questButtonPrefab(Clone)/button"));
-        Log("=== after tap\n" + GameHost.Screen());
-        int coins = MoneyManager.Instance.Coins;
-        Log("tap2: " + GameHost.Tap("buttonClaim"));
-        GameHost.Run(60);
-        Log("coins " + coins + " -> " + MoneyManager.Instance.Coins);
-        Log("=== after claim\n" + GameHost.Screen());
+        Log("weekly: avail " + WeeklyEventManager.Instance.IsFeatureAvailable + " visible " + WeeklyEventManager.Instance.EventData.EventButtonVisible + " rate " + RateGame.Instance.NeedRate);
+        Log("shopbundle " + (DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle].Current != null) + " vp " + (DiscountsManager.Instance.Services[Discount.ServiceTypes.ValuePack].Current != null));
+        Log("coins " + MoneyManager.Instance.Coins);
+        Tap("coinsBar");
+        GameHost.Run(30);
+        Log("coins " + MoneyManager.Instance.Coins);
+        Tap("staminaBar");
+        Tap("bottomButtonsPanel/teamButton");
         GameHost.Stop();
     }
 }

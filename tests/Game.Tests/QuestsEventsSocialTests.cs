@@ -105,14 +105,32 @@ public class QuestsEventsSocialTests
     // Job 18: the event's id, theme and state follow the weekly cycle counted from the code's starting
     // point; the rewards table comes from the config; a finished event battle makes a reward due although
     // the weekly-events server can't be reached, and the reward menu shows once the active part is over.
+    // With param_WeeklyEventsUnlockStars (6) earned, the event's button is on the map's right quests panel
+    // exactly while the schedule shows it (the event running or waiting for its rewards).
     [Fact]
-    public void WeeklyEventFollowsItsScheduleAndTheUnreachableServer() => TestGame.Fresh(WeeklyEvent);
+    public void WeeklyEventFollowsItsScheduleAndTheUnreachableServer()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(WeeklyEventStars);
+        TestGame.Fresh(WeeklyEvent);
+    }
+
+    static void WeeklyEventStars()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId + 1, 3, 100);
+        GameHost.Stop();
+    }
 
     static void WeeklyEvent()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         var manager = WeeklyEventManager.Instance;
         var data = manager.EventData;
+        GameHost.Run(30);
+        Assert.True(manager.IsFeatureAvailable);
+        Assert.Equal(data.EventButtonVisible, UnityEngine.Object.FindObjectsOfType<BaseQuestButton>().Any(b => b.Type == BaseQuestButton.QuestType.WeeklyEvent));
 
         var elapsed = ConfigAndDateLoader.Instance.NTPBasedDate - new DateTime(2017, 6, 23, 1, 0, 0);
         var week = TimeSpan.FromDays(7);

@@ -100,8 +100,9 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 14: the tutorial box opens when its time is up and its claim gives its reward; then the
-    // regular boxes start; clocks (Spins) buy shop boxes.
+    // Job 14: the stars of a won mission (param_TimeBoxesUnlockStars) put the time boxes' button on the map's
+    // right quests panel; a tap opens TimeBoxesMenu, whose first show starts the tutorial box; it opens when its
+    // time is up and its claim gives its reward; then the regular boxes start; clocks (Spins) buy shop boxes.
     [Fact]
     public void ATimeBoxOpensWhenItsTimeIsUpAndGivesItsReward() => TestGame.Fresh(TimeBox_);
 
@@ -110,8 +111,11 @@ public class ShopEconomyTests
         TestGame.StartToMap(TestGame.NewSaveDir());
         var boxes = TimeBoxes.Instance;
         Assert.False(boxes.IsTutorialDone);
-        // TimeBoxesMenu.Init: the first show starts the tutorial box.
-        boxes.TimeBoxesMenuShowed();
+        Assert.DoesNotContain("timeBoxesQuestButtonPrefab", GameHost.Screen());
+        MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 3, 100);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap("timeBoxesQuestButtonPrefab(Clone)/button"));
+        Assert.IsType<TimeBoxesMenu>(MenuManager.Instance.CurrentMenu);
         var box = boxes.GetBoxInfo(0);
         Assert.True(box.IsTutorial);
         Assert.Equal(TimeBoxes.BoxState.Opening, box.State);

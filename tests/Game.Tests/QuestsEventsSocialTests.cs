@@ -276,6 +276,8 @@ public class QuestsEventsSocialTests
         Assert.False(FacebookManager.FbFriends.HasFriendList);
         Assert.False(FacebookManager.FbRequests.IsLoadingInbox);
         Assert.Empty(FacebookManager.FbRequests.Inbox);
+        // So the map's left quests panel has no inbox button to tap.
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseQuestButton>(), b => b.Type == BaseQuestButton.QuestType.Inbox);
 
         bool? sent = null;
         FacebookManager.FbRequests.SendRequest(FbRequests.RequestMode.AskFuel, new[] { new FbFriend("Ann", "42", null) }, ok => sent = ok);

@@ -9,13 +9,15 @@ public class QuestsEventsSocialTests
     // DailyQuestManager is internal to the game's assembly: its public members are reached by name.
     static object DailyQuests => Type.GetType("DailyQuestManager, Game", true).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
     static T Daily<T>(string property) => (T)DailyQuests.GetType().GetProperty(property).GetValue(DailyQuests);
-    // What QuestUnitMenu's OK button calls for the daily quest.
-    static QuestReward ClaimDailyReward() => (QuestReward)DailyQuests.GetType().GetMethod("ClaimReward").Invoke(DailyQuests, null);
 
     static int FirstMissionId => MissionsStorage.Instance.FirstMission.Id;
 
-    // Job 16: the bundled config's quest_1 (win 3 missions, reward "coins 50") is picked by the daily timer;
-    // each mission win counts, and the reward is given on the first claim only.
+    // The quest buttons of the map's quests panels, by the quest's button prefab.
+    const string QuestButton = "questButtonPrefab(Clone)/button";
+
+    // Job 16: the bundled config's quest_1 (win 3 missions, reward "coins 50") is picked by the daily timer and
+    // its button shows on the map's left quests panel; a tap shows its progress; each mission win counts, and
+    // the reward is claimed once from the quest's menu, after which the button goes.
     [Fact]
     public void DailyQuestCountsWinsAndItsRewardIsClaimedOnce() => TestGame.Fresh(DailyQuest);
 
@@ -23,21 +25,31 @@ public class QuestsEventsSocialTests
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
         TestGame.RunUntil(() => Daily<bool>("HasQuest"), 300, "the daily quest to be picked");
-        Assert.Equal("0/3", Daily<string>("ProgressText"));
+        GameHost.Run(30);
+        Assert.Contains("leftQuestsPanel/NewQuestsQueue/" + QuestButton, GameHost.Screen());
         int coins = MoneyManager.Instance.Coins;
 
+        Assert.True(GameHost.Tap(QuestButton));
+        Assert.IsType<QuestUnitMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Contains("\"0/3\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
+
+        // Three won battles, as VictoryMenu records them.
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 1, 100);
-        Assert.Equal("1/3", Daily<string>("ProgressText"));
-        Assert.Null(ClaimDailyReward());
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 2, 100);
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 2, 100);
         Assert.True(Daily<bool>("IsComplete"));
 
-        var reward = ClaimDailyReward();
-        Assert.Equal(50, reward.Currencies[InGameCurrencies.Coins]);
+        Assert.True(GameHost.Tap(QuestButton));
+        Assert.True(GameHost.Tap("buttonClaim"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
         Assert.Equal(coins + 50, MoneyManager.Instance.Coins);
         Assert.False(Daily<bool>("HasQuest"));
-        Assert.Null(ClaimDailyReward());
+        GameHost.Run(30);
+        Assert.DoesNotContain(QuestButton, GameHost.Screen());
+        GameHost.Tap(QuestButton);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
         Assert.Equal(coins + 50, MoneyManager.Instance.Coins);
     }
 
@@ -62,55 +74,63 @@ public class QuestsEventsSocialTests
         Assert.Equal(fuel + 5, StaminaManager.Instance.Stamina);
     }
 
-    // Job 17: the ad stand-in offers no ad, so the coins video can't be played, nothing waits to be claimed
-    // and a claim is refused; the victory ad break still lets its listeners go on; YAds' coins come only
-    // from the SDK's answer, which never comes.
+    // Job 17: the ad stand-in offers no ad, so after a 3-star win (param_VideoUnlockStars) the video quests
+    // put no button on the map's quests panel and nothing waits to be claimed; the coins bar's video offer
+    // (BarButton -> YAds) asks the SDK, whose answer never comes, so no coins are given.
     [Fact]
     public void VideoQuestGivesNothingWithoutAFinishedVideo() => TestGame.Fresh(VideoQuests);
 
     static void VideoQuests()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        // 3 stars reach param_VideoUnlockStars, so only the ad decides.
         MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
         // The map's start-up routine hands out the win's due reward; the ad checks start after it.
         TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the win's reward");
+        GameHost.Run(60);
         int coins = MoneyManager.Instance.Coins;
-        var video = SpecialQuestManager.Instance.CoinsVideo;
 
         Assert.False(AdManager.Instance.IsAdAvailable(AdManager.Zone.CoinsQuest));
-        Assert.False(video.CheckVideoAvailability(false));
-        video.PlayVideo(); // QuestUnitMenu's watch-video button
+        Assert.Contains(QuestButton, GameHost.Screen()); // the daily quest's
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseQuestButton>(),
+            b => b.Type == BaseQuestButton.QuestType.CoinsVideo || b.Type == BaseQuestButton.QuestType.StaminaVideo);
+        Assert.False(SpecialQuestManager.Instance.CoinsVideo.IsWaitingForClaim);
+
+        Assert.True(GameHost.Tap("menuManager/coinsBar"));
         GameHost.Run(30);
-        Assert.False(video.IsWaitingForClaim);
-        Assert.Throws<InvalidOperationException>(() => video.ClaimReward(true));
+        Assert.Null(MenuManager.Instance.CurrentMenu);
         Assert.Equal(coins, MoneyManager.Instance.Coins);
-
-        // A second 3-star win of a 3-star mission is when the victory ad break may show.
-        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
-        int finished = 0;
-        AdBreakManager.Instance.AdFinished += () => finished++;
         Assert.False(AdBreakManager.Instance.CanShowAd);
-        AdBreakManager.Instance.ShowAd();
-        Assert.Equal(1, finished);
-
-        // BarButton's coins offer.
-        YAdsController.ShowVideo(1, "coins", () => MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000));
-        GameHost.Run(5);
-        Assert.Equal(coins, MoneyManager.Instance.Coins);
     }
 
     // Job 18: the event's id, theme and state follow the weekly cycle counted from the code's starting
     // point; the rewards table comes from the config; a finished event battle makes a reward due although
     // the weekly-events server can't be reached, and the reward menu shows once the active part is over.
+    // With param_WeeklyEventsUnlockStars (6) earned, the event's button is on the map's right quests panel
+    // exactly while the schedule shows it (the event running or waiting for its rewards).
     [Fact]
-    public void WeeklyEventFollowsItsScheduleAndTheUnreachableServer() => TestGame.Fresh(WeeklyEvent);
+    public void WeeklyEventFollowsItsScheduleAndTheUnreachableServer()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(WeeklyEventStars);
+        TestGame.Fresh(WeeklyEvent);
+    }
+
+    static void WeeklyEventStars()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId + 1, 3, 100);
+        GameHost.Stop();
+    }
 
     static void WeeklyEvent()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         var manager = WeeklyEventManager.Instance;
         var data = manager.EventData;
+        GameHost.Run(30);
+        Assert.True(manager.IsFeatureAvailable);
+        Assert.Equal(data.EventButtonVisible, UnityEngine.Object.FindObjectsOfType<BaseQuestButton>().Any(b => b.Type == BaseQuestButton.QuestType.WeeklyEvent));
 
         var elapsed = ConfigAndDateLoader.Instance.NTPBasedDate - new DateTime(2017, 6, 23, 1, 0, 0);
         var week = TimeSpan.FromDays(7);
@@ -256,6 +276,8 @@ public class QuestsEventsSocialTests
         Assert.False(FacebookManager.FbFriends.HasFriendList);
         Assert.False(FacebookManager.FbRequests.IsLoadingInbox);
         Assert.Empty(FacebookManager.FbRequests.Inbox);
+        // So the map's left quests panel has no inbox button to tap.
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseQuestButton>(), b => b.Type == BaseQuestButton.QuestType.Inbox);
 
         bool? sent = null;
         FacebookManager.FbRequests.SendRequest(FbRequests.RequestMode.AskFuel, new[] { new FbFriend("Ann", "42", null) }, ok => sent = ok);
@@ -264,14 +286,28 @@ public class QuestsEventsSocialTests
     }
 
     // Job 36: the set-discussion deep links come from the config; with the stand-in (KTPlay not
-    // available here) an open fails as an invalid environment at once, so the map does not wait for it,
-    // and the KTPlay button instantiates nothing, so no rewards are dispatched.
+    // available here) an open fails as an invalid environment at once, so the map does not wait for it.
+    // With param_KTPlayUnlockStars earned the map's bottom panel shows the KTPlay button; a tap asks the
+    // stand-in to show, which instantiates nothing, so no rewards are dispatched.
     [Fact]
-    public void KTPlayDeepLinkFromConfigFailsOutsideItsEnvironment() => TestGame.Fresh(KTPlayDeepLink);
+    public void KTPlayDeepLinkFromConfigFailsOutsideItsEnvironment()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(KTPlayStars);
+        TestGame.Fresh(KTPlayDeepLink);
+    }
+
+    static void KTPlayStars()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.DoesNotContain("ktplayButton", GameHost.Screen());
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        GameHost.Stop();
+    }
 
     static void KTPlayDeepLink()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         var ktplay = KTPlayManager.Instance;
         Assert.Equal("1", ktplay.GameDeepLinkToKTplayID["SetDiscussion_1"]);
 
@@ -280,11 +316,13 @@ public class QuestsEventsSocialTests
         Assert.Equal(KTPlayDeeplink.FailedReason.InvalidEnviroment, process.Failure);
         Assert.False(KTPlayDeeplink.Instance.HasOpeningProcess);
 
+        TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the win's reward");
+        GameHost.Run(30);
         int coins = MoneyManager.Instance.Coins;
-        ktplay.RequestShow(); // BottomButtonsPanel's KTPlay button
-        ktplay.ReActivate();
-        GameHost.Run(10);
+        Assert.True(GameHost.Tap("bottomButtonsPanel/ktplayButton"));
+        Assert.True(TutorialStorage.Instance.IsTutorialPassed("tutorialKTPlay"));
         Assert.False(ktplay.ObjectInstantiated);
         Assert.Equal(coins, MoneyManager.Instance.Coins);
+        GameHost.Stop();
     }
 }

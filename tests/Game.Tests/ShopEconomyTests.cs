@@ -101,11 +101,9 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 14: the time boxes menu, opened as its quest button does (QuestsPanel: Present<TimeBoxesMenu>(Init)),
-    // starts the tutorial box, which opens when its time is up; its claim (TimeBoxInfo.ClaimRewardWithAnimating:
-    // no menu of the code calls it) gives its reward and starts the regular boxes; clocks buy boxes (no caller
-    // of ProcessClockReward in the code either). A box found on an opened
-    // tile is claimed by the tile reward menu's OK button (MapViewer: Present<TileRewardMenu>(Init(cell))).
+    // Job 14: the stars of a won mission (param_TimeBoxesUnlockStars) put the time boxes' button on the map's
+    // right quests panel; a tap opens TimeBoxesMenu, whose first show starts the tutorial box; it opens when its
+    // time is up and its claim gives its reward; then the regular boxes start; clocks (Spins) buy shop boxes.
     [Fact]
     public void ATimeBoxOpensWhenItsTimeIsUpAndGivesItsReward() => TestGame.Fresh(TimeBox_);
 
@@ -116,9 +114,11 @@ public class ShopEconomyTests
         GameHost.Run(90); // a first start's map offers the first battle first
         var boxes = TimeBoxes.Instance;
         Assert.False(boxes.IsTutorialDone);
-        MenuManager.Instance.Present<TimeBoxesMenu>(m => m.Init());
-        GameHost.Run(15);
-        Assert.Contains("menus: TimeBoxesMenu", GameHost.Screen());
+        Assert.DoesNotContain("timeBoxesQuestButtonPrefab", GameHost.Screen());
+        MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 3, 100);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap("timeBoxesQuestButtonPrefab(Clone)/button"));
+        Assert.IsType<TimeBoxesMenu>(MenuManager.Instance.CurrentMenu);
         var box = boxes.GetBoxInfo(0);
         Assert.True(box.IsTutorial);
         Assert.Equal(TimeBoxes.BoxState.Opening, box.State);

@@ -380,14 +380,15 @@ public class MapController : SceneController
 
 	private void ActivateMap()
 	{
+		// The bottom buttons panel reads the balloon controller when the menu enables it.
+		UnitUpgradeBalloonController = new UnitUpgradeBalloonController();
+
 		MenuManager.gameObject.SetActive(true);
 
 		// установим зум только после запуска меню, в котором включается zoom ограничение
 		MainCamera.orthographicSize = Screen.height / (2f * ScaleFactor);
 
 		blackCamera.gameObject.SetActive(true);
-
-		UnitUpgradeBalloonController = new UnitUpgradeBalloonController();
 
 		// The loader is enabled last, after the menu, cameras and balloon controller exist.
 		mapLoader.gameObject.SetActive(true);

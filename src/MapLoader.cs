@@ -232,9 +232,12 @@ public class MapLoader : MonoBehaviour
         yield return Billing.StoreService.Instance.ProcessPromoIAPs();
     }
 
+    /// <summary>
+    /// process is null when no deeplink is being opened: the load screen is hidden at once.
+    /// </summary>
     IEnumerator WaitForKTPDeeplinkProcessing(KTPlayDeeplink.OpeningProcess process)
     {
-        for (int secondsWaited = 0; process.Status == KTPlayDeeplink.OpeningStatus.Processing && secondsWaited < 15;)
+        for (int secondsWaited = 0; process != null && process.Status == KTPlayDeeplink.OpeningStatus.Processing && secondsWaited < 15;)
         {
             if (!process.IsProcessing(KTPlayDeeplink.ProcessingStage.LoggingIn) || !Leaderboards.LeaderboardService.Instance.LoginIsBeingPresented)
             {
@@ -243,11 +246,11 @@ public class MapLoader : MonoBehaviour
 
             yield return new WaitForSecondsRealtime(1);
         }
-        if (!Game.IsProduction && process.Status == KTPlayDeeplink.OpeningStatus.Failed)
+        if (!Game.IsProduction && process != null && process.Status == KTPlayDeeplink.OpeningStatus.Failed)
         {
             WarningMessageManager.Instance.ShowMessage(process.ToString());
         }
-        while (process.Status == KTPlayDeeplink.OpeningStatus.InsideKTPlay)
+        while (process != null && process.Status == KTPlayDeeplink.OpeningStatus.InsideKTPlay)
         {
             yield return null;
         }

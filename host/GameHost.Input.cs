@@ -47,7 +47,7 @@ public static partial class GameHost
     {
         var go = FindOnScreen(name);
         if (go == null) return false;
-        var data = Press(go);
+        var data = Press(PressedAt(go), ScreenPoint(go));
         Run(1);
         Release(data, data.position);
         Run(FramesAfterInput);
@@ -60,7 +60,7 @@ public static partial class GameHost
     {
         var go = FindOnScreen(name);
         if (go == null) return false;
-        var data = Press(go);
+        var data = Press(PressedAt(go), ScreenPoint(go));
         Run(1);
         var from = data.position;
         var to = new Vector2(x, y);
@@ -91,9 +91,22 @@ public static partial class GameHost
         return true;
     }
 
-    static PointerEventData Press(GameObject go)
+    /// What a press on the object reaches: the object; for one drawn in the world that handles no press (a map
+    /// tile), the top object under its screen point (the map's scroll rect over it).
+    static GameObject PressedAt(GameObject go)
     {
-        var pos = ScreenPoint(go);
+        if (IsClickable(go) || !InWorld(go)) return go;
+        return Under(ScreenPoint(go)) ?? go;
+    }
+
+    /// Drawn in the world by the main camera: a renderer on it or its children, and no canvas above it.
+    static bool InWorld(GameObject go)
+    {
+        return go.GetComponentInParent<Canvas>() == null && go.GetComponentInChildren<Renderer>() != null;
+    }
+
+    static PointerEventData Press(GameObject go, Vector2 pos)
+    {
         var data = new PointerEventData(EventSystem.current)
         {
             pointerId = PointerInputModule.kMouseLeftId, position = pos, pressPosition = pos, eligibleForClick = true,
@@ -155,12 +168,16 @@ public static partial class GameHost
         return hits.Count > 0 ? hits[0].gameObject : null;
     }
 
-    /// The centre of the object's rect on the screen (the engine's overlay canvases: world is screen), or its
-    /// position through the main camera.
+    /// The centre of the object's rect on the screen (the engine's overlay canvases: world is screen); for an
+    /// object drawn in the world, the centre of what its first visible renderer draws, through the main camera;
+    /// else its position through the main camera.
     public static Vector2 ScreenPoint(GameObject go)
     {
+        if (InWorld(go) && Camera.main != null)
+            foreach (var r in go.GetComponentsInChildren<Renderer>())
+                if (r.isVisible) return Camera.main.WorldToScreenPoint(r.bounds.center);
         var rect = go.transform as RectTransform;
-        if (rect != null)
+        if (rect != null && !InWorld(go))
         {
             var corners = new Vector3[4];
             rect.GetWorldCorners(corners);
@@ -282,6 +299,13 @@ public static partial class GameHost
             }
             sb.Append("  ").Append(PathOf(go)).Append(texts.Count > 0 ? " " + string.Join(" ", texts.ToArray()) : "").Append('\n');
         }
+        sb.Append("map:\n");
+        foreach (var go in WorldObjects(drawn))
+        {
+            var under = Under(ScreenPoint(go));
+            if (under != null && !Covered(under, drawn))
+                sb.Append("  ").Append(PathOf(go)).Append(" (over ").Append(PathOf(under)).Append(")\n");
+        }
         sb.Append("texts:\n");
         foreach (var go in drawn)
         {
@@ -290,6 +314,34 @@ public static partial class GameHost
             sb.Append("  ").Append(PathOf(go)).Append(' ').Append(Quote(text)).Append('\n');
         }
         return sb.ToString().TrimEnd('\n');
+    }
+
+    /// The game's objects drawn in the world that the main camera shows (map tiles), each once: an object with
+    /// an enabled renderer, named by it or its nearest parent holding a component of the game.
+    static List<GameObject> WorldObjects(List<GameObject> drawn)
+    {
+        var found = new List<GameObject>();
+        var camera = Camera.main;
+        if (camera == null) return found;
+        foreach (var go in drawn)
+        {
+            var r = go.GetComponent<Renderer>();
+            if (r == null || !r.isVisible || go.GetComponentInParent<Canvas>() != null) continue;
+            var v = camera.WorldToViewportPoint(go.transform.position);
+            if (v.x < 0f || v.x > 1f || v.y < 0f || v.y > 1f) continue;
+            var owner = go.transform;
+            while (owner != null && !HoldsGameComponent(owner.gameObject)) owner = owner.parent;
+            var named = owner != null ? owner.gameObject : go;
+            if (!found.Contains(named)) found.Add(named);
+        }
+        return found;
+    }
+
+    static bool HoldsGameComponent(GameObject go)
+    {
+        foreach (var c in go.GetComponents<MonoBehaviour>())
+            if (c != null && c.GetType().Assembly == GameAssembly) return true;
+        return false;
     }
 
     static string Quote(string text) { return "\"" + text.Replace("\n", "\\n") + "\""; }

@@ -25,7 +25,7 @@ public class MapLoader : MonoBehaviour
     [SerializeField] LoadingMapEffect loadingMapEffect;
 
     bool mapScaleAnimationComplete;
-    int showUnlockablesCoroutinesCount = Int32.MinValue;
+    int showUnlockablesCoroutinesCount;
     bool isShowingRankGainedMenu;
     Coroutine coWaitForUnlockablesAfterLoadScreen;
     List<QuestsPanel> questPanels;

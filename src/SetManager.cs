@@ -230,11 +230,11 @@ public class SetManager : CommonReader, ISaveable
 		if (current_menu != null)
 			current_menu.Lock();
 
-		// Cells are cleared before ActiveSet changes, and DrawMap refills the same collection for
-		// the new set.
-		TilesStorage.Instance.CellCollection.ClearCells();
-		
 		ActiveSet = newSet;
+
+		// The new set's cells are loaded and cleared once ActiveSet names them; DrawMap refills
+		// that collection.
+		TilesStorage.Instance.CellCollection.ClearCells();
 
 		MapController.Instance.Map.Clear();
 		

@@ -8,37 +8,50 @@ using Xunit;
 
 public class MapBattleTests
 {
-    // Job 5: the map's cells are set 1's data (Resources/Sets/1: 36 tiles, missions 1..4); only mission 1, next
-    // to the start, can be tapped open; the battle menu's OK handler (EnterTheBattleMenu.OnButtonOKClicked)
-    // takes the fuel and MapController.LoadBattle loads the Battle scene for that mission.
+    // Job 5: the map's cells are set 1's data (Resources/Sets/1: 36 tiles, missions 1..4); a first start offers
+    // mission 1 in EnterTheBattleMenu; tapping mission 1's tile (cell 1 1, next to the start) opens that menu, and
+    // its OK button takes the fuel and loads the Battle scene. Set 2 (unlocked by the stars of set 1's wins) opens
+    // onto its mission 5, whose tile opens it the same way.
     [Fact]
-    public void MapCellsComeFromTheSetAndAnOpenMissionStartsItsBattle() => TestGame.Fresh(PickMission_);
+    public void TappingAMissionTileOpensItsMenuAndItsOkButtonStartsTheBattle() => TestGame.Fresh(PickMission_);
 
     static void PickMission_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        // The load screen draws the set, then the map and its loader come up.
-        TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map to show");
+        TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is EnterTheBattleMenu), 600, "the first battle to be offered");
         var cells = TilesStorage.Instance.CellCollection;
         Assert.Equal(36, cells.MainTiles.Count());
         Assert.Equal(new[] { 1, 2, 3, 4 }, cells.MissionCoords.Select(p => p.Key));
-        Assert.Equal(new Vector2(3, 1), cells.MissionCoords.First(p => p.Key == 2).Value);
-        Assert.All(cells.MissionCoords, p => Assert.Equal(Cell.Type.Mission, cells.GetCell(p.Value).CellType));
-        // MapViewer opens EnterTheBattleMenu for a mission cell from PreGreen on.
-        var open = cells.MissionCoords.Where(p => cells.GetCell(p.Value).CellColor >= Cell.Color.PreGreen).Select(p => p.Key);
-        Assert.Equal(new[] { 1 }, open);
+        Assert.Equal(new Vector2(1, 1), cells.MissionCoords.First(p => p.Key == 1).Value);
+        Assert.Contains("\"mission.id1\"", GameHost.Screen());
+        Assert.Contains("EnterTheBattleMenu(Clone)/buttonOkText \"" + WebConfigParams.Instance.StaminaSpendBattle + "\"", GameHost.Screen());
 
-        var mission = MissionsStorage.Instance.Missions[1];
-        int cost = WebConfigParams.Instance.StaminaSpendBattle;
+        Assert.True(GameHost.Tap("buttonClose"));
+        Assert.Empty(GameHost.OpenMenus());
+        Assert.Contains("map/cells/Cell 1 1 (over MapController/mapScroller)", GameHost.Screen());
+        Assert.True(GameHost.Tap("Cell 1 1"));
+        Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
+        Assert.Contains("\"mission.id1\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonClose"));
+
+        // Set 1 won with all its stars unlocks set 2 (the set menu's choice changes the set).
+        foreach (var id in new[] { 1, 2, 3, 4 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
+        Assert.True(SetManager.Instance.IsSetUnlocked(2));
+        SetManager.Instance.ChangeSet(2, null);
+        TestGame.RunUntil(() => SetManager.Instance.ActiveSet == 2 && MapController.Instance.MapGenerator.AreAllTilesInitialized, 300, "set 2's map");
+        Assert.Equal(new[] { 5 }, TilesStorage.Instance.CellCollection.MissionCoords.Select(p => p.Key));
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap("Cell 1 1"));
+        Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
+        Assert.Contains("\"mission.id5\"", GameHost.Screen());
+
         int fuel = StaminaManager.Instance.Stamina;
-        Assert.True(cost > 0 && fuel >= cost);
-        StaminaManager.Instance.Remove(cost);
-        MapController.Instance.LoadBattle(mission);
+        Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
         Assert.Equal("Battle", GameHost.LoadedScenes.Last());
-        Assert.Same(mission, GameController.Settings.Mission);
+        Assert.Same(MissionsStorage.Instance.Missions[5], GameController.Settings.Mission);
         Assert.Equal(GameController.Mode.Campaign, GameController.Settings.Mode);
-        Assert.Equal(fuel - cost, StaminaManager.Instance.Stamina);
+        Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendBattle, StaminaManager.Instance.Stamina);
         GameHost.Stop();
     }
 

@@ -40,7 +40,6 @@ public class MapBattleTests
         SetManager.Instance.ChangeSet(2, null);
         TestGame.RunUntil(() => SetManager.Instance.ActiveSet == 2 && MapController.Instance.MapGenerator.AreAllTilesInitialized, 300, "set 2's map");
         Assert.Equal(new[] { 5 }, TilesStorage.Instance.CellCollection.MissionCoords.Select(p => p.Key));
-        GameHost.Run(30);
         Assert.True(GameHost.Tap("Cell 1 1"));
         Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
         Assert.Contains("\"mission.id5\"", GameHost.Screen());

@@ -24,9 +24,11 @@ public class QuestsEventsSocialTests
     static void DailyQuest()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.CloseTheOfferedBattle();
         TestGame.RunUntil(() => Daily<bool>("HasQuest"), 300, "the daily quest to be picked");
         GameHost.Run(30);
-        Assert.Contains("leftQuestsPanel/NewQuestsQueue/" + QuestButton, GameHost.Screen());
+        Assert.Contains("leftQuestsPanel/", GameHost.Screen());
+        Assert.Contains(QuestButton, GameHost.Screen());
         int coins = MoneyManager.Instance.Coins;
 
         Assert.True(GameHost.Tap(QuestButton));

@@ -65,8 +65,7 @@ public class ServicesSettingsTests
     static void Inbox_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
-        GameHost.Run(90); // a first start's map offers the first battle first
+        TestGame.CloseTheOfferedBattle();
         var log = CaptureLog();
         MenuManager.Instance.Present<InboxMenu>();
         GameHost.Run(15);

@@ -110,8 +110,7 @@ public class ShopEconomyTests
     static void TimeBox_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
-        GameHost.Run(90); // a first start's map offers the first battle first
+        TestGame.CloseTheOfferedBattle();
         var boxes = TimeBoxes.Instance;
         Assert.False(boxes.IsTutorialDone);
         Assert.DoesNotContain("timeBoxesQuestButtonPrefab", GameHost.Screen());
@@ -220,8 +219,7 @@ public class ShopEconomyTests
         Assert.InRange(left, TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
         var end = service.Current.ExpectedEnd;
 
-        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
-        GameHost.Run(90); // a first start's map offers the first battle first
+        TestGame.CloseTheOfferedBattle();
         MenuManager.Instance.Present<OfferMenu>(m => m.InitActiveShopBundle());
         GameHost.Run(15);
         var screen = GameHost.Screen();

@@ -59,6 +59,13 @@ public static class TestGame
         RunUntil(() => MapController.Instance != null && ConfigAndDateLoader.Instance.IsConfigLoaded && SaveGame.SaveGameService.Instance.IsLoaded, maxFrames, "the map to load");
     }
 
+    /// A first start's map offers the first battle: its close button closes it, as a player does.
+    public static void CloseTheOfferedBattle()
+    {
+        RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu is EnterTheBattleMenu, 600, "the first battle to be offered");
+        Assert.True(GameHost.Tap("buttonClose"));
+    }
+
     /// Runs frames until the condition holds; fails with what it waited for after maxFrames.
     public static void RunUntil(Func<bool> done, int maxFrames, string what)
     {

@@ -288,8 +288,7 @@ public class UnitsBusItemsTests
     {
         Start(TestGame.NewSaveDir());
         var seller = SellerManager.Instance;
-        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel");
-        GameHost.Run(90); // a first start's map offers the first battle first
+        TestGame.CloseTheOfferedBattle();
         ItemStorage.Instance.AddItem("item_bread", 4);
         for (int mission = 1; !seller.IsSellerUnlocked; mission++) MissionsStorage.Instance.AddMissionWin(mission, 3, 60);
         MenuManager.Instance.Present<TraderMenu>(m => m.Init(false));

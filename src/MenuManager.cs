@@ -286,7 +286,7 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Initializes the menu (while it is still inactive), puts it on top of its layer and shows it.
+    /// Activates and initializes the menu, puts it on top of its layer and shows it.
     /// A menu that is already open is re-initialized and moved to the top.
     /// </summary>
     public T Present<T>(Action<T> initializer = null, PresentMenuOptions options = PresentMenuOptions.None) where T : CommonMenu
@@ -342,6 +342,7 @@ public class MenuManager : MonoBehaviour
             return menu;
         }
 
+        menu.gameObject.SetActive(true);
         if (initializer != null)
         {
             initializer(menu);
@@ -353,7 +354,6 @@ public class MenuManager : MonoBehaviour
         menu.HideFinished -= OnMenuHideFinished;
         menu.HideFinished += OnMenuHideFinished;
 
-        menu.gameObject.SetActive(true);
         menu.transform.SetAsLastSibling();
         if (!menu.IsShowing)
         {
@@ -381,11 +381,11 @@ public class MenuManager : MonoBehaviour
     public T Show<T>(Action<T> initializer = null) where T : CommonMenu
     {
         T menu = GetMenu<T>();
+        menu.gameObject.SetActive(true);
         if (initializer != null)
         {
             initializer(menu);
         }
-        menu.gameObject.SetActive(true);
         menu.transform.SetAsLastSibling();
         if (!menu.IsShowing)
         {

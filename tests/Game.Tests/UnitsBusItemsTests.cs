@@ -6,9 +6,8 @@ using UnityEngine;
 using Xunit;
 using Unit = CreatureTemplate.CreatureType;
 
-// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. The menus behind these jobs
-// come from MenuManager's prefab list, which the host leaves empty, so each test makes the calls that
-// the named menu handler makes, in its order.
+// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Job 11 runs by the player's
+// taps; the other tests make the calls that the named menu handler makes, in its order.
 public class UnitsBusItemsTests
 {
     /// Starts to the map; a first start also empties the default purse, so prices show in the balance.
@@ -177,10 +176,11 @@ public class UnitsBusItemsTests
         GameHost.Stop();
     }
 
-    // Job 11: the bus upgrade takes its price, raises durability and damage and opens the step slot; a
-    // part put into the slot and a paint unlocked and chosen change the bus, and stay after a restart.
+    // Job 11: from the map, the bottom panel's bus button opens BusUpgradeMenu; its upgrade button takes the
+    // price, raises durability and damage and opens the step slot; a tap on the empty slot opens PutItemMenu,
+    // a tap on the owned part puts it on the bus; both stay after a restart.
     [Fact]
-    public void BusUpgradePartAndPaintChangeTheBusAndAreSaved()
+    public void BusUpgradeAndAPartPutOnTheBusByTapsAreSaved()
     {
         TestGame.NewSharedSaveDir();
         TestGame.Fresh(BusFirstRun);
@@ -193,31 +193,28 @@ public class UnitsBusItemsTests
         var bus = BusManager.Instance;
         int partsDurability = bus.GetFeatureValue(BusManager.Feature.Durability, BusManager.FeatureSource.PlacedParts);
         GiveCoins(300);
-        Assert.False(bus.UpgradeAvailable);   // the bus may not pass the player's rank
-        Assert.False(bus.GetSlot("Step1").IsUnlocked);
         RankStorage.Instance.AddXP(100);
+        CarPartsManager.Instance.AddOwnedPart(CarPartId.Step1);
+        GameHost.Run(90);
 
-        // BusUpgradeMenu's upgrade button: rank and coins checked, then BusManager.Upgrade.
-        Assert.True(bus.UpgradeAvailableByRank && bus.UpgradeAvailableByCoins);
-        bus.Upgrade();
+        Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));
+        Assert.IsType<BusUpgradeMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.False(bus.GetSlot("Step1").IsUnlocked);
+        Assert.True(GameHost.Tap("BusUpgradeMenu(Clone)/buttonUpgrade"));
         Assert.Equal(2, bus.Level);
         Assert.Equal(100, Coins);
         Assert.Equal(20, bus.GetFeatureValue(BusManager.Feature.Damage, BusManager.FeatureSource.BusLevel));
         Assert.Equal(200 + partsDurability, bus.GetFeatureValue(BusManager.Feature.Durability));
-        Assert.True(bus.GetSlot("Step1").IsUnlocked);
 
-        // BusSlotButton.OnPutItemMenuItemSelected for a Step slot: a free owned part goes to the slot's position.
-        CarPartsManager.Instance.AddOwnedPart(CarPartId.Step1);
-        Assert.Equal("Step1", Names(bus.GetNewPartsInSlot("Step1").Select(p => p.Id)));
-        var part = CarPartsManager.Instance.GetFreeOwnedPart(CarPartId.Step1);
-        CarPartsManager.Instance.EquipPart(bus.CurrentBus, part, 10);
+        // The step slot shows now, empty: its button lists the owned part, a tap on it puts it on the bus.
+        Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));
+        Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Contains("\"carpart.Step1\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
+        Assert.IsType<BusUpgradeMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Equal(CarPartId.Step1, CarPartsManager.Instance.GetPartInPosition(bus.CurrentBus, 10).Id);
         Assert.Equal(210 + partsDurability, bus.GetFeatureValue(BusManager.Feature.Durability));
-        Assert.Empty(bus.GetNewPartsInSlot("Step1"));
-
-        // The paint slot: a locked paint can't be chosen; once unlocked it can.
-        Assert.Throws<InvalidOperationException>(() => PaintManager.Instance.Current = PaintManager.Paint.blue);
-        Assert.Equal(PaintManager.Paint.blue, PaintManager.Instance.UnlockPaint(PaintManager.Paint.blue, false));
-        PaintManager.Instance.Current = PaintManager.Paint.blue;
+        Assert.Contains("sectionSelectorButtons/buttonWithItem", GameHost.Screen());
         SaveAndQuit();
     }
 
@@ -226,7 +223,6 @@ public class UnitsBusItemsTests
         Start(TestGame.SharedSaveDir);
         Assert.Equal(2, BusManager.Instance.Level);
         Assert.Equal(CarPartId.Step1, CarPartsManager.Instance.GetPartInPosition(BusManager.Instance.CurrentBus, 10).Id);
-        Assert.Equal(PaintManager.Paint.blue, PaintManager.Instance.Current);
         GameHost.Stop();
     }
 

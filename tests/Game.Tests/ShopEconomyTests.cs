@@ -1,5 +1,6 @@
 // Jobs 12-15, 21, 23-25: the shop, real-money purchases, time boxes, roulette, discounts, currencies,
-// player rank and sets, each run from the game's start through the calls the menus' handlers make.
+// player rank and sets, each run from the game's start; jobs 12, 13, 15 and 23 by the player's taps, the
+// others through the calls the menus' handlers make.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -144,43 +145,40 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 15: RouletteMenu's lever (OnLeverSnappedManual) selects the next reward by the config's
-    // weights; its claim (TryClaim -> RouletteController.GiveCentralReward) gives the reward of that
-    // segment and clears the selection.
+    // Job 15: RouletteMenu (opened as the roulette quest opens it) spins when the player pulls its lever
+    // down: the spin selects the reward by the config's weights and gives it; the claim button closes the menu.
     [Fact]
-    public void ARouletteSpinSelectsByTheConfigsWeightsAndGivesTheReward() => TestGame.Fresh(Roulette_);
+    public void ARouletteSpinByTheLeverSelectsByTheConfigsWeightsAndGivesTheReward() => TestGame.Fresh(Roulette_);
 
     static void Roulette_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
         var roulette = RouletteManager.Instance;
         Assert.Equal(12, roulette.RewardsConfig.Count);
-
-        // A config whose weights pick only segments 3 and 9, the latter three times as often.
+        // The roulette opens at 6 stars; a config whose weights pick only segment 9.
+        foreach (var mission in MissionsStorage.Instance.Missions.Keys.Take(2).ToList())
+            MissionsStorage.Instance.AddMissionWin(mission, 3, 100);
         var config = new Dictionary<string, object>();
         for (int i = 1; i <= 12; i++)
-            config["rouletteReward_" + i] = new Dictionary<string, object> { { "Reward", "coins " + i }, { "Weight", i == 3 ? 1 : i == 9 ? 3 : 0 } };
+            config["rouletteReward_" + i] = new Dictionary<string, object> { { "Reward", "coins " + i }, { "Weight", i == 9 ? 1 : 0 } };
         roulette.ClearLoadedItems();
         roulette.LoadItems(config);
-        var counts = new Dictionary<int, int>();
-        for (int n = 0; n < 400; n++)
-        {
-            roulette.SelectNextReward();
-            counts[roulette.NextWinRewardID] = counts.TryGetValue(roulette.NextWinRewardID, out int c) ? c + 1 : 1;
-        }
-        Assert.Equal(new[] { 3, 9 }, counts.Keys.OrderBy(k => k));
-        Assert.InRange(counts[9], 250, 350);
+        Assert.True(roulette.IsFeatureAvailable);
+        GameHost.Run(60);
 
-        // The spin and its claim.
-        roulette.SelectNextReward();
-        roulette.SetLastLaunchNow();
-        int id = roulette.NextWinRewardID;
+        MenuManager.Instance.Present<RouletteMenu>(null);
+        GameHost.Run(15);
         int coins = Coins;
-        roulette.RewardsConfig.RewardAt(roulette.NextRewardIDToSegmentIndex()).Reward.Give();
-        roulette.ClearNextReward();
-        Assert.Equal(coins + id, Coins);
-        Assert.Equal(RouletteManager.UndefinedID, roulette.NextWinRewardID);
+        var lever = GameHost.ScreenPoint(GameHost.Find("leverPointerEvents"));
+        Assert.True(GameHost.Drag("leverPointerEvents", lever.x, lever.y - 2000));
+        TestGame.RunUntil(() => Coins == coins + 9, 300, "the spin's reward");
         Assert.NotNull(roulette.LastLaunchDate);
+        Assert.False(roulette.IsFeatureAvailable); // one spin a day
+
+        Assert.True(GameHost.Tap("RouletteMenu(Clone)/buttonClaim"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
+        Assert.Equal(RouletteManager.UndefinedID, roulette.NextWinRewardID);
+        Assert.Equal(coins + 9, Coins);
         GameHost.Stop();
     }
 

@@ -310,6 +310,7 @@ public class BottomButtonsPanel : MonoBehaviour
     private void OnShopButtonClicked()
     {
         Debug.Log("BottomButtonsPanel.OnShopButtonClicked::::::");
+        MenuManager.Instance.Present<AssistantPackShopMenu>(m => m.Init(AssistantPackShopMenu.OpenState.ShopButton, false));
     }
 
     private void OnTeamButtonClicked()

@@ -71,33 +71,29 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 13: the real-money button (ShopCardRefresher.OnRealCurrencyButtonClicked behind
-    // ButtonBuyRealCurrency) asks StoreService for the payment; the store stand-in can't take payments,
-    // so the player is told and nothing is given.
+    // Job 13: in the shop (the bottom panel's shopButton), a card's real-money button (ButtonBuyRealCurrency)
+    // asks StoreService for the payment; the store stand-in can't take payments, so the player is told and
+    // nothing is given.
     [Fact]
     public void ARealMoneyPurchaseIsAnsweredUnpaidAndGivesNothing() => TestGame.Fresh(RealMoney_);
 
     static void RealMoney_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        var product = ShopUtils.CoinPacksInfo.GetProductId(0);
+        GameHost.Run(90);
         var received = new List<ProductId>();
         StoreService.Instance.PurchaseReceived += received.Add;
         int coinsBefore = Coins;
-        StoreService.Instance.RequestPayment(product);
-        GameHost.Run(100);
-        Assert.Empty(received);
-        Assert.Equal(coinsBefore, Coins);
-        Assert.Equal(0, StoreService.Instance.BoughtIAPCount);
 
-        // Asked directly, the store (AndroidStore -> NativeBilling) answers the payment as failed.
-        var failures = new List<IStore.StoreError>();
-        StoreService.Instance.Store.PaymentFailed += (id, transaction, error) => failures.Add(error);
-        StoreService.Instance.Store.RequestPayment(StoreService.Instance.GetInAppById(product).ShopProductId);
-        GameHost.Run(5);
-        Assert.Equal(IStore.StoreError.UNAVAILABLE, Assert.Single(failures));
+        Assert.True(GameHost.Tap("bottomButtonsPanel/shopButton"));
+        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("hugeBtnBuyRealCurrency/buttonBuy"));
+        GameHost.Run(60);
         Assert.Empty(received);
         Assert.Equal(coinsBefore, Coins);
+        Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
+        Assert.Equal(0, StoreService.Instance.BoughtIAPCount);
+        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
         GameHost.Stop();
     }
 

@@ -208,8 +208,9 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 23: adding and removing keep the balance; a removal beyond it is refused and changes
-    // nothing; rewards given with animation are stashed and shown once the scene changes; saved.
+    // Job 23: a price above the balance is refused and opens CurrenciesMenu (BusUpgradeMenu's upgrade button);
+    // its currency-pack button asks the ad stand-in for a video, which is not available, so nothing is
+    // given; once the balance covers it the price is taken; the balance never goes below zero and is saved.
     [Fact]
     public void CurrenciesKeepTheirBalanceNeverBelowZeroAndAreSaved()
     {
@@ -221,35 +222,35 @@ public class ShopEconomyTests
     static void Currencies_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        var money = MoneyManager.Instance;
-        int changes = 0;
-        money.CurrencyChanged[InGameCurrencies.Coins] += (current, delta) => changes += delta;
-        money.AddCurrency(InGameCurrencies.Coins, 120);
-        money.RemoveCurrency(InGameCurrencies.Coins, 20);
-        Assert.Equal(100, Coins);
-        Assert.Equal(100, changes);
-        Assert.Throws<InvalidOperationException>(() => money.RemoveCurrency(InGameCurrencies.Coins, 101));
-        Assert.Throws<InvalidOperationException>(() => money.AddCurrency(InGameCurrencies.Coins, -5));
-        Assert.Equal(100, Coins);
-        Assert.False(ShopUtils.TrySpendCurrency(QuestReward.Parse("coins 101"), false));
-        Assert.Equal(100, Coins);
+        RankStorage.Instance.AddXP(100);
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 150 - Coins);
+        GameHost.Run(90);
 
-        // A reward given with animation is stashed: counted, not yet shown; the next scene shows it.
-        QuestReward.Parse("coins 30").Give();
-        Assert.Equal(130, Coins);
-        Assert.Equal(100, money.CoinsVisual);
-        var oldMap = MapController.Instance;
-        SceneSwitcher.Instance.ReloadScene();
-        TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance != oldMap, 600, "the map to load again");
-        Assert.Equal(130, money.CoinsVisual);
+        Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));
+        Assert.True(GameHost.Tap("BusUpgradeMenu(Clone)/buttonUpgrade")); // costs 200
+        Assert.IsType<CurrenciesMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Equal(150, Coins);
+        Assert.Equal(1, BusManager.Instance.Level);
+        Assert.Contains("coinsBar/counter \"150\"", GameHost.Screen());
+
+        Assert.True(GameHost.Tap("LinksMenuPanel_currencyPack/button"));
+        GameHost.Run(30);
+        Assert.Equal(150, Coins);
+        Assert.True(GameHost.Tap("linksMenuContentInstance/prefab(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is BusUpgradeMenu, 120, "the currencies menu to close");
+
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 60);
+        Assert.True(GameHost.Tap("BusUpgradeMenu(Clone)/buttonUpgrade"));
+        Assert.Equal(2, BusManager.Instance.Level);
+        Assert.Equal(10, Coins);
         LeaveAndStop();
     }
 
     static void CurrenciesReload_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.Equal(130, Coins);
-        Assert.Equal(130, MoneyManager.Instance.CoinsVisual);
+        Assert.Equal(10, Coins);
+        Assert.Equal(10, MoneyManager.Instance.CoinsVisual);
         GameHost.Stop();
     }
 

@@ -124,7 +124,7 @@ public class ChestPlace : MonoBehaviour
 
     /// <summary>
     /// Flies the rewards of the opened chests that were not sent yet; fromChests starts each
-    /// flight at its chest, otherwise at the counters' default start.
+    /// flight at its chest, otherwise at this place.
     /// </summary>
     public void SendAllRewards(bool fromChests)
     {
@@ -136,16 +136,10 @@ public class ChestPlace : MonoBehaviour
             }
             chest.IsSent = true;
 
-            if (fromChests && chest.Button != null)
-            {
-                var start = chest.Button.transform.position;
-                Game.Instance.FlyingRewardAnimator.AnimateReward(chest.Reward,
-                    (rewardType, positions) => positions.StartPosition = new FlyingMoney.AnimPosition(start, null));
-            }
-            else
-            {
-                Game.Instance.FlyingRewardAnimator.AnimateReward(chest.Reward);
-            }
+            // AnimateReward has no start of its own: without one its experience and stamina flights fail.
+            var start = fromChests && chest.Button != null ? chest.Button.transform.position : transform.position;
+            Game.Instance.FlyingRewardAnimator.AnimateReward(chest.Reward,
+                (rewardType, positions) => positions.StartPosition = new FlyingMoney.AnimPosition(start, null));
         }
     }
 

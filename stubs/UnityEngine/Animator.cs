@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Animator and kin): keeps the parameters it is given and the state it
 // was told to play; the state's normalized time runs with game time over the state's clip length
-// (1 second when the controller names no clip for it). Nothing is animated.
+// (1 second when the controller names no clip for it), and the clip's events are called as that time passes
+// them. Nothing is animated.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -215,6 +216,41 @@ namespace UnityEngine
             m_HasState = true;
             m_NormalizedAtSync = normalizedTime;
             m_ClockAtSync = Clock;
+            WatchEvents(normalizedTime);
+        }
+
+        // ---- clip events ----
+
+        float m_EventsCalledTo;     // state time (seconds) up to which the clip's events were called
+        bool m_WatchingEvents;
+
+        void WatchEvents(float normalizedTime)
+        {
+            var clip = m_Controller == null ? null : m_Controller.ClipOf(m_StateHash);
+            if (clip == null || clip.events.Length == 0) return;
+            m_EventsCalledTo = normalizedTime * StateLength - 0.0001f;
+            if (m_WatchingEvents) return;
+            m_WatchingEvents = true;
+            EngineLoop.OnFrameUpdate += CallEvents;
+        }
+
+        /// Once a frame: calls the events of the playing state's clip that its time has passed, on the animator's object.
+        void CallEvents()
+        {
+            if (this == null)
+            {
+                EngineLoop.OnFrameUpdate -= CallEvents;
+                m_WatchingEvents = false;
+                return;
+            }
+            var clip = m_Controller == null || !m_HasState ? null : m_Controller.ClipOf(m_StateHash);
+            if (clip == null || !isActiveAndEnabled) return;
+            float from = m_EventsCalledTo;
+            float to = CurrentNormalizedTime * StateLength;
+            m_EventsCalledTo = to;
+            foreach (var e in clip.events)
+                if (e.time > from && e.time <= to && !string.IsNullOrEmpty(e.functionName))
+                    gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
         }
 
         public void PlayInFixedTime(string stateName) { Play(stateName); }
@@ -328,8 +364,24 @@ namespace UnityEngine
     }
 
     /// <summary>Stand-in for the engine's animation clip asset: a name, a length and whether it loops.</summary>
+    /// <summary>Stand-in for the engine's animation event: a method called by name at a time of its clip.</summary>
+    public class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
+    }
+
     public class AnimationClip : Object
     {
+        AnimationEvent[] m_Events = new AnimationEvent[0];
+
+        /// <summary>The clip's events; the animator playing the clip calls each once as the state's time passes it.</summary>
+        public AnimationEvent[] events
+        {
+            get { return (AnimationEvent[])m_Events.Clone(); }
+            set { m_Events = value == null ? new AnimationEvent[0] : (AnimationEvent[])value.Clone(); }
+        }
+
         public float length { get; set; }
         public float frameRate { get; set; }
         public bool isLooping { get; set; }

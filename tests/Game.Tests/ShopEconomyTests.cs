@@ -18,56 +18,47 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 12: AssistantPackShopMenu's box pack card (ShopCardRefresher.OnBuyPackForCurrencyButtonClicked,
-    // behind ButtonBuyBig) takes the pack's price and gives the pack; opening the case
-    // (OpenCasesSection -> AssistantPackOpenMenu.CoAnimateChestPlace) uses the pack up and gives its
-    // content; the result is saved.
+    // Job 12: the bottom panel's shopButton opens AssistantPackShopMenu; a case panel's open button, with an
+    // unopened box pack, opens AssistantPackOpenMenu, which uses the pack up and gives its content in chests;
+    // the chest tapped, a tap closes the menu; the result is saved. (No card of this shop sells box packs for
+    // coins: its cards are real-money ones, so the pack is given here as earned elsewhere.)
     [Fact]
-    public void BuyingABoxPackForCoinsTakesThePriceAndOpeningItGivesItsContent()
+    public void OpeningABoxPackInTheShopGivesItsContent()
     {
         TestGame.NewSharedSaveDir();
-        TestGame.Fresh(BuyAndOpenBox_);
-        TestGame.Fresh(BoxBoughtReloads_);
+        TestGame.Fresh(OpenBox_);
+        TestGame.Fresh(BoxOpenedReloads_);
     }
 
-    static void BuyAndOpenBox_()
+    static void OpenBox_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        var packs = Shop.Instance.BoxPacksForCurrency;
-        var price = packs.GetCostByIndex(0);
-        Assert.Equal(InGameCurrencies.Coins, price.CurrencyType);
-        Assert.Equal(100, price.CurrencyAmount);
+        GameHost.Run(90);
+        Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
+        int coins = Coins;
 
-        // Not enough coins: nothing is taken, nothing given.
-        Assert.False(ShopUtils.TrySpendCurrency(price, false));
+        Assert.True(GameHost.Tap("bottomButtonsPanel/shopButton"));
+        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Contains("leftCasePanelInstance/prefab(Clone)/textPacksCount \"1\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("leftCasePanelInstance/prefab(Clone)/buttonOpen"));
+        Assert.IsType<AssistantPackOpenMenu>(MenuManager.Instance.CurrentMenu);
+        // The case falls and opens (its animation's end event), then the chests come: one pack used, its content given.
+        TestGame.RunUntil(() => GameHost.Find("chestPrefab(Clone)") != null, 120, "the chests");
         Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
+        Assert.Equal(coins + 20, Coins); // shopReward_shop_box1_1: coins 20
 
-        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 150);
-        // The handler's own steps.
-        Assert.True(ShopUtils.TrySpendCurrency(price));
-        packs.GetRewardByIndex(0).Clone().Give();
-        Assert.Equal(50, Coins);
-        Assert.Equal(1, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
-        // The config's price is not used up by the purchase.
-        Assert.Equal(100, packs.GetCostByIndex(0).CurrencyAmount);
-
-        // Opening the case, as AssistantPackOpenMenu does: one pack used, its chests' rewards given.
-        Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, -1);
-        var boxRewards = Shop.Instance.GetBoxRewards(Shop.Box.Shop_Box1);
-        var generated = boxRewards.GenerateList(Shop.Instance.GetChestCountInBoxPack(Shop.Box.Shop_Box1), DropManager.RandomSeed.Common);
-        foreach (var reward in boxRewards.Resolve(generated, DropManager.RandomSeed.Common))
-            reward.Give(true, true, DropManager.RandomSeed.Common);
-        Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
-        Assert.Equal(70, Coins); // shopReward_shop_box1_1: coins 20
+        Assert.True(GameHost.Tap("chestPrefab(Clone)"));
+        Assert.True(GameHost.Tap("AssistantPackOpenMenu(Clone)/FullscreenCloseButton"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is AssistantPackShopMenu, 120, "the open menu to close");
+        Assert.Equal(coins + 20, Coins);
         LeaveAndStop();
     }
 
-    static void BoxBoughtReloads_()
+    static void BoxOpenedReloads_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.Equal(70, Coins);
+        Assert.Equal(20, Coins);
         Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
-        Assert.True(Shop.Instance.IsTutorialCompleted);
         GameHost.Stop();
     }
 

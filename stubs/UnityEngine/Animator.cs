@@ -363,7 +363,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Stand-in for the engine's animation clip asset: a name, a length and whether it loops.</summary>
     /// <summary>Stand-in for the engine's animation event: a method called by name at a time of its clip.</summary>
     public class AnimationEvent
     {
@@ -371,6 +370,7 @@ namespace UnityEngine
         public float time { get; set; }
     }
 
+    /// <summary>Stand-in for the engine's animation clip asset: a name, a length, whether it loops, its events.</summary>
     public class AnimationClip : Object
     {
         AnimationEvent[] m_Events = new AnimationEvent[0];

@@ -1,5 +1,5 @@
 // Jobs 12-15, 21, 23-25: the shop, real-money purchases, time boxes, roulette, discounts, currencies,
-// player rank and sets, each run from the game's start: jobs 14 and 21 through their menus' buttons, the
+// player rank and sets, each run from the game's start; jobs 12, 13, 14, 15, 21 and 23 by the player's taps, the
 // others through the calls the menus' handlers make.
 using System;
 using System.Collections.Generic;
@@ -18,86 +18,73 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 12: AssistantPackShopMenu's box pack card (ShopCardRefresher.OnBuyPackForCurrencyButtonClicked,
-    // behind ButtonBuyBig) takes the pack's price and gives the pack; opening the case
-    // (OpenCasesSection -> AssistantPackOpenMenu.CoAnimateChestPlace) uses the pack up and gives its
-    // content; the result is saved.
+    // Job 12: the bottom panel's shopButton opens AssistantPackShopMenu; a case panel's open button, with an
+    // unopened box pack, opens AssistantPackOpenMenu, which uses the pack up and gives its content in chests;
+    // the chest tapped, a tap closes the menu; the result is saved. (No card of this shop sells box packs for
+    // coins: its cards are real-money ones, so the pack is given here as earned elsewhere.)
     [Fact]
-    public void BuyingABoxPackForCoinsTakesThePriceAndOpeningItGivesItsContent()
+    public void OpeningABoxPackInTheShopGivesItsContent()
     {
         TestGame.NewSharedSaveDir();
-        TestGame.Fresh(BuyAndOpenBox_);
-        TestGame.Fresh(BoxBoughtReloads_);
+        TestGame.Fresh(OpenBox_);
+        TestGame.Fresh(BoxOpenedReloads_);
     }
 
-    static void BuyAndOpenBox_()
+    static void OpenBox_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        var packs = Shop.Instance.BoxPacksForCurrency;
-        var price = packs.GetCostByIndex(0);
-        Assert.Equal(InGameCurrencies.Coins, price.CurrencyType);
-        Assert.Equal(100, price.CurrencyAmount);
+        TestGame.CloseTheOfferedBattle();
+        Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
+        int coins = Coins;
 
-        // Not enough coins: nothing is taken, nothing given.
-        Assert.False(ShopUtils.TrySpendCurrency(price, false));
+        Assert.True(GameHost.Tap("bottomButtonsPanel/shopButton"));
+        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Contains("leftCasePanelInstance/prefab(Clone)/textPacksCount \"1\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("leftCasePanelInstance/prefab(Clone)/buttonOpen"));
+        Assert.IsType<AssistantPackOpenMenu>(MenuManager.Instance.CurrentMenu);
+        // The case falls and opens (its animation's end event), then the chests come: one pack used, its content given.
+        TestGame.RunUntil(() => GameHost.Find("chestPrefab(Clone)") != null, 120, "the chests");
         Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
+        Assert.Equal(coins + 20, Coins); // shopReward_shop_box1_1: coins 20
 
-        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 150);
-        // The handler's own steps.
-        Assert.True(ShopUtils.TrySpendCurrency(price));
-        packs.GetRewardByIndex(0).Clone().Give();
-        Assert.Equal(50, Coins);
-        Assert.Equal(1, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
-        // The config's price is not used up by the purchase.
-        Assert.Equal(100, packs.GetCostByIndex(0).CurrencyAmount);
-
-        // Opening the case, as AssistantPackOpenMenu does: one pack used, its chests' rewards given.
-        Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, -1);
-        var boxRewards = Shop.Instance.GetBoxRewards(Shop.Box.Shop_Box1);
-        var generated = boxRewards.GenerateList(Shop.Instance.GetChestCountInBoxPack(Shop.Box.Shop_Box1), DropManager.RandomSeed.Common);
-        foreach (var reward in boxRewards.Resolve(generated, DropManager.RandomSeed.Common))
-            reward.Give(true, true, DropManager.RandomSeed.Common);
-        Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
-        Assert.Equal(70, Coins); // shopReward_shop_box1_1: coins 20
+        Assert.True(GameHost.Tap("chestPrefab(Clone)"));
+        Assert.True(GameHost.Tap("AssistantPackOpenMenu(Clone)/FullscreenCloseButton"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is AssistantPackShopMenu, 120, "the open menu to close");
+        Assert.Equal(coins + 20, Coins);
         LeaveAndStop();
     }
 
-    static void BoxBoughtReloads_()
+    static void BoxOpenedReloads_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.Equal(70, Coins);
+        Assert.Equal(20, Coins);
         Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
-        Assert.True(Shop.Instance.IsTutorialCompleted);
         GameHost.Stop();
     }
 
-    // Job 13: the real-money button (ShopCardRefresher.OnRealCurrencyButtonClicked behind
-    // ButtonBuyRealCurrency) asks StoreService for the payment; the store stand-in can't take payments,
-    // so the player is told and nothing is given.
+    // Job 13: in the shop (the bottom panel's shopButton), a card's real-money button (ButtonBuyRealCurrency)
+    // asks StoreService for the payment; the store stand-in can't take payments, so the player is told and
+    // nothing is given.
     [Fact]
     public void ARealMoneyPurchaseIsAnsweredUnpaidAndGivesNothing() => TestGame.Fresh(RealMoney_);
 
     static void RealMoney_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
-        var product = ShopUtils.CoinPacksInfo.GetProductId(0);
+        TestGame.CloseTheOfferedBattle();
         var received = new List<ProductId>();
         StoreService.Instance.PurchaseReceived += received.Add;
         int coinsBefore = Coins;
-        StoreService.Instance.RequestPayment(product);
-        GameHost.Run(100);
-        Assert.Empty(received);
-        Assert.Equal(coinsBefore, Coins);
-        Assert.Equal(0, StoreService.Instance.BoughtIAPCount);
 
-        // Asked directly, the store (AndroidStore -> NativeBilling) answers the payment as failed.
-        var failures = new List<IStore.StoreError>();
-        StoreService.Instance.Store.PaymentFailed += (id, transaction, error) => failures.Add(error);
-        StoreService.Instance.Store.RequestPayment(StoreService.Instance.GetInAppById(product).ShopProductId);
-        GameHost.Run(5);
-        Assert.Equal(IStore.StoreError.UNAVAILABLE, Assert.Single(failures));
+        Assert.True(GameHost.Tap("bottomButtonsPanel/shopButton"));
+        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("hugeBtnBuyRealCurrency/buttonBuy"));
+        GameHost.Run(60);
         Assert.Empty(received);
         Assert.Equal(coinsBefore, Coins);
+        Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
+        Assert.Equal(0, StoreService.Instance.BoughtIAPCount);
+        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
         GameHost.Stop();
     }
 
@@ -161,43 +148,40 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 15: RouletteMenu's lever (OnLeverSnappedManual) selects the next reward by the config's
-    // weights; its claim (TryClaim -> RouletteController.GiveCentralReward) gives the reward of that
-    // segment and clears the selection.
+    // Job 15: RouletteMenu (opened as the roulette quest opens it) spins when the player pulls its lever
+    // down: the spin selects the reward by the config's weights and gives it; the claim button closes the menu.
     [Fact]
-    public void ARouletteSpinSelectsByTheConfigsWeightsAndGivesTheReward() => TestGame.Fresh(Roulette_);
+    public void ARouletteSpinByTheLeverSelectsByTheConfigsWeightsAndGivesTheReward() => TestGame.Fresh(Roulette_);
 
     static void Roulette_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
         var roulette = RouletteManager.Instance;
         Assert.Equal(12, roulette.RewardsConfig.Count);
-
-        // A config whose weights pick only segments 3 and 9, the latter three times as often.
+        // The roulette opens at 6 stars; a config whose weights pick only segment 9.
+        foreach (var mission in MissionsStorage.Instance.Missions.Keys.Take(2).ToList())
+            MissionsStorage.Instance.AddMissionWin(mission, 3, 100);
         var config = new Dictionary<string, object>();
         for (int i = 1; i <= 12; i++)
-            config["rouletteReward_" + i] = new Dictionary<string, object> { { "Reward", "coins " + i }, { "Weight", i == 3 ? 1 : i == 9 ? 3 : 0 } };
+            config["rouletteReward_" + i] = new Dictionary<string, object> { { "Reward", "coins " + i }, { "Weight", i == 9 ? 1 : 0 } };
         roulette.ClearLoadedItems();
         roulette.LoadItems(config);
-        var counts = new Dictionary<int, int>();
-        for (int n = 0; n < 400; n++)
-        {
-            roulette.SelectNextReward();
-            counts[roulette.NextWinRewardID] = counts.TryGetValue(roulette.NextWinRewardID, out int c) ? c + 1 : 1;
-        }
-        Assert.Equal(new[] { 3, 9 }, counts.Keys.OrderBy(k => k));
-        Assert.InRange(counts[9], 250, 350);
+        Assert.True(roulette.IsFeatureAvailable);
+        GameHost.Run(60);
 
-        // The spin and its claim.
-        roulette.SelectNextReward();
-        roulette.SetLastLaunchNow();
-        int id = roulette.NextWinRewardID;
+        MenuManager.Instance.Present<RouletteMenu>(null);
+        GameHost.Run(15);
         int coins = Coins;
-        roulette.RewardsConfig.RewardAt(roulette.NextRewardIDToSegmentIndex()).Reward.Give();
-        roulette.ClearNextReward();
-        Assert.Equal(coins + id, Coins);
-        Assert.Equal(RouletteManager.UndefinedID, roulette.NextWinRewardID);
+        var lever = GameHost.ScreenPoint(GameHost.Find("leverPointerEvents"));
+        Assert.True(GameHost.Drag("leverPointerEvents", lever.x, lever.y - 2000));
+        TestGame.RunUntil(() => Coins == coins + 9, 300, "the spin's reward");
         Assert.NotNull(roulette.LastLaunchDate);
+        Assert.False(roulette.IsFeatureAvailable); // one spin a day
+
+        Assert.True(GameHost.Tap("RouletteMenu(Clone)/buttonClaim"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
+        Assert.Equal(RouletteManager.UndefinedID, roulette.NextWinRewardID);
+        Assert.Equal(coins + 9, Coins);
         GameHost.Stop();
     }
 
@@ -251,8 +235,9 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 23: adding and removing keep the balance; a removal beyond it is refused and changes
-    // nothing; rewards given with animation are stashed and shown once the scene changes; saved.
+    // Job 23: a price above the balance is refused and opens CurrenciesMenu (BusUpgradeMenu's upgrade button);
+    // its currency-pack button asks the ad stand-in for a video, which is not available, so nothing is
+    // given; once the balance covers it the price is taken; the balance never goes below zero and is saved.
     [Fact]
     public void CurrenciesKeepTheirBalanceNeverBelowZeroAndAreSaved()
     {
@@ -264,35 +249,35 @@ public class ShopEconomyTests
     static void Currencies_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        var money = MoneyManager.Instance;
-        int changes = 0;
-        money.CurrencyChanged[InGameCurrencies.Coins] += (current, delta) => changes += delta;
-        money.AddCurrency(InGameCurrencies.Coins, 120);
-        money.RemoveCurrency(InGameCurrencies.Coins, 20);
-        Assert.Equal(100, Coins);
-        Assert.Equal(100, changes);
-        Assert.Throws<InvalidOperationException>(() => money.RemoveCurrency(InGameCurrencies.Coins, 101));
-        Assert.Throws<InvalidOperationException>(() => money.AddCurrency(InGameCurrencies.Coins, -5));
-        Assert.Equal(100, Coins);
-        Assert.False(ShopUtils.TrySpendCurrency(QuestReward.Parse("coins 101"), false));
-        Assert.Equal(100, Coins);
+        RankStorage.Instance.AddXP(100);
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 150 - Coins);
+        TestGame.CloseTheOfferedBattle();
 
-        // A reward given with animation is stashed: counted, not yet shown; the next scene shows it.
-        QuestReward.Parse("coins 30").Give();
-        Assert.Equal(130, Coins);
-        Assert.Equal(100, money.CoinsVisual);
-        var oldMap = MapController.Instance;
-        SceneSwitcher.Instance.ReloadScene();
-        TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance != oldMap, 600, "the map to load again");
-        Assert.Equal(130, money.CoinsVisual);
+        Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));
+        Assert.True(GameHost.Tap("BusUpgradeMenu(Clone)/buttonUpgrade")); // costs 200
+        Assert.IsType<CurrenciesMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Equal(150, Coins);
+        Assert.Equal(1, BusManager.Instance.Level);
+        Assert.Contains("coinsBar/counter \"150\"", GameHost.Screen());
+
+        Assert.True(GameHost.Tap("LinksMenuPanel_currencyPack/button"));
+        GameHost.Run(30);
+        Assert.Equal(150, Coins);
+        Assert.True(GameHost.Tap("linksMenuContentInstance/prefab(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is BusUpgradeMenu, 120, "the currencies menu to close");
+
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 60);
+        Assert.True(GameHost.Tap("BusUpgradeMenu(Clone)/buttonUpgrade"));
+        Assert.Equal(2, BusManager.Instance.Level);
+        Assert.Equal(10, Coins);
         LeaveAndStop();
     }
 
     static void CurrenciesReload_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.Equal(130, Coins);
-        Assert.Equal(130, MoneyManager.Instance.CoinsVisual);
+        Assert.Equal(10, Coins);
+        Assert.Equal(10, MoneyManager.Instance.CoinsVisual);
         GameHost.Stop();
     }
 

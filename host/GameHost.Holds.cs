@@ -60,6 +60,11 @@ public static partial class GameHost
             "buttonSell.Text:TextV2",
             "buttonSell.Text.coin:Image",
         } },
+        // The time boxes' slots (timeBox1_0 and timeBox1_1 in the config): a claim button and a time-left text each.
+        { "TimeBoxesMenu", new[] {
+            "buttonsClaim=2",
+            "textsTimeLeft=2",
+        } },
         // The craft panel shows the inserted items' characteristics in three small panels.
         { "TraderCraftPanel", new[] {
             "smallCharPanels=3",

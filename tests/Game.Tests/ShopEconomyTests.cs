@@ -102,10 +102,9 @@ public class ShopEconomyTests
     }
 
     // Job 14: the time boxes menu, opened as its quest button does (QuestsPanel: Present<TimeBoxesMenu>(Init)),
-    // starts the tutorial box, which opens when its time is up; its claim (TimeBoxInfo.ClaimRewardWithAnimating:
-    // no menu of the code calls it) gives its reward and starts the regular boxes; clocks buy boxes (no caller
-    // of ProcessClockReward in the code either). A box found on an opened
-    // tile is claimed by the tile reward menu's OK button (MapViewer: Present<TileRewardMenu>(Init(cell))).
+    // starts the tutorial box and shows its time left; when its time is up the box's claim button gives its
+    // reward and starts the regular boxes, and the clocks (the box currency) buy shop boxes. A box found on an
+    // opened tile is claimed by the tile reward menu's OK button (MapViewer: Present<TileRewardMenu>(Init(cell))).
     [Fact]
     public void ATimeBoxOpensWhenItsTimeIsUpAndGivesItsReward() => TestGame.Fresh(TimeBox_);
 
@@ -118,31 +117,31 @@ public class ShopEconomyTests
         Assert.False(boxes.IsTutorialDone);
         MenuManager.Instance.Present<TimeBoxesMenu>(m => m.Init());
         GameHost.Run(15);
-        Assert.Contains("menus: TimeBoxesMenu", GameHost.Screen());
-        var box = boxes.GetBoxInfo(0);
-        Assert.True(box.IsTutorial);
-        Assert.Equal(TimeBoxes.BoxState.Opening, box.State);
+        var screen = GameHost.Screen();
+        Assert.Contains("menus: TimeBoxesMenu", screen);
+        Assert.Contains("textsTimeLeft0 \"00:00:3", screen); // timeBox1_tut lasts 0.01 h (36 s)
+        Assert.DoesNotContain("buttonsClaim", screen);
+
+        // A 40 s frame passes its time: the claim button shows.
+        UnityEngine.EngineLoop.Frame(40f);
+        GameHost.Run(1);
+        Assert.True(boxes.CanClaim);
+        // Clocks: the legendary box costs 99, then the common ones 98.
+        MoneyManager.Instance.AddCurrency(TimeBoxes.BoxCompleteCurrency, 99 + 98 + 5);
+        int coins = Coins;
+        Assert.True(GameHost.Tap("TimeBoxesMenu(Clone)/buttonsClaim0"));
+        Assert.Equal(coins + 10, Coins); // timeBoxReward1_tut_1 (rank 1)
+        Assert.True(boxes.IsTutorialDone);
+        Assert.False(boxes.CanClaim);
+        Assert.Equal(1, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
+        Assert.Equal(1, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
+        Assert.Equal(5, MoneyManager.Instance.CurrencyAmount(TimeBoxes.BoxCompleteCurrency));
+        // The regular boxes open: 1 h and 4 h.
+        screen = GameHost.Screen();
+        Assert.Contains("textsTimeLeft0 \"00:59:", screen);
+        Assert.Contains("textsTimeLeft1 \"03:59:", screen);
         Assert.True(GameHost.Tap("TimeBoxesMenu(Clone)/buttonClose"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the menu to close");
-
-        // timeBox1_tut lasts 0.01 h (36 s): a 40 s frame passes its time.
-        UnityEngine.EngineLoop.Frame(40f);
-        Assert.Equal(TimeBoxes.BoxState.ReadyToClaim, box.State);
-        Assert.True(boxes.CanClaim);
-        int coins = Coins;
-        var reward = box.ClaimRewardWithAnimating();
-        Assert.Equal(10, reward.Currencies[InGameCurrencies.Coins]); // timeBoxReward1_tut_1 (rank 1)
-        Assert.Equal(coins + 10, Coins);
-        Assert.True(boxes.IsTutorialDone);
-        GameHost.Run(1);
-        Assert.False(boxes.CanClaim);
-        Assert.All(boxes.BoxInfos, b => Assert.Equal(TimeBoxes.BoxState.Opening, b.State));
-        // Clocks (the box currency) buy boxes: the legendary first (99), then common ones (98).
-        MoneyManager.Instance.AddCurrency(TimeBoxes.BoxCompleteCurrency, 99 + 98 + 5);
-        var bought = boxes.ProcessClockReward();
-        Assert.Equal(1, bought.Packs[Shop.Box.LegBox]);
-        Assert.Equal(1, bought.Packs[Shop.Box.Shop_Box1]);
-        Assert.Equal(5, MoneyManager.Instance.CurrencyAmount(TimeBoxes.BoxCompleteCurrency));
 
         // Set 1's reward tile, opened: its menu shows the reward, OK gives it once.
         var cell = TilesStorage.Instance.CellCollection.MainTiles.Single(c => c.CellReward != null);
@@ -151,7 +150,7 @@ public class ShopEconomyTests
         Assert.Equal(Cell.Reward.Waiting, cell.RewardStatus);
         MenuManager.Instance.Present<TileRewardMenu>(m => m.Init(cell), MenuManager.PresentMenuOptions.None);
         GameHost.Run(15);
-        var screen = GameHost.Screen();
+        screen = GameHost.Screen();
         Assert.Contains("textCaption \"gui.menu.tileReward.resourcesFound\"", screen);
         Assert.Contains("textCoins \"10\"", screen);
         coins = Coins;

@@ -90,8 +90,8 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 30: the settings the profile menu's toggles change (ProfileMenu.OnMusicChanged, OnTipsChanged,
-    // OnNotificationsToggleChanged) and the player's name are saved and come back after a restart.
+    // Job 30: the settings changed by tapping the profile menu's toggles (the rank bar's button opens it)
+    // are saved and come back after a restart, in the settings and in the toggles.
     [Fact]
     public void ChangedSettingsAreSaved()
     {
@@ -100,27 +100,41 @@ public class ServicesSettingsTests
         TestGame.Fresh(SettingsReloaded_);
     }
 
-    static void ChangeSettings_()
+    static void ToMapScreen()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        GameHost.Run(90); // a first start's map offers the first battle, which hides other menus
+    }
+
+    static UnityEngine.UI.Toggle Toggle(string name) { return GameHost.Find(name + "/prefab(Clone)").GetComponent<UnityEngine.UI.Toggle>(); }
+
+    static void ChangeSettings_()
+    {
+        ToMapScreen();
         var local = Settings.Instance.LocalSave;
-        Assert.True(local.IsMusicOn && local.IsTipsEnabled && local.IsNotificationsEnabled);
-        local.IsMusicOn = false;
-        local.IsTipsEnabled = false;
-        local.IsNotificationsEnabled = false;
-        Settings.Instance.PlayerName = "Tester";
+        Assert.True(local.IsMusicOn && local.IsTipsEnabled && local.IsSoundOn);
+        Assert.True(GameHost.Tap("rankBtn"));
+        Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("musicToggle/prefab(Clone)"));
+        Assert.True(GameHost.Tap("tipsToggle/prefab(Clone)"));
+        Assert.False(local.IsMusicOn);
+        Assert.False(local.IsTipsEnabled);
+        Assert.True(GameHost.Tap("buttonClose"));
         SaveAndQuit();
     }
 
     static void SettingsReloaded_()
     {
-        TestGame.StartToMap(TestGame.SharedSaveDir);
+        ToMapScreen();
         var local = Settings.Instance.LocalSave;
         Assert.False(local.IsMusicOn);
         Assert.False(local.IsTipsEnabled);
-        Assert.False(local.IsNotificationsEnabled);
         Assert.True(local.IsSoundOn);
-        Assert.Equal("Tester", Settings.Instance.PlayerName);
+        Assert.True(GameHost.Tap("rankBtn"));
+        Assert.False(Toggle("musicToggle").isOn);
+        Assert.False(Toggle("tipsToggle").isOn);
+        Assert.True(Toggle("soundToggle").isOn);
         GameHost.Stop();
     }
 

@@ -273,9 +273,10 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 37: consent withdrawn (PrivacyWithdrawMenu's Yes) and given again (PrivacyAcceptMenu's OK,
-    // which raises Accepted once) is saved with the player's data; PrivacyManager.OnLoad reads every
-    // save back as accepted.
+    // Job 37: consent withdrawn (the privacy menu's withdraw button, then Yes) and given again (the toggle,
+    // then OK) by taps is saved with the player's data; PrivacyManager.OnLoad reads every save back as
+    // accepted. The profile menu hides its privacy button in this build (ProfileMenu.Awake), so the
+    // privacy menu opens by the call that button makes.
     [Fact]
     public void ConsentIsWithdrawnGivenAndSaved()
     {
@@ -286,21 +287,32 @@ public class ServicesSettingsTests
 
     static void WithdrawConsent_()
     {
-        TestGame.StartToMap(TestGame.SharedSaveDir);
+        ToMapScreen();
         var log = CaptureLog();
         var privacy = PrivacyManager.Instance;
         Assert.Equal(PrivacyManager.State.AcceptedByUser, privacy.PrivacyState);
         int accepted = 0;
         privacy.Accepted += () => accepted++;
+        MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.AlreadyAccepted), MenuManager.PresentMenuOptions.HideTopMenu);
+        GameHost.Run(30);
 
-        privacy.WithdrawConsent();
+        Assert.True(GameHost.Tap("buttonWithdraw"));
+        Assert.IsType<PrivacyWithdrawMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("buttonYes"));
         Assert.Equal(PrivacyManager.State.NeedAccept, privacy.PrivacyState);
-        privacy.Accept();
-        privacy.Accept();
+        Assert.IsType<PrivacyAcceptMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("buttonOk")); // the toggle is off: OK is grey and does nothing
+        Assert.Equal(PrivacyManager.State.NeedAccept, privacy.PrivacyState);
+        Assert.True(GameHost.Tap("prefabInstanceToggle/prefab(Clone)"));
+        Assert.True(GameHost.Tap("buttonOk"));
         Assert.Equal(1, accepted);
         Assert.Equal(PrivacyManager.State.AcceptedByUser, privacy.PrivacyState);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
 
-        privacy.WithdrawConsent();
+        MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.AlreadyAccepted), MenuManager.PresentMenuOptions.HideTopMenu);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap("buttonWithdraw"));
+        Assert.True(GameHost.Tap("buttonYes"));
         SaveAndQuit();
         Assert.Contains(log, l => l.StartsWith("SyncManager, set value to Cognito:") && l.Contains("\"Privacy.IsAccepted\":0"));
     }

@@ -46,7 +46,12 @@ public static partial class GameHost
     public static bool Tap(string name)
     {
         var go = FindOnScreen(name);
-        if (go == null) return false;
+        return go != null && Tap(go);
+    }
+
+    /// A tap on an object the screen shows (one of several of the same name, picked by what it shows).
+    public static bool Tap(GameObject go)
+    {
         var data = Press(go);
         Run(1);
         Release(data, data.position);

@@ -114,7 +114,14 @@ namespace UnityEngine
             return n;
         }
 
-        public void Render() { current = this; current = null; }
+        /// Draws nothing; the scripts on the camera's object get OnPreRender and OnPostRender, as for a real render.
+        public void Render()
+        {
+            current = this;
+            gameObject.SendMessage("OnPreRender", SendMessageOptions.DontRequireReceiver);
+            gameObject.SendMessage("OnPostRender", SendMessageOptions.DontRequireReceiver);
+            current = null;
+        }
         public void RenderWithShader(Shader shader, string replacementTag) { }
         public void SetReplacementShader(Shader shader, string replacementTag) { }
         public void ResetReplacementShader() { }

@@ -150,8 +150,9 @@ public class QuestsEventsSocialTests
     }
 
     // Job 19: a profile that had won a mission before the book held anything gets its mission's
-    // creatures registered on load; the book turns to the new creature's spread and marks it visited;
-    // pages turn two at a time and stop at the first page.
+    // creatures registered on load; the bottom panel's zombiepedia button opens the book at the spread
+    // showing it and marks it visited; a drag of the right page to the left turns to the next spread, and
+    // the left arrow turns back to the first page.
     [Fact]
     public void ZombiepediaUnlocksMetCreaturesAndTurnsPages()
     {
@@ -172,25 +173,30 @@ public class QuestsEventsSocialTests
     static void ZombiepediaReload()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        GameHost.Run(90);
         var book = ZombiepediaManager.Instance;
         Assert.True(book.UnitsUnlockedCount > 0);
-        Assert.True(book.HaveNotVisitedUnits);
         var unit = book.NotVisitedUnits.First();
-
-        int page = book.GetNewUnitPage();
-        Assert.Equal(0, page % 2);
-        book.NavigateToNewUnit(); // ZombiepediaMenu opens at the new creature
-        Assert.Equal(page, book.LastPage);
-        Assert.Contains(book.CreaturesAtPages().Skip(2).Take(2), p => p.UnitType == unit);
-        book.MarkCurrentPagesAsVisited();
-        Assert.DoesNotContain(unit, book.NotVisitedUnits);
-
-        book.NavigateToPage(2);
-        book.ChangePage(false);
         Assert.Equal(0, book.LastPage);
         Assert.True(book.FirstPageReached());
-        book.ChangePage(false);
-        Assert.Equal(0, book.LastPage);
+
+        // The first spread shows the new creature, which opening the book marks visited.
+        Assert.True(GameHost.Tap("bottomButtonsPanel/zombiepediaButton"));
+        Assert.IsType<ZombiepediaMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Contains(book.CreaturesAtPages(), p => p.UnitType == unit);
+        Assert.DoesNotContain(unit, book.NotVisitedUnits);
+        Assert.DoesNotContain("leftButton", GameHost.Screen());
+        var right = GameHost.ScreenPoint(GameHost.Find("pointerEventsRight"));
+        Assert.True(GameHost.Drag("pointerEventsRight", right.x - 300, right.y));
+        TestGame.RunUntil(() => book.LastPage == 2, 150, "the page to turn");
+        Assert.True(book.LastPageReached());
+
+        GameHost.Run(60);
+        Assert.True(GameHost.Tap("leftButton"));
+        TestGame.RunUntil(() => book.LastPage == 0, 150, "the page to turn back");
+        Assert.True(book.FirstPageReached());
+        GameHost.Stop();
     }
 
     // Job 32: nobody is signed in, so PvP stays unavailable and asking for opponents (server unreachable)

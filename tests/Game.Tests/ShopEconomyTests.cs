@@ -259,8 +259,10 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 24: XP raises the rank; RankGainedMenu's OK (OnButtonOkClicked) takes the rank's reward
-    // once; saved.
+    // Job 24: XP raises the rank; a tap on RankGainedMenu's OK takes the rank's reward once; saved. The
+    // map shows that menu from MapLoader.CoShowRankGainedMenu, which waits for the map's unlockables to
+    // finish (never here: MapLoader's counter starts at Int32.MinValue), so the test presents it as
+    // that coroutine does.
     [Fact]
     public void XpRaisesTheRankAndItsRewardIsTakenOnce()
     {
@@ -283,9 +285,12 @@ public class ShopEconomyTests
         Assert.True(rank.NeedTakeReward);
 
         int coins = Coins;
-        var reward = rank.Reward;
-        rank.TakeReward();
-        reward.Give(true, true, DropManager.RandomSeed.Common);
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        GameHost.Run(90); // a first start's map offers the first battle, which hides other menus
+        MenuManager.Instance.Present<RankGainedMenu>();
+        TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 200, "the OK button to show");
+        Assert.Contains("rankNumber \"2\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("RankGainedMenu(Clone)/buttonOk"));
         Assert.Equal(coins + 50, Coins); // rank_2: coins 50
         Assert.False(rank.NeedTakeReward);
         Assert.Throws<InvalidOperationException>(() => rank.TakeReward());

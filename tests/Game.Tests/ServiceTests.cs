@@ -73,10 +73,12 @@ public class ServiceTests
         GameHost.Stop();
     }
 
-    // Job 41: the debug menu's "open progress" action (DebugMenu.OpenProgressDelegate: reload the map, then
-    // unlock every unit) leaves every human unit claimed in the player's profile.
+    // Job 41: the debug menu's actions by taps: its currency panel's "add many" gives 1000 coins, "open
+    // progress" (reload the map, then unlock every unit) leaves every human unit claimed in the player's
+    // profile. This production build hides the profile menu's debug button (Game.IsAppStore), so the menu
+    // opens by the call that button makes.
     [Fact]
-    public void DebugOpenProgressUnlocksEveryUnit() => TestGame.Fresh(Debug_);
+    public void DebugActionsAddCoinsAndUnlockEveryUnit() => TestGame.Fresh(Debug_);
 
     static int ClaimedUnits() =>
         ((string)JObject.Parse(SyncManager.Instance.GetJsonForServerProfile())["UnitsManager.ClaimedUnits"])
@@ -85,11 +87,21 @@ public class ServiceTests
     static void Debug_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        GameHost.Run(90);
         int humans = UnitsManager.Instance.HumanUnits.Count();
         Assert.True(ClaimedUnits() < humans);
+        int coins = MoneyManager.Instance.Coins;
+        MenuManager.Instance.Present<DebugMenu>(null, MenuManager.PresentMenuOptions.HideAllMenus);
+        GameHost.Run(30);
 
-        SceneSwitcher.Instance.LoadScene("Map", () => UnitsManager.Instance.UnlockAllUnits());
+        Assert.True(GameHost.Tap("currencyPanel/currencyAddMany"));
+        Assert.Equal(coins + 1000, MoneyManager.Instance.Coins);
+        Assert.Contains("currencyCount \"" + (coins + 1000) + "\"", GameHost.Screen());
+
+        Assert.True(GameHost.Tap("DebugMenu(Clone)/openProgress"));
         TestGame.RunUntil(() => GameHost.LoadedScenes.Count(s => s == "Map") == 2 && MapController.Instance != null, 900, "the map to reload");
+        GameHost.Run(30);
         Assert.Equal(humans, ClaimedUnits());
         GameHost.Stop();
     }

@@ -412,9 +412,10 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 43: the cross-promotion's download button (CrossPromoMenu -> CrossPromoQuest.OpenLink) opens the
-    // other game's store page where it can't be opened directly, and showing the menu starts the
-    // cooldown before it may appear again.
+    // Job 43: the cross-promotion menu's download button opens the other game's store page where it can't
+    // be opened directly, once the menu has hidden, and showing the menu starts the cooldown before it may
+    // appear again; the privacy menu's link opens the privacy policy. The menus open by the calls their
+    // buttons make (QuestsPanel's cross-promo quest button; the profile menu's privacy button, hidden here).
     [Fact]
     public void CrossPromoLinkOpensTheStorePage() => TestGame.Fresh(CrossPromoLinksOpen_);
 
@@ -422,14 +423,23 @@ public class ServicesSettingsTests
     {
         EngineLoop.Platform = RuntimePlatform.Android;
         TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        GameHost.Run(90);
         var quest = SpecialQuestManager.Instance.CrossPromoQuestDA;
         Assert.False(DeeplinksManager.Instance.CanOpenDeadahead);
 
-        quest.MenuShowed(); // CrossPromoMenu.Show
-        quest.ShowLater();
+        MenuManager.Instance.Present<CrossPromoMenu>(m => m.Init(quest));
+        GameHost.Run(30);
         Assert.False(quest.IsNeedOnPanel());
-        quest.OpenLink(); // CrossPromoMenu's download button, once the menu has hidden
+        Assert.True(GameHost.Tap("buttonOpenLink"));
+        TestGame.RunUntil(() => EngineLoop.OpenedUrls.Count > 0, 120, "the link to open");
         Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.torralio.deadahead" }, EngineLoop.OpenedUrls);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
+
+        MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.AlreadyAccepted), MenuManager.PresentMenuOptions.HideTopMenu);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap("PrivacyAcceptMenu(Clone)/linkButton"));
+        Assert.Equal(PlatformConstants.PrivacyPolicy, EngineLoop.OpenedUrls.Last());
         GameHost.Stop();
     }
 }

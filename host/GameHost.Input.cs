@@ -46,12 +46,7 @@ public static partial class GameHost
     public static bool Tap(string name)
     {
         var go = FindOnScreen(name);
-        return go != null && Tap(go);
-    }
-
-    /// A tap on an object the screen shows (one of several of the same name, picked by what it shows).
-    public static bool Tap(GameObject go)
-    {
+        if (go == null) return false;
         var data = Press(go);
         Run(1);
         Release(data, data.position);

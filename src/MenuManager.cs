@@ -286,9 +286,8 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Initializes the menu (active, so it is awake and can start its coroutines, as LanguageSelectMenu.Init
-    /// does), puts it on top of its layer and shows it. A menu that is already open is re-initialized and
-    /// moved to the top.
+    /// Initializes the menu (while it is still inactive), puts it on top of its layer and shows it.
+    /// A menu that is already open is re-initialized and moved to the top.
     /// </summary>
     public T Present<T>(Action<T> initializer = null, PresentMenuOptions options = PresentMenuOptions.None) where T : CommonMenu
     {
@@ -343,7 +342,6 @@ public class MenuManager : MonoBehaviour
             return menu;
         }
 
-        menu.gameObject.SetActive(true);
         if (initializer != null)
         {
             initializer(menu);
@@ -355,6 +353,7 @@ public class MenuManager : MonoBehaviour
         menu.HideFinished -= OnMenuHideFinished;
         menu.HideFinished += OnMenuHideFinished;
 
+        menu.gameObject.SetActive(true);
         menu.transform.SetAsLastSibling();
         if (!menu.IsShowing)
         {
@@ -377,16 +376,16 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// Shows the menu outside the stacks: the caller listens for its closing and hides it with
-    /// Hide&lt;T&gt;. The menu is active (awake) when initialized, as in Present.
+    /// Hide&lt;T&gt;.
     /// </summary>
     public T Show<T>(Action<T> initializer = null) where T : CommonMenu
     {
         T menu = GetMenu<T>();
-        menu.gameObject.SetActive(true);
         if (initializer != null)
         {
             initializer(menu);
         }
+        menu.gameObject.SetActive(true);
         menu.transform.SetAsLastSibling();
         if (!menu.IsShowing)
         {

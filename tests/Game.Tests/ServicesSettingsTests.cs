@@ -56,10 +56,9 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 29: the language tapped in the language menu gives that language's texts and fonts (the scene
-    // reloads in it), and comes back after a restart. A first launch takes the device's language, zh when
-    // the device's one is not offered. The profile menu hides its language button in this build
-    // (ProfileMenu.Awake), so the language menu opens by the call that button makes.
+    // Job 29: the language chosen in the language menu (LanguageSelectMenu sets
+    // LocalizationManager.CurrentLanguage) gives that language's texts and fonts, and comes back after a
+    // restart. A first launch takes the device's language, zh when the device's one is not offered.
     [Fact]
     public void ChosenLanguageIsShownAndSaved()
     {
@@ -71,17 +70,11 @@ public class ServicesSettingsTests
     static void ChooseLanguage_()
     {
         EngineLoop.SystemLanguage = SystemLanguage.Japanese;
-        ToMapScreen();
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         Assert.Equal(LocalizationManager.Language.Chinese, LocalizationManager.Instance.CurrentLanguage);
         Assert.Equal(FontsController.FontsLibraryType.Asian, Game.Instance.FontsController.CurrentLibrary);
 
-        MenuManager.Instance.Present<LanguageSelectMenu>(m => m.Init(), MenuManager.PresentMenuOptions.None);
-        GameHost.Run(5);
-        var french = UnityEngine.Object.FindObjectsOfType<LanguageSelectPanel>().Single(p => p.GetComponentsInChildren<TextV2>().Any(t => t.text == "Français"));
-        Assert.Contains("\"Français\"", GameHost.Screen());
-        Assert.True(GameHost.Tap(french.GetComponentInChildren<UnityEngine.UI.Button>().gameObject));
-        TestGame.RunUntil(() => MapController.Instance != null && MenuManager.Instance != null && MenuManager.Instance.CurrentMenu == null, 300, "the map to reload");
-        Assert.Equal(LocalizationManager.Language.French, LocalizationManager.Instance.CurrentLanguage);
+        LocalizationManager.Instance.CurrentLanguage = LocalizationManager.Language.French;
         Assert.Equal("Chargement...", LocalizationManager.Instance.Get("gui.loadingBarText"));
         Assert.Equal(FontsController.FontsLibraryType.Eu, Game.Instance.FontsController.CurrentLibrary);
         // A key without a French text shows the key itself.

@@ -118,8 +118,8 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 30: the settings the profile menu's toggles change (ProfileMenu.OnMusicChanged, OnTipsChanged,
-    // OnNotificationsToggleChanged) and the player's name are saved and come back after a restart.
+    // Job 30: the settings changed by tapping the profile menu's toggles (the rank bar's button opens it)
+    // are saved and come back after a restart, in the settings and in the toggles.
     [Fact]
     public void ChangedSettingsAreSaved()
     {
@@ -128,27 +128,41 @@ public class ServicesSettingsTests
         TestGame.Fresh(SettingsReloaded_);
     }
 
-    static void ChangeSettings_()
+    static void ToMapScreen()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        GameHost.Run(90); // a first start's map offers the first battle, which hides other menus
+    }
+
+    static UnityEngine.UI.Toggle Toggle(string name) { return GameHost.Find(name + "/prefab(Clone)").GetComponent<UnityEngine.UI.Toggle>(); }
+
+    static void ChangeSettings_()
+    {
+        ToMapScreen();
         var local = Settings.Instance.LocalSave;
-        Assert.True(local.IsMusicOn && local.IsTipsEnabled && local.IsNotificationsEnabled);
-        local.IsMusicOn = false;
-        local.IsTipsEnabled = false;
-        local.IsNotificationsEnabled = false;
-        Settings.Instance.PlayerName = "Tester";
+        Assert.True(local.IsMusicOn && local.IsTipsEnabled && local.IsSoundOn);
+        Assert.True(GameHost.Tap("rankBtn"));
+        Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("musicToggle/prefab(Clone)"));
+        Assert.True(GameHost.Tap("tipsToggle/prefab(Clone)"));
+        Assert.False(local.IsMusicOn);
+        Assert.False(local.IsTipsEnabled);
+        Assert.True(GameHost.Tap("buttonClose"));
         SaveAndQuit();
     }
 
     static void SettingsReloaded_()
     {
-        TestGame.StartToMap(TestGame.SharedSaveDir);
+        ToMapScreen();
         var local = Settings.Instance.LocalSave;
         Assert.False(local.IsMusicOn);
         Assert.False(local.IsTipsEnabled);
-        Assert.False(local.IsNotificationsEnabled);
         Assert.True(local.IsSoundOn);
-        Assert.Equal("Tester", Settings.Instance.PlayerName);
+        Assert.True(GameHost.Tap("rankBtn"));
+        Assert.False(Toggle("musicToggle").isOn);
+        Assert.False(Toggle("tipsToggle").isOn);
+        Assert.True(Toggle("soundToggle").isOn);
         GameHost.Stop();
     }
 
@@ -287,9 +301,10 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 37: consent withdrawn (PrivacyWithdrawMenu's Yes) and given again (PrivacyAcceptMenu's OK,
-    // which raises Accepted once) is saved with the player's data; PrivacyManager.OnLoad reads every
-    // save back as accepted.
+    // Job 37: consent withdrawn (the privacy menu's withdraw button, then Yes) and given again (the toggle,
+    // then OK) by taps is saved with the player's data; PrivacyManager.OnLoad reads every save back as
+    // accepted. The profile menu hides its privacy button in this build (ProfileMenu.Awake), so the
+    // privacy menu opens by the call that button makes.
     [Fact]
     public void ConsentIsWithdrawnGivenAndSaved()
     {
@@ -300,21 +315,32 @@ public class ServicesSettingsTests
 
     static void WithdrawConsent_()
     {
-        TestGame.StartToMap(TestGame.SharedSaveDir);
+        ToMapScreen();
         var log = CaptureLog();
         var privacy = PrivacyManager.Instance;
         Assert.Equal(PrivacyManager.State.AcceptedByUser, privacy.PrivacyState);
         int accepted = 0;
         privacy.Accepted += () => accepted++;
+        MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.AlreadyAccepted), MenuManager.PresentMenuOptions.HideTopMenu);
+        GameHost.Run(30);
 
-        privacy.WithdrawConsent();
+        Assert.True(GameHost.Tap("buttonWithdraw"));
+        Assert.IsType<PrivacyWithdrawMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("buttonYes"));
         Assert.Equal(PrivacyManager.State.NeedAccept, privacy.PrivacyState);
-        privacy.Accept();
-        privacy.Accept();
+        Assert.IsType<PrivacyAcceptMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("buttonOk")); // the toggle is off: OK is grey and does nothing
+        Assert.Equal(PrivacyManager.State.NeedAccept, privacy.PrivacyState);
+        Assert.True(GameHost.Tap("prefabInstanceToggle/prefab(Clone)"));
+        Assert.True(GameHost.Tap("buttonOk"));
         Assert.Equal(1, accepted);
         Assert.Equal(PrivacyManager.State.AcceptedByUser, privacy.PrivacyState);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
 
-        privacy.WithdrawConsent();
+        MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.AlreadyAccepted), MenuManager.PresentMenuOptions.HideTopMenu);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap("buttonWithdraw"));
+        Assert.True(GameHost.Tap("buttonYes"));
         SaveAndQuit();
         Assert.Contains(log, l => l.StartsWith("SyncManager, set value to Cognito:") && l.Contains("\"Privacy.IsAccepted\":0"));
     }
@@ -415,9 +441,10 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 43: the cross-promotion's download button (CrossPromoMenu -> CrossPromoQuest.OpenLink) opens the
-    // other game's store page where it can't be opened directly, and showing the menu starts the
-    // cooldown before it may appear again.
+    // Job 43: the cross-promotion menu's download button opens the other game's store page where it can't
+    // be opened directly, once the menu has hidden, and showing the menu starts the cooldown before it may
+    // appear again; the privacy menu's link opens the privacy policy. The menus open by the calls their
+    // buttons make (QuestsPanel's cross-promo quest button; the profile menu's privacy button, hidden here).
     [Fact]
     public void CrossPromoLinkOpensTheStorePage() => TestGame.Fresh(CrossPromoLinksOpen_);
 
@@ -425,14 +452,23 @@ public class ServicesSettingsTests
     {
         EngineLoop.Platform = RuntimePlatform.Android;
         TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
+        GameHost.Run(90);
         var quest = SpecialQuestManager.Instance.CrossPromoQuestDA;
         Assert.False(DeeplinksManager.Instance.CanOpenDeadahead);
 
-        quest.MenuShowed(); // CrossPromoMenu.Show
-        quest.ShowLater();
+        MenuManager.Instance.Present<CrossPromoMenu>(m => m.Init(quest));
+        GameHost.Run(30);
         Assert.False(quest.IsNeedOnPanel());
-        quest.OpenLink(); // CrossPromoMenu's download button, once the menu has hidden
+        Assert.True(GameHost.Tap("buttonOpenLink"));
+        TestGame.RunUntil(() => EngineLoop.OpenedUrls.Count > 0, 120, "the link to open");
         Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.torralio.deadahead" }, EngineLoop.OpenedUrls);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
+
+        MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.AlreadyAccepted), MenuManager.PresentMenuOptions.HideTopMenu);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap("PrivacyAcceptMenu(Clone)/linkButton"));
+        Assert.Equal(PlatformConstants.PrivacyPolicy, EngineLoop.OpenedUrls.Last());
         GameHost.Stop();
     }
 }

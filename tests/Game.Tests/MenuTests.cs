@@ -2,8 +2,8 @@ using Xunit;
 
 public class MenuTests
 {
-    // The host's input (issue 16): a tap on a button of the map opens its menu, the screen shows it, its close
-    // button closes it; a name that matches nothing is answered and the game goes on.
+    // The host's input (issue 16): a tap on a button of the map's bottom panel opens its menu, the screen shows it,
+    // its close button closes it; a name that matches nothing (or a covered button) is answered and the game goes on.
     [Fact]
     public void MapButtonOpensItsMenuAndCloseButtonClosesIt() => TestGame.Fresh(OpenAndClose_);
 
@@ -14,15 +14,16 @@ public class MenuTests
         TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu is EnterTheBattleMenu, 600, "the first battle to be offered");
         Assert.True(GameHost.Tap("buttonClose"));
         Assert.Null(MenuManager.Instance.CurrentMenu);
-        Assert.Contains("setChangeButton/smallButton", GameHost.Screen());
+        Assert.Contains("bottomButtonsPanel/teamButton", GameHost.Screen());
 
-        // The set-change button opens the set menu, which covers the button.
-        Assert.True(GameHost.Tap("setChangeButton/smallButton"));
-        Assert.IsType<SetSelectMenu_v2>(MenuManager.Instance.CurrentMenu);
+        // The team button opens the team menu, which covers the panel.
+        Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
+        Assert.IsType<TeamMenu>(MenuManager.Instance.CurrentMenu);
         var screen = GameHost.Screen();
-        Assert.Contains("menus: SetSelectMenu_v2", screen);
-        Assert.DoesNotContain("smallButton", screen);
-        Assert.False(GameHost.Tap("smallButton"));
+        Assert.Contains("menus: TeamMenu", screen);
+        Assert.DoesNotContain("teamButton", screen);
+        Assert.False(GameHost.Tap("teamButton"));
+        Assert.False(GameHost.Tap("no-such-button"));
 
         Assert.True(GameHost.Tap("buttonClose"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");

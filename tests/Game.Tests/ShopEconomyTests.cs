@@ -18,14 +18,37 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 12: the bottom panel's shopButton opens AssistantPackShopMenu; a case panel's open button, with an
-    // unopened box pack, opens AssistantPackOpenMenu, which uses the pack up and gives its content in chests;
+    /// A first start: the offered first battle closed, the first mission won (as a battle won
+    /// records it), then the player leaves; the next start's map opens the tiles around it.
+    static void WinTheFirstMission_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.CloseTheOfferedBattle();
+        MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 3, 100);
+        LeaveAndStop();
+    }
+
+    /// Once the map has shown the won mission (its reward given), with the stamina spent, a tap on
+    /// a tile next to it opens StaminaMenu; its military case link opens the shop.
+    static void OpenTheShopFromTheStaminaMenu()
+    {
+        TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the map to show the won mission");
+        StaminaManager.Instance.Remove(StaminaManager.Instance.Stamina);
+        Assert.True(GameHost.Tap("Cell 2 1"));
+        Assert.IsType<StaminaMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("LinksMenuPanel_MilitaryCasePack/button"));
+        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+    }
+
+    // Job 12: the shop (StaminaMenu's military case link) is AssistantPackShopMenu; a case panel's open
+    // button, with an unopened box pack, opens AssistantPackOpenMenu, which uses the pack up and gives its content in chests;
     // the chest tapped, a tap closes the menu; the result is saved. (No card of this shop sells box packs for
     // coins: its cards are real-money ones, so the pack is given here as earned elsewhere.)
     [Fact]
     public void OpeningABoxPackInTheShopGivesItsContent()
     {
         TestGame.NewSharedSaveDir();
+        TestGame.Fresh(WinTheFirstMission_);
         TestGame.Fresh(OpenBox_);
         TestGame.Fresh(BoxOpenedReloads_);
     }
@@ -33,12 +56,9 @@ public class ShopEconomyTests
     static void OpenBox_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        TestGame.CloseTheOfferedBattle();
         Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
+        OpenTheShopFromTheStaminaMenu();
         int coins = Coins;
-
-        Assert.True(GameHost.Tap("bottomButtonsPanel/shopButton"));
-        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
         Assert.Contains("leftCasePanelInstance/prefab(Clone)/textPacksCount \"1\"", GameHost.Screen());
         Assert.True(GameHost.Tap("leftCasePanelInstance/prefab(Clone)/buttonOpen"));
         Assert.IsType<AssistantPackOpenMenu>(MenuManager.Instance.CurrentMenu);
@@ -57,27 +77,29 @@ public class ShopEconomyTests
     static void BoxOpenedReloads_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.Equal(20, Coins);
+        Assert.Equal(30 + 20, Coins); // the first mission's reward and the box's
         Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
         GameHost.Stop();
     }
 
-    // Job 13: in the shop (the bottom panel's shopButton), a card's real-money button (ButtonBuyRealCurrency)
-    // asks StoreService for the payment; the store stand-in can't take payments, so the player is told and
+    // Job 13: in the shop (StaminaMenu's military case link), a card's real-money button
+    // (ButtonBuyRealCurrency) asks StoreService for the payment; the store stand-in can't take payments, so the player is told and
     // nothing is given.
     [Fact]
-    public void ARealMoneyPurchaseIsAnsweredUnpaidAndGivesNothing() => TestGame.Fresh(RealMoney_);
+    public void ARealMoneyPurchaseIsAnsweredUnpaidAndGivesNothing()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(WinTheFirstMission_);
+        TestGame.Fresh(RealMoney_);
+    }
 
     static void RealMoney_()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
-        TestGame.CloseTheOfferedBattle();
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         var received = new List<ProductId>();
         StoreService.Instance.PurchaseReceived += received.Add;
+        OpenTheShopFromTheStaminaMenu();
         int coinsBefore = Coins;
-
-        Assert.True(GameHost.Tap("bottomButtonsPanel/shopButton"));
-        Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
         Assert.True(GameHost.Tap("hugeBtnBuyRealCurrency/buttonBuy"));
         GameHost.Run(60);
         Assert.Empty(received);
@@ -258,7 +280,7 @@ public class ShopEconomyTests
         Assert.IsType<CurrenciesMenu>(MenuManager.Instance.CurrentMenu);
         Assert.Equal(150, Coins);
         Assert.Equal(1, BusManager.Instance.Level);
-        Assert.Contains("coinsBar/counter \"150\"", GameHost.Screen());
+        Assert.Contains("coinsBar \"150\"", GameHost.Screen());
 
         Assert.True(GameHost.Tap("LinksMenuPanel_currencyPack/button"));
         GameHost.Run(30);

@@ -131,8 +131,7 @@ public class ServicesSettingsTests
     static void ToMapScreen()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
-        GameHost.Run(90); // a first start's map offers the first battle, which hides other menus
+        TestGame.CloseTheOfferedBattle(); // a map without a won battle offers the first battle, which covers the map
     }
 
     static UnityEngine.UI.Toggle Toggle(string name) { return GameHost.Find(name + "/prefab(Clone)").GetComponent<UnityEngine.UI.Toggle>(); }
@@ -452,8 +451,7 @@ public class ServicesSettingsTests
     {
         EngineLoop.Platform = RuntimePlatform.Android;
         TestGame.StartToMap(TestGame.NewSaveDir());
-        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
-        GameHost.Run(90);
+        TestGame.CloseTheOfferedBattle();
         var quest = SpecialQuestManager.Instance.CrossPromoQuestDA;
         Assert.False(DeeplinksManager.Instance.CanOpenDeadahead);
 

@@ -28,8 +28,10 @@ public static partial class GameHost
             "textItems^itemsRow:CanvasGroup,HorizontalLayoutGroup",
             "textUnits^unitsRow:CanvasGroup,HorizontalLayoutGroup",
         } },
-        // An offer: the slots of the bundle's paints, its units' costs and abilities (up to 4 units, as Swat has).
+        // An offer: its currencies' reward panel, the slots of the bundle's paints, its units' costs and abilities
+        // (up to 4 units, as Swat has).
         { "OfferMenu", new[] {
+            "currencyRewardPrefabInstance.prefab:RewardPanel",
             "paintImages=1",
             "costManaPrefabInstances=4",
             "costManaPrefabInstances.*.prefab:CostMana",

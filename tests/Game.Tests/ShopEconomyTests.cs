@@ -309,8 +309,7 @@ public class ShopEconomyTests
         Assert.True(rank.NeedTakeReward);
 
         int coins = Coins;
-        TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
-        GameHost.Run(90); // a first start's map offers the first battle, which hides other menus
+        TestGame.CloseTheOfferedBattle();
         MenuManager.Instance.Present<RankGainedMenu>();
         TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 200, "the OK button to show");
         Assert.Contains("rankNumber \"2\"", GameHost.Screen());

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Animator and kin): keeps the parameters it is given and the state it
 // was told to play; the state's normalized time runs with game time over the state's clip length
-// (1 second when the controller names no clip for it). Nothing is animated.
+// (1 second when the controller names no clip for it). Nothing is animated; a clip's events are sent, as
+// messages to the animator's object, when the played state's time passes them (after Update, as the engine does).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -78,10 +79,36 @@ namespace UnityEngine
         float m_Speed = 1f;
         float m_ManualClock;        // time advanced through Update(deltaTime)
 
+        static readonly List<Animator> s_WithEvents = new List<Animator>();
+        float m_EventsAt;           // normalized time up to which the state's events were sent
+
         public Animator()
         {
             updateMode = AnimatorUpdateMode.Normal;
             cullingMode = AnimatorCullingMode.AlwaysAnimate;
+        }
+
+        /// <summary>Sends the events of each playing state's clip that its time passed since the last call.</summary>
+        internal static void SendClipEvents()
+        {
+            foreach (var a in s_WithEvents.ToArray())
+            {
+                if (a == null) { s_WithEvents.Remove(a); continue; }
+                if (!a.m_HasState || !a.enabled || !a.gameObject.activeInHierarchy) continue;
+                var clip = a.m_Controller == null ? null : a.m_Controller.ClipOf(a.m_StateHash);
+                if (clip == null || clip.events.Length == 0) continue;
+                float from = a.m_EventsAt, to = a.CurrentNormalizedTime;
+                bool loop = clip.isLooping;
+                if (!loop) to = Math.Min(to, 1f);
+                a.m_EventsAt = to;
+                foreach (var e in clip.events)
+                {
+                    float at = e.time / a.StateLength;
+                    for (float k = loop ? (float)Math.Floor(from) : 0f; k + at <= to; k++)
+                        if (k + at > from && e.functionName != null && a != null)
+                            a.gameObject.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
+                }
+            }
         }
 
         public RuntimeAnimatorController runtimeAnimatorController
@@ -215,6 +242,9 @@ namespace UnityEngine
             m_HasState = true;
             m_NormalizedAtSync = normalizedTime;
             m_ClockAtSync = Clock;
+            // An event at the state's start time is sent too.
+            m_EventsAt = normalizedTime - 1e-5f;
+            if (!s_WithEvents.Contains(this)) s_WithEvents.Add(this);
         }
 
         public void PlayInFixedTime(string stateName) { Play(stateName); }
@@ -335,8 +365,22 @@ namespace UnityEngine
         public bool isLooping { get; set; }
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
+        AnimationEvent[] m_Events = new AnimationEvent[0];
+        public AnimationEvent[] events
+        {
+            get { return (AnimationEvent[])m_Events.Clone(); }
+            set { m_Events = value == null ? new AnimationEvent[0] : (AnimationEvent[])value.Clone(); }
+        }
+        public void AddEvent(AnimationEvent evt) { var l = new List<AnimationEvent>(m_Events); l.Add(evt); m_Events = l.ToArray(); }
 
         public AnimationClip() { frameRate = 60f; length = 1f; }
+    }
+
+    /// <summary>Stand-in for the engine's animation event: the message a clip sends at a time (seconds).</summary>
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
     }
 
     /// <summary>Stand-in for the engine's animator controller asset: the clips of its states (a state is named

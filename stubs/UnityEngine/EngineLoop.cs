@@ -193,6 +193,7 @@ namespace UnityEngine
                 Invoker.Run();
                 RunPosted();
                 Coroutines.RunUpdatePhase();
+                Animator.SendClipEvents();
                 var h = OnFrameUpdate;
                 if (h != null)
                 {

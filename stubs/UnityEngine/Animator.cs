@@ -94,7 +94,8 @@ namespace UnityEngine
             foreach (var a in s_WithEvents.ToArray())
             {
                 if (a == null) { s_WithEvents.Remove(a); continue; }
-                if (!a.m_HasState || !a.enabled || !a.gameObject.activeInHierarchy) continue;
+                // A disabled animator stepped by hand (Update) sends its events too.
+                if (!a.m_HasState || !a.gameObject.activeInHierarchy) continue;
                 var clip = a.m_Controller == null ? null : a.m_Controller.ClipOf(a.m_StateHash);
                 if (clip == null || clip.events.Length == 0) continue;
                 float from = a.m_EventsAt, to = a.CurrentNormalizedTime;

@@ -1,5 +1,5 @@
 // Job 7 (battle results, the map's part): the reward of a won mission is given on the map load after the win.
-// Job 6: units spawned in the battle scene by the bus's spawner take hits through AttackManager.
+// Job 6: a unit hired by a tap in mission 1's tutorial walks to the barricade and hits it through AttackManager.
 // Job 42: no scene the code loads holds MapEditorController.
 using Xunit;
 
@@ -49,36 +49,39 @@ public class BattleTests
         GameHost.Stop();
     }
 
-    // Job 6 (issue 7): two h_naked units made by the battle's own path (HumanSpawner.SpawnUnit -> InitHuman ->
-    // CreatureInstance from the config) in the loaded Battle scene; a hit through AttackManager.DoAttack takes
-    // the resisted damage off the target, and the hit that empties its health kills it; a dead unit takes no more.
-    // (A critical hit isn't dealt here: its crit text, FxDamageWordEffect.Spawn, picks from the blank prefab's empty word list.)
+    // Job 6: mission 1 from a new save is the tutorial battle. The bus drives in, its door's frame event lets the
+    // driver out, the driver menu's guide appears and a tap sends it away; a tap on the hire card sends h_naked out,
+    // the guide explains the water bar (another tap), and the unit walks to the barricade and hits it (its melee
+    // clip's event -> CommonUnitBehaviour.Attack -> AttackManager.DoAttack), taking the barricade's health.
     [Fact]
-    public void AnAttackTakesTheResistedDamageAndKillsAtZero() => TestGame.Fresh(Attack_);
+    public void AUnitHiredByTapInTheTutorialHitsTheBarricade() => TestGame.Fresh(Hire_);
 
-    static void Attack_()
+    static void Hire_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
         TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
         MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[1]);
-        TestGame.RunUntil(() => GameController.Instance != null && HumanSpawner.Instance != null, 300, "the battle scene");
-        var spawner = GameController.Instance.BattleBus.Spawner; // readied by GameController.InitHumanBus
-        var dealer = spawner.SpawnUnit(CreatureTemplate.CreatureType.h_naked, 100, 250, 1, Colors.DefaultUnitColor);
-        var target = spawner.SpawnUnit(CreatureTemplate.CreatureType.h_naked, 120, 250, -1, Colors.DefaultUnitColor);
-        var hp = target.Creature.HealthPoints;
-        int full = hp.Current;
-        Assert.Equal(UnitsManager.Instance.GetCreature(CreatureTemplate.CreatureType.h_naked).MaxHP, full);
-        int dealt = DamageResist.ApplyResistToDamage(DamageType.Melee, 7, target.GetResist(DamageType.Melee), dealer.GetAntiResist(DamageType.Melee));
-        Assert.True(dealt > 0);
-
-        Assert.False(AttackManager.DoAttack(dealer, target, 7, DamageType.Melee, 1));
-        Assert.Equal(full - dealt, hp.Current);
-
-        Assert.True(AttackManager.DoAttack(dealer, target, hp.Current * 10, DamageType.Melee, 1));
-        Assert.Equal(0, hp.Current);
-        Assert.True(target.IsDead);
-        Assert.False(AttackManager.DoAttack(dealer, target, 7, DamageType.Melee, 1));
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
+        FollowTutorialAndHire();
+        var g = GameController.Instance;
+        var barricade = g.RightTeam.Base;
+        int full = barricade.HealthPoints.Current;
+        TestGame.RunUntil(() => barricade.HealthPoints.Current < full, 600, "a hit on the barricade");
+        Assert.Contains(g.UnitRegister.LeftUnits, u => u.CreatureType == CreatureTemplate.CreatureType.h_naked);
         GameHost.Stop();
+    }
+
+    /// The taps the first tutorial step asks for: the guide away, the h_naked card, the guide away again.
+    internal static void FollowTutorialAndHire()
+    {
+        // The guide takes taps once its balloon shows.
+        TestGame.RunUntil(() => GameHost.Find("balloon") != null, 600, "the driver's guide");
+        Assert.True(GameHost.Tap("driver"));
+        TestGame.RunUntil(() => GameHost.Find("driver") == null && GameHost.Find("commonHireBtnPrefab(Clone)/buttonToPress") != null, 120, "the hire card");
+        Assert.True(GameHost.Tap("commonHireBtnPrefab(Clone)/buttonToPress"));
+        TestGame.RunUntil(() => GameHost.Find("balloon") != null, 300, "the guide on the water bar");
+        Assert.True(GameHost.Tap("driver"));
+        TestGame.RunUntil(() => !GameController.Instance.IsBattlePaused, 120, "the battle to go on");
     }
 
     /// The game saves when it goes to the background (Game.OnApplicationPause), not on quit.

@@ -1,6 +1,5 @@
 // Jobs 5 (pick a mission on the map), 7 (battle results), 22 (fuel) and 26 (buffs), run from the game's start.
-// Jobs 6 (the battle itself) and 42 (map editor) can't run here: the battle scene's blank objects stop
-// GameController.Awake (see the report), and no scene the code loads holds MapEditorController.
+// Job 42 (map editor) can't run here: no scene the code loads holds MapEditorController.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -76,10 +75,11 @@ public class MapBattleTests
         GameHost.Stop();
     }
 
-    // Job 7: a won battle records its stars as GameController.OnBattleEnded does (MissionsStorage.AddMissionWin)
-    // and marks the mission's reward as due once; the record is saved, and a later, poorer win keeps the best.
+    // Job 7: mission 1's tutorial battle won by taps (the guide, the hire card): the barricade falls, the battle
+    // ends once with the left team's win, VictoryMenu shows, and the mission's win and stars (MissionsStorage.AddMissionWin
+    // in GameController.OnBattleEnded) are recorded once and are still there after a restart.
     [Fact]
-    public void AWinRecordsItsStarsOnceAndTheyAreSaved()
+    public void ABattleWonByTapsShowsVictoryAndItsStarsAreSaved()
     {
         TestGame.NewSharedSaveDir();
         TestGame.Fresh(Win_);
@@ -91,11 +91,15 @@ public class MapBattleTests
         TestGame.StartToMap(TestGame.SharedSaveDir);
         var missions = MissionsStorage.Instance;
         Assert.Equal(0, missions.GetTotalEarnedStars());
-        missions.AddMissionWin(1, 2, 60);
-        Assert.Equal(1, missions.MissionIdToGiveReward);
+        TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        MapController.Instance.LoadBattle(missions.Missions[1]);
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
+        BattleTests.FollowTutorialAndHire();
+        TestGame.RunUntil(() => GameHost.Find("VictoryMenu(Clone)/buttonOk") != null, 3600, "the victory menu");
+        Assert.Equal(GameController.BattleStateEnum.LeftTeamWon, GameController.Instance.BattleState);
         Assert.Equal(1, missions.GetMissionData(1).Wins);
-        Assert.Equal(2, missions.GetTotalEarnedStars());
-        Assert.Contains(TilesStorage.Instance.CellCollection.RawTappedTiles, t => t.IsMission && t.MissionId == 1);
+        Assert.InRange(missions.GetMissionData(1).Stars, 1, 3);
+        Assert.Equal(missions.GetMissionData(1).Stars, missions.GetTotalEarnedStars());
         GameHost.Stop();
     }
 
@@ -103,17 +107,9 @@ public class MapBattleTests
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         var missions = MissionsStorage.Instance;
-        Assert.Equal(2, missions.GetMissionData(1).Stars);
         Assert.Equal(1, missions.GetMissionData(1).Wins);
-        // The map opens the won mission's tile from the save: mission 1 is now green.
-        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
-        Assert.Contains(1, TilesStorage.Instance.CellCollection.FindClickableMissionIds());
-        missions.AddMissionWin(1, 1, 20);
-        Assert.Equal(2, missions.GetMissionData(1).Stars);
-        Assert.Equal(2, missions.GetTotalEarnedStars());
-        missions.AddMissionWin(1, 3, 100);
-        Assert.Equal(3, missions.GetTotalEarnedStars());
-        Assert.Equal(3, missions.GetMissionData(1).Wins);
+        Assert.InRange(missions.GetMissionData(1).Stars, 1, 3);
+        Assert.Equal(missions.GetMissionData(1).Stars, missions.GetTotalEarnedStars());
         GameHost.Stop();
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Collider and its shapes): keeps the shape and works out its
-// world bounds; there is no physics simulation here, so no contacts or triggers happen.
+// world bounds; there is no physics simulation here, only the trigger messages of overlapping bounds (Rigidbody.cs).
 using System;
 
 namespace UnityEngine

@@ -183,6 +183,7 @@ namespace UnityEngine
                     try
                     {
                         Engine.RunUpdate("FixedUpdate");
+                        TriggerContacts.Step();
                         Coroutines.RunFixedPhase();
                     }
                     finally { Time.s_InFixedStep = false; }
@@ -245,6 +246,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Engine.Reset();
+            TriggerContacts.Reset();
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();

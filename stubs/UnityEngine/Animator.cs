@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Animator and kin): keeps the parameters it is given and the state it
 // was told to play; the state's normalized time runs with game time over the state's clip length
-// (1 second when the controller names no clip for it), and the clip's events are called as that time passes
-// them. Nothing is animated.
+// (1 second when the controller names no clip for it). Nothing is animated; a clip's events are sent, as
+// messages to the animator's object, when the played state's time passes them (after Update, as the engine does).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -79,10 +79,37 @@ namespace UnityEngine
         float m_Speed = 1f;
         float m_ManualClock;        // time advanced through Update(deltaTime)
 
+        static readonly List<Animator> s_WithEvents = new List<Animator>();
+        float m_EventsAt;           // normalized time up to which the state's events were sent
+
         public Animator()
         {
             updateMode = AnimatorUpdateMode.Normal;
             cullingMode = AnimatorCullingMode.AlwaysAnimate;
+        }
+
+        /// <summary>Sends the events of each playing state's clip that its time passed since the last call.</summary>
+        internal static void SendClipEvents()
+        {
+            foreach (var a in s_WithEvents.ToArray())
+            {
+                if (a == null) { s_WithEvents.Remove(a); continue; }
+                // A disabled animator stepped by hand (Update) sends its events too.
+                if (!a.m_HasState || !a.gameObject.activeInHierarchy) continue;
+                var clip = a.m_Controller == null ? null : a.m_Controller.ClipOf(a.m_StateHash);
+                if (clip == null || clip.events.Length == 0) continue;
+                float from = a.m_EventsAt, to = a.CurrentNormalizedTime;
+                bool loop = clip.isLooping;
+                if (!loop) to = Math.Min(to, 1f);
+                a.m_EventsAt = to;
+                foreach (var e in clip.events)
+                {
+                    float at = e.time / a.StateLength;
+                    for (float k = loop ? (float)Math.Floor(from) : 0f; k + at <= to; k++)
+                        if (k + at > from && e.functionName != null && a != null)
+                            a.gameObject.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
+                }
+            }
         }
 
         public RuntimeAnimatorController runtimeAnimatorController
@@ -216,41 +243,9 @@ namespace UnityEngine
             m_HasState = true;
             m_NormalizedAtSync = normalizedTime;
             m_ClockAtSync = Clock;
-            WatchEvents(normalizedTime);
-        }
-
-        // ---- clip events ----
-
-        float m_EventsCalledTo;     // state time (seconds) up to which the clip's events were called
-        bool m_WatchingEvents;
-
-        void WatchEvents(float normalizedTime)
-        {
-            var clip = m_Controller == null ? null : m_Controller.ClipOf(m_StateHash);
-            if (clip == null || clip.events.Length == 0) return;
-            m_EventsCalledTo = normalizedTime * StateLength - 0.0001f;
-            if (m_WatchingEvents) return;
-            m_WatchingEvents = true;
-            EngineLoop.OnFrameUpdate += CallEvents;
-        }
-
-        /// Once a frame: calls the events of the playing state's clip that its time has passed, on the animator's object.
-        void CallEvents()
-        {
-            if (this == null)
-            {
-                EngineLoop.OnFrameUpdate -= CallEvents;
-                m_WatchingEvents = false;
-                return;
-            }
-            var clip = m_Controller == null || !m_HasState ? null : m_Controller.ClipOf(m_StateHash);
-            if (clip == null || !isActiveAndEnabled) return;
-            float from = m_EventsCalledTo;
-            float to = CurrentNormalizedTime * StateLength;
-            m_EventsCalledTo = to;
-            foreach (var e in clip.events)
-                if (e.time > from && e.time <= to && !string.IsNullOrEmpty(e.functionName))
-                    gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+            // An event at the state's start time is sent too.
+            m_EventsAt = normalizedTime - 1e-5f;
+            if (!s_WithEvents.Contains(this)) s_WithEvents.Add(this);
         }
 
         public void PlayInFixedTime(string stateName) { Play(stateName); }
@@ -363,32 +358,30 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Stand-in for the engine's animation event: a method called by name at a time of its clip.</summary>
-    public class AnimationEvent
-    {
-        public string functionName { get; set; }
-        public float time { get; set; }
-    }
-
     /// <summary>Stand-in for the engine's animation clip asset: a name, a length, whether it loops, its events.</summary>
     public class AnimationClip : Object
     {
-        AnimationEvent[] m_Events = new AnimationEvent[0];
-
-        /// <summary>The clip's events; the animator playing the clip calls each once as the state's time passes it.</summary>
-        public AnimationEvent[] events
-        {
-            get { return (AnimationEvent[])m_Events.Clone(); }
-            set { m_Events = value == null ? new AnimationEvent[0] : (AnimationEvent[])value.Clone(); }
-        }
-
         public float length { get; set; }
         public float frameRate { get; set; }
         public bool isLooping { get; set; }
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
+        AnimationEvent[] m_Events = new AnimationEvent[0];
+        public AnimationEvent[] events
+        {
+            get { return (AnimationEvent[])m_Events.Clone(); }
+            set { m_Events = value == null ? new AnimationEvent[0] : (AnimationEvent[])value.Clone(); }
+        }
+        public void AddEvent(AnimationEvent evt) { var l = new List<AnimationEvent>(m_Events); l.Add(evt); m_Events = l.ToArray(); }
 
         public AnimationClip() { frameRate = 60f; length = 1f; }
+    }
+
+    /// <summary>Stand-in for the engine's animation event: the message a clip sends at a time (seconds).</summary>
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
     }
 
     /// <summary>Stand-in for the engine's animator controller asset: the clips of its states (a state is named

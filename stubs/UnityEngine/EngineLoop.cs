@@ -183,6 +183,7 @@ namespace UnityEngine
                     try
                     {
                         Engine.RunUpdate("FixedUpdate");
+                        TriggerContacts.Step();
                         Coroutines.RunFixedPhase();
                     }
                     finally { Time.s_InFixedStep = false; }
@@ -193,6 +194,7 @@ namespace UnityEngine
                 Invoker.Run();
                 RunPosted();
                 Coroutines.RunUpdatePhase();
+                Animator.SendClipEvents();
                 var h = OnFrameUpdate;
                 if (h != null)
                 {
@@ -244,6 +246,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Engine.Reset();
+            TriggerContacts.Reset();
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();

@@ -461,6 +461,12 @@ public class MapViewer : MonoBehaviour
 
         var animatedCells = GetAnimatedCells(cells.MainTiles, clone, lastOpenedCell);
 
+        // The map's load replays every tapped tile, so the last one may hold its opening already: nothing to animate.
+        if (animatedCells.Count == 0)
+        {
+            yield break;
+        }
+
         var animatedNeighbours = animatedCells.Where(
             c => TileUtils.AreNeighbours(c.Cell.Coord, lastOpenedCell.Coord)).ToList();
 

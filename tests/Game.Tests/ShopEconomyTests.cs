@@ -57,6 +57,9 @@ public class ShopEconomyTests
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
+        // The map gives the won mission's reward (coins 30); it flies to the coins bar, which then shows the balance.
+        TestGame.RunUntil(() => GameHost.Screen().Contains("menuManager/coinsBar \"30\""), 300, "the coins bar to show the reward");
+        Assert.Equal(30, Coins);
         OpenTheShopFromTheStaminaMenu();
         int coins = Coins;
         Assert.Contains("leftCasePanelInstance/prefab(Clone)/textPacksCount \"1\"", GameHost.Screen());

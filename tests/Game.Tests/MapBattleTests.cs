@@ -23,7 +23,7 @@ public class MapBattleTests
         Assert.Equal(36, cells.MainTiles.Count());
         Assert.Equal(new[] { 1, 2, 3, 4 }, cells.MissionCoords.Select(p => p.Key));
         Assert.Equal(new Vector2(1, 1), cells.MissionCoords.First(p => p.Key == 1).Value);
-        Assert.Contains("\"mission.id1\"", GameHost.Screen());
+        Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
         Assert.Contains("EnterTheBattleMenu(Clone)/buttonOkText \"" + WebConfigParams.Instance.StaminaSpendBattle + "\"", GameHost.Screen());
 
         Assert.True(GameHost.Tap("buttonClose"));
@@ -31,7 +31,7 @@ public class MapBattleTests
         Assert.Contains("map/cells/Cell 1 1 (over MapController/mapScroller)", GameHost.Screen());
         Assert.True(GameHost.Tap("Cell 1 1"));
         Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
-        Assert.Contains("\"mission.id1\"", GameHost.Screen());
+        Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
         Assert.True(GameHost.Tap("buttonClose"));
 
         // Set 1 won with all its stars unlocks set 2 (the set menu's choice changes the set).
@@ -42,7 +42,7 @@ public class MapBattleTests
         Assert.Equal(new[] { 5 }, TilesStorage.Instance.CellCollection.MissionCoords.Select(p => p.Key));
         Assert.True(GameHost.Tap("Cell 1 1"));
         Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
-        Assert.Contains("\"mission.id5\"", GameHost.Screen());
+        Assert.Contains("textName \"Mission 5\"", GameHost.Screen());
 
         int fuel = StaminaManager.Instance.Stamina;
         Assert.True(GameHost.Tap("buttonOK"));
@@ -108,7 +108,7 @@ public class MapBattleTests
         Assert.True(GameHost.Tap("LinksMenuPanel_facebookFuel/button"));
         Assert.IsType<AskFuelMenu>(MenuManager.Instance.CurrentMenu);
         screen = GameHost.Screen();
-        Assert.Contains("textTomorrow \"menu.askfuel.asklimit\"", screen); // no friend to ask
+        Assert.Contains("textTomorrow \"You can ask for more fuel tomorrow.\"", screen); // no friend to ask
         Assert.DoesNotContain("AskFuelMenu(Clone)/button ", screen);       // the ask button is off
         GameHost.Tap("AskFuelMenu(Clone)/button");
         Assert.IsType<AskFuelMenu>(MenuManager.Instance.CurrentMenu);

@@ -21,6 +21,8 @@ public class MenuTests
         Assert.IsType<TeamMenu>(MenuManager.Instance.CurrentMenu);
         var screen = GameHost.Screen();
         Assert.Contains("menus: TeamMenu", screen);
+        // Job 29: the menu shows its English texts, not its localization keys.
+        Assert.Contains("TeamMenu(Clone)/caption \"Team\"", screen);
         Assert.DoesNotContain("teamButton", screen);
         Assert.False(GameHost.Tap("teamButton"));
         Assert.False(GameHost.Tap("no-such-button"));

@@ -71,14 +71,14 @@ public class ServicesSettingsTests
         GameHost.Run(15);
         var screen = GameHost.Screen();
         Assert.Contains("menus: InboxMenu", screen);
-        Assert.Contains("caption \"menu.Inbox.Title\"", screen);
-        Assert.Contains("buttonAcceptAll \"menu.Inbox.AcceptAll\"", screen);
+        Assert.Contains("caption \"Inbox\"", screen);
+        Assert.Contains("buttonAcceptAll \"Accept all\"", screen);
         Assert.DoesNotContain("scrollContent/", screen);
         Assert.Empty(FacebookManager.FbRequests.Inbox);
         Assert.Contains("DoLoadInbox, friend list not loaded", log);
 
         Assert.True(GameHost.Tap("buttonAcceptAll"));
-        Assert.Contains("WarningMessageManager.ShowMessage 'menu.Inbox.FuelIsFull'", log);
+        Assert.Contains("WarningMessageManager.ShowMessage 'Your fuel tank is full.'", log);
         Assert.True(GameHost.Tap("InboxMenu(Clone)/buttonClose"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the inbox to close");
         GameHost.Stop();
@@ -375,7 +375,7 @@ public class ServicesSettingsTests
         Action showAchievements = () => shown = AchievementService.Instance.Show();
         type.GetMethod("AuthenticateAndExecuteActionOrShowWarning").Invoke(service, new object[] { showAchievements });
         Assert.False(shown);
-        Assert.Contains("WarningMessageManager.ShowMessage 'gui.playGames.noLoginView'", log);
+        Assert.Contains("WarningMessageManager.ShowMessage 'Sign in to Google Play Games first.'", log);
 
         MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 3, 100);
         Assert.DoesNotContain(log, l => l.StartsWith("AchievementService.Post") || l.StartsWith("Posting achs"));

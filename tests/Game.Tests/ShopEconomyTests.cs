@@ -140,7 +140,7 @@ public class ShopEconomyTests
         MenuManager.Instance.Present<TileRewardMenu>(m => m.Init(cell), MenuManager.PresentMenuOptions.None);
         GameHost.Run(15);
         screen = GameHost.Screen();
-        Assert.Contains("textCaption \"gui.menu.tileReward.resourcesFound\"", screen);
+        Assert.Contains("textCaption \"Resources found!\"", screen);
         Assert.Contains("textCoins \"10\"", screen);
         coins = Coins;
         Assert.True(GameHost.Tap("TileRewardMenu(Clone)/buttonOK"));
@@ -211,13 +211,13 @@ public class ShopEconomyTests
         var screen = GameHost.Screen();
         Assert.Contains("menus: OfferMenu", screen);
         Assert.Contains("saleLabel \"-50%\"", screen);
-        Assert.Contains("titleLabel \"gui.menu.shop.content.title.Starter\"", screen);
-        Assert.Contains("timer \"gui.menu.shop.content.timerText 59date.minute", screen);
+        Assert.Contains("titleLabel \"Starter pack\"", screen);
+        Assert.Contains("timer \"Ends in 59m", screen);
         int coins = Coins;
         var log = new List<string>();
         UnityEngine.Application.logMessageReceived += (text, stack, type) => log.Add(text);
         Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonBuy"));
-        Assert.Contains(log, l => l.StartsWith("NativeAlert.Show store.payments.unavailable"));
+        Assert.Contains(log, l => l.StartsWith("NativeAlert.Show Payments are not available."));
         Assert.False(Shop.Instance.IsShopBundleBought(Shop.ShopBundleType.Starter));
         Assert.Equal(coins, Coins);
         Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonClose"));

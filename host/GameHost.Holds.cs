@@ -110,27 +110,6 @@ public static partial class GameHost
         }
     }
 
-    /// "field>other": the field's object is the next child of other's object.
-    static void PutUnder(Component c, string hold)
-    {
-        var names = hold.Split('>');
-        var moved = ObjectOf(c, names[0]);
-        var under = ObjectOf(c, names[1]);
-        if (moved == null || under == null)
-        {
-            Debug.LogError("[host] " + c.GetType().Name + ": can't hold " + hold);
-            return;
-        }
-        moved.transform.SetParent(under.transform, false);
-    }
-
-    static GameObject ObjectOf(Component c, string field)
-    {
-        var f = FindField(c.GetType(), field);
-        var value = f == null ? null : f.GetValue(c);
-        return value is GameObject ? (GameObject)value : value is Component ? ((Component)value).gameObject : null;
-    }
-
     /// "field.*.path:Type": as With, for each element of the list at field.
     static void EachBeside(Component c, string hold)
     {

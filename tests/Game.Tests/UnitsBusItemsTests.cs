@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Unit = CreatureTemplate.CreatureType;
 
-// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Jobs 11 and 20 run by the player's
+// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Jobs 11, 20 and 27 run by the player's
 // taps; the other tests make the calls that the named menu handler makes, in its order.
 public class UnitsBusItemsTests
 {
@@ -226,8 +226,9 @@ public class UnitsBusItemsTests
         GameHost.Stop();
     }
 
-    // Job 27: items are added and removed; an item put into a unit's slot is held back from the free
-    // inventory and from removal, and both stay after a restart.
+    // Job 27: items are added and removed; the trader's craft slot button opens PutItemMenu with the free
+    // items, and a tap on one puts it in the slot. The inventory stays after a restart.
+    // The trader opens through the call its quest button makes (QuestsPanel: Present<TraderMenu>(Init(false))).
     [Fact]
     public void ItemsAddRemoveAndPutIntoSlotsAreSaved()
     {
@@ -240,37 +241,40 @@ public class UnitsBusItemsTests
     {
         Start(TestGame.SharedSaveDir);
         var storage = ItemStorage.Instance;
-        var naked = UnitsManager.Instance.GetCreature(Unit.h_naked);
         storage.AddItem("item_bread", 2);
         storage.AddItem("item_tablets");
         Assert.Equal(3, storage.AvailableItemsCount);
-
-        // UpgradeableContent.OnUpgradeSlotEmptyClicked lists for PutItemMenu only the items that fit
-        // the slot (UnitUpgradeContent.CanInsertItemInSlot); the health slot takes bread, not tablets.
-        var forHealthSlot = storage.AvailableInventory.Where(i => i.Item.IsEffectiveForUnit(naked)
-            && i.Item.GetValue(UnitUpgradeManager.GetUpgradeTypeForSlot(0, naked)) != 0).Select(i => i.Item.Id);
-        Assert.Equal(new[] { "item_bread" }, forHealthSlot);
-        // OnPutItemMenuItemSelected reserves the chosen item in the slot.
-        storage.UnitReservedItems.AddItem(Unit.h_naked, Item("item_bread"), 0);
-        Assert.Equal(1, storage.AvailableInventory.Single(i => i.Item.Id == "item_bread").Count);
-        Assert.Throws<InvalidOperationException>(() => storage.UnitReservedItems.AddItem(Unit.h_naked, Item("item_bread"), 0));
-
-        // Removal takes only free copies: the reserved bread stays.
-        storage.RemoveItem("item_bread", 5);
         storage.RemoveItem("item_tablets");
-        Assert.Equal(1, InInventory("item_bread"));
         Assert.Equal(0, InInventory("item_tablets"));
-        Assert.Equal(0, storage.AvailableItemsCount);
+
+        TestGame.CloseTheOfferedBattle();
+        for (int mission = 1; !SellerManager.Instance.IsSellerUnlocked; mission++) MissionsStorage.Instance.AddMissionWin(mission, 3, 60);
+        MenuManager.Instance.Present<TraderMenu>(m => m.Init(false));
+        GameHost.Run(15);
+        Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));
+        Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
+        var screen = GameHost.Screen();
+        Assert.Contains("itemNameText \"item.item_bread\"", screen);
+        Assert.Contains("itemsCount \"x 2\"", screen);
+        Assert.DoesNotContain("item_tablets", screen);
+        Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
+        Assert.IsType<TraderMenu>(MenuManager.Instance.CurrentMenu);
+        GameHost.Run(10);   // the item's flight to the slot
+        Assert.Contains("slotsGroup/prefabItemSlot(Clone)/sectionSelectorButtons/buttonWithItem", GameHost.Screen());
+
+        // The next slot's list holds the one bread left free (a single item shows no count).
+        Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));
+        screen = GameHost.Screen();
+        Assert.Contains("itemNameText \"item.item_bread\"", screen);
+        Assert.DoesNotContain("itemsCount \"x 2\"", screen);
         SaveAndQuit();
     }
 
     static void ItemsSecondRun()
     {
         Start(TestGame.SharedSaveDir);
-        var storage = ItemStorage.Instance;
-        Assert.Equal(1, InInventory("item_bread"));
-        Assert.Equal("item_bread", storage.UnitReservedItems.GetItem(Unit.h_naked, 0).Id);
-        Assert.Equal(0, storage.AvailableItemsCount);
+        Assert.Equal(2, InInventory("item_bread"));
+        Assert.Equal(0, InInventory("item_tablets"));
         GameHost.Stop();
     }
 

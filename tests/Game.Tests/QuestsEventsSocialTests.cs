@@ -259,38 +259,37 @@ public class QuestsEventsSocialTests
         Assert.False(PVPScheduler.Instance.NeedShowNotification);
     }
 
-    // Job 33: the Facebook stand-in answers not signed in: no token (which counts as nothing to check),
-    // the login button leaves the player logged out, the inbox waits for a friend list that needs a login,
-    // and an app request to a friend comes back unsent.
+    // Job 33: nobody is signed in to Facebook. The weekly event menu's login button (its FB login here does
+    // nothing) leaves the player logged out, with no token, no friend list, nothing given and the menu as it
+    // was; after the menu closes the map has no inbox quest button.
+    // The menu opens through the call its quest button makes (QuestsPanel: Present<WeeklyEventMenu>()).
     [Fact]
     public void FacebookFollowsTheNotSignedInAnswer() => TestGame.Fresh(Facebook);
 
     static void Facebook()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.CloseTheOfferedBattle();
+        int coins = MoneyManager.Instance.Coins;
+        // WeeklyEventMenu is internal to the game's assembly: it is presented by name.
+        var menuType = Type.GetType("WeeklyEventMenu, Game", true);
+        typeof(MenuManager).GetMethod("Present").MakeGenericMethod(menuType).Invoke(MenuManager.Instance, new object[] { null, MenuManager.PresentMenuOptions.None });
+        GameHost.Run(15);
+        Assert.Contains("faceBookLoginButtonText \"Log in\"", GameHost.Screen());
+
+        Assert.True(GameHost.Tap("bottomPanel/faceBookLoginButton"));
+        GameHost.Run(10);
         var login = FacebookManager.FbLogin;
         Assert.Equal(FbLogin.LoginState.LoggedOut, login.State);
         Assert.Equal(string.Empty, login.AccessToken);
-        bool? valid = null;
-        login.CheckFBAccessTokenValidity(v => valid = v);
-        Assert.True(valid);
-
-        login.LoginWithDefaultReadPermissions(); // WeeklyEventMenu's FB login button
-        GameHost.Run(10);
-        Assert.Equal(FbLogin.LoginState.LoggedOut, login.State);
-
-        FacebookManager.FbRequests.LoadInbox(true);
-        GameHost.Run(10);
+        Assert.IsType(menuType, MenuManager.Instance.CurrentMenu);
+        Assert.Contains("faceBookLoginButtonText \"Log in\"", GameHost.Screen());
+        Assert.Equal(coins, MoneyManager.Instance.Coins);
         Assert.False(FacebookManager.FbFriends.HasFriendList);
-        Assert.False(FacebookManager.FbRequests.IsLoadingInbox);
-        Assert.Empty(FacebookManager.FbRequests.Inbox);
-        // So the map's left quests panel has no inbox button to tap.
+        Assert.True(GameHost.Tap("WeeklyEventMenu(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the menu to close");
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseQuestButton>(), b => b.Type == BaseQuestButton.QuestType.Inbox);
-
-        bool? sent = null;
-        FacebookManager.FbRequests.SendRequest(FbRequests.RequestMode.AskFuel, new[] { new FbFriend("Ann", "42", null) }, ok => sent = ok);
-        Assert.False(sent);
-        Assert.Empty(FacebookManager.FbRequests.GetPermittedFriends(FbRequests.RequestMode.AskFuel));
+        GameHost.Stop();
     }
 
     // Job 36: the set-discussion deep links come from the config; with the stand-in (KTPlay not

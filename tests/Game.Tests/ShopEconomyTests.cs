@@ -1,5 +1,5 @@
 // Jobs 12-15, 21, 23-25: the shop, real-money purchases, time boxes, roulette, discounts, currencies,
-// player rank and sets, each run from the game's start; jobs 12, 13, 14, 15, 21 and 23 by the player's taps, the
+// player rank and sets, each run from the game's start; jobs 12, 13, 14, 15, 21, 23 and 25 by the player's taps, the
 // others through the calls the menus' handlers make.
 using System;
 using System.Collections.Generic;
@@ -358,8 +358,9 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 25: stars from won missions unlock the next set; a set's reward (SetSelectCard's
-    // OnClaimRewardClick) is claimed once, when all its stars are earned; saved.
+    // Job 25: stars from won missions unlock the next set; a set's reward, claimed by its card's
+    // claim button in the set menu, is given once, when all its stars are earned; set 2's card
+    // chooses set 2; saved.
     [Fact]
     public void ASetUnlocksByStarsAndItsRewardIsClaimedOnce()
     {
@@ -371,6 +372,7 @@ public class ShopEconomyTests
     static void Sets_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.CloseTheOfferedBattle();
         var sets = SetManager.Instance;
         Assert.True(sets.IsSetUnlocked(1));
         Assert.False(sets.IsSetUnlocked(2));
@@ -387,15 +389,22 @@ public class ShopEconomyTests
         MissionsStorage.Instance.AddMissionWin(4, 3, 100);
         Assert.True(sets.IsHaveRewardForClaimNow(1));
 
+        Assert.True(GameHost.Tap("setChangeButton/smallButton"));
+        Assert.IsType<SetSelectMenu_v2>(GameHost.OpenMenus().First());
         int coins = Coins;
-        var reward = sets.ExtractReward(1);
-        reward.Give(true, true, DropManager.RandomSeed.Common);
-        sets.ClaimReward(1);
+        Assert.True(GameHost.Tap(SetCardButton(1, "claimButton/prefab(Clone)")));
         Assert.Equal(coins + 10, Coins); // set_1: coins 10
         Assert.False(sets.IsHaveRewardForClaimNow(1));
-        Assert.ThrowsAny<Exception>(() => sets.ClaimReward(1));
+        Assert.False(SetCardButton(1, "claimButton/prefab(Clone)").activeInHierarchy);
+        Assert.True(GameHost.Tap(SetCardButton(2, "bigEnterButton")));
+        TestGame.RunUntil(() => sets.ActiveSet == 2, 300, "set 2 chosen");
+        Assert.Equal(coins + 10, Coins);
         LeaveAndStop();
     }
+
+    /// A button of the set menu's card for that set (the cards tell their set by their title).
+    static UnityEngine.GameObject SetCardButton(int setId, string path) =>
+        UnityEngine.Object.FindObjectsOfType<SetSelectCard>().Single(c => c.SetId == setId).transform.Find(path).gameObject;
 
     static void SetsReload_()
     {
@@ -403,6 +412,7 @@ public class ShopEconomyTests
         Assert.True(SetManager.Instance.IsSetUnlocked(2));
         Assert.True(SetManager.Instance.IsSetRewardClaimed(1));
         Assert.False(SetManager.Instance.IsHaveRewardForClaimNow(1));
+        Assert.Equal(2, SetManager.Instance.ActiveSet);
         GameHost.Stop();
     }
 }

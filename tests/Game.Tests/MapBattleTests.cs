@@ -33,10 +33,12 @@ public class MapBattleTests
         Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
         Assert.True(GameHost.Tap("buttonClose"));
 
-        // Set 1 won with all its stars unlocks set 2 (the set menu's choice changes the set).
+        // Set 1 won with all its stars unlocks set 2; its card in the set menu changes the set.
         foreach (var id in new[] { 1, 2, 3, 4 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
         Assert.True(SetManager.Instance.IsSetUnlocked(2));
-        SetManager.Instance.ChangeSet(2, null);
+        Assert.True(GameHost.Tap("setChangeButton/smallButton"));
+        Assert.IsType<SetSelectMenu_v2>(GameHost.OpenMenus().First());
+        Assert.True(GameHost.Tap(TestGame.SetCardButton(2, "bigEnterButton")));
         TestGame.RunUntil(() => SetManager.Instance.ActiveSet == 2 && MapController.Instance.MapGenerator.AreAllTilesInitialized, 300, "set 2's map");
         Assert.Equal(new[] { 5 }, TilesStorage.Instance.CellCollection.MissionCoords.Select(p => p.Key));
         Assert.True(GameHost.Tap("Cell 1 1"));

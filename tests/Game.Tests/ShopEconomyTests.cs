@@ -392,19 +392,15 @@ public class ShopEconomyTests
         Assert.True(GameHost.Tap("setChangeButton/smallButton"));
         Assert.IsType<SetSelectMenu_v2>(GameHost.OpenMenus().First());
         int coins = Coins;
-        Assert.True(GameHost.Tap(SetCardButton(1, "claimButton/prefab(Clone)")));
+        Assert.True(GameHost.Tap(TestGame.SetCardButton(1, "claimButton/prefab(Clone)")));
         Assert.Equal(coins + 10, Coins); // set_1: coins 10
         Assert.False(sets.IsHaveRewardForClaimNow(1));
-        Assert.False(SetCardButton(1, "claimButton/prefab(Clone)").activeInHierarchy);
-        Assert.True(GameHost.Tap(SetCardButton(2, "bigEnterButton")));
+        Assert.False(TestGame.SetCardButton(1, "claimButton/prefab(Clone)").activeInHierarchy);
+        Assert.True(GameHost.Tap(TestGame.SetCardButton(2, "bigEnterButton")));
         TestGame.RunUntil(() => sets.ActiveSet == 2, 300, "set 2 chosen");
         Assert.Equal(coins + 10, Coins);
         LeaveAndStop();
     }
-
-    /// A button of the set menu's card for that set (the cards tell their set by their title).
-    static UnityEngine.GameObject SetCardButton(int setId, string path) =>
-        UnityEngine.Object.FindObjectsOfType<SetSelectCard>().Single(c => c.SetId == setId).transform.Find(path).gameObject;
 
     static void SetsReload_()
     {

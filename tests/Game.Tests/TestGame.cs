@@ -2,6 +2,7 @@
 // singletons start anew; the host (host/GameHost.cs) does the engine's part as in `dotnet run --project host`.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -65,6 +66,10 @@ public static class TestGame
         RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu is EnterTheBattleMenu, 600, "the first battle to be offered");
         Assert.True(GameHost.Tap("buttonClose"));
     }
+
+    /// A button of the set menu's card for that set (the cards tell their set by their title).
+    public static GameObject SetCardButton(int setId, string path) =>
+        UnityEngine.Object.FindObjectsOfType<SetSelectCard>().Single(c => c.SetId == setId).transform.Find(path).gameObject;
 
     /// Runs frames until the condition holds; fails with what it waited for after maxFrames.
     public static void RunUntil(Func<bool> done, int maxFrames, string what)

@@ -15,12 +15,13 @@ public class UnitUpgradeManager : CommonReader, ISaveable
         Speed = (byte)3,
         Fortune = (byte)4,
         Count,
-        // Shown on the characteristic panels only. They stay after Count, which sizes the saved
-        // upgrade records.
-        WeaponDamage,
-        Damage,
-        AttackCooldown,
+        // Shown on the car parts' panels only.
         Durability,
+        // The unit card's panels' names for the slot types: the card finds a slot's panel by
+        // its type, so each is the type it shows.
+        WeaponDamage = Ranged,
+        Damage = Melee,
+        AttackCooldown = Fortune,
     }
 
     public class UnitUpgradeRequirement

@@ -246,6 +246,10 @@ public static partial class GameHost
                 if (menu != null) menus.Add(menu);
             }
         }
+        // A menu shown outside the stacks (MenuManager.Show: the team menu's unit card) is over them.
+        var shown = ((System.Collections.IDictionary)typeof(MenuManager).GetField("gettersByMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mm)).Keys;
+        foreach (CommonMenu menu in shown)
+            if (menu != null && menu.IsShowing && menu.gameObject.activeInHierarchy && !menus.Contains(menu)) menus.Insert(0, menu);
         return menus;
     }
 

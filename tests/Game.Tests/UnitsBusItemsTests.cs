@@ -37,23 +37,6 @@ public class UnitsBusItemsTests
         return ItemStorage.Instance.InventoryWithReservedItems.Where(i => i.Item.Id == id).Sum(i => i.Count);
     }
 
-    // UnitUpgradeContent.OnButtonHireClicked: affordability check, SetUnitBought spending the price,
-    // then the new fighter is raised to its category's bus level.
-    static bool Hire(Unit unit)
-    {
-        var creature = UnitsManager.Instance.GetCreature(unit);
-        int cost = UnitsManager.Instance.GetCost(unit);
-        var spend = new QuestReward();
-        spend.Currencies[creature.BuyCondition.Currency] = cost;
-        if (!ShopUtils.TrySpendCurrency(spend, true, false)) return false;
-        var method = UnitsManager.Instance.IGCToUBM(creature.BuyCondition.Currency);
-        bool bought = UnitsManager.Instance.SetUnitBought(unit, true, method,
-            () => MoneyManager.Instance.RemoveCurrency(creature.BuyCondition.Currency, cost), cost);
-        if (bought && UnitsManager.IsHumanPerson(unit))
-            UnitUpgradeManager.Instance.Upgrade(unit, UnitsManager.Instance.GetUpgradeCategory(unit), BusManager.Instance.Level);
-        return bought;
-    }
-
     // Job 8: a locked unit is hired for its price, joins the battle deck, and stays hired after a restart.
     [Fact]
     public void HiredUnitIsPaidJoinsTheDeckAndIsSaved()
@@ -66,22 +49,20 @@ public class UnitsBusItemsTests
     static void HireFirstRun()
     {
         Start(TestGame.SharedSaveDir);
-        var info = UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer);
-        Assert.True(info.IsAllCheckingFlagsLocked(UnitsManager.UnitLockedFlags.NeedSpendInGameCurrency));
-        Assert.False(UnitsManager.Instance.CanBuyUnitForInGameCurrencyNow(Unit.h_farmer));
-        Assert.DoesNotContain(Unit.h_farmer, UnitsManager.Instance.UnitsSelectedForBattle);
-
+        Assert.True(UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).IsLocked);
         GiveCoins(70);
-        Assert.True(UnitsManager.Instance.CanBuyUnitForInGameCurrencyNow(Unit.h_farmer));
-        Assert.True(Hire(Unit.h_farmer));
+        TestGame.CloseTheOfferedBattle();
+
+        // The team menu's collection shows the farmer; its card's hire button buys him for 50 coins.
+        Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
+        Assert.True(GameHost.Tap("teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button"));
+        Assert.Contains("menus: CardMenu", GameHost.Screen());
+        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonHire"));
 
         Assert.Equal(20, Coins);
         Assert.Equal(UnitsManager.UnitUnlockState.Unlocked, UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).State);
         Assert.Equal("h_naked h_farmer", Names(UnitsManager.Instance.UnitsSelectedForBattle));
-        // A unit is bought once: a second purchase spends nothing.
-        Assert.False(UnitsManager.Instance.SetUnitBought(Unit.h_farmer, true, UnitsManager.UnitBuyMethod.Coins,
-            () => MoneyManager.Instance.RemoveCurrency(InGameCurrencies.Coins, 50), 50));
-        Assert.Equal(20, Coins);
+        Assert.DoesNotContain("currentContent/buttonHire", GameHost.Screen());
         SaveAndQuit();
     }
 

@@ -246,10 +246,15 @@ public static partial class GameHost
                 if (menu != null) menus.Add(menu);
             }
         }
-        // A menu shown outside the stacks (MenuManager.Show: the team menu's unit card) is over them.
+        // A menu shown outside the stacks (MenuManager.Show: the team menu's unit card) is over the menus of its
+        // parent that it was put after.
         var shown = ((System.Collections.IDictionary)typeof(MenuManager).GetField("gettersByMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mm)).Keys;
         foreach (CommonMenu menu in shown)
-            if (menu != null && menu.IsShowing && menu.gameObject.activeInHierarchy && !menus.Contains(menu)) menus.Insert(0, menu);
+        {
+            if (menu == null || !menu.IsShowing || !menu.gameObject.activeInHierarchy || menus.Contains(menu)) continue;
+            int at = menus.FindIndex(m => m.transform.parent == menu.transform.parent && m.transform.GetSiblingIndex() < menu.transform.GetSiblingIndex());
+            menus.Insert(at < 0 ? menus.Count : at, menu);
+        }
         return menus;
     }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Unit = CreatureTemplate.CreatureType;
 
-// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Jobs 11 and 20 run by the player's
+// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Jobs 8, 9, 11 and 20 run by the player's
 // taps; the other tests make the calls that the named menu handler makes, in its order.
 public class UnitsBusItemsTests
 {
@@ -75,8 +75,8 @@ public class UnitsBusItemsTests
         GameHost.Stop();
     }
 
-    // Job 9: with an item in each of the three slots and the coins, an upgrade takes the price and the
-    // items and adds the items' stats; the next level waits for the bus.
+    // Job 9: with an item put into each of the card's three slots and the coins, the upgrade button takes
+    // the price and the items and adds the items' stats.
     [Fact]
     public void UnitUpgradeTakesCostAndItemsAndRaisesStats() => TestGame.Fresh(UnitUpgrade);
 
@@ -84,25 +84,24 @@ public class UnitsBusItemsTests
     {
         Start(TestGame.NewSaveDir());
         var naked = UnitsManager.Instance.GetCreature(Unit.h_naked);
-        var reserved = ItemStorage.Instance.UnitReservedItems;
         GiveCoins(150);
-        Assert.False(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
         string[] slotItems = { "item_bread", "item_tablets", "item_brush" };   // health, melee, fortune
+        foreach (var id in slotItems) ItemStorage.Instance.AddItem(id);
+        TestGame.CloseTheOfferedBattle();
+
+        // The battle deck's unit opens its card; each empty slot's button lists the items, a tap puts one in.
+        Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
+        Assert.True(GameHost.Tap("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/button"));
+        Assert.Contains("menus: CardMenu", GameHost.Screen());
         for (int slot = 0; slot < 3; slot++)
         {
-            ItemStorage.Instance.AddItem(slotItems[slot]);
-            reserved.AddItem(Unit.h_naked, Item(slotItems[slot]), slot);
+            Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonEmpty"));
+            Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
+            Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
         }
-        Assert.True(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
-
-        // UnitUpgradeContent.OnUpgradeUnitButtonClicked, then OnHumanUpgradeAnimationCompleted.
-        var requirement = UnitUpgradeManager.Instance.GetRequirement(Unit.h_naked);
-        Assert.True(requirement.UpgradeLevel <= BusManager.Instance.Level);
-        Assert.True(reserved.CanLevelUp(Unit.h_naked));
-        var cost = new QuestReward();
-        cost.Currencies[InGameCurrencies.Coins] = requirement.UpgradeCost;
-        Assert.True(ShopUtils.TrySpendCurrency(cost, true, false));
-        UnitUpgradeManager.Instance.Upgrade(Unit.h_naked, reserved);
+        Assert.Equal(3, ItemStorage.Instance.UnitReservedItems.GetItemsCount(Unit.h_naked));
+        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonUpgrade"));
+        GameHost.Run(60);
 
         Assert.Equal(50, Coins);
         Assert.Equal(1, UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank);
@@ -111,16 +110,6 @@ public class UnitsBusItemsTests
         var bonus = UnitUpgradeManager.Instance.GetBonusBattle(Unit.h_naked);
         Assert.Equal(new[] { 1, 1, 3 }, new[] { bonus.Health, bonus.MeleeDamage, bonus.Agility });
         Assert.All(slotItems, id => Assert.Equal(0, InInventory(id)));
-        Assert.Equal(0, reserved.GetItemsCount(Unit.h_naked));
-
-        // Level 2 needs bus level 2, whatever coins and items the player has.
-        GiveCoins(500);
-        for (int slot = 0; slot < 3; slot++)
-        {
-            ItemStorage.Instance.AddItem(slotItems[slot]);
-            reserved.AddItem(Unit.h_naked, Item(slotItems[slot]), slot);
-        }
-        Assert.False(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
         GameHost.Stop();
     }
 

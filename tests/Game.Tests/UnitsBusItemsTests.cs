@@ -101,7 +101,7 @@ public class UnitsBusItemsTests
         }
         Assert.Equal(3, ItemStorage.Instance.UnitReservedItems.GetItemsCount(Unit.h_naked));
         Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonUpgrade"));
-        GameHost.Run(60);
+        TestGame.RunUntil(() => UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank == 1, 300, "the upgrade");
 
         Assert.Equal(50, Coins);
         Assert.Equal(1, UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank);

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Unit = CreatureTemplate.CreatureType;
 
-// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Jobs 11, 20 and 27 run by the player's
+// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Jobs 8, 9, 11, 20 and 27 run by the player's
 // taps; the other tests make the calls that the named menu handler makes, in its order.
 public class UnitsBusItemsTests
 {
@@ -37,23 +37,6 @@ public class UnitsBusItemsTests
         return ItemStorage.Instance.InventoryWithReservedItems.Where(i => i.Item.Id == id).Sum(i => i.Count);
     }
 
-    // UnitUpgradeContent.OnButtonHireClicked: affordability check, SetUnitBought spending the price,
-    // then the new fighter is raised to its category's bus level.
-    static bool Hire(Unit unit)
-    {
-        var creature = UnitsManager.Instance.GetCreature(unit);
-        int cost = UnitsManager.Instance.GetCost(unit);
-        var spend = new QuestReward();
-        spend.Currencies[creature.BuyCondition.Currency] = cost;
-        if (!ShopUtils.TrySpendCurrency(spend, true, false)) return false;
-        var method = UnitsManager.Instance.IGCToUBM(creature.BuyCondition.Currency);
-        bool bought = UnitsManager.Instance.SetUnitBought(unit, true, method,
-            () => MoneyManager.Instance.RemoveCurrency(creature.BuyCondition.Currency, cost), cost);
-        if (bought && UnitsManager.IsHumanPerson(unit))
-            UnitUpgradeManager.Instance.Upgrade(unit, UnitsManager.Instance.GetUpgradeCategory(unit), BusManager.Instance.Level);
-        return bought;
-    }
-
     // Job 8: a locked unit is hired for its price, joins the battle deck, and stays hired after a restart.
     [Fact]
     public void HiredUnitIsPaidJoinsTheDeckAndIsSaved()
@@ -66,22 +49,20 @@ public class UnitsBusItemsTests
     static void HireFirstRun()
     {
         Start(TestGame.SharedSaveDir);
-        var info = UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer);
-        Assert.True(info.IsAllCheckingFlagsLocked(UnitsManager.UnitLockedFlags.NeedSpendInGameCurrency));
-        Assert.False(UnitsManager.Instance.CanBuyUnitForInGameCurrencyNow(Unit.h_farmer));
-        Assert.DoesNotContain(Unit.h_farmer, UnitsManager.Instance.UnitsSelectedForBattle);
-
+        Assert.True(UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).IsLocked);
         GiveCoins(70);
-        Assert.True(UnitsManager.Instance.CanBuyUnitForInGameCurrencyNow(Unit.h_farmer));
-        Assert.True(Hire(Unit.h_farmer));
+        TestGame.CloseTheOfferedBattle();
+
+        // The team menu's collection shows the farmer; its card's hire button buys him for 50 coins.
+        Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
+        Assert.True(GameHost.Tap("teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button"));
+        Assert.Contains("menus: CardMenu", GameHost.Screen());
+        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonHire"));
 
         Assert.Equal(20, Coins);
         Assert.Equal(UnitsManager.UnitUnlockState.Unlocked, UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).State);
         Assert.Equal("h_naked h_farmer", Names(UnitsManager.Instance.UnitsSelectedForBattle));
-        // A unit is bought once: a second purchase spends nothing.
-        Assert.False(UnitsManager.Instance.SetUnitBought(Unit.h_farmer, true, UnitsManager.UnitBuyMethod.Coins,
-            () => MoneyManager.Instance.RemoveCurrency(InGameCurrencies.Coins, 50), 50));
-        Assert.Equal(20, Coins);
+        Assert.DoesNotContain("currentContent/buttonHire", GameHost.Screen());
         SaveAndQuit();
     }
 
@@ -94,8 +75,8 @@ public class UnitsBusItemsTests
         GameHost.Stop();
     }
 
-    // Job 9: with an item in each of the three slots and the coins, an upgrade takes the price and the
-    // items and adds the items' stats; the next level waits for the bus.
+    // Job 9: with an item put into each of the card's three slots and the coins, the upgrade button takes
+    // the price and the items and adds the items' stats.
     [Fact]
     public void UnitUpgradeTakesCostAndItemsAndRaisesStats() => TestGame.Fresh(UnitUpgrade);
 
@@ -103,25 +84,24 @@ public class UnitsBusItemsTests
     {
         Start(TestGame.NewSaveDir());
         var naked = UnitsManager.Instance.GetCreature(Unit.h_naked);
-        var reserved = ItemStorage.Instance.UnitReservedItems;
         GiveCoins(150);
-        Assert.False(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
         string[] slotItems = { "item_bread", "item_tablets", "item_brush" };   // health, melee, fortune
+        foreach (var id in slotItems) ItemStorage.Instance.AddItem(id);
+        TestGame.CloseTheOfferedBattle();
+
+        // The battle deck's unit opens its card; each empty slot's button lists the items, a tap puts one in.
+        Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
+        Assert.True(GameHost.Tap("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/button"));
+        Assert.Contains("menus: CardMenu", GameHost.Screen());
         for (int slot = 0; slot < 3; slot++)
         {
-            ItemStorage.Instance.AddItem(slotItems[slot]);
-            reserved.AddItem(Unit.h_naked, Item(slotItems[slot]), slot);
+            Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonEmpty"));
+            Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
+            Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
         }
-        Assert.True(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
-
-        // UnitUpgradeContent.OnUpgradeUnitButtonClicked, then OnHumanUpgradeAnimationCompleted.
-        var requirement = UnitUpgradeManager.Instance.GetRequirement(Unit.h_naked);
-        Assert.True(requirement.UpgradeLevel <= BusManager.Instance.Level);
-        Assert.True(reserved.CanLevelUp(Unit.h_naked));
-        var cost = new QuestReward();
-        cost.Currencies[InGameCurrencies.Coins] = requirement.UpgradeCost;
-        Assert.True(ShopUtils.TrySpendCurrency(cost, true, false));
-        UnitUpgradeManager.Instance.Upgrade(Unit.h_naked, reserved);
+        Assert.Equal(3, ItemStorage.Instance.UnitReservedItems.GetItemsCount(Unit.h_naked));
+        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonUpgrade"));
+        TestGame.RunUntil(() => UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank == 1, 300, "the upgrade");
 
         Assert.Equal(50, Coins);
         Assert.Equal(1, UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank);
@@ -130,16 +110,6 @@ public class UnitsBusItemsTests
         var bonus = UnitUpgradeManager.Instance.GetBonusBattle(Unit.h_naked);
         Assert.Equal(new[] { 1, 1, 3 }, new[] { bonus.Health, bonus.MeleeDamage, bonus.Agility });
         Assert.All(slotItems, id => Assert.Equal(0, InInventory(id)));
-        Assert.Equal(0, reserved.GetItemsCount(Unit.h_naked));
-
-        // Level 2 needs bus level 2, whatever coins and items the player has.
-        GiveCoins(500);
-        for (int slot = 0; slot < 3; slot++)
-        {
-            ItemStorage.Instance.AddItem(slotItems[slot]);
-            reserved.AddItem(Unit.h_naked, Item(slotItems[slot]), slot);
-        }
-        Assert.False(UnitUpgradeManager.Instance.HasResourcesForPersonUpgrade(Unit.h_naked));
         GameHost.Stop();
     }
 

@@ -157,6 +157,48 @@ public class MapBattleTests
         GameHost.Stop();
     }
 
+    // Job 7: after mission 1 is won (the tutorial left), mission 2 is picked by taps on its tile and the menu's OK;
+    // no unit is hired, so the zombies reach the bus and the battle is lost into DefeatMenu with its retry buttons.
+    [Fact]
+    public void ALaterMissionPlayedWithoutHiringIsLostIntoDefeatMenu()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(WinFirst_);
+        TestGame.Fresh(Lose_);
+    }
+
+    static void WinFirst_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.CloseTheOfferedBattle();
+        MissionsStorage.Instance.AddMissionWin(1, 3, 100);
+        // The tutorial battles' steps (mission 1's hire, mission 2's barrel) as passed, as those battles record them.
+        TutorialStorage.Instance.UpdateTutorial("TutorialStep1");
+        TutorialStorage.Instance.UpdateTutorial(TutorialStorage.TutorialBarrel);
+        PauseAndQuit();
+    }
+
+    static void Lose_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the map to show the won mission");
+        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        Assert.True(GameHost.Tap("Cell 2 1")); // the tile between, opened for fuel
+        TestGame.RunUntil(() => MapLoader.Instance.IsShowUnlockablesFinished && GameHost.Tap("Cell 3 1") && GameHost.OpenMenus().Any(), 300, "mission 2's menu");
+        Assert.Contains("textName \"Mission 2\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonOK"));
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
+        // The bus falls and drives off; DefeatMenu is shown (MenuManager.Show) with the map and retry buttons.
+        TestGame.RunUntil(() => GameHost.Find("DefeatMenu(Clone)/buttonMap") != null, 1200, "the defeat menu");
+        Assert.Equal(GameController.BattleStateEnum.RightTeamWon, GameController.Instance.BattleState);
+        Assert.False(MissionsStorage.Instance.IsMissionCompleted(2));
+        TestGame.RunUntil(() => GameHost.Screen().Contains("DefeatMenu(Clone)/textLevelName"), 60, "the defeat menu's texts");
+        var screen = GameHost.Screen();
+        Assert.Contains("DefeatMenu(Clone)/textLevelName \"Mission 2\"", screen);
+        Assert.Contains("DefeatMenu(Clone)/retryStaminaButtonHolder/prefab(Clone)/buttonRetry", screen);
+        GameHost.Stop();
+    }
+
     // Job 26: a buff given to the player is stored and saved; taking more than is held is refused and
     // leaves the stock as it was (BuffActionsManager takes one per use in battle).
     [Fact]

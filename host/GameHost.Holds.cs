@@ -71,6 +71,24 @@ public static partial class GameHost
         { "TraderCraftPanel", new[] {
             "smallCharPanels=3",
         } },
+        // The weekly event menu's switchers: the leaderboard login, else the start buttons (free, else paid); the
+        // Facebook login, else the friends filter. Each button's texts are on it.
+        { "WeeklyEventBottomPanel", new[] {
+            "gameCenterLoginButton>gameCenterLoginSwitcher",
+            "startButtonSwitcher>gameCenterLoginSwitcher",
+            "freeStartButton>startButtonSwitcher",
+            "paidStartButton>startButtonSwitcher",
+            "faceBookLoginButton>faceBookLoginSwitcher",
+            "faceBookFilterSwitcher>faceBookLoginSwitcher",
+            "gameCenterLoginPlaceHolder>gameCenterLoginButton",
+            "gameCenterLoginText>gameCenterLoginButton",
+            "freeStartButtonPlaceHolder>freeStartButton",
+            "freeStartButtonText>freeStartButton",
+            "paidStartButtonPlaceHolder>paidStartButton",
+            "paidStartButtonCostNameplate>paidStartButton",
+            "faceBookLoginButtonPlaceHolder>faceBookLoginButton",
+            "faceBookLoginButtonText>faceBookLoginButton",
+        } },
     };
 
     /// Gives a filled game component what ComponentsHold says its object holds (by its type and its bases).

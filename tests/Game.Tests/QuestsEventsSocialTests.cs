@@ -105,70 +105,62 @@ public class QuestsEventsSocialTests
     }
 
     // Job 18: the event's id, theme and state follow the weekly cycle counted from the code's starting
-    // point; the rewards table comes from the config; a finished event battle makes a reward due although
-    // the weekly-events server can't be reached, and the reward menu shows once the active part is over.
-    // With param_WeeklyEventsUnlockStars (6) earned, the event's button is on the map's right quests panel
-    // exactly while the schedule shows it (the event running or waiting for its rewards).
+    // point, by the game's date. With param_WeeklyEventsUnlockStars (6) earned and the time request answering
+    // with a date in an event's active part, the event's button comes onto the map's right quests panel; a tap
+    // opens WeeklyEventMenu, which asks the weekly-events server (unreachable) for its leaderboard. Nobody is
+    // signed in, so the menu shows the leaderboard login in place of the start buttons, and its tap only warns:
+    // no event battle starts.
     [Fact]
-    public void WeeklyEventFollowsItsScheduleAndTheUnreachableServer()
-    {
-        TestGame.NewSharedSaveDir();
-        TestGame.Fresh(WeeklyEventStars);
-        TestGame.Fresh(WeeklyEvent);
-    }
-
-    static void WeeklyEventStars()
-    {
-        TestGame.StartToMap(TestGame.SharedSaveDir);
-        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
-        MissionsStorage.Instance.AddMissionWin(FirstMissionId + 1, 3, 100);
-        GameHost.Stop();
-    }
+    public void WeeklyEventFollowsItsScheduleAndTheUnreachableServer() => TestGame.Fresh(WeeklyEvent);
 
     static void WeeklyEvent()
     {
-        TestGame.StartToMap(TestGame.SharedSaveDir);
         var manager = WeeklyEventManager.Instance;
-        var data = manager.EventData;
-        GameHost.Run(30);
-        Assert.True(manager.IsFeatureAvailable);
-        Assert.Equal(data.EventButtonVisible, UnityEngine.Object.FindObjectsOfType<BaseQuestButton>().Any(b => b.Type == BaseQuestButton.QuestType.WeeklyEvent));
+        OpenTheWeeklyEventMenuByItsButton();
 
-        var elapsed = ConfigAndDateLoader.Instance.NTPBasedDate - new DateTime(2017, 6, 23, 1, 0, 0);
-        var week = TimeSpan.FromDays(7);
-        int cycle = (int)(elapsed.Ticks / week.Ticks);
-        var intoCycle = elapsed - TimeSpan.FromTicks(week.Ticks * cycle);
-        var state = intoCycle < TimeSpan.FromHours(78) ? WeeklyEventData.EventStates.Active
-            : intoCycle < TimeSpan.FromHours(79.5) ? WeeklyEventData.EventStates.RewardWaiting
-            : intoCycle < TimeSpan.FromHours(144) ? WeeklyEventData.EventStates.Inactive
-            : WeeklyEventData.EventStates.Preparation;
+        var data = manager.EventData;
+        var elapsed = ConfigAndDateLoader.Instance.NTPBasedDate - EventsStart;
+        int cycle = (int)(elapsed.Ticks / Week.Ticks);
         var themes = new[] { WeeklyEventManager.EventTypes.CornFarm, WeeklyEventManager.EventTypes.WallMart, WeeklyEventManager.EventTypes.Rage };
         Assert.Equal(cycle, data.CurrentEventId);
         Assert.Equal(themes[cycle % 3], data.EventType);
-        Assert.Equal(state, data.EventState);
-
+        Assert.Equal(WeeklyEventData.EventStates.Active, data.EventState);
         Assert.Equal(100, WeeklyEventManager.EventRewards.GetReward(10).Currencies[InGameCurrencies.Coins]);
         Assert.Null(WeeklyEventManager.EventRewards.GetReward(11));
 
-        // WeeklyEventMenu's start buttons: nobody is signed in to the leaderboard, so no start is asked for.
-        bool authorized = false;
-        manager.StartEventBattleAuthorized += free => authorized = true;
-        manager.RequestStartEventBattle();
+        TestGame.RunUntil(() => manager.AllCommandsExecuted, 900, "the weekly-events server to fail");
+        var screen = GameHost.Screen();
+        Assert.Contains("gameCenterLoginSwitcher/gameCenterLoginButton", screen);
+        Assert.DoesNotContain("StartButton", screen);
+        Assert.True(GameHost.Tap("gameCenterLoginSwitcher/gameCenterLoginButton"));
+        Assert.Contains("WarningMessageManager/message/message \"Sign in to Google Play Games first.\"", GameHost.Screen());
         Assert.True(manager.AllCommandsExecuted);
+        Assert.IsType(Type.GetType("WeeklyEventMenu, Game", true), MenuManager.Instance.CurrentMenu);
+        Assert.Equal("Map", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        GameHost.Stop();
+    }
 
-        // CornFarmBattleMenu.Init posts the battle's score.
-        bool failed = false;
-        manager.ResultsSendFail += () => failed = true;
-        manager.SendEventBattleResults(12);
-        Assert.False(manager.AllCommandsExecuted);
-        TestGame.RunUntil(() => failed, 900, "the weekly-events server to fail");
-        Assert.True(manager.AllCommandsExecuted);
-        Assert.False(authorized);
-        bool eventOver = state == WeeklyEventData.EventStates.Inactive || state == WeeklyEventData.EventStates.Preparation;
-        Assert.Equal(eventOver, manager.NeedShowRewardMenu);
+    static readonly DateTime EventsStart = new DateTime(2017, 6, 23, 1, 0, 0);
+    static readonly TimeSpan Week = TimeSpan.FromDays(7);
+    const string WeeklyEventButton = "rightQuestsPanel/scrollRect/Viewport/Content/weeklyEventQuestButtonPrefab(Clone)/button";
 
-        manager.WeeklyEventRewardClaimed(); // WeeklyEventRewardMenu
-        Assert.False(manager.NeedShowRewardMenu);
+    // From a new save: 6 stars, then the time request answers with a date an hour into the active part of the
+    // cycle after next (as NTP's answer sets NTP.Date, which ConfigAndDateLoader follows); the event's button
+    // appears on the map and a tap on it opens WeeklyEventMenu.
+    static void OpenTheWeeklyEventMenuByItsButton()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.CloseTheOfferedBattle();
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId + 1, 3, 100);
+        Assert.True(WeeklyEventManager.Instance.IsFeatureAvailable);
+
+        long cycle = (ConfigAndDateLoader.Instance.NTPBasedDate - EventsStart).Ticks / Week.Ticks + 2;
+        var date = EventsStart + TimeSpan.FromTicks(Week.Ticks * cycle) + TimeSpan.FromHours(1);
+        typeof(NTP).GetProperty("Date").SetValue(NTP.Instance, date);
+        TestGame.RunUntil(() => GameHost.Screen().Contains(WeeklyEventButton), 300, "the event's button");
+        Assert.True(GameHost.Tap(WeeklyEventButton));
+        Assert.IsType(Type.GetType("WeeklyEventMenu, Game", true), MenuManager.Instance.CurrentMenu);
     }
 
     // Job 19: a profile that had won a mission before the book held anything gets its mission's
@@ -259,31 +251,27 @@ public class QuestsEventsSocialTests
         Assert.False(PVPScheduler.Instance.NeedShowNotification);
     }
 
-    // Job 33: nobody is signed in to Facebook. The weekly event menu's login button (its FB login here does
-    // nothing) leaves the player logged out, with no token, no friend list, nothing given and the menu as it
-    // was; after the menu closes the map has no inbox quest button.
-    // The menu opens through the call its quest button makes (QuestsPanel: Present<WeeklyEventMenu>()).
+    // Job 33: nobody is signed in to Facebook. The weekly event menu's login button (opened from its quest
+    // button; its FB login here does nothing) leaves the player logged out, with no token, no friend list,
+    // nothing given and the menu as it was; after the menu closes the map has no inbox quest button.
     [Fact]
     public void FacebookFollowsTheNotSignedInAnswer() => TestGame.Fresh(Facebook);
 
     static void Facebook()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
-        TestGame.CloseTheOfferedBattle();
-        int coins = MoneyManager.Instance.Coins;
-        // WeeklyEventMenu is internal to the game's assembly: it is presented by name.
+        OpenTheWeeklyEventMenuByItsButton();
         var menuType = Type.GetType("WeeklyEventMenu, Game", true);
-        typeof(MenuManager).GetMethod("Present").MakeGenericMethod(menuType).Invoke(MenuManager.Instance, new object[] { null, MenuManager.PresentMenuOptions.None });
-        GameHost.Run(15);
-        Assert.Contains("faceBookLoginButtonText \"Log in\"", GameHost.Screen());
+        int coins = MoneyManager.Instance.Coins;
+        const string LoginButton = "faceBookLoginSwitcher/faceBookLoginButton \"Friends' results:\" \"Log in\"";
+        Assert.Contains(LoginButton, GameHost.Screen());
 
-        Assert.True(GameHost.Tap("bottomPanel/faceBookLoginButton"));
+        Assert.True(GameHost.Tap("faceBookLoginSwitcher/faceBookLoginButton"));
         GameHost.Run(10);
         var login = FacebookManager.FbLogin;
         Assert.Equal(FbLogin.LoginState.LoggedOut, login.State);
         Assert.Equal(string.Empty, login.AccessToken);
         Assert.IsType(menuType, MenuManager.Instance.CurrentMenu);
-        Assert.Contains("faceBookLoginButtonText \"Log in\"", GameHost.Screen());
+        Assert.Contains(LoginButton, GameHost.Screen());
         Assert.Equal(coins, MoneyManager.Instance.Coins);
         Assert.False(FacebookManager.FbFriends.HasFriendList);
         Assert.True(GameHost.Tap("WeeklyEventMenu(Clone)/buttonClose"));

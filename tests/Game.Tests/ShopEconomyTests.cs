@@ -175,14 +175,16 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 15: RouletteMenu (opened as the roulette quest opens it) spins when the player pulls its lever
-    // down: the spin selects the reward by the config's weights and gives it; the claim button closes the menu.
+    // Job 15: at 6 stars the roulette's quest button comes onto the map's left quests panel; its tap opens the
+    // quest's menu, whose OK button opens RouletteMenu. It spins when the player pulls its lever down: the spin
+    // selects the reward by the config's weights and gives it; the claim button closes the menu.
     [Fact]
     public void ARouletteSpinByTheLeverSelectsByTheConfigsWeightsAndGivesTheReward() => TestGame.Fresh(Roulette_);
 
     static void Roulette_()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.CloseTheOfferedBattle();
         var roulette = RouletteManager.Instance;
         Assert.Equal(12, roulette.RewardsConfig.Count);
         // The roulette opens at 6 stars; a config whose weights pick only segment 9.
@@ -194,10 +196,16 @@ public class ShopEconomyTests
         roulette.ClearLoadedItems();
         roulette.LoadItems(config);
         Assert.True(roulette.IsFeatureAvailable);
-        GameHost.Run(60);
-
-        MenuManager.Instance.Present<RouletteMenu>(null);
-        GameHost.Run(15);
+        // The button takes taps once it has moved from the panel's queue into its content and the panel's
+        // animations are over.
+        BaseQuestButton button = null;
+        TestGame.RunUntil(() => (button = UnityEngine.Object.FindObjectsOfType<BaseQuestButton>().FirstOrDefault(b =>
+            b.Type == BaseQuestButton.QuestType.Roulette && GameHost.PathOf(b.gameObject).Contains("/Content/") && b.Button.IsInteractable())) != null,
+            300, "the roulette's button");
+        Assert.True(GameHost.Tap(button.Button.gameObject));
+        Assert.IsType<QuestUnitMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("QuestUnitMenu(Clone)/buttonOk"));
+        Assert.IsType<RouletteMenu>(MenuManager.Instance.CurrentMenu);
         int coins = Coins;
         var lever = GameHost.ScreenPoint(GameHost.Find("leverPointerEvents"));
         Assert.True(GameHost.Drag("leverPointerEvents", lever.x, lever.y - 2000));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class MapLoader : MonoBehaviour
@@ -260,6 +261,9 @@ public class MapLoader : MonoBehaviour
 
     public IEnumerator CoAnimateLastOpenedNonMissionTile()
     {
+        // Before the first win or tile tap (a map loaded after an unwon battle) no tile has opened.
+        if (!TilesStorage.Instance.CellCollection.TappedTiles.Any())
+            yield break;
         ++showUnlockablesCoroutinesCount;
         MapController.Instance.MapViewer.GiveExpFromOpenedTiles();
         yield return StartCoroutine(MapController.Instance.MapViewer.CoAnimateLastOpenedTile());

@@ -221,42 +221,47 @@ public class QuestsEventsSocialTests
         GameHost.Stop();
     }
 
-    // Job 32: nobody is signed in, so PvP stays unavailable and asking for opponents (server unreachable)
-    // gives none; the deck goes out and an opponent's comes back in the same byte layout; a league end
-    // passed by the server clock is reported once and wants its reminder until the PvP menu is opened.
+    // Job 32: nobody is signed in, so PvP stays unavailable and the map shows no PvP button (leaderBoardButton);
+    // opponents come only from the PvP server (not reachable here). A player's taps show the bus (its parts take
+    // their slots); then the opponent comes as the server serves one (the deck and bus SendDeck sends, here the
+    // player's own), read by PVPManager.ParseEnemy, and the battle loads as PVPMenu's fight loads it. The units fight
+    // until PVPBattleJudge finds a side empty, EndPVPBattleMenu shows the result and its OK returns to the map.
     [Fact]
-    public void PvpDeckLayoutAndLeagueEndWithoutTheServer() => TestGame.Fresh(Pvp);
+    public void PvpBattleFromAnOpponentsDeckIsJudged() => TestGame.Fresh(Pvp);
 
     static void Pvp()
     {
+        var exceptions = new System.Collections.Generic.List<string>();
+        UnityEngine.Application.logMessageReceivedThreaded += (text, stack, type) => { if (type == UnityEngine.LogType.Exception) lock (exceptions) exceptions.Add(text + " " + stack); };
         TestGame.StartToMap(TestGame.NewSaveDir());
-        var pvp = PVPManager.Instance;
-        Assert.Equal(PVPManager.PVPAvailability.Unavailable, pvp.PVPAvailabilityState);
+        TestGame.CloseTheOfferedBattle();
+        Assert.Equal(PVPManager.PVPAvailability.Unavailable, PVPManager.Instance.PVPAvailabilityState);
+        Assert.DoesNotContain("leaderBoardButton", GameHost.Screen());
+        Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));
+        Assert.True(GameHost.Tap("BusUpgradeMenu(Clone)/buttonClose"));
 
-        bool answered = false;
-        PVPBattleSettings settings = null;
-        pvp.RequestOpponents(PVPBattleSettings.BattleMode.User, new PVPManager.CancellationToken(), s => { answered = true; settings = s; });
-        TestGame.RunUntil(() => answered, 900, "the PvP server to fail");
-        Assert.Null(settings);
+        var deck = UnitsManager.Instance.UnitsSelectedForBattle.Select((type, slot) => new PVPUnit(type, (byte)slot)).ToList();
+        var sent = PVPUnitsSerializer.Serialize(deck, PVPUnitsSerializer.PVPUnitsSerializerOptions.WithUpgradeRates);
+        var served = new JObject { ["userId"] = "opponent", ["nick"] = "Opponent",
+            ["deck"] = Convert.ToBase64String(sent.Select(t => (byte)(int)t).ToArray()), ["bus"] = BusManager.Instance.GetBusInfoForPVPServer() };
+        var enemy = (PVPEnemy)typeof(PVPManager).GetMethod("ParseEnemy", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { served });
+        Assert.Equal(deck.Select(u => u.CreatureType), enemy.Deck.Select(u => u.CreatureType));
+        MapController.Instance.LoadPvP(new PVPBattleSettings(PVPBattleSettings.BattleMode.User, deck, new[] { enemy }.ToList(), 0, PVPManager.Instance.LastKnownLeague));
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the PvP battle to load");
+        Assert.Equal(GameController.Mode.PvP, GameController.Settings.Mode);
+        Assert.Equal(deck.Count, GameController.Instance.UnitRegister.RightUnits.Count());
 
-        // As PVPManager.SendDeck writes the deck and ParseEnemy reads an opponent's (here standing in the back slots).
-        var deck = UnitsManager.Instance.UnitsSelectedForBattle.Select((type, slot) => new PVPUnit(type, (byte)(5 + slot))).ToList();
-        Assert.NotEmpty(deck);
-        JArray sent = PVPUnitsSerializer.Serialize(deck, PVPUnitsSerializer.PVPUnitsSerializerOptions.WithUpgradeRates);
-        Assert.Equal(deck.Count * 6, sent.Count);
-        var back = PVPUnitsSerializer.Deserialize(sent.Select(t => (byte)(int)t).ToArray(), PVPUnitsSerializer.PVPUnitsSerializerOptions.WithUpgradeRates);
-        Assert.Equal(deck.Select(u => u.CreatureType), back.Select(u => u.CreatureType));
-        Assert.Equal(deck.Select(u => u.Position), back.Select(u => u.Position));
-        Assert.Equal(deck.Select(u => UnitUpgradeManager.Instance.GetRecord(u.CreatureType).CurrentRank), back.Select(u => u.UnitLevel));
-
-        int ended = 0;
-        PVPScheduler.Instance.LeagueEnded += () => ended++;
-        PVPScheduler.Instance.SetLeagueEnd(ConfigAndDateLoader.Instance.NTPBasedDate.AddMinutes(-1));
-        TestGame.RunUntil(() => PVPScheduler.Instance.NeedShowNotification, 120, "the league end");
-        GameHost.Run(60);
-        Assert.Equal(1, ended);
-        PVPScheduler.Instance.NotificationShown();
-        Assert.False(PVPScheduler.Instance.NeedShowNotification);
+        int coins = MoneyManager.Instance.Coins;
+        TestGame.RunUntil(() => GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress, 1500, "the judge");
+        bool won = GameController.Instance.BattleState == GameController.BattleStateEnum.LeftTeamWon;
+        Assert.True(won ? !GameController.Instance.UnitRegister.RightUnits.Any() : !GameController.Instance.UnitRegister.LeftUnits.Any(), "judged " + GameController.Instance.BattleState + " left " + GameController.Instance.UnitRegister.LeftUnits.Count() + " right " + GameController.Instance.UnitRegister.RightUnits.Count());
+        TestGame.RunUntil(() => GameHost.Find("EndPVPBattleMenu(Clone)/buttonOk") != null, 150, "EndPVPBattleMenu's OK");
+        Assert.Contains(won ? "mainText \"Victory!\"" : "defeateText \"Defeat\"", GameHost.Screen());
+        Assert.Equal(won ? coins + 10 : coins, MoneyManager.Instance.Coins);
+        Assert.True(GameHost.Tap("EndPVPBattleMenu(Clone)/buttonOk"));
+        TestGame.RunUntil(() => MapController.Instance != null, 300, "the map");
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        GameHost.Stop();
     }
 
     // Job 33: nobody is signed in to Facebook. The weekly event menu's login button (its FB login here does

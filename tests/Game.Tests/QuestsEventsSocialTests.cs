@@ -254,12 +254,13 @@ public class QuestsEventsSocialTests
         int coins = MoneyManager.Instance.Coins;
         TestGame.RunUntil(() => GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress, 1500, "the judge");
         bool won = GameController.Instance.BattleState == GameController.BattleStateEnum.LeftTeamWon;
-        Assert.True(won ? !GameController.Instance.UnitRegister.RightUnits.Any() : !GameController.Instance.UnitRegister.LeftUnits.Any(), "judged " + GameController.Instance.BattleState + " left " + GameController.Instance.UnitRegister.LeftUnits.Count() + " right " + GameController.Instance.UnitRegister.RightUnits.Count());
+        Assert.Empty(won ? GameController.Instance.UnitRegister.RightUnits : GameController.Instance.UnitRegister.LeftUnits);
         TestGame.RunUntil(() => GameHost.Find("EndPVPBattleMenu(Clone)/buttonOk") != null, 150, "EndPVPBattleMenu's OK");
         Assert.Contains(won ? "mainText \"Victory!\"" : "defeateText \"Defeat\"", GameHost.Screen());
         Assert.Equal(won ? coins + 10 : coins, MoneyManager.Instance.Coins);
         Assert.True(GameHost.Tap("EndPVPBattleMenu(Clone)/buttonOk"));
         TestGame.RunUntil(() => MapController.Instance != null, 300, "the map");
+        GameHost.Run(60);
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         GameHost.Stop();
     }

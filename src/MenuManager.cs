@@ -192,7 +192,7 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// The back key goes to the top menu (high-priority layer first); on the map with nothing open
-    /// it asks whether to quit.
+    /// it asks whether to quit, in a battle still going on it pauses.
     /// </summary>
     private void OnBackKeyPressed()
     {
@@ -204,6 +204,10 @@ public class MenuManager : MonoBehaviour
         else if (IsMap && FindMenuGetter(typeof(QuitConfirmMenu)) != null)
         {
             Present<QuitConfirmMenu>();
+        }
+        else if (GameController.Instance != null && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress)
+        {
+            PresentPauseMenu();
         }
     }
 
@@ -563,6 +567,14 @@ public class MenuManager : MonoBehaviour
     public void PresentBattlePlay(MissionInfo mission)
     {
         Present<EnterTheBattleMenu>(m => m.Init(mission, false), PresentMenuOptions.HideAllMenus);
+    }
+
+    /// <summary>
+    /// Pauses the battle under its pause menu, as the battle HUD's pause button does (wired in the scene).
+    /// </summary>
+    public void PresentPauseMenu()
+    {
+        Present<PauseMenu>();
     }
 
     #endregion

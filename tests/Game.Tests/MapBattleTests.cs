@@ -169,7 +169,7 @@ public class MapBattleTests
         TestGame.Fresh(Lose_);
     }
 
-    static void WinFirst_()
+    internal static void WinFirst_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         TestGame.CloseTheOfferedBattle();
@@ -198,6 +198,19 @@ public class MapBattleTests
         var screen = GameHost.Screen();
         Assert.Contains("DefeatMenu(Clone)/textLevelName \"Mission 2\"", screen);
         Assert.Contains("DefeatMenu(Clone)/retryStaminaButtonHolder/prefab(Clone)/buttonRetry", screen);
+
+        // The stamina retry takes the mission's fuel and plays mission 2 again; lost again, the map button leaves to the map.
+        int fuel = StaminaManager.Instance.Stamina;
+        var lost = GameController.Instance;
+        Assert.True(GameHost.Tap("DefeatMenu(Clone)/retryStaminaButtonHolder/prefab(Clone)/buttonRetry"));
+        TestGame.RunUntil(() => GameController.Instance != null && !ReferenceEquals(GameController.Instance, lost), 300, "the battle to restart");
+        Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendBattle, StaminaManager.Instance.Stamina);
+        Assert.Same(MissionsStorage.Instance.Missions[2], GameController.Settings.Mission);
+        Assert.Equal(GameController.BattleStateEnum.InProgress, GameController.Instance.BattleState);
+        TestGame.RunUntil(() => GameHost.Find("DefeatMenu(Clone)/buttonMap") != null, 1200, "the defeat menu again");
+        Assert.True(GameHost.Tap("DefeatMenu(Clone)/buttonMap"));
+        TestGame.RunUntil(() => MapController.Instance != null, 300, "the map");
+        Assert.Equal(2, MissionsStorage.Instance.GetMissionData(2).Attempts);
         GameHost.Stop();
     }
 

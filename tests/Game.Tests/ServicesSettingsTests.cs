@@ -165,30 +165,58 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 30: pausing the battle (PauseMenu.Show sets GameController.IsBattlePaused) stops the battle's
-    // fixed steps; resuming (PauseMenu.Hide) starts them again at the battle speed.
+    // Job 30: the battle HUD's pause button (wired in the scene to MenuManager.PresentPauseMenu) pauses the battle
+    // under PauseMenu, and no fixed steps run; its resume button goes on at the battle speed; its stamina retry takes
+    // the mission's fuel and plays it again; with too little fuel no retry shows (the video retry needs an ad, and the
+    // ad stand-in has none); its menu button records the exit and leaves to the map.
     [Fact]
-    public void PauseStopsTheBattle() => TestGame.Fresh(PauseStopsTheBattle_);
+    public void PauseStopsTheBattle()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(MapBattleTests.WinFirst_);
+        TestGame.Fresh(PauseStopsTheBattle_);
+    }
 
     static void PauseStopsTheBattle_()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
-        MapController.Instance.LoadBattle(MissionsStorage.Instance.FirstMission);
-        TestGame.RunUntil(() => GameController.Instance != null, 600, "the battle scene");
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[2]);
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
         int steps = 0;
         GameController.Instance.FixedUpdateEvent += () => steps++;
         TestGame.RunUntil(() => steps > 0, 300, "the battle's fixed steps");
 
-        GameController.Instance.IsBattlePaused = true;
+        Assert.True(GameHost.Tap("pauseButton"));
+        Assert.IsType<PauseMenu>(GameHost.OpenMenus().Single());
         Assert.Equal(0f, Time.timeScale);
+        Assert.Contains("PauseMenu(Clone)/textLevelName \"Mission 2\"", GameHost.Screen());
         steps = 0;
         GameHost.Run(30);
         Assert.Equal(0, steps);
 
-        GameController.Instance.IsBattlePaused = false;
+        Assert.True(GameHost.Tap("buttonResume"));
+        Assert.Empty(GameHost.OpenMenus());
         Assert.Equal(GameController.Instance.BattleSpeed, Time.timeScale);
-        GameHost.Run(30);
         Assert.True(steps > 0);
+
+        int fuel = StaminaManager.Instance.Stamina;
+        var first = GameController.Instance;
+        Assert.True(GameHost.Tap("pauseButton"));
+        Assert.True(GameHost.Tap("PauseMenu(Clone)/retryStaminaButtonHolder/prefab(Clone)/buttonRetry"));
+        TestGame.RunUntil(() => GameController.Instance != null && !ReferenceEquals(GameController.Instance, first), 300, "the battle to restart");
+        Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendBattle, StaminaManager.Instance.Stamina);
+        Assert.False(GameController.Instance.IsBattlePaused);
+
+        StaminaManager.Instance.Remove(StaminaManager.Instance.Stamina);
+        Assert.True(GameHost.Tap("pauseButton"));
+        var screen = GameHost.Screen();
+        Assert.DoesNotContain("buttonRetry", screen);
+        Assert.DoesNotContain("buttonVideo", screen);
+        Assert.True(GameHost.Tap("buttonMenu"));
+        TestGame.RunUntil(() => MapController.Instance != null, 300, "the map");
+        Assert.Equal(MissionsStorage.MissionResult.Exit, MissionsStorage.Instance.LastMissionResult);
+        Assert.Equal(0, StaminaManager.Instance.Stamina);
         GameHost.Stop();
     }
 

@@ -287,7 +287,8 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// Activates and initializes the menu, puts it on top of its layer and shows it.
-    /// A menu that is already open is re-initialized and moved to the top.
+    /// A menu that is already open is re-initialized and moved to the top. A menu whose OnEnable builds
+    /// from its Init (NewUnitFotoMenu) is initialized by its caller through GetMenu before Present.
     /// </summary>
     public T Present<T>(Action<T> initializer = null, PresentMenuOptions options = PresentMenuOptions.None) where T : CommonMenu
     {

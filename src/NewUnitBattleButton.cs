@@ -51,7 +51,9 @@ public class NewUnitBattleButton : MonoBehaviour
         }
         CreatureTemplate.CreatureType unit = unitsToPresent.Dequeue();
         Refresh();
-        MenuManager.Instance.Present<NewUnitFotoMenu>(m => m.Init(unit));
+        // Initialized before Present activates it: its OnEnable builds from what Init set.
+        MenuManager.Instance.GetMenu<NewUnitFotoMenu>().Init(unit);
+        MenuManager.Instance.Present<NewUnitFotoMenu>();
     }
 
     private void Refresh()

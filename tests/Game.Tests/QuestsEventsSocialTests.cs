@@ -221,6 +221,40 @@ public class QuestsEventsSocialTests
         GameHost.Stop();
     }
 
+    // Job 19: in mission 2 (mission 1 won, its tutorials passed) the first zombie new to the book shows the battle's
+    // new-unit button; its tap opens NewUnitFotoMenu with that unit's name (the key: localization has no zombiepedia
+    // names) and marks the unit visited; the menu's OK closes it. Nothing throws meanwhile.
+    [Fact]
+    public void ANewUnitInBattleIsPresentedByItsButton() => TestGame.Fresh(NewUnitFoto);
+
+    static void NewUnitFoto()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.CloseTheOfferedBattle();
+        MissionsStorage.Instance.AddMissionWin(FirstMissionId, 3, 100);
+        TutorialStorage.Instance.UpdateTutorial("TutorialStep1");
+        TutorialStorage.Instance.UpdateTutorial(TutorialStorage.TutorialBarrel);
+        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[2]);
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
+        var exceptions = new System.Collections.Generic.List<string>();
+        UnityEngine.Application.logMessageReceived += (m, t, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(m); };
+
+        TestGame.RunUntil(() => GameHost.Find("newUnitBattleButtonPrefab(Clone)/button") != null, 600, "the new-unit button");
+        var unit = ZombiepediaManager.Instance.NotVisitedUnits.Single();
+        Assert.True(GameHost.Tap("newUnitBattleButtonPrefab(Clone)/button"));
+        Assert.IsType<NewUnitFotoMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Contains("NewUnitFotoMenu(Clone)/zombieNameLabel \"zombiepedia.unit.name." + unit + "\"", GameHost.Screen());
+        Assert.DoesNotContain(unit, ZombiepediaManager.Instance.NotVisitedUnits);
+        Assert.False(GameController.Instance.NewUnitBattleButton.gameObject.activeSelf);
+
+        Assert.True(GameHost.Tap("NewUnitFotoMenu(Clone)/buttonOk"));
+        Assert.Null(MenuManager.Instance.CurrentMenu);
+        Assert.DoesNotContain("NewUnitFotoMenu", GameHost.Screen());
+        Assert.Empty(exceptions);
+        GameHost.Stop();
+    }
+
     // Job 32: nobody is signed in, so PvP stays unavailable and asking for opponents (server unreachable)
     // gives none; the deck goes out and an opponent's comes back in the same byte layout; a league end
     // passed by the server clock is reported once and wants its reminder until the PvP menu is opened.

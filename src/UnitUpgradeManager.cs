@@ -302,6 +302,8 @@ public class UnitUpgradeManager : CommonReader, ISaveable
         switch (upgradeType)
         {
             case UpgradeType.Health:
+            // A car part's durability shows the health icon, as the bus's durability does (UnitParamPanel).
+            case UpgradeType.Durability:
                 return "icon_health";
             case UpgradeType.Melee:
                 return "icon_melee";

@@ -47,6 +47,10 @@ public static partial class GameHost
             "buttonWithItemPointerEvents>buttonWithItem",
             "sectionSelectorButtons.invisible:RectTransform",
         } },
+        // The victory menu's three stars (MissionsStorage.MaxStars).
+        { "VictoryMenu", new[] {
+            "stars=3",
+        } },
         // A tile's menu: three star slots and its reward panel.
         { "EnterTheTileMenu", new[] {
             "stars=3",

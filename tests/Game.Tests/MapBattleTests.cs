@@ -121,9 +121,11 @@ public class MapBattleTests
         GameHost.Stop();
     }
 
-    // Job 7: mission 1's tutorial battle won by taps (the guide, the hire card): the barricade falls, the battle
-    // ends once with the left team's win, VictoryMenu shows, and the mission's win and stars (MissionsStorage.AddMissionWin
-    // in GameController.OnBattleEnded) are recorded once and are still there after a restart.
+    // Job 7: mission 1's tutorial battle, offered on the first start, won by taps (its OK, the guide, the hire card):
+    // the battle ends once with the left team's win, VictoryMenu shows the mission's stars one by one, then its OK
+    // button, which goes back to the map; the map gives the mission's coins and XP once. The next mission then starts
+    // by taps, its bus on its wheels, and nothing on the way logs an exception. All of it is saved (the game going to the
+    // background) and still there after a restart.
     [Fact]
     public void ABattleWonByTapsShowsVictoryAndItsStarsAreSaved()
     {
@@ -137,16 +139,40 @@ public class MapBattleTests
         TestGame.StartToMap(TestGame.SharedSaveDir);
         var missions = MissionsStorage.Instance;
         Assert.Equal(0, missions.GetTotalEarnedStars());
-        TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
-        MapController.Instance.LoadBattle(missions.Missions[1]);
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is EnterTheBattleMenu), 600, "the first battle to be offered");
+        Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
         BattleTests.FollowTutorialAndHire();
-        TestGame.RunUntil(() => GameHost.Find("VictoryMenu(Clone)/buttonOk") != null, 3600, "the victory menu");
+        TestGame.RunUntil(() => GameHost.Find("VictoryMenu(Clone)/buttonOk") != null, 3600, "the victory menu's OK");
         Assert.Equal(GameController.BattleStateEnum.LeftTeamWon, GameController.Instance.BattleState);
-        Assert.Equal(1, missions.GetMissionData(1).Wins);
-        Assert.InRange(missions.GetMissionData(1).Stars, 1, 3);
-        Assert.Equal(missions.GetMissionData(1).Stars, missions.GetTotalEarnedStars());
-        GameHost.Stop();
+        var data = missions.GetMissionData(1);
+        Assert.Equal(1, data.Wins);
+        Assert.InRange(data.Stars, 1, 3);
+        Assert.Equal(data.Stars, missions.GetTotalEarnedStars());
+        Assert.Equal(data.Stars, Enumerable.Range(0, 3).Count(i => GameHost.Find("VictoryMenu(Clone)/stars" + i) != null));
+        Assert.Equal(0, RankStorage.Instance.XP);
+        Assert.Equal(0, MoneyManager.Instance.Coins);
+
+        Assert.True(GameHost.Tap("VictoryMenu(Clone)/buttonOk"));
+        TestGame.RunUntil(() => MapController.Instance != null && RankStorage.Instance.XP > 0, 600, "the map to give the mission's XP");
+        GameHost.Run(150);
+        var reward = missions.GetMission(1).GetReward(true); // given once, on the map
+        Assert.Equal(reward.XP, RankStorage.Instance.XP);
+        Assert.Equal(reward.Currencies[InGameCurrencies.Coins], MoneyManager.Instance.Coins);
+
+        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        Assert.True(GameHost.Tap("Cell 2 1"));
+        TestGame.RunUntil(() => MapLoader.Instance.IsShowUnlockablesFinished && GameHost.Tap("Cell 3 1") && GameHost.OpenMenus().Any(), 300, "mission 2's menu");
+        Assert.True(GameHost.Tap("buttonOK"));
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the second battle");
+        GameHost.Run(60);
+        Assert.NotNull(GameController.Instance.BattleBus.Presenter.Wheels);
+        Assert.Empty(exceptions);
+        // The second battle may add its own XP; the restart must show what was saved.
+        Environment.SetEnvironmentVariable("GAME_TEST_XP", RankStorage.Instance.XP.ToString());
+        PauseAndQuit();
     }
 
     static void WinReloaded_()
@@ -156,6 +182,9 @@ public class MapBattleTests
         Assert.Equal(1, missions.GetMissionData(1).Wins);
         Assert.InRange(missions.GetMissionData(1).Stars, 1, 3);
         Assert.Equal(missions.GetMissionData(1).Stars, missions.GetTotalEarnedStars());
+        GameHost.Run(150);
+        Assert.Equal(Environment.GetEnvironmentVariable("GAME_TEST_XP"), RankStorage.Instance.XP.ToString());
+        Assert.Equal(MissionsStorage.Instance.GetMission(1).GetReward(true).Currencies[InGameCurrencies.Coins], MoneyManager.Instance.Coins);
         GameHost.Stop();
     }
 

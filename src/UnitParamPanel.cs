@@ -406,6 +406,7 @@ public class UnitParamPanel : MonoBehaviour
 			spriteName = "icon_firedamage";
 			break;
 		case BattleItemUpgradeManager.UpgradeType.Explosive:
+		case BattleItemUpgradeManager.UpgradeType.ExplosionDamageIn:
 			spriteName = "icon_explosive";
 			break;
 		case BattleItemUpgradeManager.UpgradeType.Duration:

@@ -795,7 +795,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 
         switch (creature.UnitId) {
             case CreatureTemplate.CreatureType.item_barrel:
-                ParamPanels[index++].Init(creature, BattleItemUpgradeManager.UpgradeType.Health, upgrade);
+                ParamPanels[index++].Init(creature, BattleItemUpgradeManager.UpgradeType.HitPoints, upgrade);
                 ParamPanels[index++].Init(creature, BattleItemUpgradeManager.UpgradeType.ExplosionDamageIn, upgrade);
                 ParamPanels[index++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
                 break;

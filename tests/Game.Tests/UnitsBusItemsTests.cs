@@ -6,8 +6,7 @@ using UnityEngine;
 using Xunit;
 using Unit = CreatureTemplate.CreatureType;
 
-// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader. Jobs 8, 9, 11, 20 and 27 run by the player's
-// taps; the other tests make the calls that the named menu handler makes, in its order.
+// Jobs 8, 9, 10, 11, 20, 27: units, upgrades, the bus, items, the trader, run by the player's taps.
 public class UnitsBusItemsTests
 {
     /// Starts to the map; a first start also empties the default purse, so prices show in the balance.
@@ -113,8 +112,9 @@ public class UnitsBusItemsTests
         GameHost.Stop();
     }
 
-    // Job 10: a battle item's upgrade takes its cost and moves its parameters to the next level; the
-    // item may not pass the bus level.
+    // Job 10: at rank 2 the barrel joins the battle deck; its card (the deck's barrel button) shows its parameters,
+    // and the upgrade button (OnUpgradeItemButtonClicked, then the animation's completion) takes the cost and moves
+    // them to the next level. The item may not pass the bus level: the button then gives way to the bus's note.
     [Fact]
     public void BattleItemUpgradeTakesCostAndRaisesItsParameters() => TestGame.Fresh(BattleItemUpgrade);
 
@@ -122,27 +122,34 @@ public class UnitsBusItemsTests
     {
         Start(TestGame.NewSaveDir());
         var items = BattleItemUpgradeManager.Instance;
+        TestGame.CloseTheOfferedBattle();
         Assert.True(UnitsManager.Instance.GetUnitUnlockInfo(Unit.item_barrel).IsLocked);   // rank 2 item
         RankStorage.Instance.AddXP(100);
-        Assert.False(UnitsManager.Instance.GetUnitUnlockInfo(Unit.item_barrel).IsLocked);
-        GiveCoins(80);
-        Assert.True(items.HasResourcesForBattleItemUpgrade(Unit.item_barrel));
+        TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 300, "the rank menu's button");
+        Assert.True(GameHost.Tap("RankGainedMenu(Clone)/buttonOk"));   // the rank's 50 coins
+        GiveCoins(30);
 
-        // UnitUpgradeContent.OnUpgradeItemButtonClicked, then OnItemUpgradeAnimationCompleted.
-        Assert.False(items.NeedNewBusLevelToUpgrade(Unit.item_barrel));
-        var cost = new QuestReward();
-        cost.Currencies[InGameCurrencies.Coins] = items.GetUpgradeCost(Unit.item_barrel);
-        Assert.True(ShopUtils.TrySpendCurrency(cost, true, false));
-        items.Upgrade(Unit.item_barrel);
+        Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
+        var barrelButton = UnityEngine.Object.FindObjectsOfType<UnitButton>()
+            .Single(b => b.UnitId == Unit.item_barrel && b.GetComponentInParent<TeamMenuPanelDefenders>() != null);
+        Assert.True(GameHost.Tap(barrelButton.transform.Find("button").gameObject));
+        var screen = GameHost.Screen();
+        Assert.Contains("menus: CardMenu", screen);
+        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue \"100\"", screen);   // HitPoints
+        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonUpgrade"));
+        TestGame.RunUntil(() => items.GetCurrentLevel(Unit.item_barrel) == 1, 300, "the upgrade");
 
         Assert.Equal(30, Coins);
-        Assert.Equal(1, items.GetCurrentLevel(Unit.item_barrel));
         Assert.Equal(150f, items.GetParameterValue(Unit.item_barrel, BattleItemUpgradeManager.UpgradeType.HitPoints));
-        Assert.Equal(200f, items.GetNextParameterValue(Unit.item_barrel, BattleItemUpgradeManager.UpgradeType.HitPoints));
+        TestGame.RunUntil(() => GameHost.Screen().Contains("currentContent/lvlText \"1\""), 60, "the card's new level");
+        screen = GameHost.Screen();
+        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue \"150\"", screen);
         // Item level 1 at bus level 1: the next upgrade waits for the bus even with the coins.
         GiveCoins(500);
         Assert.True(items.NeedNewBusLevelToUpgrade(Unit.item_barrel));
         Assert.False(items.HasResourcesForBattleItemUpgrade(Unit.item_barrel));
+        Assert.DoesNotContain("currentContent/buttonUpgrade", GameHost.Screen());
+        Assert.Contains("currentContent/textNeedBusLevel", GameHost.Screen());
         GameHost.Stop();
     }
 

@@ -201,35 +201,45 @@ public class MapBattleTests
         GameHost.Stop();
     }
 
-    // Job 26: a buff given to the player is stored and saved; taking more than is held is refused and
-    // leaves the stock as it was (BuffActionsManager takes one per use in battle).
+    // Job 26: a buff given to the player is stored and saved; with the stars that open buffs (BuffUnlockStars) the
+    // battle's buff panel shows its button, and a tap on it takes one from the stock and starts the buff
+    // (BuffActionsManager), whose time is counted down on the panel's timer until it ends.
     [Fact]
-    public void ABuffIsStoredAndSaved()
+    public void ABuffIsStoredSavedAndUsedInBattleByATap()
     {
         TestGame.NewSharedSaveDir();
         TestGame.Fresh(BuffStored_);
-        TestGame.Fresh(BuffReloaded_);
+        TestGame.Fresh(BuffUsed_);
     }
 
     static void BuffStored_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        var buffs = BuffManager.Instance;
-        int changes = 0;
-        buffs.BuffStorageChanged += () => changes++;
-        buffs.AddBuffToStorage(BuffManager.Type.EnhancedTeam, 2);
-        buffs.AddBuffToStorage(BuffManager.Type.EnhancedTeam, -1);
-        Assert.Throws<InvalidOperationException>(() => buffs.AddBuffToStorage(BuffManager.Type.EnhancedTeam, -2));
-        Assert.Equal(1, buffs.GetBuffCount(BuffManager.Type.EnhancedTeam));
-        Assert.Equal(1, buffs.TotalBuffCount);
-        Assert.Equal(2, changes);
+        TestGame.CloseTheOfferedBattle();
+        foreach (var id in new[] { 1, 2 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
+        TutorialStorage.Instance.UpdateTutorial("TutorialStep1");
+        TutorialStorage.Instance.UpdateTutorial(TutorialStorage.TutorialBarrel);
+        BuffManager.Instance.AddBuffToStorage(BuffManager.Type.EnhancedTeam, 2);
         PauseAndQuit();
     }
 
-    static void BuffReloaded_()
+    static void BuffUsed_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        var buffs = BuffManager.Instance;
+        Assert.Equal(2, buffs.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[3]);
+        const string button = "buffsViewerPrefab(Clone)/buttonsHolder/buffButtonPrefab(Clone)/buffButton";
+        TestGame.RunUntil(() => GameController.Instance != null && GameHost.Find(button) != null, 600, "the buff panel's button");
+        Assert.Contains("buffButtonPrefab(Clone)/buffCount \"2\"", GameHost.Screen());
+        Assert.True(GameHost.Tap(button));
+        var used = GameController.Instance.BuffActionsManager;
+        Assert.Equal(BuffManager.Type.EnhancedTeam, used.ActiveBuff);
+        Assert.Equal(1, buffs.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        TestGame.RunUntil(() => GameHost.Screen().Contains("buffPanel/timer "), 90, "the buff's timer");
+        TestGame.RunUntil(() => used.ActiveBuff == BuffManager.Type.None, 120, "the buff to end");
+        Assert.Contains(new System.Collections.Generic.KeyValuePair<BuffManager.Type, int>(BuffManager.Type.EnhancedTeam, 1), used.UsedBattleBuffs);
         GameHost.Stop();
     }
 

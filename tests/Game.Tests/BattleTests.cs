@@ -1,6 +1,8 @@
 // Job 7 (battle results, the map's part): the reward of a won mission is given on the map load after the win.
 // Job 6: a unit hired by a tap in mission 1's tutorial walks to the barricade and hits it through AttackManager.
+// A battle item (mission 2's barrel) dragged from its card onto the field drops and stands there.
 // Job 42: no scene the code loads holds MapEditorController.
+using System.Linq;
 using Xunit;
 
 public class BattleTests
@@ -68,6 +70,39 @@ public class BattleTests
         int full = barricade.HealthPoints.Current;
         TestGame.RunUntil(() => barricade.HealthPoints.Current < full, 600, "a hit on the barricade");
         Assert.Contains(g.UnitRegister.LeftUnits, u => u.CreatureType == CreatureTemplate.CreatureType.h_naked);
+        GameHost.Stop();
+    }
+
+    // A battle item dragged onto the field: after mission 1, mission 2's deck holds the barrel (UnitsManager claims it
+    // on mission 1's first attempt) and its tutorial (TutorialBarrel) asks for it. After the guide's tap the barrel's
+    // card is pressed, dragged onto the road and released (ActionHireButton, DropAreaViewer): the barrel drops
+    // (BarrelDrop: its clip's events explode it and land it) and stands on the field as the left team's obstacle,
+    // with the hit points of its level, and no exception is logged.
+    [Fact]
+    public void ABarrelDraggedOntoTheFieldDropsAndStands() => TestGame.Fresh(Barrel_);
+
+    static void Barrel_()
+    {
+        int exceptions = 0;
+        UnityEngine.Application.logMessageReceived += (m, t, type) => { if (type == UnityEngine.LogType.Exception) exceptions++; };
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.CloseTheOfferedBattle();
+        MissionsStorage.Instance.AddMissionWin(1, 3, 100);
+        TutorialStorage.Instance.UpdateTutorial("TutorialStep1");
+        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[2]);
+        TestGame.RunUntil(() => GameHost.Find("balloon") != null, 900, "the driver's guide");
+        Assert.True(GameHost.Tap("driver"));
+        const string card = "actionHireBtnPref(Clone)/buttonToPress";
+        TestGame.RunUntil(() => GameHost.Find(card) != null, 120, "the barrel's card");
+        var road = UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(120f, 0f, 0f));
+        Assert.True(GameHost.Drag(card, road.x, road.y));
+        var units = GameController.Instance.UnitRegister;
+        TestGame.RunUntil(() => units.LeftUnits.Any(u => u is BarrelBehaviour), 60, "the barrel to land");
+        var barrel = (BarrelBehaviour)units.LeftUnits.Single(u => u is BarrelBehaviour);
+        Assert.Equal(100, barrel.HealthPoints.Current);
+        Assert.InRange(barrel.transform.position.x, 100f, 140f);
+        Assert.Equal(0, exceptions);
         GameHost.Stop();
     }
 

@@ -6,11 +6,15 @@ using UnityEngine;
 
 public static partial class GameHost
 {
-    /// What an object of a game component holds wherever the host fills one (scene, prefab or asset), by the
-    /// component's type: ":Type" is a component beside it; "field^row:Type,Type" puts the field's object in a row of
-    /// its own (a new child of its parent, holding those components); "field=count" gives an array or list of
-    /// objects that many; "field>other" makes the field's object the next child of other's; "field.path:Type" is
-    /// as in With, "field.*.path:Type" for each element of field.
+    /// What a game component's object holds wherever the host fills one (scene, prefab or asset), by the
+    /// component's type and its bases in the game (a generic one by its name without arity): ":Type" is a Type
+    /// beside it; "field.path:Type" the object at field.path holds a filled Type (a name that is no field: a child,
+    /// made if missing, or a list's entry; an empty field: a prefab where it names a GameObject, else a child), and
+    /// a field of a component type is set to it (a blank component of a base type gives way); "field.*.path:Type"
+    /// that for each element of field; "field=n" an array or list n entries long (objects made as the scene's
+    /// are, else blank values); "field.path=a,b" (numbers for a list of numbers) and "field>other" as in
+    /// AssetsHold; "field^row:Type,Type" puts the field's object in a row of its own (a new child of its parent,
+    /// holding those components).
     public static readonly Dictionary<string, string[]> ComponentsHold = new Dictionary<string, string[]>
     {
         // The panel lays out its rows, and each resource's text sits in its own row, which the panel fades, hides
@@ -26,8 +30,7 @@ public static partial class GameHost
             "textShopBox1^shopBox1Row:CanvasGroup,HorizontalLayoutGroup",
             "textLegBox^legBoxRow:CanvasGroup,HorizontalLayoutGroup",
             "textItems^itemsRow:CanvasGroup,HorizontalLayoutGroup",
-            "textUnits^unitsRow:CanvasGroup,HorizontalLayoutGroup",
-        } },
+            "textUnits^unitsRow:CanvasGroup,HorizontalLayoutGroup" } },
         // An offer: its currencies' reward panel, the slots of the bundle's paints, its units' costs and abilities
         // (up to 4 units, as Swat has).
         { "OfferMenu", new[] {
@@ -38,24 +41,24 @@ public static partial class GameHost
             "abilityBundlePrefabInstances=2",
             "abilityBundlePrefabInstances.*.prefab:UnitAbilityButton",
             "abilityEachUnitPrefabInstances=8",
-            "abilityEachUnitPrefabInstances.*.prefab:UnitAbilityButton",
-        } },
+            "abilityEachUnitPrefabInstances.*.prefab:UnitAbilityButton" } },
         // An item slot's sections: the empty button, the button with the item (its press events), then nothing.
-        { "UpgradeItemSlot`1", new[] {
+        { "UpgradeItemSlot", new[] {
             "buttonEmpty>sectionSelectorButtons",
             "buttonWithItem>sectionSelectorButtons",
             "buttonWithItemPointerEvents>buttonWithItem",
-            "sectionSelectorButtons.invisible:RectTransform",
-        } },
-        // The victory menu's three stars (MissionsStorage.MaxStars).
+            "sectionSelectorButtons.invisible:RectTransform" } },
+        // The victory menu's three stars (MissionsStorage.MaxStars); its complexity text's label and outline
+        // (MissionComplexityText.Awake); its OK button fades in (VictoryMenu.CoOnRewardPanelAnimationCompleted).
         { "VictoryMenu", new[] {
             "stars=3",
-        } },
+            "missionComplexityText.prefab:TextV2",
+            "missionComplexityText.prefab:OutlineV2",
+            "buttonOk:CanvasGroup" } },
         // A tile's menu: three star slots and its reward panel.
         { "EnterTheTileMenu", new[] {
             "stars=3",
-            "rewardPanelInstance.prefab:RewardPanel",
-        } },
+            "rewardPanelInstance.prefab:RewardPanel" } },
         // An item's panel greys out when disabled, shows up to three small characteristic panels
         // (SmallCharacteristicPanelsNumPerItem); its sell button sits in a holder shown only for selling, its label
         // (the price) shows a coin the sold coins fly from.
@@ -64,17 +67,13 @@ public static partial class GameHost
             "smallCharPanels=3",
             "buttonSell^sellButtonHolder:",
             "buttonSell.Text:TextV2",
-            "buttonSell.Text.coin:Image",
-        } },
+            "buttonSell.Text.coin:Image" } },
         // The time boxes' slots (timeBox1_0 and timeBox1_1 in the config): a claim button and a time-left text each.
         { "TimeBoxesMenu", new[] {
             "buttonsClaim=2",
-            "textsTimeLeft=2",
-        } },
+            "textsTimeLeft=2" } },
         // The craft panel shows the inserted items' characteristics in three small panels.
-        { "TraderCraftPanel", new[] {
-            "smallCharPanels=3",
-        } },
+        { "TraderCraftPanel", new[] { "smallCharPanels=3" } },
         // The weekly event menu's switchers: the leaderboard login, else the start buttons (free, else paid); the
         // Facebook login, else the friends filter. Each button's texts are on it.
         { "WeeklyEventBottomPanel", new[] {
@@ -91,8 +90,121 @@ public static partial class GameHost
             "paidStartButtonPlaceHolder>paidStartButton",
             "paidStartButtonCostNameplate>paidStartButton",
             "faceBookLoginButtonPlaceHolder>faceBookLoginButton",
-            "faceBookLoginButtonText>faceBookLoginButton",
-        } },
+            "faceBookLoginButtonText>faceBookLoginButton" } },
+        // What the prefab instances of the shop's cards and case panels place.
+        { "QuestRewardCard", new[] { "titleRewardInstance.prefab:RewardPanel" } },
+        { "ButtonBuyBig", new[] { "rewardPanelInstance.prefab:RewardPanel" } },
+        { "CasePanel", new[] {
+            "rewardPanelInstance.prefab:RewardPanel",
+            "buttonOpen:MaterialGroupReplacer" } },
+        { "ShopMenuSection", new[] { ":LayoutElement" } },
+        { "OpenCasesSection", new[] {
+            "leftCasePanelInstance.prefab:CasePanel",
+            "rightCasePanelInstance.prefab:CasePanel" } },
+        // The opened case's animation calls its handler at its end; the chests come from the chest place's instance.
+        { "AssistantPackOpenMenu", new[] {
+            ":CanvasGroup",
+            "animatorOpenedCase:Image",
+            "animatorOpenedCase:AnimationEventHandler",
+            "animatorOpenedCase.runtimeAnimatorController.animationClips=CaseOpen_Shop_Box1:OnAnimationEvent@1,CaseOpen_LegBox:OnAnimationEvent@1",
+            "chestPlaceInstance.prefab:ChestPlace" } },
+        { "LinksMenu", new[] { "linksMenuContentInstance.prefab:LinksMenuContent" } },
+        // A loot box's pickup clip: its button hides, the earned icon shows, then it fades.
+        { "FxLootItem", new[] { "animator.runtimeAnimatorController.animationClips=start_items,start_items_pickup:OnAnimationEvent@0.1:OnAnimationEvent@0.2:OnAnimationEvent@0.3" } },
+        // A battle effect (blood, hits) plays its animator's Fx state.
+        { "BaseBattleFx", new[] { "animator.runtimeAnimatorController.animationClips=Fx" } },
+        // A bus skin's door: its frames, and the frame whose event lets the driver out.
+        { "BusSkin", new[] {
+            "door.original.sprites=door0,door1,door2,door3",
+            "door.onFrameEvents=2" } },
+        // A dropped barrel's fall: its clip's first event explodes, the second lands it as the barrel it holds; the barrel
+        // stands, and its death clip's event removes it.
+        { "BarrelDrop", new[] {
+            "animator.runtimeAnimatorController.animationClips=item_barrel_drop:OnAnimationEvent@0.2:OnAnimationEvent@0.4",
+            "barrelInstance:BarrelBehaviour" } },
+        { "BarrelBehaviour", new[] {
+            ":BoxCollider",
+            "animator.runtimeAnimatorController.animationClips=item_barrel_idle,item_barrel_death:OnAnimationEvent@0.3",
+            "healthBar.prefab:FxHealthBar" } },
+        // A sound list plays its clips through the audio sources on its object.
+        { "SoundList", new[] {
+            "clips=clip",
+            ":AudioSource" } },
+        { "UnitButton", new[] { "prefabInstanceUnitLevelIcon.prefab:UnitLevelIcon" } },
+        { "ProfileMenu", new[] {
+            "soundToggle.prefab:Toggle",
+            "musicToggle.prefab:Toggle",
+            "tipsToggle.prefab:Toggle",
+            "notificationsToggle.prefab:Toggle",
+            "CanvasGroup.Background.SettingsGroup.Buttons.FbLoginButtonPrefab:RectTransform" } },
+        { "PrivacyAcceptMenu", new[] { "prefabInstanceToggle.prefab:Toggle" } },
+        { "ConflictSaveMenu", new[] {
+            "saveLocalInstance.prefab:SaveView",
+            "saveRemoteInstance.prefab:SaveView" } },
+        // Its OK button is a green one (the roulette quest turns its glow off).
+        { "QuestUnitMenu", new[] {
+            "buttonWatchVideoInstance.prefab:WatchVideoButton",
+            "rewardPanelInstance.prefab:RewardPanel",
+            "buttonOk:GreenButton" } },
+        { "RankGainedMenu", new[] {
+            "rewardPanelInstance.prefab:RewardPanel",
+            "buttonOk:PositionChanger" } },
+        // A set card's background is its set's sprite by name ("set" + id).
+        { "SetSelectCard", new[] {
+            "claimButton.prefab:GreenButton",
+            "rewardPanel.prefab:RewardPanel",
+            "setImages.sprites=set1,set2,set3,set4,set5,set6,set7,set8,set9" } },
+        // The deck unit disables the unit button's own Button (BattleDeckMenuUnit.Awake).
+        { "BattleDeckMenuUnit", new[] {
+            "prefabInstanceUnitButton.prefab:UnitButton",
+            "prefabInstanceUnitButton.prefab:Button" } },
+        { "WeeklyEventRewardMenu", new[] { "rewardPanelInstance.prefab:RewardPanel" } },
+        // The language panel prefab is an image (LanguageSelectPanel.Init colours it).
+        { "LanguageSelectMenu", new[] {
+            "scroller.m_Viewport:LayoutElement",
+            "prefabPanel:Image" } },
+        { "ZombiepediaAnimation", new[] { ":Animator" } },
+        { "UnitUpgradeContent", new[] {
+            "smallCharPanels=3",
+            "exclusiveSection.prefab:ExclusiveUnitSection",
+            "automaticUpgradeSection.prefab:AutomaticUpgradeSection",
+            "prefabInstanceCostMana.prefab:CostMana" } },
+        // The tiled border's four strips (AnimatedTiledImage.CreateChildren's top, right, bottom, left).
+        { "AnimatedTiledImage", new[] {
+            "Top:Image",
+            "Right:Image",
+            "Bottom:Image",
+            "Left:Image" } },
+        { "UnitParamPanel", new[] {
+            "currentValue:OutlineV2",
+            "nextValue:OutlineV2" } },
+        { "WatchVideoButton", new[] { ":Button" } },
+        // The two places RankGainedMenu moves its OK button between.
+        { "PositionChanger", new[] { "positions=2" } },
+        // The debug menu's currency panel (DebugMenuCurrency, which the menu's code does not name).
+        { "DebugMenu", new[] { "currencyPanel:DebugMenuCurrency" } },
+        // The unit card's content is the unit's upgrade content (CardMenu casts it).
+        { "CardMenu", new[] { "currentContent:UnitUpgradeContent" } },
+        // The retry buttons the defeat and pause menus place (RetryButtonsController), and their complexity text's
+        // label and outline (MissionComplexityText.Awake).
+        { "DefeatMenu", new[] {
+            "retryStaminaButtonHolder.prefab:RetryStaminaButton",
+            "retryVideoButtonHolder.prefab:RetryVideoButton",
+            "missionComplexityText.prefab:TextV2",
+            "missionComplexityText.prefab:OutlineV2" } },
+        { "PauseMenu", new[] {
+            "retryStaminaButtonHolder.prefab:RetryStaminaButton",
+            "retryVideoButtonHolder.prefab:RetryVideoButton",
+            "missionComplexityText.prefab:TextV2",
+            "missionComplexityText.prefab:OutlineV2" } },
+        // The victory menu's video reward panel: its watch button and the two reward panels.
+        { "VictoryVideoRewardPanel", new[] {
+            "buttonWatchVideoInstance.prefab:WatchVideoButton",
+            "rewardPanelInstanceFirstThreeStars.prefab:RewardPanel",
+            "rewardPanelInstanceFirstVictory.prefab:RewardPanel" } },
+        // A PvP unit's health bar places its badge, whose icon is its team's ("PVP_" + team).
+        { "FxHealthBar", new[] { "pvpBadgeInstance.prefab:FxPVPBadge" } },
+        { "FxPVPBadge", new[] { "icons.sprites=PVP_Left,PVP_Right" } },
     };
 
     /// Gives a filled game component what ComponentsHold says its object holds (by its type and its bases).
@@ -101,7 +213,7 @@ public static partial class GameHost
         for (var t = c == null ? null : c.GetType(); t != null && t.Assembly == GameAssembly; t = t.BaseType)
         {
             string[] holds;
-            if (ComponentsHold.TryGetValue(t.Name, out holds)) HoldComponent(c, holds);
+            if (ComponentsHold.TryGetValue(t.Name.Split('`')[0], out holds)) HoldComponent(c, holds);
         }
     }
 
@@ -109,69 +221,44 @@ public static partial class GameHost
     {
         foreach (var hold in holds)
         {
-            if (hold.StartsWith(":")) { AddTo(c.gameObject, hold.Substring(1)); continue; }
-            if (hold.IndexOf('=') >= 0) { MakeMany(c, hold); continue; }
-            if (hold.IndexOf(".*.", StringComparison.Ordinal) > 0) { EachBeside(c, hold); continue; }
-            if (hold.IndexOf('>') > 0) { PutUnder(c, hold); continue; }
-            if (hold.IndexOf('^') < 0) { AddBeside(c, hold); continue; }
-            var parts = hold.Split('^', ':');
-            var f = FindField(c.GetType(), parts[0]);
-            var value = f == null ? null : f.GetValue(c);
-            var t = value is GameObject ? ((GameObject)value).transform : value is Component ? ((Component)value).transform : null;
-            if (t == null || t.parent == null)
+            int n, star = hold.IndexOf(".*.", StringComparison.Ordinal);
+            if (hold.IndexOf('^') > 0) HoldRow(c, hold);
+            else if (hold.IndexOf('>') > 0) PutUnder(c, hold);
+            else if (hold.IndexOf('=') < 0 && star < 0) s_Filler.HoldPrefab(c, hold);
+            else if (hold.IndexOf('=') < 0)
             {
-                Debug.LogError("[host] " + c.GetType().Name + ": can't hold " + hold);
-                continue;
+                var list = Step(c, hold.Substring(0, star)) as System.Collections.IList;
+                for (int i = 0; list != null && i < list.Count; i++)
+                    s_Filler.HoldPrefab(c, hold.Substring(0, star) + "." + i + hold.Substring(star + 2));
             }
-            if (t.parent.name == parts[1]) continue;
-            var row = new GameObject(parts[1], typeof(RectTransform));
-            row.transform.SetParent(t.parent, false);
-            foreach (var name in parts[2].Split(','))
-                if (name.Length > 0) AddTo(row, name);
-            t.SetParent(row.transform, false);
+            else if (!int.TryParse(hold.Split('=')[1], out n) || !s_Filler.HoldCount(c, hold)) HoldNames(c, hold);
         }
     }
 
-    /// "field.*.path:Type": as With, for each element of the list at field.
-    static void EachBeside(Component c, string hold)
+    /// "field^row:Type,Type": the field's object moves into a new child of its parent, holding those components.
+    static void HoldRow(Component c, string hold)
     {
-        int star = hold.IndexOf(".*.", StringComparison.Ordinal);
-        var f = FindField(c.GetType(), hold.Substring(0, star));
-        var list = f == null ? null : f.GetValue(c) as System.Collections.IList;
-        for (int i = 0; list != null && i < list.Count; i++)
-            AddBeside(c, hold.Substring(0, star) + "." + i + hold.Substring(star + 2));
-    }
-
-    static void AddTo(GameObject go, string typeName)
-    {
-        var type = EngineOrGameType(typeName);
-        if (type != null && go.GetComponent(type) == null) go.AddComponent(type);
-    }
-
-    /// "field=count": an empty array or list of objects or components gets count objects made as the scene's are.
-    static void MakeMany(Component c, string hold)
-    {
-        var parts = hold.Split('=');
+        var parts = hold.Split('^', ':');
         var f = FindField(c.GetType(), parts[0]);
-        var list = f == null ? null : f.GetValue(c) as System.Collections.IList;
-        var element = f == null ? null : f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
-        if (element == null || !(typeof(Component).IsAssignableFrom(element) || element == typeof(GameObject)))
+        var value = f == null ? null : f.GetValue(c);
+        var t = value is GameObject ? ((GameObject)value).transform : value is Component ? ((Component)value).transform : null;
+        if (t == null || t.parent == null)
         {
             Debug.LogError("[host] " + c.GetType().Name + ": can't hold " + hold);
             return;
         }
-        if (list != null && list.Count > 0) return;
-        int n = int.Parse(parts[1]);
-        var made = f.FieldType.IsArray ? (System.Collections.IList)Array.CreateInstance(element, n) : (System.Collections.IList)Activator.CreateInstance(f.FieldType);
-        for (int i = 0; i < n; i++)
+        if (t.parent.name == parts[1]) return;
+        var row = new GameObject(parts[1], typeof(RectTransform));
+        row.transform.SetParent(t.parent, false);
+        foreach (var name in parts[2].Split(','))
         {
-            var o = s_Filler.MakeChild(element, parts[0] + i, c.transform);
-            if (f.FieldType.IsArray) made[i] = o; else made.Add(o);
+            var type = name.Length == 0 ? null : EngineOrGameType(name);
+            if (type != null && row.GetComponent(type) == null) row.AddComponent(type);
         }
-        f.SetValue(c, made);
+        t.SetParent(row.transform, false);
     }
 
-    static Type EngineOrGameType(string name)
+    internal static Type EngineOrGameType(string name)
     {
         return GameAssembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name)
             ?? typeof(UnityEngine.UI.Image).Assembly.GetType("UnityEngine.UI." + name);

@@ -1,6 +1,7 @@
 // Job 7 (battle results, the map's part): the reward of a won mission is given on the map load after the win.
 // Job 6: a unit hired by a tap in mission 1's tutorial walks to the barricade and hits it through AttackManager.
 // A battle item (mission 2's barrel) dragged from its card onto the field drops and stands there.
+// Mission 3 (no tutorial) played by taps on the hire card: each hire leaves the bus, and the battle ends once.
 // Job 42: no scene the code loads holds MapEditorController.
 using System.Linq;
 using Xunit;
@@ -103,6 +104,43 @@ public class BattleTests
         Assert.Equal(100, barrel.HealthPoints.Current);
         Assert.InRange(barrel.transform.position.x, 100f, 140f);
         Assert.Equal(0, exceptions);
+        GameHost.Stop();
+    }
+
+    // Mission 3 after the tutorials: the start wave walks from the road to the bus, which stands at the road's left end
+    // (its front at BusBehaviour.BusRight), so no zombie starts within reach of it. Each tap on the h_naked card (once its
+    // cooldown is over and the water pays) sends a unit out of the bus door (HumanSpawner: its door clip ends before the
+    // next unit leaves), onto the road; the battle ends once, with its result menu.
+    [Fact]
+    public void Mission3IsPlayedByTapsOnTheHireCardToItsEnd() => TestGame.Fresh(Mission3_);
+
+    static void Mission3_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.CloseTheOfferedBattle();
+        foreach (var id in new[] { 1, 2 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
+        TutorialStorage.Instance.UpdateTutorial("TutorialStep1");
+        TutorialStorage.Instance.UpdateTutorial(TutorialStorage.TutorialBarrel);
+        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[3]);
+        const string card = "commonHireBtnPrefab(Clone)/buttonToPress";
+        TestGame.RunUntil(() => GameController.Instance != null && GameHost.Find(card) != null, 600, "the hire card");
+        var g = GameController.Instance;
+        var bus = g.LeftTeam.Base;
+        int ends = 0;
+        g.BattleEnded += () => ends++;
+        var hired = new System.Collections.Generic.HashSet<ICommonBehaviour>();
+        for (int frames = 0; g.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
+        {
+            Assert.True(frames < 6000, "the battle to end");
+            if (!GameHost.Tap(card)) GameHost.Run(30);
+            foreach (var u in g.UnitRegister.LeftUnits)
+                if (u.CreatureType == CreatureTemplate.CreatureType.h_naked && u.XZ.x > BusBehaviour.BusRight) hired.Add(u);
+            if (hired.Count < 2) Assert.False(bus.IsDead);
+        }
+        Assert.True(hired.Count >= 2, "hires after the first leave the bus");
+        TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is DefeatMenu || m is VictoryMenu), 1200, "the result menu");
+        Assert.Equal(1, ends);
         GameHost.Stop();
     }
 

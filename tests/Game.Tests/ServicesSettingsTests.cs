@@ -488,7 +488,8 @@ public class ServicesSettingsTests
         Assert.False(quest.IsNeedOnPanel());
         Assert.True(GameHost.Tap("buttonOpenLink"));
         TestGame.RunUntil(() => EngineLoop.OpenedUrls.Count > 0, 120, "the link to open");
-        Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.torralio.deadahead" }, EngineLoop.OpenedUrls);
+        Assert.Equal(new[] { PlatformConstants.DownloadDA }, EngineLoop.OpenedUrls);
+        Assert.StartsWith("https://play.google.com/store/apps/details?id=", EngineLoop.OpenedUrls[0]);
         Assert.Null(MenuManager.Instance.CurrentMenu);
 
         MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.AlreadyAccepted), MenuManager.PresentMenuOptions.HideTopMenu);

@@ -470,8 +470,8 @@ public class ServicesSettingsTests
 
     // Job 43: the cross-promotion menu's download button opens the other game's store page where it can't
     // be opened directly, once the menu has hidden, and showing the menu starts the cooldown before it may
-    // appear again; the privacy menu's link opens the privacy policy. The menus open by the calls their
-    // buttons make (QuestsPanel's cross-promo quest button; the profile menu's privacy button, hidden here).
+    // appear again; the privacy menu's link opens the privacy policy. The cross-promo menu opens from its quest
+    // button; the privacy menu by the call the profile menu's privacy button makes (hidden here).
     [Fact]
     public void CrossPromoLinkOpensTheStorePage() => TestGame.Fresh(CrossPromoLinksOpen_);
 
@@ -483,7 +483,14 @@ public class ServicesSettingsTests
         var quest = SpecialQuestManager.Instance.CrossPromoQuestDA;
         Assert.False(DeeplinksManager.Instance.CanOpenDeadahead);
 
-        MenuManager.Instance.Present<CrossPromoMenu>(m => m.Init(quest));
+        // The cross-promo quest's button shows on the quests panel once the stars (config: 10) are earned and the fuel
+        // runs out; its tap opens the menu.
+        foreach (var id in new[] { 1, 2, 3, 4 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
+        StaminaManager.Instance.Remove(StaminaManager.Instance.Stamina);
+        GameHost.Run(30);
+        var button = UnityEngine.Object.FindObjectsOfType<BaseQuestButton>().Single(b => b.Type == BaseQuestButton.QuestType.DownloadDA);
+        Assert.True(GameHost.Tap(button.Button.gameObject));
+        Assert.IsType<CrossPromoMenu>(MenuManager.Instance.CurrentMenu);
         GameHost.Run(30);
         Assert.False(quest.IsNeedOnPanel());
         Assert.True(GameHost.Tap("buttonOpenLink"));

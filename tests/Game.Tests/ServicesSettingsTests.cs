@@ -312,7 +312,8 @@ public class ServicesSettingsTests
 
             firehose.PutRecord("{\"event\":\"second\"}");
             firehose.PutRecord("");
-            TestGame.RunUntil(() => File.Exists(queue) && File.ReadAllText(queue).Contains("second"), 100, "the queued record");
+            // The worker thread holds the queue file open while it appends, so a read may meet it and is tried again.
+            TestGame.RunUntil(() => { try { return File.Exists(queue) && File.ReadAllText(queue).Contains("second"); } catch (IOException) { return false; } }, 100, "the queued record");
             GameHost.Run(10);
             Assert.Single(ReceivedRecords());
 

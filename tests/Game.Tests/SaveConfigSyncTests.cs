@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Amazon.CognitoIdentity;
 using Amazon.CognitoSync;
 using Amazon.CognitoSync.SyncManager.Internal;
@@ -19,7 +20,9 @@ public class SaveConfigSyncTests
     // ---- Job 2: save and load ------------------------------------------------------------------------
 
     // A first launch loads every registered saveable from its defaults; coins added are saved on quit and a
-    // fresh start loads them back, no longer as a first launch.
+    // fresh start loads them back, no longer as a first launch. The bus shown on the first launch puts its
+    // wheels on (CarPartsManager.EquipPartsWithoutPosition); the level-1 bus's slots keep them on at the next
+    // start, whose bus menu shows the bus with no exception.
     [Fact]
     public void ProgressSavedOnQuitIsLoadedByAFreshStart()
     {
@@ -36,15 +39,24 @@ public class SaveConfigSyncTests
         Assert.Equal((int)save.Defaults["MoneyManager.coins_acc"], MoneyManager.Instance.Coins);
         MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 321);
         Share("COINS", MoneyManager.Instance.Coins);
+        TestGame.CloseTheOfferedBattle();
+        Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));
         EngineLoop.Pause(true); // the player leaves the game: it saves
         GameHost.Stop();
     }
 
     static void SecondLaunchHasThem_()
     {
+        int exceptions = 0;
+        Application.logMessageReceived += (m, t, type) => { if (type == LogType.Exception) exceptions++; };
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Assert.False(SaveGameService.Instance.IsFirstLaunch);
         Assert.Equal(int.Parse(Shared("COINS")), MoneyManager.Instance.Coins);
+        Assert.Contains(CarPartsManager.Instance.GetEquippedParts(CarId.Bus1), p => p.PositionID == 13); // slot Wheel1
+        TestGame.CloseTheOfferedBattle();
+        Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));
+        Assert.Contains(GameHost.OpenMenus(), m => m is BusUpgradeMenu);
+        Assert.Equal(0, exceptions);
         GameHost.Stop();
     }
 

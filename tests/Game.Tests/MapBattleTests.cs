@@ -123,9 +123,10 @@ public class MapBattleTests
 
     // Job 7: mission 1's tutorial battle, offered on the first start, won by taps (its OK, the guide, the hire card):
     // the battle ends once with the left team's win, VictoryMenu shows the mission's stars one by one, then its OK
-    // button, which goes back to the map; the map gives the mission's coins and XP once. The next mission then starts
-    // by taps, its bus on its wheels, and nothing on the way logs an exception. All of it is saved (the game going to the
-    // background) and still there after a restart.
+    // button, which goes back to the map; the map gives the mission's coins and XP once. The won mission's tile, at the
+    // screen's centre, opens its menu again (job 5). The next mission then starts by taps, its bus on its wheels, and
+    // nothing on the way logs an exception. All of it is saved (the game going to the background) and still there after
+    // a restart.
     [Fact]
     public void ABattleWonByTapsShowsVictoryAndItsStarsAreSaved()
     {
@@ -163,6 +164,9 @@ public class MapBattleTests
         Assert.Equal(reward.Currencies[InGameCurrencies.Coins], MoneyManager.Instance.Coins);
 
         TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        Assert.True(GameHost.Tap("Cell 1 1"));
+        Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonClose"));
         Assert.True(GameHost.Tap("Cell 2 1"));
         TestGame.RunUntil(() => MapLoader.Instance.IsShowUnlockablesFinished && GameHost.Tap("Cell 3 1") && GameHost.OpenMenus().Any(), 300, "mission 2's menu");
         Assert.True(GameHost.Tap("buttonOK"));

@@ -198,8 +198,9 @@ public static partial class GameHost
         return Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(go.transform.position) : (Vector2)go.transform.position;
     }
 
-    /// The active, uncovered object of that name or path (a/b/c: the end of its path from its root), the one that
-    /// handles a press first, the one drawn on top first; else null, and "no such object: name" is printed.
+    /// The active, uncovered object of that name or path (a/b/c: the end of its path from its root, plain or with
+    /// the indices `screen` lists), the one that handles a press first, the one drawn on top first; else null, and
+    /// "no such object: name" is printed.
     public static GameObject Find(string name)
     {
         var drawn = EngineLoop.DrawOrder();
@@ -207,7 +208,7 @@ public static partial class GameHost
         for (int i = drawn.Count - 1; i >= 0; i--)
         {
             var go = drawn[i];
-            if (go.name != name && !(name.IndexOf('/') >= 0 && ("/" + PathOf(go)).EndsWith("/" + name, StringComparison.Ordinal))) continue;
+            if (!Named(go, name)) continue;
             if (Covered(go, drawn)) continue;
             if (IsClickable(go)) return go;
             if (found == null) found = go;
@@ -222,11 +223,37 @@ public static partial class GameHost
         return go;
     }
 
+    /// The object's path from its root as `screen` lists it: a name that other children of its parent share
+    /// gets its index among them, from 1 (".../prefabUnitButton(Clone)[2]/button"), so the path reaches it alone.
     public static string PathOf(GameObject go)
     {
-        var path = go.name;
-        for (var t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+        var path = Indexed(go.transform);
+        for (var t = go.transform.parent; t != null; t = t.parent) path = Indexed(t) + "/" + path;
         return path;
+    }
+
+    static string Indexed(Transform t)
+    {
+        if (t.parent == null) return t.name;
+        int at = 0, count = 0;
+        foreach (Transform c in t.parent)
+        {
+            if (c.name != t.name) continue;
+            count++;
+            if (c == t) at = count;
+        }
+        return count > 1 ? t.name + "[" + at + "]" : t.name;
+    }
+
+    /// The object has that name, or that end of its path, plain or as PathOf gives it.
+    static bool Named(GameObject go, string name)
+    {
+        var last = name.Substring(name.LastIndexOf('/') + 1);
+        if (last != go.name && !last.StartsWith(go.name + "[", StringComparison.Ordinal)) return false;
+        if (name == go.name) return true;
+        var plain = go.name;
+        for (var t = go.transform.parent; t != null; t = t.parent) plain = t.name + "/" + plain;
+        return ("/" + plain).EndsWith("/" + name, StringComparison.Ordinal) || ("/" + PathOf(go)).EndsWith("/" + name, StringComparison.Ordinal);
     }
 
     /// The open menus, top first (the high layer over the normal one).

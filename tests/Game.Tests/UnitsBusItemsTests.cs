@@ -36,7 +36,8 @@ public class UnitsBusItemsTests
         return ItemStorage.Instance.InventoryWithReservedItems.Where(i => i.Item.Id == id).Sum(i => i.Count);
     }
 
-    // Job 8: a locked unit is hired for its price, joins the battle deck, and stays hired after a restart.
+    // Job 8: a locked unit is hired for its price, joins the battle deck (its button there opens its card), and stays
+    // hired after a restart.
     [Fact]
     public void HiredUnitIsPaidJoinsTheDeckAndIsSaved()
     {
@@ -62,6 +63,12 @@ public class UnitsBusItemsTests
         Assert.Equal(UnitsManager.UnitUnlockState.Unlocked, UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).State);
         Assert.Equal("h_naked h_farmer", Names(UnitsManager.Instance.UnitsSelectedForBattle));
         Assert.DoesNotContain("currentContent/buttonHire", GameHost.Screen());
+        // The deck's second unit's button, by the name the screen lists it by, opens the farmer's card.
+        Assert.True(GameHost.Tap("CardMenu(Clone)/buttonClose"));
+        const string second = "teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)[2]/button";
+        Assert.Contains(second, GameHost.Screen());
+        Assert.True(GameHost.Tap(second));
+        Assert.Equal(Unit.h_farmer, UnityEngine.Object.FindObjectOfType<CardMenu>().UnitId);
         SaveAndQuit();
     }
 
@@ -237,7 +244,7 @@ public class UnitsBusItemsTests
         Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
         Assert.IsType<TraderMenu>(MenuManager.Instance.CurrentMenu);
         GameHost.Run(10);   // the item's flight to the slot
-        Assert.Contains("slotsGroup/prefabItemSlot(Clone)/sectionSelectorButtons/buttonWithItem", GameHost.Screen());
+        Assert.Contains("slotsGroup/prefabItemSlot(Clone)[3]/sectionSelectorButtons/buttonWithItem", GameHost.Screen());
 
         // The next slot's list holds the one bread left free (a single item shows no count).
         Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));

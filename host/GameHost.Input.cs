@@ -13,7 +13,8 @@ public static partial class GameHost
     public const int FramesAfterInput = 30;
     const int DragFrames = 10;
 
-    /// Reads commands from standard input, one a line, until its end (see Help).
+    /// Reads commands from standard input, one a line, until its end (see Help); then the player leaves the game as
+    /// on a phone: it goes to the background (OnApplicationPause(true), where it saves), and quits.
     public static void Play(System.IO.TextReader input)
     {
         string line;
@@ -33,13 +34,40 @@ public static partial class GameHost
                 Drag(string.Join(" ", words, 0, words.Length - 2), x, y);
             else if (command == "frames" && int.TryParse(rest, out n) && n >= 0) Run(n);
             else if (command == "screen") Console.WriteLine(Screen());
+            else if (command == "type") KeyboardType(rest);
+            else if (command == "done") KeyboardDone();
             else Console.WriteLine(Help);
         }
+        if (!EngineLoop.HasQuit) EngineLoop.Pause(true);
+        Stop();
     }
 
     public const string Help = "commands:\n  tap <object>             press and release on an object (its name, or a path a/b/c)\n"
         + "  drag <object> <x> <y>    press on an object, move to the screen point x,y, release there\n"
-        + "  frames <n>               run n frames\n  screen                   show the screen as text";
+        + "  frames <n>               run n frames\n  screen                   show the screen as text\n"
+        + "  type <text>              the open keyboard's line holds text (type alone: empty)\n"
+        + "  done                     the open keyboard's done key";
+
+    /// The player's text in the open device keyboard's line, in place of what it held, then FramesAfterInput
+    /// frames; false (and "no keyboard") when none is open.
+    public static bool KeyboardType(string text)
+    {
+        var keyboard = TouchScreenKeyboard.Opened;
+        if (keyboard == null) { Console.WriteLine("no keyboard"); return false; }
+        keyboard.text = text;
+        Run(FramesAfterInput);
+        return true;
+    }
+
+    /// The open keyboard's done key: it closes as Done, then FramesAfterInput frames.
+    public static bool KeyboardDone()
+    {
+        var keyboard = TouchScreenKeyboard.Opened;
+        if (keyboard == null) { Console.WriteLine("no keyboard"); return false; }
+        keyboard.active = false;
+        Run(FramesAfterInput);
+        return true;
+    }
 
     /// A press and a release on the object, then FramesAfterInput frames; false (and "no such object") when
     /// no active, uncovered object has that name or path.
@@ -331,6 +359,7 @@ public static partial class GameHost
         var sb = new StringBuilder();
         var menus = OpenMenus();
         sb.Append("menus: ").Append(menus.Count == 0 ? "(none)" : string.Join(", ", menus.ConvertAll(m => m.GetType().Name).ToArray())).Append('\n');
+        if (TouchScreenKeyboard.Opened != null) sb.Append("keyboard: ").Append(Quote(TouchScreenKeyboard.Opened.text)).Append('\n');
         var drawn = EngineLoop.DrawOrder();
         var clickables = new List<GameObject>();
         var inClickable = new HashSet<GameObject>();

@@ -22,9 +22,8 @@ public static class Program
 
         GameHost.Start(saveDir);
         GameHost.Run(frames);
-        // Then a player's taps and drags, one command a line, until the end of the input.
+        // Then a player's taps and drags, one command a line, until the end of the input, where the player leaves.
         GameHost.Play(Console.In);
-        GameHost.Stop();
         return 0;
     }
 }

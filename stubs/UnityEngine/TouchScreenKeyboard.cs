@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.TouchScreenKeyboard): there is no on-screen keyboard here; an opened
-// keyboard holds its text and stays active until closed (active = false), which ends it as Done.
+// keyboard holds its text and stays active until closed (active = false), which ends it as Done. The host types
+// into the open one (Opened) as a player does on the device's keyboard.
 namespace UnityEngine
 {
     public enum TouchScreenKeyboardType
@@ -34,8 +35,13 @@ namespace UnityEngine
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
         {
             visible = true;
-            return new TouchScreenKeyboard(text, keyboardType);
+            return s_Opened = new TouchScreenKeyboard(text, keyboardType);
         }
+
+        static TouchScreenKeyboard s_Opened;
+
+        /// The keyboard last opened while it is still active, else null.
+        public static TouchScreenKeyboard Opened { get { return s_Opened != null && s_Opened.active ? s_Opened : null; } }
 
         public string text { get; set; }
         public TouchScreenKeyboardType type { get; private set; }

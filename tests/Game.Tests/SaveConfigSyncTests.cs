@@ -18,8 +18,9 @@ public class SaveConfigSyncTests
 
     // ---- Job 2: save and load ------------------------------------------------------------------------
 
-    // A first launch loads every registered saveable from its defaults; coins added are saved on quit and a
-    // fresh start loads them back, no longer as a first launch.
+    // A first launch loads every registered saveable from its defaults; coins added and the music switched off just
+    // before the player's input ends (the host then leaves the game as a phone does: paused, where it saves, then
+    // quit) are loaded back by a fresh start, no longer as a first launch.
     [Fact]
     public void ProgressSavedOnQuitIsLoadedByAFreshStart()
     {
@@ -36,8 +37,8 @@ public class SaveConfigSyncTests
         Assert.Equal((int)save.Defaults["MoneyManager.coins_acc"], MoneyManager.Instance.Coins);
         MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 321);
         Share("COINS", MoneyManager.Instance.Coins);
-        EngineLoop.Pause(true); // the player leaves the game: it saves
-        GameHost.Stop();
+        TestGame.CloseTheOfferedBattle();
+        GameHost.Play(new StringReader("tap rankBtn\ntap musicToggle/prefab(Clone)\n"));
     }
 
     static void SecondLaunchHasThem_()
@@ -45,6 +46,7 @@ public class SaveConfigSyncTests
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Assert.False(SaveGameService.Instance.IsFirstLaunch);
         Assert.Equal(int.Parse(Shared("COINS")), MoneyManager.Instance.Coins);
+        Assert.False(Settings.Instance.LocalSave.IsMusicOn);
         GameHost.Stop();
     }
 

@@ -118,8 +118,9 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 30: the settings changed by tapping the profile menu's toggles (the rank bar's button opens it)
-    // are saved and come back after a restart, in the settings and in the toggles.
+    // Job 30: the settings changed by tapping the profile menu's toggles (the rank bar's button opens it), and the
+    // player's name typed into the device keyboard that its edit button opens (ProfileMenu.CoEditName: an empty name
+    // keeps the old one), are saved and come back after a restart, in the settings and in the menu.
     [Fact]
     public void ChangedSettingsAreSaved()
     {
@@ -147,6 +148,14 @@ public class ServicesSettingsTests
         Assert.True(GameHost.Tap("tipsToggle/prefab(Clone)"));
         Assert.False(local.IsMusicOn);
         Assert.False(local.IsTipsEnabled);
+        Assert.True(GameHost.Tap("buttonEdit"));
+        Assert.True(GameHost.KeyboardType("Zed"));
+        Assert.True(GameHost.KeyboardDone());
+        Assert.Contains("playerName \"Zed\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonEdit"));
+        Assert.True(GameHost.KeyboardType(""));
+        Assert.True(GameHost.KeyboardDone());
+        Assert.Equal("Zed", Settings.Instance.PlayerName);
         Assert.True(GameHost.Tap("buttonClose"));
         SaveAndQuit();
     }
@@ -162,6 +171,7 @@ public class ServicesSettingsTests
         Assert.False(Toggle("musicToggle").isOn);
         Assert.False(Toggle("tipsToggle").isOn);
         Assert.True(Toggle("soundToggle").isOn);
+        Assert.Contains("playerName \"Zed\"", GameHost.Screen());
         GameHost.Stop();
     }
 

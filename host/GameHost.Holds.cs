@@ -14,7 +14,7 @@ public static partial class GameHost
     /// that for each element of field; "field=n" an array or list n entries long (objects made as the scene's
     /// are, else blank values); "field.path=a,b" (numbers for a list of numbers) and "field>other" as in
     /// AssetsHold; "field^row:Type,Type" puts the field's object in a row of its own (a new child of its parent,
-    /// holding those components).
+    /// holding those components); "-field" the field left empty (the object made for it goes).
     public static readonly Dictionary<string, string[]> ComponentsHold = new Dictionary<string, string[]>
     {
         // The panel lays out its rows, and each resource's text sits in its own row, which the panel fades, hides
@@ -108,7 +108,9 @@ public static partial class GameHost
             "animatorOpenedCase:AnimationEventHandler",
             "animatorOpenedCase.runtimeAnimatorController.animationClips=CaseOpen_Shop_Box1:OnAnimationEvent@1,CaseOpen_LegBox:OnAnimationEvent@1",
             "chestPlaceInstance.prefab:ChestPlace" } },
-        { "LinksMenu", new[] { "linksMenuContentInstance.prefab:LinksMenuContent" } },
+        // A links menu's close and canvas group are its content's (LinksMenu overrides ButtonClose and CanvasGroup),
+        // so its prefab leaves WindowMenu's own fields empty.
+        { "LinksMenu", new[] { "linksMenuContentInstance.prefab:LinksMenuContent", "-buttonClose", "-canvasGroup" } },
         // A loot box's pickup clip: its button hides, the earned icon shows, then it fades.
         { "FxLootItem", new[] { "animator.runtimeAnimatorController.animationClips=start_items,start_items_pickup:OnAnimationEvent@0.1:OnAnimationEvent@0.2:OnAnimationEvent@0.3" } },
         // A battle effect (blood, hits) plays its animator's Fx state.
@@ -217,12 +219,21 @@ public static partial class GameHost
         }
     }
 
+    static void LeaveEmpty(Component c, string field)
+    {
+        var f = FindField(c.GetType(), field);
+        var go = f == null ? null : GameObjectOf(f.GetValue(c));
+        if (go != null && go != c.gameObject) UnityEngine.Object.DestroyImmediate(go);
+        if (f != null) f.SetValue(c, null);
+    }
+
     static void HoldComponent(Component c, string[] holds)
     {
         foreach (var hold in holds)
         {
             int n, star = hold.IndexOf(".*.", StringComparison.Ordinal);
-            if (hold.IndexOf('^') > 0) HoldRow(c, hold);
+            if (hold[0] == '-') LeaveEmpty(c, hold.Substring(1));
+            else if (hold.IndexOf('^') > 0) HoldRow(c, hold);
             else if (hold.IndexOf('>') > 0) PutUnder(c, hold);
             else if (hold.IndexOf('=') < 0 && star < 0) s_Filler.HoldPrefab(c, hold);
             else if (hold.IndexOf('=') < 0)

@@ -272,7 +272,8 @@ public class ShopEconomyTests
 
     // Job 23: a price above the balance is refused and opens CurrenciesMenu (BusUpgradeMenu's upgrade button);
     // its currency-pack button asks the ad stand-in for a video, which is not available, so nothing is
-    // given; once the balance covers it the price is taken; the balance never goes below zero and is saved.
+    // given; its one close closes it; once the balance covers it the price is taken; the balance never goes below
+    // zero and is saved.
     [Fact]
     public void CurrenciesKeepTheirBalanceNeverBelowZeroAndAreSaved()
     {
@@ -298,6 +299,7 @@ public class ShopEconomyTests
         Assert.True(GameHost.Tap("LinksMenuPanel_currencyPack/button"));
         GameHost.Run(30);
         Assert.Equal(150, Coins);
+        Assert.Single(GameHost.Screen().Split('\n'), l => l.EndsWith("/buttonClose"));
         Assert.True(GameHost.Tap("linksMenuContentInstance/prefab(Clone)/buttonClose"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is BusUpgradeMenu, 120, "the currencies menu to close");
 

@@ -219,6 +219,7 @@ public static partial class GameHost
         }
     }
 
+    /// "-field": the prefab leaves the field empty; the object the filler made for it goes.
     static void LeaveEmpty(Component c, string field)
     {
         var f = FindField(c.GetType(), field);

@@ -142,7 +142,7 @@ public class UnitsBusItemsTests
         Assert.True(GameHost.Tap(barrelButton.transform.Find("button").gameObject));
         var screen = GameHost.Screen();
         Assert.Contains("menus: CardMenu", screen);
-        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue \"100\"", screen);   // HitPoints
+        Assert.Contains("currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)[1]/currentValue \"100\"", screen);   // HitPoints
         Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonUpgrade"));
         TestGame.RunUntil(() => items.GetCurrentLevel(Unit.item_barrel) == 1, 300, "the upgrade");
 
@@ -150,7 +150,7 @@ public class UnitsBusItemsTests
         Assert.Equal(150f, items.GetParameterValue(Unit.item_barrel, BattleItemUpgradeManager.UpgradeType.HitPoints));
         TestGame.RunUntil(() => GameHost.Screen().Contains("currentContent/lvlText \"1\""), 60, "the card's new level");
         screen = GameHost.Screen();
-        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue \"150\"", screen);
+        Assert.Contains("currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)[1]/currentValue \"150\"", screen);
         // Item level 1 at bus level 1: the next upgrade waits for the bus even with the coins.
         GiveCoins(500);
         Assert.True(items.NeedNewBusLevelToUpgrade(Unit.item_barrel));

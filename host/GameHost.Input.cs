@@ -13,7 +13,8 @@ public static partial class GameHost
     public const int FramesAfterInput = 30;
     const int DragFrames = 10;
 
-    /// Reads commands from standard input, one a line, until its end (see Help).
+    /// Reads commands from standard input, one a line, until its end (see Help); then the player leaves the game as
+    /// on a phone: it goes to the background (OnApplicationPause(true), where it saves), and quits.
     public static void Play(System.IO.TextReader input)
     {
         string line;
@@ -33,13 +34,40 @@ public static partial class GameHost
                 Drag(string.Join(" ", words, 0, words.Length - 2), x, y);
             else if (command == "frames" && int.TryParse(rest, out n) && n >= 0) Run(n);
             else if (command == "screen") Console.WriteLine(Screen());
+            else if (command == "type") KeyboardType(rest);
+            else if (command == "done") KeyboardDone();
             else Console.WriteLine(Help);
         }
+        if (!EngineLoop.HasQuit) EngineLoop.Pause(true);
+        Stop();
     }
 
     public const string Help = "commands:\n  tap <object>             press and release on an object (its name, or a path a/b/c)\n"
         + "  drag <object> <x> <y>    press on an object, move to the screen point x,y, release there\n"
-        + "  frames <n>               run n frames\n  screen                   show the screen as text";
+        + "  frames <n>               run n frames\n  screen                   show the screen as text\n"
+        + "  type <text>              the open keyboard's line holds text (type alone: empty)\n"
+        + "  done                     the open keyboard's done key";
+
+    /// The player's text in the open device keyboard's line, in place of what it held, then FramesAfterInput
+    /// frames; false (and "no keyboard") when none is open.
+    public static bool KeyboardType(string text)
+    {
+        var keyboard = TouchScreenKeyboard.Opened;
+        if (keyboard == null) { Console.WriteLine("no keyboard"); return false; }
+        keyboard.text = text;
+        Run(FramesAfterInput);
+        return true;
+    }
+
+    /// The open keyboard's done key: it closes as Done, then FramesAfterInput frames.
+    public static bool KeyboardDone()
+    {
+        var keyboard = TouchScreenKeyboard.Opened;
+        if (keyboard == null) { Console.WriteLine("no keyboard"); return false; }
+        keyboard.active = false;
+        Run(FramesAfterInput);
+        return true;
+    }
 
     /// A press and a release on the object, then FramesAfterInput frames; false (and "no such object") when
     /// no active, uncovered object has that name or path.
@@ -198,8 +226,9 @@ public static partial class GameHost
         return Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(go.transform.position) : (Vector2)go.transform.position;
     }
 
-    /// The active, uncovered object of that name or path (a/b/c: the end of its path from its root), the one that
-    /// handles a press first, the one drawn on top first; else null, and "no such object: name" is printed.
+    /// The active, uncovered object of that name or path (a/b/c: the end of its path from its root, plain or with
+    /// the indices `screen` lists), the one that handles a press first, the one drawn on top first; else null, and
+    /// "no such object: name" is printed.
     public static GameObject Find(string name)
     {
         var drawn = EngineLoop.DrawOrder();
@@ -207,7 +236,7 @@ public static partial class GameHost
         for (int i = drawn.Count - 1; i >= 0; i--)
         {
             var go = drawn[i];
-            if (go.name != name && !(name.IndexOf('/') >= 0 && ("/" + PathOf(go)).EndsWith("/" + name, StringComparison.Ordinal))) continue;
+            if (!Named(go, name)) continue;
             if (Covered(go, drawn)) continue;
             if (IsClickable(go)) return go;
             if (found == null) found = go;
@@ -222,11 +251,37 @@ public static partial class GameHost
         return go;
     }
 
+    /// The object's path from its root as `screen` lists it: a name that other children of its parent share
+    /// gets its index among them, from 1 (".../prefabUnitButton(Clone)[2]/button"), so the path reaches it alone.
     public static string PathOf(GameObject go)
     {
-        var path = go.name;
-        for (var t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+        var path = Indexed(go.transform);
+        for (var t = go.transform.parent; t != null; t = t.parent) path = Indexed(t) + "/" + path;
         return path;
+    }
+
+    static string Indexed(Transform t)
+    {
+        if (t.parent == null) return t.name;
+        int at = 0, count = 0;
+        foreach (Transform c in t.parent)
+        {
+            if (c.name != t.name) continue;
+            count++;
+            if (c == t) at = count;
+        }
+        return count > 1 ? t.name + "[" + at + "]" : t.name;
+    }
+
+    /// The object has that name, or that end of its path, plain or as PathOf gives it.
+    static bool Named(GameObject go, string name)
+    {
+        var last = name.Substring(name.LastIndexOf('/') + 1);
+        if (last != go.name && !last.StartsWith(go.name + "[", StringComparison.Ordinal)) return false;
+        if (name == go.name) return true;
+        var plain = go.name;
+        for (var t = go.transform.parent; t != null; t = t.parent) plain = t.name + "/" + plain;
+        return ("/" + plain).EndsWith("/" + name, StringComparison.Ordinal) || ("/" + PathOf(go)).EndsWith("/" + name, StringComparison.Ordinal);
     }
 
     /// The open menus, top first (the high layer over the normal one).
@@ -304,6 +359,7 @@ public static partial class GameHost
         var sb = new StringBuilder();
         var menus = OpenMenus();
         sb.Append("menus: ").Append(menus.Count == 0 ? "(none)" : string.Join(", ", menus.ConvertAll(m => m.GetType().Name).ToArray())).Append('\n');
+        if (TouchScreenKeyboard.Opened != null) sb.Append("keyboard: ").Append(Quote(TouchScreenKeyboard.Opened.text)).Append('\n');
         var drawn = EngineLoop.DrawOrder();
         var clickables = new List<GameObject>();
         var inClickable = new HashSet<GameObject>();

@@ -19,8 +19,9 @@ public class SaveConfigSyncTests
 
     // ---- Job 2: save and load ------------------------------------------------------------------------
 
-    // A first launch loads every registered saveable from its defaults; coins added are saved on quit and a
-    // fresh start loads them back, no longer as a first launch. The bus shown on the first launch puts its
+    // A first launch loads every registered saveable from its defaults; coins added and the music switched off just
+    // before the player's input ends (the host then leaves the game as a phone does: paused, where it saves, then
+    // quit) are loaded back by a fresh start, no longer as a first launch. The bus shown on the first launch puts its
     // wheels on (CarPartsManager.EquipPartsWithoutPosition); the level-1 bus's slots keep them on at the next
     // start, whose bus menu shows the bus with no exception.
     [Fact]
@@ -40,9 +41,7 @@ public class SaveConfigSyncTests
         MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 321);
         Share("COINS", MoneyManager.Instance.Coins);
         TestGame.CloseTheOfferedBattle();
-        Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));
-        EngineLoop.Pause(true); // the player leaves the game: it saves
-        GameHost.Stop();
+        GameHost.Play(new StringReader("tap bottomButtonsPanel/busUpgradeButton\ntap BusUpgradeMenu(Clone)/buttonClose\ntap rankBtn\ntap musicToggle/prefab(Clone)\n"));
     }
 
     static void SecondLaunchHasThem_()
@@ -52,6 +51,7 @@ public class SaveConfigSyncTests
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Assert.False(SaveGameService.Instance.IsFirstLaunch);
         Assert.Equal(int.Parse(Shared("COINS")), MoneyManager.Instance.Coins);
+        Assert.False(Settings.Instance.LocalSave.IsMusicOn);
         Assert.Contains(CarPartsManager.Instance.GetEquippedParts(CarId.Bus1), p => p.PositionID == 13); // slot Wheel1
         TestGame.CloseTheOfferedBattle();
         Assert.True(GameHost.Tap("bottomButtonsPanel/busUpgradeButton"));

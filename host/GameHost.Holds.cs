@@ -164,11 +164,26 @@ public static partial class GameHost
             "scroller.m_Viewport:LayoutElement",
             "prefabPanel:Image" } },
         { "ZombiepediaAnimation", new[] { ":Animator" } },
+        // The card's bottom sections in the order of its SectionType indices: empty space, the exclusive offer, the
+        // bus level note (also the max level's), the upgrade (the item slots' holder, its caption and button), one
+        // the code never picks, the automatic upgrade.
         { "UnitUpgradeContent", new[] {
             "smallCharPanels=3",
             "exclusiveSection.prefab:ExclusiveUnitSection",
             "automaticUpgradeSection.prefab:AutomaticUpgradeSection",
-            "prefabInstanceCostMana.prefab:CostMana" } },
+            "prefabInstanceCostMana.prefab:CostMana",
+            "sectionSelectorBottomParts.emptySpace:RectTransform",
+            "exclusiveSection>sectionSelectorBottomParts",
+            "textNeedBusLevel>sectionSelectorBottomParts.needBusLevel",
+            "textUnderNeedBusLevel>sectionSelectorBottomParts.needBusLevel",
+            "busButtonHolder>sectionSelectorBottomParts.needBusLevel",
+            "buttonOpenBusMenu>busButtonHolder",
+            "upgradeSlotsHolder>sectionSelectorBottomParts.upgradable",
+            "itemsGroup>upgradeSlotsHolder",
+            "textUpgradeToLevel>sectionSelectorBottomParts.upgradable",
+            "buttonUpgrade>sectionSelectorBottomParts.upgradable",
+            "sectionSelectorBottomParts.unused:RectTransform",
+            "automaticUpgradeSection>sectionSelectorBottomParts" } },
         // The tiled border's four strips (AnimatedTiledImage.CreateChildren's top, right, bottom, left).
         { "AnimatedTiledImage", new[] {
             "Top:Image",

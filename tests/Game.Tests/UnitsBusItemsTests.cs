@@ -31,6 +31,17 @@ public class UnitsBusItemsTests
 
     static CollectableItem Item(string id) { return ItemStorage.Instance.GetAbstractItem(id); }
 
+    /// The unit card's upgrade section (UnitUpgradeContent's bottom section for an upgradable unit) and its button.
+    const string Upgradable = "sectionSelectorBottomParts/upgradable";
+    const string UpgradeButton = "CardMenu(Clone)/currentContent/" + Upgradable + "/buttonUpgrade";
+
+    /// The team menu's battle deck button of that unit.
+    static GameObject DeckButton(Unit unit)
+    {
+        return UnityEngine.Object.FindObjectsOfType<UnitButton>()
+            .Single(b => b.UnitId == unit && b.GetComponentInParent<TeamMenuPanelDefenders>() != null).transform.Find("button").gameObject;
+    }
+
     static int InInventory(string id)
     {
         return ItemStorage.Instance.InventoryWithReservedItems.Where(i => i.Item.Id == id).Sum(i => i.Count);
@@ -56,6 +67,9 @@ public class UnitsBusItemsTests
         Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
         Assert.True(GameHost.Tap("teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button"));
         Assert.Contains("menus: CardMenu", GameHost.Screen());
+        // A locked unit's card shows the hire button, not the upgrade section (its slots and upgrade button).
+        Assert.DoesNotContain("currentContent/" + Upgradable, GameHost.Screen());
+        Assert.False(GameHost.Tap(UpgradeButton));
         Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonHire"));
 
         Assert.Equal(20, Coins);
@@ -74,36 +88,44 @@ public class UnitsBusItemsTests
         GameHost.Stop();
     }
 
-    // Job 9: with an item put into each of the card's three slots and the coins, the upgrade button takes
-    // the price and the items and adds the items' stats.
+    // Jobs 9 and 27: mission 1's first win (the tutorial, by taps) gives its reward items (the config's rewardItems:
+    // one for each of h_naked's slots) and its coins; the team menu counts the items; on the unit's card each empty
+    // slot's button lists them in PutItemMenu, a tap puts one in, and the upgrade button takes the price (mission 1's
+    // coins) and the items and adds the items' stats.
     [Fact]
-    public void UnitUpgradeTakesCostAndItemsAndRaisesStats() => TestGame.Fresh(UnitUpgrade);
+    public void UnitUpgradeWithItemsEarnedByPlayTakesCostAndRaisesStats() => TestGame.Fresh(UnitUpgrade);
 
     static void UnitUpgrade()
     {
-        Start(TestGame.NewSaveDir());
+        TestGame.StartToMap(TestGame.NewSaveDir());
         var naked = UnitsManager.Instance.GetCreature(Unit.h_naked);
-        GiveCoins(150);
         string[] slotItems = { "item_bread", "item_tablets", "item_brush" };   // health, melee, fortune
-        foreach (var id in slotItems) ItemStorage.Instance.AddItem(id);
-        TestGame.CloseTheOfferedBattle();
+        TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is EnterTheBattleMenu), 600, "the first battle to be offered");
+        Assert.True(GameHost.Tap("buttonOK"));
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
+        BattleTests.FollowTutorialAndHire();
+        TestGame.RunUntil(() => GameHost.Find("VictoryMenu(Clone)/buttonOk") != null, 3600, "the victory menu's OK");
+        TestGame.RunUntil(() => GameHost.Screen().Contains("itemsRow/textItems \"3\""), 300, "the reward's items");
+        Assert.True(GameHost.Tap("VictoryMenu(Clone)/buttonOk"));
+        TestGame.RunUntil(() => MapController.Instance != null && slotItems.All(id => InInventory(id) == 1), 900, "the map to give the mission's items");
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null && GameHost.Tap("bottomButtonsPanel/teamButton"), 600, "the team button");
+        Assert.Contains("TeamMenu(Clone)/itemsCountText \"3\"", GameHost.Screen());
 
         // The battle deck's unit opens its card; each empty slot's button lists the items, a tap puts one in.
-        Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
-        Assert.True(GameHost.Tap("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/button"));
+        Assert.True(GameHost.Tap(DeckButton(Unit.h_naked)));
         Assert.Contains("menus: CardMenu", GameHost.Screen());
         for (int slot = 0; slot < 3; slot++)
         {
-            Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonEmpty"));
+            Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/" + Upgradable + "/upgradeSlotsHolder/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonEmpty"));
             Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
             Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
         }
         Assert.Equal(3, ItemStorage.Instance.UnitReservedItems.GetItemsCount(Unit.h_naked));
-        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonUpgrade"));
+        Assert.Equal(30, Coins);
+        Assert.True(GameHost.Tap(UpgradeButton));
         TestGame.RunUntil(() => UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank == 1, 300, "the upgrade");
 
-        Assert.Equal(50, Coins);
-        Assert.Equal(1, UnitUpgradeManager.Instance.GetRecord(Unit.h_naked).CurrentRank);
+        Assert.Equal(0, Coins);
         Assert.Equal(naked.GetUpgradeableValue(UnitUpgradeManager.UpgradeType.Health) + 1,
             UnitUpgradeManager.Instance.GetRankValue(naked, UnitUpgradeManager.UpgradeType.Health));
         var bonus = UnitUpgradeManager.Instance.GetBonusBattle(Unit.h_naked);
@@ -130,13 +152,11 @@ public class UnitsBusItemsTests
         GiveCoins(30);
 
         Assert.True(GameHost.Tap("bottomButtonsPanel/teamButton"));
-        var barrelButton = UnityEngine.Object.FindObjectsOfType<UnitButton>()
-            .Single(b => b.UnitId == Unit.item_barrel && b.GetComponentInParent<TeamMenuPanelDefenders>() != null);
-        Assert.True(GameHost.Tap(barrelButton.transform.Find("button").gameObject));
+        Assert.True(GameHost.Tap(DeckButton(Unit.item_barrel)));
         var screen = GameHost.Screen();
         Assert.Contains("menus: CardMenu", screen);
         Assert.Contains("characteristicPanelPrefab(Clone)/currentValue \"100\"", screen);   // HitPoints
-        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonUpgrade"));
+        Assert.True(GameHost.Tap(UpgradeButton));
         TestGame.RunUntil(() => items.GetCurrentLevel(Unit.item_barrel) == 1, 300, "the upgrade");
 
         Assert.Equal(30, Coins);
@@ -148,8 +168,8 @@ public class UnitsBusItemsTests
         GiveCoins(500);
         Assert.True(items.NeedNewBusLevelToUpgrade(Unit.item_barrel));
         Assert.False(items.HasResourcesForBattleItemUpgrade(Unit.item_barrel));
-        Assert.DoesNotContain("currentContent/buttonUpgrade", GameHost.Screen());
-        Assert.Contains("currentContent/textNeedBusLevel", GameHost.Screen());
+        Assert.DoesNotContain("currentContent/" + Upgradable, GameHost.Screen());
+        Assert.Contains("currentContent/sectionSelectorBottomParts/needBusLevel/textNeedBusLevel", GameHost.Screen());
         GameHost.Stop();
     }
 

@@ -157,6 +157,32 @@ public class BattleTests
         TestGame.RunUntil(() => !GameController.Instance.IsBattlePaused, 120, "the battle to go on");
     }
 
+    /// A mission won by a player's taps from the map: its battle is loaded (the call EnterTheBattleMenu's OK makes),
+    /// mission 1's tutorial is followed, the guide's balloons are tapped away, mission 2's barrel tutorial gets its
+    /// barrel dragged onto the road, and the hire card is tapped until the battle ends; VictoryMenu's OK goes back to
+    /// the map. Missions after the tutorial are won only where hired units and zombies meet (the battle issue).
+    internal static void WinByTaps(int mission)
+    {
+        TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 900, "the map's tiles");
+        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[mission]);
+        TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
+        if (!TutorialStorage.Instance.IsTutorialPassed("TutorialStep1")) FollowTutorialAndHire();
+        const string card = "commonHireBtnPrefab(Clone)/buttonToPress", barrel = "actionHireBtnPref(Clone)/buttonToPress";
+        var road = UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(120f, 0f, 0f));
+        var g = GameController.Instance;
+        for (int frames = 0; g.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
+        {
+            Assert.True(frames < 9000, "mission " + mission + " to end");
+            if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
+            else if (!TutorialStorage.Instance.IsTutorialPassed(TutorialStorage.TutorialBarrel) && GameHost.Find(barrel) != null) GameHost.Drag(barrel, road.x, road.y);
+            else if (!GameHost.Tap(card)) GameHost.Run(30);
+        }
+        Assert.Equal(GameController.BattleStateEnum.LeftTeamWon, g.BattleState);
+        TestGame.RunUntil(() => GameHost.Find("VictoryMenu(Clone)/buttonOk") != null, 3600, "the victory menu's OK");
+        Assert.True(GameHost.Tap("VictoryMenu(Clone)/buttonOk"));
+        TestGame.RunUntil(() => MapController.Instance != null, 600, "the map");
+    }
+
     /// The game saves when it goes to the background (Game.OnApplicationPause), not on quit.
     static void PauseAndQuit()
     {

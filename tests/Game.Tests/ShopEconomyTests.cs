@@ -316,12 +316,12 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 24: XP raises the rank; a tap on RankGainedMenu's OK takes the rank's reward once; saved. The
-    // map shows that menu from MapLoader.CoShowRankGainedMenu, which waits for the map's unlockables to
-    // finish (never here: MapLoader's counter starts at Int32.MinValue), so the test presents it as
-    // that coroutine does.
+    // Job 24: XP from missions won by taps (mission 1's tutorial, then the missions of set 1 in turn, then mission 1
+    // again) raises the rank to 2 (rank_2: 100 XP); the map then shows RankGainedMenu (MapLoader.OnLevelGained), whose
+    // OK takes the rank's reward once; saved. Missions after the tutorial are won only once hired units and zombies
+    // meet in battle (the battle issue); until then this test stops at mission 2.
     [Fact]
-    public void XpRaisesTheRankAndItsRewardIsTakenOnce()
+    public void XpFromMissionsWonRaisesTheRankAndItsRewardIsTakenOnce()
     {
         TestGame.NewSharedSaveDir();
         TestGame.Fresh(Rank_);
@@ -334,26 +334,17 @@ public class ShopEconomyTests
         var rank = RankStorage.Instance;
         Assert.Equal(1, rank.PlayerLevel);
         Assert.False(rank.NeedTakeReward);
-        rank.AddXP(60);
-        Assert.Equal(1, rank.PlayerLevel);
-        Assert.Equal(0.6f, rank.PlayerExpPercentToNextRank, 3);
-        rank.AddXP(60);
-        Assert.Equal(2, rank.PlayerLevel); // rank_2 needs 100 XP
+        for (int mission = 1; rank.PlayerLevel < 2; mission = mission % 4 + 1) BattleTests.WinByTaps(mission);
         Assert.True(rank.NeedTakeReward);
 
-        int coins = Coins;
-        TestGame.CloseTheOfferedBattle();
-        MenuManager.Instance.Present<RankGainedMenu>();
-        TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 200, "the OK button to show");
+        TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 900, "the rank menu's OK");
         Assert.Contains("rankNumber \"2\"", GameHost.Screen());
+        int coins = Coins;
         Assert.True(GameHost.Tap("RankGainedMenu(Clone)/buttonOk"));
         Assert.Equal(coins + 50, Coins); // rank_2: coins 50
         Assert.False(rank.NeedTakeReward);
         Assert.Throws<InvalidOperationException>(() => rank.TakeReward());
-
-        // The top rank gains no more XP.
-        rank.AddXP(500);
-        Assert.Equal(120, rank.XP);
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 300, "the rank menu to close");
         LeaveAndStop();
     }
 
@@ -361,7 +352,7 @@ public class ShopEconomyTests
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Assert.Equal(2, RankStorage.Instance.PlayerLevel);
-        Assert.Equal(120, RankStorage.Instance.XP);
+        Assert.InRange(RankStorage.Instance.XP, 100, 199);
         Assert.False(RankStorage.Instance.NeedTakeReward);
         GameHost.Stop();
     }

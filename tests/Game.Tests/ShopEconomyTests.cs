@@ -316,10 +316,10 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 24: XP from missions won by taps (mission 1's tutorial, then the missions of set 1 in turn, then mission 1
-    // again) raises the rank to 2 (rank_2: 100 XP); the map then shows RankGainedMenu (MapLoader.OnLevelGained), whose
-    // OK takes the rank's reward once; saved. Missions after the tutorial are won only once hired units and zombies
-    // meet in battle (the battle issue); until then this test stops at mission 2.
+    // Job 24: XP from missions won by taps (mission 1's tutorial, then set 1's missions in turn, again from mission 1)
+    // raises the rank to 2 (rank_2: 100 XP); the map then shows RankGainedMenu (MapLoader.OnLevelGained), whose OK
+    // takes the rank's reward once; saved. Missions after the tutorial are won only once hired units and zombies meet
+    // in battle (the battle issue); until then mission 2 is lost here and the test fails there.
     [Fact]
     public void XpFromMissionsWonRaisesTheRankAndItsRewardIsTakenOnce()
     {

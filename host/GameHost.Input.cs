@@ -273,11 +273,13 @@ public static partial class GameHost
         return menuAt >= 0 && drawn.IndexOf(go) < menuAt;
     }
 
-    /// Clickable: an enabled handler of a press or a click on the object, interactable where it is a selectable.
+    /// Clickable: an enabled handler of a press or a click on the object, interactable where it is a selectable; or
+    /// the tutorial's guide, which any tap sends on (CharacterAppear.Update reads Input.GetMouseButtonDown).
     static bool IsClickable(GameObject go)
     {
         foreach (var c in go.GetComponents<Component>())
         {
+            if (c is CharacterAppear && ((Behaviour)c).isActiveAndEnabled) return true;
             if (!(c is IPointerClickHandler || c is IPointerDownHandler || c is IBeginDragHandler)) continue;
             var b = c as Behaviour;
             if (b != null && !b.isActiveAndEnabled) continue;

@@ -147,14 +147,24 @@ public class BattleTests
     /// The taps the first tutorial step asks for: the guide away, the h_naked card, the guide away again.
     internal static void FollowTutorialAndHire()
     {
-        // The guide takes taps once its balloon shows.
+        // The guide takes taps once its balloon shows, its words on the screen.
         TestGame.RunUntil(() => GameHost.Find("balloon") != null, 600, "the driver's guide");
+        AssertGuideShows();
         Assert.True(GameHost.Tap("driver"));
         TestGame.RunUntil(() => GameHost.Find("driver") == null && GameHost.Find("commonHireBtnPrefab(Clone)/buttonToPress") != null, 120, "the hire card");
         Assert.True(GameHost.Tap("commonHireBtnPrefab(Clone)/buttonToPress"));
         TestGame.RunUntil(() => GameHost.Find("balloon") != null, 300, "the guide on the water bar");
+        AssertGuideShows();
         Assert.True(GameHost.Tap("driver"));
         TestGame.RunUntil(() => !GameController.Instance.IsBattlePaused, 120, "the battle to go on");
+    }
+
+    /// While the guide waits, the screen shows its balloon's words and the driver as something to tap.
+    static void AssertGuideShows()
+    {
+        var screen = GameHost.Screen();
+        Assert.Matches(@"\n  \S+/driver\n(.*\n)*map:", screen);
+        Assert.Matches("/balloon/descTop \"[^\"]+\"", screen);
     }
 
     /// The game saves when it goes to the background (Game.OnApplicationPause), not on quit.

@@ -124,8 +124,8 @@ public class MapBattleTests
     // Job 7: mission 1's tutorial battle, offered on the first start, won by taps (its OK, the guide, the hire card):
     // the battle ends once with the left team's win, VictoryMenu shows the mission's stars one by one, then its OK
     // button, which goes back to the map; the map gives the mission's coins and XP once. The next mission then starts
-    // by taps, its bus on its wheels, and nothing on the way logs an exception. All of it is saved (the game going to the
-    // background) and still there after a restart.
+    // by taps, its bus on its wheels, and nothing on the way logs an exception or a text key missing from the localization.
+    // All of it is saved (the game going to the background) and still there after a restart.
     [Fact]
     public void ABattleWonByTapsShowsVictoryAndItsStarsAreSaved()
     {
@@ -140,7 +140,11 @@ public class MapBattleTests
         var missions = MissionsStorage.Instance;
         Assert.Equal(0, missions.GetTotalEarnedStars());
         var exceptions = new System.Collections.Generic.List<string>();
-        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        var untranslated = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (text, stack, type) => {
+            if (type == LogType.Exception) exceptions.Add(text);
+            if (text.StartsWith("translation not found")) untranslated.Add(text);
+        };
         TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is EnterTheBattleMenu), 600, "the first battle to be offered");
         Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
@@ -170,6 +174,7 @@ public class MapBattleTests
         GameHost.Run(60);
         Assert.NotNull(GameController.Instance.BattleBus.Presenter.Wheels);
         Assert.Empty(exceptions);
+        Assert.Empty(untranslated);
         // The second battle may add its own XP; the restart must show what was saved.
         Environment.SetEnvironmentVariable("GAME_TEST_XP", RankStorage.Instance.XP.ToString());
         PauseAndQuit();

@@ -214,8 +214,8 @@ public class QuestsEventsSocialTests
     }
 
     // Job 19: in mission 2 (mission 1 won, its tutorials passed) the first zombie new to the book shows the battle's
-    // new-unit button; its tap opens NewUnitFotoMenu with that unit's name (the key: localization has no zombiepedia
-    // names) and marks the unit visited; the menu's OK closes it. Nothing throws meanwhile.
+    // new-unit button; its tap opens NewUnitFotoMenu with that unit's name and description (no raw key) and marks the
+    // unit visited; the menu's OK closes it. Nothing throws meanwhile.
     [Fact]
     public void ANewUnitInBattleIsPresentedByItsButton() => TestGame.Fresh(NewUnitFoto);
 
@@ -236,7 +236,9 @@ public class QuestsEventsSocialTests
         var unit = ZombiepediaManager.Instance.NotVisitedUnits.Single();
         Assert.True(GameHost.Tap("newUnitBattleButtonPrefab(Clone)/button"));
         Assert.IsType<NewUnitFotoMenu>(MenuManager.Instance.CurrentMenu);
-        Assert.Contains("NewUnitFotoMenu(Clone)/zombieNameLabel \"zombiepedia.unit.name." + unit + "\"", GameHost.Screen());
+        var screen = GameHost.Screen();
+        Assert.Contains("NewUnitFotoMenu(Clone)/zombieNameLabel \"" + LocalizationManager.Instance.Get("zombiepedia.unit.name." + unit) + "\"", screen);
+        Assert.DoesNotContain("\"zombiepedia.unit.", screen);
         Assert.DoesNotContain(unit, ZombiepediaManager.Instance.NotVisitedUnits);
         Assert.False(GameController.Instance.NewUnitBattleButton.gameObject.activeSelf);
 

@@ -186,7 +186,7 @@ public class UnitsBusItemsTests
         // The step slot shows now, empty: its button lists the owned part, a tap on it puts it on the bus.
         Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));
         Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
-        Assert.Contains("\"carpart.Step1\"", GameHost.Screen());
+        Assert.Contains("\"Door step\"", GameHost.Screen());
         Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
         Assert.IsType<BusUpgradeMenu>(MenuManager.Instance.CurrentMenu);
         Assert.Equal(CarPartId.Step1, CarPartsManager.Instance.GetPartInPosition(bus.CurrentBus, 10).Id);
@@ -231,9 +231,9 @@ public class UnitsBusItemsTests
         Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));
         Assert.IsType<PutItemMenu>(MenuManager.Instance.CurrentMenu);
         var screen = GameHost.Screen();
-        Assert.Contains("itemNameText \"item.item_bread\"", screen);
+        Assert.Contains("itemNameText \"Bread\"", screen);
         Assert.Contains("itemsCount \"x 2\"", screen);
-        Assert.DoesNotContain("item_tablets", screen);
+        Assert.DoesNotContain("Tablets", screen);
         Assert.True(GameHost.Tap("itemPanelsParent/prefab(Clone)/button"));
         Assert.IsType<TraderMenu>(MenuManager.Instance.CurrentMenu);
         GameHost.Run(10);   // the item's flight to the slot
@@ -242,7 +242,7 @@ public class UnitsBusItemsTests
         // The next slot's list holds the one bread left free (a single item shows no count).
         Assert.True(GameHost.Tap("sectionSelectorButtons/buttonEmpty"));
         screen = GameHost.Screen();
-        Assert.Contains("itemNameText \"item.item_bread\"", screen);
+        Assert.Contains("itemNameText \"Bread\"", screen);
         Assert.DoesNotContain("itemsCount \"x 2\"", screen);
         SaveAndQuit();
     }

@@ -125,7 +125,7 @@ public class MapBattleTests
     // the battle ends once with the left team's win, VictoryMenu shows the mission's stars one by one, then its OK
     // button, which goes back to the map; the map gives the mission's coins and XP once. The won mission's tile, at the
     // screen's centre, opens its menu again (job 5). The next mission then starts by taps, its bus on its wheels, and
-    // nothing on the way logs an exception. All of it is saved (the game going to the background) and still there after
+    // nothing on the way logs an exception or a text key missing from the localization. All of it is saved (the game going to the background) and still there after
     // a restart.
     [Fact]
     public void ABattleWonByTapsShowsVictoryAndItsStarsAreSaved()
@@ -141,7 +141,11 @@ public class MapBattleTests
         var missions = MissionsStorage.Instance;
         Assert.Equal(0, missions.GetTotalEarnedStars());
         var exceptions = new System.Collections.Generic.List<string>();
-        Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        var untranslated = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (text, stack, type) => {
+            if (type == LogType.Exception) exceptions.Add(text);
+            if (text.StartsWith("translation not found")) untranslated.Add(text);
+        };
         TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is EnterTheBattleMenu), 600, "the first battle to be offered");
         Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
@@ -174,6 +178,7 @@ public class MapBattleTests
         GameHost.Run(60);
         Assert.NotNull(GameController.Instance.BattleBus.Presenter.Wheels);
         Assert.Empty(exceptions);
+        Assert.Empty(untranslated);
         // The second battle may add its own XP; the restart must show what was saved.
         Environment.SetEnvironmentVariable("GAME_TEST_XP", RankStorage.Instance.XP.ToString());
         PauseAndQuit();

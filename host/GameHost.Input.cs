@@ -33,18 +33,21 @@ public static partial class GameHost
                 Drag(string.Join(" ", words, 0, words.Length - 2), x, y);
             else if (command == "frames" && int.TryParse(rest, out n) && n >= 0) Run(n);
             else if (command == "screen") Console.WriteLine(Screen());
+            else if (command == "back") Back();
             else Console.WriteLine(Help);
         }
     }
 
     public const string Help = "commands:\n  tap <object>             press and release on an object (its name, or a path a/b/c)\n"
         + "  drag <object> <x> <y>    press on an object, move to the screen point x,y, release there\n"
-        + "  frames <n>               run n frames\n  screen                   show the screen as text";
+        + "  frames <n>               run n frames\n  screen                   show the screen as text\n"
+        + "  back                     press the phone's back key";
 
     /// A press and a release on the object, then FramesAfterInput frames; false (and "no such object") when
     /// no active, uncovered object has that name or path.
     public static bool Tap(string name)
     {
+        if (DialogOpen) return TapDialog(name);
         var go = FindOnScreen(name);
         return go != null && Tap(go);
     }
@@ -259,9 +262,10 @@ public static partial class GameHost
     }
 
     /// Covered by the top open menu: in the menu manager's canvas and neither inside that menu nor among the bars
-    /// lifted to the front; elsewhere, drawn below it.
+    /// lifted to the front; elsewhere, drawn below it. The phone's open dialog covers everything.
     static bool Covered(GameObject go, List<GameObject> drawn)
     {
+        if (DialogOpen) return true;
         var menus = OpenMenus();
         if (menus.Count == 0 || menus[0] == null) return false;
         var top = menus[0].gameObject;
@@ -297,13 +301,14 @@ public static partial class GameHost
         return null;
     }
 
-    /// The screen as text: the open menus, top first; each active, clickable object with the texts it shows;
-    /// then the other texts that show. What is inactive or covered is not listed.
+    /// The screen as text: the open menus, top first; the phone's open dialog; each active, clickable object with
+    /// the texts it shows; then the other texts that show. What is inactive or covered is not listed.
     public static string Screen()
     {
         var sb = new StringBuilder();
         var menus = OpenMenus();
         sb.Append("menus: ").Append(menus.Count == 0 ? "(none)" : string.Join(", ", menus.ConvertAll(m => m.GetType().Name).ToArray())).Append('\n');
+        AppendDialog(sb);
         var drawn = EngineLoop.DrawOrder();
         var clickables = new List<GameObject>();
         var inClickable = new HashSet<GameObject>();

@@ -1,15 +1,12 @@
-using UnityEngine;
-
 /// <summary>
-/// Android AlertDialog. Without Android no dialog can be shown: the alert is only logged, and as
-/// nobody can press a button it stays open, so no button callback comes.
+/// Android AlertDialog: the device shows the alert over the game until a button is pressed, then
+/// calls back with the pressed button's index.
 /// </summary>
 public class NativeAlertAndroid : INativeAlert
 {
     public void ShowAlert(string message, string positiveButtonText, string negativeButtonText,
         NativeAlertCallbackButtonClicked onButtonClicked, bool highlightNegativeButton)
     {
-        Debug.LogWarningFormat("NativeAlertAndroid, no native dialog here: \"{0}\" [{1}] [{2}]",
-            message, positiveButtonText, negativeButtonText);
+        NativeDialog.AlertDialog.Show(message, positiveButtonText, negativeButtonText, index => onButtonClicked(index));
     }
 }

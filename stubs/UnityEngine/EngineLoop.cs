@@ -95,7 +95,7 @@ namespace UnityEngine
         }
 
         public static string ApplicationVersion { get; set; } = "1.0.0";
-        public static RuntimePlatform Platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android; // the game is an Android build
         public static bool IsEditor { get; set; }
         public static NetworkReachability InternetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;

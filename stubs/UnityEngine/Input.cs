@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Input): one finger (or the left mouse button) whose state the host sets
-// between frames with SetPointer; no keyboard, so no key is ever pressed.
+// between frames with SetPointer; no keyboard, only the device's keys that the host presses with PressKey (the back key).
 namespace UnityEngine
 {
     public enum TouchPhase
@@ -39,6 +39,7 @@ namespace UnityEngine
         public static bool simulateMouseWithTouches { get; set; } = true;
         static Vector3 s_Position;
         static bool s_Held, s_Down, s_Up, s_Moved;
+        static KeyCode? s_KeyDown;
 
         /// The host's part: the pointer is at position, pressed or not, from the next frame on. A press or a
         /// release shows in GetMouseButtonDown/Up and the touch's phase for that one frame.
@@ -51,7 +52,10 @@ namespace UnityEngine
             s_Position = position;
         }
 
-        internal static void EndFrame() { s_Down = s_Up = s_Moved = false; }
+        /// The host's part: the key is pressed and released in the next frame (GetKeyDown answers it then).
+        public static void PressKey(KeyCode key) { s_KeyDown = key; }
+
+        internal static void EndFrame() { s_Down = s_Up = s_Moved = false; s_KeyDown = null; }
         internal static void Reset() { EndFrame(); s_Held = false; s_Position = Vector3.zero; }
 
         public static bool touchSupported { get { return true; } }
@@ -76,7 +80,7 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return button == 0 && s_Up; }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKey(string name) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return s_KeyDown == key; }
         public static bool GetKeyDown(string name) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetKeyUp(string name) { return false; }

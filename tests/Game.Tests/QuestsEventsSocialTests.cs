@@ -320,12 +320,12 @@ public class QuestsEventsSocialTests
         GameHost.Stop();
     }
 
-    // Job 36: the set-discussion deep links come from the config; with the stand-in (KTPlay not
-    // available here) an open fails as an invalid environment at once, so the map does not wait for it.
-    // With param_KTPlayUnlockStars earned the map's bottom panel shows the KTPlay button; a tap asks the
-    // stand-in to show, which instantiates nothing, so no rewards are dispatched.
+    // Job 36: the set-discussion deep links come from the config; the Android build opens one through KTPlay:
+    // its object is made and, nobody being signed in to Play Games (which has no login view), the open waits for
+    // the SDK, which the stand-in never makes available, until it is quit. With param_KTPlayUnlockStars earned
+    // the map's bottom panel shows the KTPlay button; a tap asks the stand-in to show, so no rewards are dispatched.
     [Fact]
-    public void KTPlayDeepLinkFromConfigFailsOutsideItsEnvironment()
+    public void KTPlayDeepLinkFromConfigWaitsForTheSdk()
     {
         TestGame.NewSharedSaveDir();
         TestGame.Fresh(KTPlayStars);
@@ -347,8 +347,11 @@ public class QuestsEventsSocialTests
         Assert.Equal("1", ktplay.GameDeepLinkToKTplayID["SetDiscussion_1"]);
 
         var process = ktplay.Deeplink.Open(new KTPlayDeeplink.SetDiscussionOptions(1));
-        Assert.Equal(KTPlayDeeplink.OpeningStatus.Failed, process.Status);
-        Assert.Equal(KTPlayDeeplink.FailedReason.InvalidEnviroment, process.Failure);
+        GameHost.Run(30);
+        Assert.True(ktplay.ObjectInstantiated);
+        Assert.True(process.IsProcessing(KTPlayDeeplink.ProcessingStage.WaitingKTPlayAvailable));
+        ktplay.Deeplink.ForceQuit();
+        Assert.Equal(KTPlayDeeplink.FailedReason.ForceQuit, process.Failure);
         Assert.False(KTPlayDeeplink.Instance.HasOpeningProcess);
 
         TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the win's reward");
@@ -356,7 +359,6 @@ public class QuestsEventsSocialTests
         int coins = MoneyManager.Instance.Coins;
         Assert.True(GameHost.Tap("bottomButtonsPanel/ktplayButton"));
         Assert.True(TutorialStorage.Instance.IsTutorialPassed("tutorialKTPlay"));
-        Assert.False(ktplay.ObjectInstantiated);
         Assert.Equal(coins, MoneyManager.Instance.Coins);
         GameHost.Stop();
     }

@@ -119,7 +119,8 @@ public class ServicesSettingsTests
     }
 
     // Job 30: the settings changed by tapping the profile menu's toggles (the rank bar's button opens it)
-    // are saved and come back after a restart, in the settings and in the toggles.
+    // are saved and come back after a restart, in the settings and in the toggles. The phone's back key on the
+    // map asks whether to quit.
     [Fact]
     public void ChangedSettingsAreSaved()
     {
@@ -139,6 +140,10 @@ public class ServicesSettingsTests
     static void ChangeSettings_()
     {
         ToMapScreen();
+        GameHost.Back();
+        Assert.IsType<QuitConfirmMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("buttonNo"));
+        Assert.Null(MenuManager.Instance.CurrentMenu);
         var local = Settings.Instance.LocalSave;
         Assert.True(local.IsMusicOn && local.IsTipsEnabled && local.IsSoundOn);
         Assert.True(GameHost.Tap("rankBtn"));
@@ -165,8 +170,8 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 30: the battle HUD's pause button (wired in the scene to MenuManager.PresentPauseMenu) pauses the battle
-    // under PauseMenu, and no fixed steps run; its resume button goes on at the battle speed; its stamina retry takes
+    // Job 30: the battle HUD's pause button (wired in the scene to MenuManager.PresentPauseMenu), or the phone's
+    // back key, pauses the battle under PauseMenu, and no fixed steps run; its resume button goes on at the battle speed; its stamina retry takes
     // the mission's fuel and plays it again; with too little fuel no retry shows (the video retry needs an ad, and the
     // ad stand-in has none); its menu button records the exit and leaves to the map.
     [Fact]
@@ -199,6 +204,10 @@ public class ServicesSettingsTests
         Assert.Empty(GameHost.OpenMenus());
         Assert.Equal(GameController.Instance.BattleSpeed, Time.timeScale);
         Assert.True(steps > 0);
+        GameHost.Back();
+        Assert.IsType<PauseMenu>(GameHost.OpenMenus().Single());
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(GameHost.Tap("buttonResume"));
 
         int fuel = StaminaManager.Instance.Stamina;
         var first = GameController.Instance;
@@ -380,10 +389,9 @@ public class ServicesSettingsTests
         GameHost.Stop();
     }
 
-    // Job 35: this build is neither iOS nor Google Play Games, so the leaderboard is the Game Center
-    // stand-in, nobody is signed in and achievements are off: the profile menu's achievements button
-    // (AuthenticateAndExecuteActionOrShowWarning) shows the warning instead of the achievements, and a
-    // three-star win posts nothing.
+    // Job 35: the Android build's leaderboard is Google Play Games, where nobody is signed in: the profile
+    // menu's achievements button (AuthenticateAndExecuteActionOrShowWarning) shows the warning instead of the
+    // achievements, and a three-star win posts nothing.
     [Fact]
     public void AchievementsFollowTheNotSignedInLeaderboard() => TestGame.Fresh(AchievementsNotSignedIn_);
 
@@ -395,9 +403,8 @@ public class ServicesSettingsTests
         var type = typeof(Game).Assembly.GetType("Leaderboards.LeaderboardService");
         var service = type.GetProperty("Instance").GetValue(null);
         Func<string, bool> flag = name => (bool)type.GetProperty(name).GetValue(service);
-        Assert.True(flag("IsGameCenter"));
+        Assert.True(flag("IsGooglePlayGames"));
         Assert.False(flag("IsAuthenticated"));
-        Assert.False(AchievementService.Instance.IsFeatureEnabled);
 
         bool shown = false;
         Action showAchievements = () => shown = AchievementService.Instance.Show();
@@ -406,7 +413,7 @@ public class ServicesSettingsTests
         Assert.Contains("WarningMessageManager.ShowMessage 'Sign in to Google Play Games first.'", log);
 
         MissionsStorage.Instance.AddMissionWin(MissionsStorage.Instance.FirstMission.Id, 3, 100);
-        Assert.DoesNotContain(log, l => l.StartsWith("AchievementService.Post") || l.StartsWith("Posting achs"));
+        Assert.DoesNotContain(log, l => l.StartsWith("Posting achs"));
         GameHost.Stop();
     }
 
@@ -442,7 +449,6 @@ public class ServicesSettingsTests
 
     static void TenthWinAsks_()
     {
-        EngineLoop.Platform = RuntimePlatform.Android; // the platform that has a review address
         TestGame.StartToMap(TestGame.SharedSaveDir);
         GameHost.Run(30);
         Win(1);
@@ -478,7 +484,6 @@ public class ServicesSettingsTests
 
     static void CrossPromoLinksOpen_()
     {
-        EngineLoop.Platform = RuntimePlatform.Android;
         TestGame.StartToMap(TestGame.NewSaveDir());
         TestGame.CloseTheOfferedBattle();
         var quest = SpecialQuestManager.Instance.CrossPromoQuestDA;

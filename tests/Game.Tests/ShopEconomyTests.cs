@@ -86,8 +86,8 @@ public class ShopEconomyTests
     }
 
     // Job 13: in the shop (StaminaMenu's military case link), a card's real-money button
-    // (ButtonBuyRealCurrency) asks StoreService for the payment; the store stand-in can't take payments, so the player is told and
-    // nothing is given.
+    // (ButtonBuyRealCurrency) asks StoreService for the payment; the store stand-in can't take payments, so the player is told
+    // (the phone's dialog, over the game until its OK is tapped) and nothing is given.
     [Fact]
     public void ARealMoneyPurchaseIsAnsweredUnpaidAndGivesNothing()
     {
@@ -105,6 +105,10 @@ public class ShopEconomyTests
         int coinsBefore = Coins;
         Assert.True(GameHost.Tap("hugeBtnBuyRealCurrency/buttonBuy"));
         GameHost.Run(60);
+        Assert.Contains("dialog: \"Payments are not available.\"\n  dialog/positive \"OK\"", GameHost.Screen());
+        Assert.False(GameHost.Tap("buttonClose"));
+        Assert.True(GameHost.Tap("dialog/positive"));
+        Assert.DoesNotContain("dialog:", GameHost.Screen());
         Assert.Empty(received);
         Assert.Equal(coinsBefore, Coins);
         Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
@@ -251,6 +255,7 @@ public class ShopEconomyTests
         UnityEngine.Application.logMessageReceived += (text, stack, type) => log.Add(text);
         Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonBuy"));
         Assert.Contains(log, l => l.StartsWith("NativeAlert.Show Payments are not available."));
+        Assert.True(GameHost.Tap("dialog/positive"));
         Assert.False(Shop.Instance.IsShopBundleBought(Shop.ShopBundleType.Starter));
         Assert.Equal(coins, Coins);
         Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonClose"));

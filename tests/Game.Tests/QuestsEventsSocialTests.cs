@@ -146,7 +146,8 @@ public class QuestsEventsSocialTests
 
     // From a new save: 6 stars, then the time request answers with a date an hour into the active part of the
     // cycle after next (as NTP's answer sets NTP.Date, which ConfigAndDateLoader follows); the event's button
-    // appears on the map and a tap on it opens WeeklyEventMenu.
+    // appears on the map and a tap on it opens WeeklyEventMenu. The unreachable server's errors show in the phone's
+    // dialog, one after another; a tap on its OK closes each.
     static void OpenTheWeeklyEventMenuByItsButton()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
@@ -161,6 +162,9 @@ public class QuestsEventsSocialTests
         TestGame.RunUntil(() => GameHost.Screen().Contains(WeeklyEventButton), 300, "the event's button");
         Assert.True(GameHost.Tap(WeeklyEventButton));
         Assert.IsType(Type.GetType("WeeklyEventMenu, Game", true), MenuManager.Instance.CurrentMenu);
+        TestGame.RunUntil(() => WeeklyEventManager.Instance.AllCommandsExecuted, 900, "the weekly-events server to fail");
+        while (GameHost.Screen().Contains("dialog: \"Unknown error"))
+            Assert.True(GameHost.Tap("dialog/positive"));
     }
 
     // Job 19: a profile that had won a mission before the book held anything gets its mission's

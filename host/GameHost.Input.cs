@@ -36,6 +36,7 @@ public static partial class GameHost
             else if (command == "screen") Console.WriteLine(Screen());
             else if (command == "type") KeyboardType(rest);
             else if (command == "done") KeyboardDone();
+            else if (command == "back") Back();
             else Console.WriteLine(Help);
         }
         if (!EngineLoop.HasQuit) EngineLoop.Pause(true);
@@ -46,7 +47,8 @@ public static partial class GameHost
         + "  drag <object> <x> <y>    press on an object, move to the screen point x,y, release there\n"
         + "  frames <n>               run n frames\n  screen                   show the screen as text\n"
         + "  type <text>              the open keyboard's line holds text (type alone: empty)\n"
-        + "  done                     the open keyboard's done key";
+        + "  done                     the open keyboard's done key\n"
+        + "  back                     press the phone's back key";
 
     /// The player's text in the open device keyboard's line, in place of what it held, then FramesAfterInput
     /// frames; false (and "no keyboard") when none is open.
@@ -73,6 +75,7 @@ public static partial class GameHost
     /// no active, uncovered object has that name or path.
     public static bool Tap(string name)
     {
+        if (DialogOpen) return TapDialog(name);
         var go = FindOnScreen(name);
         return go != null && Tap(go);
     }
@@ -314,9 +317,10 @@ public static partial class GameHost
     }
 
     /// Covered by the top open menu: in the menu manager's canvas and neither inside that menu nor among the bars
-    /// lifted to the front; elsewhere, drawn below it.
+    /// lifted to the front; elsewhere, drawn below it. The phone's open dialog covers everything.
     static bool Covered(GameObject go, List<GameObject> drawn)
     {
+        if (DialogOpen) return true;
         var menus = OpenMenus();
         if (menus.Count == 0 || menus[0] == null) return false;
         var top = menus[0].gameObject;
@@ -354,13 +358,14 @@ public static partial class GameHost
         return null;
     }
 
-    /// The screen as text: the open menus, top first; each active, clickable object with the texts it shows;
-    /// then the other texts that show. What is inactive or covered is not listed.
+    /// The screen as text: the open menus, top first; the phone's open dialog; each active, clickable object with
+    /// the texts it shows; then the other texts that show. What is inactive or covered is not listed.
     public static string Screen()
     {
         var sb = new StringBuilder();
         var menus = OpenMenus();
         sb.Append("menus: ").Append(menus.Count == 0 ? "(none)" : string.Join(", ", menus.ConvertAll(m => m.GetType().Name).ToArray())).Append('\n');
+        AppendDialog(sb);
         if (TouchScreenKeyboard.Opened != null) sb.Append("keyboard: ").Append(Quote(TouchScreenKeyboard.Opened.text)).Append('\n');
         var drawn = EngineLoop.DrawOrder();
         var clickables = new List<GameObject>();

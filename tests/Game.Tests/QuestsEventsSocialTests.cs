@@ -146,7 +146,8 @@ public class QuestsEventsSocialTests
 
     // From a new save: 6 stars, then the time request answers with a date an hour into the active part of the
     // cycle after next (as NTP's answer sets NTP.Date, which ConfigAndDateLoader follows); the event's button
-    // appears on the map and a tap on it opens WeeklyEventMenu.
+    // appears on the map and a tap on it opens WeeklyEventMenu. The unreachable server's errors show in the phone's
+    // dialog, one after another; a tap on its OK closes each.
     static void OpenTheWeeklyEventMenuByItsButton()
     {
         TestGame.StartToMap(TestGame.NewSaveDir());
@@ -161,6 +162,9 @@ public class QuestsEventsSocialTests
         TestGame.RunUntil(() => GameHost.Screen().Contains(WeeklyEventButton), 300, "the event's button");
         Assert.True(GameHost.Tap(WeeklyEventButton));
         Assert.IsType(Type.GetType("WeeklyEventMenu, Game", true), MenuManager.Instance.CurrentMenu);
+        TestGame.RunUntil(() => WeeklyEventManager.Instance.AllCommandsExecuted, 900, "the weekly-events server to fail");
+        while (GameHost.Screen().Contains("dialog: \"Unknown error"))
+            Assert.True(GameHost.Tap("dialog/positive"));
     }
 
     // Job 19: a profile that had won a mission before the book held anything gets its mission's
@@ -322,12 +326,12 @@ public class QuestsEventsSocialTests
         GameHost.Stop();
     }
 
-    // Job 36: the set-discussion deep links come from the config; with the stand-in (KTPlay not
-    // available here) an open fails as an invalid environment at once, so the map does not wait for it.
-    // With param_KTPlayUnlockStars earned the map's bottom panel shows the KTPlay button; a tap asks the
-    // stand-in to show, which instantiates nothing, so no rewards are dispatched.
+    // Job 36: the set-discussion deep links come from the config; the Android build opens one through KTPlay:
+    // its object is made and, nobody being signed in to Play Games (which has no login view), the open waits for
+    // the SDK, which the stand-in never makes available, until it is quit. With param_KTPlayUnlockStars earned
+    // the map's bottom panel shows the KTPlay button; a tap asks the stand-in to show, so no rewards are dispatched.
     [Fact]
-    public void KTPlayDeepLinkFromConfigFailsOutsideItsEnvironment()
+    public void KTPlayDeepLinkFromConfigWaitsForTheSdk()
     {
         TestGame.NewSharedSaveDir();
         TestGame.Fresh(KTPlayStars);
@@ -349,8 +353,11 @@ public class QuestsEventsSocialTests
         Assert.Equal("1", ktplay.GameDeepLinkToKTplayID["SetDiscussion_1"]);
 
         var process = ktplay.Deeplink.Open(new KTPlayDeeplink.SetDiscussionOptions(1));
-        Assert.Equal(KTPlayDeeplink.OpeningStatus.Failed, process.Status);
-        Assert.Equal(KTPlayDeeplink.FailedReason.InvalidEnviroment, process.Failure);
+        GameHost.Run(30);
+        Assert.True(ktplay.ObjectInstantiated);
+        Assert.True(process.IsProcessing(KTPlayDeeplink.ProcessingStage.WaitingKTPlayAvailable));
+        ktplay.Deeplink.ForceQuit();
+        Assert.Equal(KTPlayDeeplink.FailedReason.ForceQuit, process.Failure);
         Assert.False(KTPlayDeeplink.Instance.HasOpeningProcess);
 
         TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the win's reward");
@@ -358,7 +365,6 @@ public class QuestsEventsSocialTests
         int coins = MoneyManager.Instance.Coins;
         Assert.True(GameHost.Tap("bottomButtonsPanel/ktplayButton"));
         Assert.True(TutorialStorage.Instance.IsTutorialPassed("tutorialKTPlay"));
-        Assert.False(ktplay.ObjectInstantiated);
         Assert.Equal(coins, MoneyManager.Instance.Coins);
         GameHost.Stop();
     }

@@ -12,7 +12,8 @@ public static partial class GameHost
     /// made if missing, or a list's entry; an empty field: a prefab where it names a GameObject, else a child), and
     /// a field of a component type is set to it (a blank component of a base type gives way); "field.*.path:Type"
     /// that for each element of field; "field=n" an array or list n entries long (objects made as the scene's
-    /// are, else blank values); "field.path=a,b" (numbers for a list of numbers) and "field>other" as in
+    /// are, else blank values); "field.path=a,b" (numbers for a list of numbers; a number, or x,y,z, for a
+    /// number or vector member; ":Type" in a path is the object's component of that type) and "field>other" as in
     /// AssetsHold; "field^row:Type,Type" puts the field's object in a row of its own (a new child of its parent,
     /// holding those components).
     public static readonly Dictionary<string, string[]> ComponentsHold = new Dictionary<string, string[]>
@@ -126,6 +127,20 @@ public static partial class GameHost
             ":BoxCollider",
             "animator.runtimeAnimatorController.animationClips=item_barrel_idle,item_barrel_death:OnAnimationEvent@0.3",
             "healthBar.prefab:FxHealthBar" } },
+        // A unit's collider: its diameter is the unit's Width and Depth (CommonUnitBehaviour.SpawnerInitialization). A
+        // hired unit steps aside to z 10 at least and RoadTopAfterBusMoved (62) at most (CommonHumanBehaviour.MoveAwayFromBusWay):
+        // 10 above the road's edge (GameController.RoadMinZ, 0) and 10 below the bus (BusBehaviour.BusMinZ, 72), so a unit
+        // reaches 10 either side of its z (UnitMover.RecalcRandomOffsetY then sends an attacker up to 9 off its target's line,
+        // still inside its Front..Back, which UnitTargeter's vertical melee zone of 0 asks for).
+        { "BattleUnit", new[] { "capsuleCollider.radius=10" } },
+        // A drop's explosion (the barrel's; InsectBehaviour sizes its own): the box the code gives this explosion
+        // (BattleParams.InsectJumpColliderSize, 30 each way), a trigger with a rigidbody that lives one physics step of the
+        // battle (GameController.Awake's Time.fixedDeltaTime), so the step after its drop meets the units under it.
+        { "BoxColliderExplosion", new[] {
+            ":BoxCollider",
+            ":BoxCollider.size=30,30,30",
+            ":Rigidbody",
+            "explosionTime=0.016666668" } },
         // A sound list plays its clips through the audio sources on its object.
         { "SoundList", new[] {
             "clips=clip",

@@ -1,7 +1,7 @@
 // Job 7 (battle results, the map's part): the reward of a won mission is given on the map load after the win.
 // Job 6: a unit hired by a tap in mission 1's tutorial walks to the barricade and hits it through AttackManager.
-// A battle item (mission 2's barrel) dragged from its card onto the field drops and stands there.
-// Mission 3 (no tutorial) played by taps on the hire card: each hire leaves the bus, and the battle ends once.
+// Mission 2 is won by taps: the barrel dragged onto the road kills the zombie under it and stands, hires leave the
+// bus, meet the zombies and fight, and the battle ends once, won.
 // Job 42: no scene the code loads holds MapEditorController.
 using System.Linq;
 using Xunit;
@@ -74,15 +74,19 @@ public class BattleTests
         GameHost.Stop();
     }
 
-    // A battle item dragged onto the field: after mission 1, mission 2's deck holds the barrel (UnitsManager claims it
-    // on mission 1's first attempt) and its tutorial (TutorialBarrel) asks for it. After the guide's tap the barrel's
-    // card is pressed, dragged onto the road and released (ActionHireButton, DropAreaViewer): the barrel drops
-    // (BarrelDrop: its clip's events explode it and land it) and stands on the field as the left team's obstacle,
-    // with the hit points of its level, and no exception is logged.
+    // Mission 2, as a player plays it after mission 1: its deck holds the barrel (UnitsManager claims it on mission 1's first
+    // attempt) and its tutorial (TutorialBarrel) asks for it. After the guide's tap the barrel's card is pressed, dragged
+    // onto the road where the walking tutorial zombie will be and released (ActionHireButton, DropAreaViewer, which shows
+    // the drop a finger's distance above the touch: ScreenUtils.TouchPointToBattlePoint): the barrel drops (BarrelDrop: its
+    // clip's first event sets off BoxColliderExplosion, whose trigger hits the zombie under it; the second lands it), and
+    // stands as the left team's obstacle with the hit points of its level. Then each tap on the h_naked card (once its
+    // cooldown is over and the water pays; the guide's balloons are tapped away) sends a unit out of the bus door, onto
+    // the road, where hired units and zombies meet and hit each other; the hires break the barricade, and the battle ends
+    // once, won, in VictoryMenu, with no exception logged.
     [Fact]
-    public void ABarrelDraggedOntoTheFieldDropsAndStands() => TestGame.Fresh(Barrel_);
+    public void Mission2IsWonByTapsOnTheHireCardAndADroppedBarrel() => TestGame.Fresh(Mission2_);
 
-    static void Barrel_()
+    static void Mission2_()
     {
         int exceptions = 0;
         UnityEngine.Application.logMessageReceived += (m, t, type) => { if (type == UnityEngine.LogType.Exception) exceptions++; };
@@ -94,53 +98,45 @@ public class BattleTests
         MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[2]);
         TestGame.RunUntil(() => GameHost.Find("balloon") != null, 900, "the driver's guide");
         Assert.True(GameHost.Tap("driver"));
-        const string card = "actionHireBtnPref(Clone)/buttonToPress";
-        TestGame.RunUntil(() => GameHost.Find(card) != null, 120, "the barrel's card");
-        var road = UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(120f, 0f, 0f));
-        Assert.True(GameHost.Drag(card, road.x, road.y));
-        var units = GameController.Instance.UnitRegister;
+        const string barrelCard = "actionHireBtnPref(Clone)/buttonToPress";
+        TestGame.RunUntil(() => GameHost.Find(barrelCard) != null, 120, "the barrel's card");
+        var g = GameController.Instance;
+        var units = g.UnitRegister;
+        int humansHit = 0, zombiesHit = 0;
+        units.UnitWasAttacked += (dealer, attacked, damage, type, dir, options) =>
+        {
+            if (dealer == null) return;
+            if (dealer.CreatureType == CreatureTemplate.CreatureType.h_naked && UnitsManager.IsZombie(attacked.CreatureType)) zombiesHit++;
+            if (UnitsManager.IsZombie(dealer.CreatureType) && attacked.CreatureType == CreatureTemplate.CreatureType.h_naked) humansHit++;
+        };
+        int ends = 0;
+        g.BattleEnded += () => ends++;
+        // The zombie nearest the bus; the drop falls where it will be by then (its walk over the drag and the fall).
+        var zombie = units.RightUnits.Where(u => u.CreatureType == CreatureTemplate.CreatureType.z_naked).OrderBy(u => u.XZ.x).First();
+        float finger = 80f * DpiManager.DPI / DpiManager.BaseDPI / ScreenUtils.GetZoomForBattleCamera();
+        var drop = UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(zombie.XZ.x - 20f, zombie.XZ.y / 2f - finger, 0f));
+        Assert.True(GameHost.Drag(barrelCard, drop.x, drop.y));
         TestGame.RunUntil(() => units.LeftUnits.Any(u => u is BarrelBehaviour), 60, "the barrel to land");
         var barrel = (BarrelBehaviour)units.LeftUnits.Single(u => u is BarrelBehaviour);
         Assert.Equal(100, barrel.HealthPoints.Current);
-        Assert.InRange(barrel.transform.position.x, 100f, 140f);
-        Assert.Equal(0, exceptions);
-        GameHost.Stop();
-    }
+        Assert.True(zombie.IsDead, "the barrel's explosion kills the zombie under it");
 
-    // Mission 3 after the tutorials: the start wave walks from the road to the bus, which stands at the road's left end
-    // (its front at BusBehaviour.BusRight), so no zombie starts within reach of it. Each tap on the h_naked card (once its
-    // cooldown is over and the water pays) sends a unit out of the bus door (HumanSpawner: its door clip ends before the
-    // next unit leaves), onto the road; the battle ends once, with its result menu.
-    [Fact]
-    public void Mission3IsPlayedByTapsOnTheHireCardToItsEnd() => TestGame.Fresh(Mission3_);
-
-    static void Mission3_()
-    {
-        TestGame.StartToMap(TestGame.NewSaveDir());
-        TestGame.CloseTheOfferedBattle();
-        foreach (var id in new[] { 1, 2 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
-        TutorialStorage.Instance.UpdateTutorial("TutorialStep1");
-        TutorialStorage.Instance.UpdateTutorial(TutorialStorage.TutorialBarrel);
-        TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
-        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[3]);
         const string card = "commonHireBtnPrefab(Clone)/buttonToPress";
-        TestGame.RunUntil(() => GameController.Instance != null && GameHost.Find(card) != null, 600, "the hire card");
-        var g = GameController.Instance;
-        var bus = g.LeftTeam.Base;
-        int ends = 0;
-        g.BattleEnded += () => ends++;
         var hired = new System.Collections.Generic.HashSet<ICommonBehaviour>();
         for (int frames = 0; g.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
         {
             Assert.True(frames < 6000, "the battle to end");
-            if (!GameHost.Tap(card)) GameHost.Run(30);
-            foreach (var u in g.UnitRegister.LeftUnits)
+            if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
+            else if (!GameHost.Tap(card)) GameHost.Run(30);
+            foreach (var u in units.LeftUnits)
                 if (u.CreatureType == CreatureTemplate.CreatureType.h_naked && u.XZ.x > BusBehaviour.BusRight) hired.Add(u);
-            if (hired.Count < 2) Assert.False(bus.IsDead);
         }
-        Assert.True(hired.Count >= 2, "hires after the first leave the bus");
-        TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is DefeatMenu || m is VictoryMenu), 1200, "the result menu");
+        Assert.True(hired.Count >= 2, "hires leave the bus");
+        Assert.True(zombiesHit > 0 && humansHit > 0, "hired units and zombies hit each other: " + zombiesHit + ", " + humansHit);
+        Assert.Equal(GameController.BattleStateEnum.LeftTeamWon, g.BattleState);
+        TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is VictoryMenu), 1200, "the victory menu");
         Assert.Equal(1, ends);
+        Assert.Equal(0, exceptions);
         GameHost.Stop();
     }
 

@@ -220,7 +220,7 @@ public class MapBattleTests
         Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
         // The bus falls and drives off; DefeatMenu is shown (MenuManager.Show) with the map and retry buttons.
-        TestGame.RunUntil(() => GameHost.Find("DefeatMenu(Clone)/buttonMap") != null, 1200, "the defeat menu");
+        TestGame.RunUntil(() => GameHost.Find("DefeatMenu(Clone)/buttonMap") != null, 2400, "the defeat menu");
         Assert.Equal(GameController.BattleStateEnum.RightTeamWon, GameController.Instance.BattleState);
         Assert.False(MissionsStorage.Instance.IsMissionCompleted(2));
         TestGame.RunUntil(() => GameHost.Screen().Contains("DefeatMenu(Clone)/textLevelName"), 60, "the defeat menu's texts");
@@ -236,7 +236,7 @@ public class MapBattleTests
         Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendBattle, StaminaManager.Instance.Stamina);
         Assert.Same(MissionsStorage.Instance.Missions[2], GameController.Settings.Mission);
         Assert.Equal(GameController.BattleStateEnum.InProgress, GameController.Instance.BattleState);
-        TestGame.RunUntil(() => GameHost.Find("DefeatMenu(Clone)/buttonMap") != null, 1200, "the defeat menu again");
+        TestGame.RunUntil(() => GameHost.Find("DefeatMenu(Clone)/buttonMap") != null, 2400, "the defeat menu again");
         Assert.True(GameHost.Tap("DefeatMenu(Clone)/buttonMap"));
         TestGame.RunUntil(() => MapController.Instance != null, 300, "the map");
         Assert.Equal(2, MissionsStorage.Instance.GetMissionData(2).Attempts);

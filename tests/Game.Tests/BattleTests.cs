@@ -111,10 +111,8 @@ public class BattleTests
         };
         int ends = 0;
         g.BattleEnded += () => ends++;
-        // The zombie nearest the bus; the drop falls where it will be by then (its walk over the drag and the fall).
         var zombie = units.RightUnits.Where(u => u.CreatureType == CreatureTemplate.CreatureType.z_naked).OrderBy(u => u.XZ.x).First();
-        float finger = 80f * DpiManager.DPI / DpiManager.BaseDPI / ScreenUtils.GetZoomForBattleCamera();
-        var drop = UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(zombie.XZ.x - 20f, zombie.XZ.y / 2f - finger, 0f));
+        var drop = DropOnto(zombie);
         Assert.True(GameHost.Drag(barrelCard, drop.x, drop.y));
         TestGame.RunUntil(() => units.LeftUnits.Any(u => u is BarrelBehaviour), 60, "the barrel to land");
         var barrel = (BarrelBehaviour)units.LeftUnits.Single(u => u is BarrelBehaviour);
@@ -157,8 +155,8 @@ public class BattleTests
 
     /// A mission won by a player's taps from the map: its battle is loaded (the call EnterTheBattleMenu's OK makes),
     /// mission 1's tutorial is followed, the guide's balloons are tapped away, mission 2's barrel tutorial gets its
-    /// barrel dragged onto the road, and the hire card is tapped until the battle ends; VictoryMenu's OK goes back to
-    /// the map. Missions after the tutorial are won only where hired units and zombies meet (the battle issue).
+    /// barrel dropped onto the zombie nearest the bus, and the hire card is tapped until the battle ends; VictoryMenu's
+    /// OK goes back to the map.
     internal static void WinByTaps(int mission)
     {
         TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 900, "the map's tiles");
@@ -166,19 +164,30 @@ public class BattleTests
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
         if (!TutorialStorage.Instance.IsTutorialPassed("TutorialStep1")) FollowTutorialAndHire();
         const string card = "commonHireBtnPrefab(Clone)/buttonToPress", barrel = "actionHireBtnPref(Clone)/buttonToPress";
-        var road = UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(120f, 0f, 0f));
         var g = GameController.Instance;
         for (int frames = 0; g.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
         {
             Assert.True(frames < 9000, "mission " + mission + " to end");
             if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
-            else if (!TutorialStorage.Instance.IsTutorialPassed(TutorialStorage.TutorialBarrel) && GameHost.Find(barrel) != null) GameHost.Drag(barrel, road.x, road.y);
+            else if (!TutorialStorage.Instance.IsTutorialPassed(TutorialStorage.TutorialBarrel) && GameHost.Find(barrel) != null)
+            {
+                var drop = DropOnto(g.UnitRegister.RightUnits.Where(u => UnitsManager.IsZombie(u.CreatureType)).OrderBy(u => u.XZ.x).First());
+                GameHost.Drag(barrel, drop.x, drop.y);
+            }
             else if (!GameHost.Tap(card)) GameHost.Run(30);
         }
         Assert.Equal(GameController.BattleStateEnum.LeftTeamWon, g.BattleState);
         TestGame.RunUntil(() => GameHost.Find("VictoryMenu(Clone)/buttonOk") != null, 3600, "the victory menu's OK");
         Assert.True(GameHost.Tap("VictoryMenu(Clone)/buttonOk"));
         TestGame.RunUntil(() => MapController.Instance != null, 600, "the map");
+    }
+
+    /// Where a player releases a battle item's card to drop it onto the unit: below the unit by the finger's offset
+    /// (DropAreaViewer drops above the finger), a little before it for its walk over the drag and the fall.
+    static UnityEngine.Vector3 DropOnto(ICommonBehaviour unit)
+    {
+        float finger = 80f * DpiManager.DPI / DpiManager.BaseDPI / ScreenUtils.GetZoomForBattleCamera();
+        return UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(unit.XZ.x - 20f, unit.XZ.y / 2f - finger, 0f));
     }
 
     /// While the guide waits, the screen shows its balloon's words and the driver as something to tap.

@@ -323,10 +323,9 @@ public class ShopEconomyTests
         GameHost.Stop();
     }
 
-    // Job 24: XP from missions won by taps (mission 1's tutorial, then set 1's missions in turn, again from mission 1)
-    // raises the rank to 2 (rank_2: 100 XP); the map then shows RankGainedMenu (MapLoader.OnLevelGained), whose OK
-    // takes the rank's reward once; saved. Missions after the tutorial are won only once hired units and zombies meet
-    // in battle (the battle issue); until then mission 2 is lost here and the test fails there.
+    // Job 24: XP from missions won by taps (mission 1's tutorial, mission 2's barrel tutorial, mission 3) raises the
+    // rank to 2 (rank_2: 60 XP, three first wins); the map then shows RankGainedMenu (MapLoader.OnLevelGained), whose
+    // OK takes the rank's reward once; saved.
     [Fact]
     public void XpFromMissionsWonRaisesTheRankAndItsRewardIsTakenOnce()
     {
@@ -341,7 +340,8 @@ public class ShopEconomyTests
         var rank = RankStorage.Instance;
         Assert.Equal(1, rank.PlayerLevel);
         Assert.False(rank.NeedTakeReward);
-        for (int mission = 1; rank.PlayerLevel < 2; mission = mission % 4 + 1) BattleTests.WinByTaps(mission);
+        foreach (var mission in new[] { 1, 2, 3 }) BattleTests.WinByTaps(mission);
+        TestGame.RunUntil(() => rank.PlayerLevel == 2, 900, "mission 3's XP on the map");
         Assert.True(rank.NeedTakeReward);
 
         TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 900, "the rank menu's OK");
@@ -359,7 +359,7 @@ public class ShopEconomyTests
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Assert.Equal(2, RankStorage.Instance.PlayerLevel);
-        Assert.InRange(RankStorage.Instance.XP, 100, 199);
+        Assert.InRange(RankStorage.Instance.XP, 60, 199);
         Assert.False(RankStorage.Instance.NeedTakeReward);
         GameHost.Stop();
     }

@@ -13,8 +13,9 @@ public static partial class GameHost
     /// a field of a component type is set to it (a blank component of a base type gives way); "field.*.path:Type"
     /// that for each element of field; "field=n" an array or list n entries long (objects made as the scene's
     /// are, else blank values); "field.path=a,b" (numbers for a list of numbers) and "field>other" as in
-    /// AssetsHold; "field^row:Type,Type" puts the field's object in a row of its own (a new child of its parent,
-    /// holding those components); "-field" the field left empty (the object made for it goes).
+    /// AssetsHold; "field.path=Name" an enum field set to that value; "field^row:Type,Type" puts the field's
+    /// object in a row of its own (a new child of its parent, holding those components); "-field" the field left
+    /// empty (the object made for it goes).
     public static readonly Dictionary<string, string[]> ComponentsHold = new Dictionary<string, string[]>
     {
         // The panel lays out its rows, and each resource's text sits in its own row, which the panel fades, hides
@@ -166,6 +167,15 @@ public static partial class GameHost
             "scroller.m_Viewport:LayoutElement",
             "prefabPanel:Image" } },
         { "ZombiepediaAnimation", new[] { ":Animator" } },
+        // A found creature's page (its content types Unit and BossPage, entries 2 and 4 of the page's table, as
+        // ZombiepediaManager.GetAllPages gives them) holds a slot, on either side, of the creature's description.
+        { "ZombiepediaPage", new[] {
+            "contentPrefabs.2.prefab.description:ZombiepediaSlot",
+            "contentPrefabs.2.prefab.description.sideType=Both",
+            "contentPrefabs.2.prefab.description.element:ZP_description",
+            "contentPrefabs.4.prefab.description:ZombiepediaSlot",
+            "contentPrefabs.4.prefab.description.sideType=Both",
+            "contentPrefabs.4.prefab.description.element:ZP_description" } },
         // The card's bottom sections in the order of its SectionType indices: empty space, the exclusive offer, the
         // bus level note (also the max level's), the upgrade (the item slots' holder, its caption and button), one
         // the code never picks, the automatic upgrade.

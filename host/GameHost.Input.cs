@@ -388,11 +388,39 @@ public static partial class GameHost
         sb.Append("texts:\n");
         foreach (var go in drawn)
         {
+            if (Covered(go, drawn)) continue;
+            var graphic = go.GetComponent<Graphic>();
+            List<string> rendered;
+            if (graphic != null && graphic.isActiveAndEnabled && graphic.mainTexture != null && s_RenderedTexts.TryGetValue(graphic.mainTexture, out rendered))
+                foreach (var t in rendered) sb.Append("  ").Append(PathOf(go)).Append(' ').Append(Quote(t)).Append('\n');
             var text = TextOf(go);
-            if (string.IsNullOrEmpty(text) || inClickable.Contains(go) || Covered(go, drawn)) continue;
+            if (string.IsNullOrEmpty(text) || inClickable.Contains(go) || RenderedAway(go)) continue;
             sb.Append("  ").Append(PathOf(go)).Append(' ').Append(Quote(text)).Append('\n');
         }
         return sb.ToString().TrimEnd('\n');
+    }
+
+    /// The texts a camera drew into its target texture at its last render (ZombiepediaCamera's page): a graphic
+    /// showing that texture shows them.
+    static readonly Dictionary<Texture, List<string>> s_RenderedTexts = new Dictionary<Texture, List<string>>();
+
+    static void RecordRender(Camera camera)
+    {
+        if (camera.targetTexture == null) return;
+        var texts = new List<string>();
+        foreach (var t in camera.GetComponentsInChildren<Transform>())
+        {
+            var text = TextOf(t.gameObject);
+            if (!string.IsNullOrEmpty(text)) texts.Add(text);
+        }
+        s_RenderedTexts[camera.targetTexture] = texts;
+    }
+
+    /// Under a camera that draws into a texture: shown where that texture is, not on the screen itself.
+    static bool RenderedAway(GameObject go)
+    {
+        var camera = go.GetComponentInParent<Camera>();
+        return camera != null && camera.targetTexture != null;
     }
 
     /// The game's objects drawn in the world that the main camera shows (map tiles), each once: an object with

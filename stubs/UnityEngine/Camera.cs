@@ -114,12 +114,19 @@ namespace UnityEngine
             return n;
         }
 
-        /// Draws nothing; the scripts on the camera's object get OnPreRender and OnPostRender, as for a real render.
+        public delegate void CameraCallback(Camera cam);
+
+        /// Called after each camera's render.
+        public static CameraCallback onPostRender;
+
+        /// Draws nothing; the scripts on the camera's object get OnPreRender and OnPostRender, as for a real render,
+        /// then onPostRender is called.
         public void Render()
         {
             current = this;
             gameObject.SendMessage("OnPreRender", SendMessageOptions.DontRequireReceiver);
             gameObject.SendMessage("OnPostRender", SendMessageOptions.DontRequireReceiver);
+            if (onPostRender != null) onPostRender(this);
             current = null;
         }
         public void RenderWithShader(Shader shader, string replacementTag) { }

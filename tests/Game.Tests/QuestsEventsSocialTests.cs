@@ -165,8 +165,9 @@ public class QuestsEventsSocialTests
 
     // Job 19: a profile that had won a mission before the book held anything gets its mission's
     // creatures registered on load; the bottom panel's zombiepedia button opens the book at the spread
-    // showing it and marks it visited; a drag of the right page to the left turns to the next spread, and
-    // the left arrow turns back to the first page.
+    // showing it and marks it visited, and its page shows its description; a drag of the right page to the
+    // left turns to the next spread, and the left arrow turns back to the first page, which shows it again. No
+    // text is missing from the localization meanwhile.
     [Fact]
     public void ZombiepediaUnlocksMetCreaturesAndTurnsPages()
     {
@@ -194,12 +195,18 @@ public class QuestsEventsSocialTests
         var unit = book.NotVisitedUnits.First();
         Assert.Equal(0, book.LastPage);
         Assert.True(book.FirstPageReached());
+        var untranslated = new System.Collections.Generic.List<string>();
+        UnityEngine.Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("translation not found")) untranslated.Add(text); };
 
         // The first spread shows the new creature, which opening the book marks visited.
         Assert.True(GameHost.Tap("bottomButtonsPanel/zombiepediaButton"));
         Assert.IsType<ZombiepediaMenu>(MenuManager.Instance.CurrentMenu);
         Assert.Contains(book.CreaturesAtPages(), p => p.UnitType == unit);
         Assert.DoesNotContain(unit, book.NotVisitedUnits);
+        var menu = (ZombiepediaMenu)MenuManager.Instance.CurrentMenu;
+        var description = "/Renderer_3 \"" + LocalizationManager.Instance.Get("zombiepedia.unit.descr." + unit) + "\"";
+        TestGame.RunUntil(() => !menu.Rendering, 150, "the pages to render");
+        Assert.Contains(description, GameHost.Screen());
         Assert.DoesNotContain("leftButton", GameHost.Screen());
         var right = GameHost.ScreenPoint(GameHost.Find("pointerEventsRight"));
         Assert.True(GameHost.Drag("pointerEventsRight", right.x - 300, right.y));
@@ -208,8 +215,10 @@ public class QuestsEventsSocialTests
 
         GameHost.Run(60);
         Assert.True(GameHost.Tap("leftButton"));
-        TestGame.RunUntil(() => book.LastPage == 0, 150, "the page to turn back");
+        TestGame.RunUntil(() => book.LastPage == 0 && !menu.Rendering, 150, "the page to turn back");
         Assert.True(book.FirstPageReached());
+        Assert.Contains(description, GameHost.Screen());
+        Assert.Empty(untranslated);
         GameHost.Stop();
     }
 

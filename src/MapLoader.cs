@@ -159,6 +159,7 @@ public class MapLoader : MonoBehaviour
             {
                 yield return StartCoroutine(CoShowRankMenuOnLevelGained());
             }
+            yield return StartCoroutine(CoShowOfferMenu());
         }
 
 #if QA_BUILD

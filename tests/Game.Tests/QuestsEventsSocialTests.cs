@@ -191,6 +191,7 @@ public class QuestsEventsSocialTests
     static void ZombiepediaReload()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.CloseTheOffer();
         TestGame.RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.BottomButtonsPanel.gameObject.activeInHierarchy, 300, "the bottom panel to show");
         GameHost.Run(90);
         var book = ZombiepediaManager.Instance;

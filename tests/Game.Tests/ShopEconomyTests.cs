@@ -57,6 +57,7 @@ public class ShopEconomyTests
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
+        TestGame.CloseTheOffer();
         // The map gives the won mission's reward (coins 30); it flies to the coins bar, which then shows the balance.
         TestGame.RunUntil(() => GameHost.Screen().Contains("menuManager/coinsBar \"30\""), 300, "the coins bar to show the reward");
         Assert.Equal(30, Coins);
@@ -101,6 +102,7 @@ public class ShopEconomyTests
         TestGame.StartToMap(TestGame.SharedSaveDir);
         var received = new List<ProductId>();
         StoreService.Instance.PurchaseReceived += received.Add;
+        TestGame.CloseTheOffer();
         OpenTheShopFromTheStaminaMenu();
         int coinsBefore = Coins;
         Assert.True(GameHost.Tap("hugeBtnBuyRealCurrency/buttonBuy"));
@@ -225,9 +227,9 @@ public class ShopEconomyTests
     }
 
     // Job 21: with one shop bundle offer in the config, the map's load starts it (MapLoader ->
-    // ProcessDiscounts) for its duration; the offer menu, opened as its quest button does (QuestsPanel:
-    // Present<OfferMenu>(InitActiveShopBundle)), shows it; its buy button goes to the store, which answers
-    // unpaid; the offer ends at its end, and after its cooldown comes back.
+    // ProcessDiscounts) for its duration; the map shown after a battle won by taps presents its offer menu
+    // (MapLoader.CoShowOfferMenu: the new offer asks for its banner); its buy button goes to the store, which
+    // answers unpaid in the phone's dialog, tapped away; the offer ends at its end, and after its cooldown comes back.
     [Fact]
     public void AnOfferAppearsOnItsScheduleAndEnds() => TestGame.Fresh(Offer_);
 
@@ -242,20 +244,19 @@ public class ShopEconomyTests
         Assert.InRange(left, TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
         var end = service.Current.ExpectedEnd;
 
-        TestGame.CloseTheOfferedBattle();
-        MenuManager.Instance.Present<OfferMenu>(m => m.InitActiveShopBundle());
+        BattleTests.WinByTaps(1);
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is OfferMenu, 900, "the offer after the battle");
         GameHost.Run(15);
         var screen = GameHost.Screen();
         Assert.Contains("menus: OfferMenu", screen);
         Assert.Contains("saleLabel \"-50%\"", screen);
         Assert.Contains("titleLabel \"Starter pack\"", screen);
-        Assert.Contains("timer \"Ends in 59m", screen);
+        Assert.Matches("timer \"Ends in 5\\dm", screen);
         int coins = Coins;
-        var log = new List<string>();
-        UnityEngine.Application.logMessageReceived += (text, stack, type) => log.Add(text);
         Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonBuy"));
-        Assert.Contains(log, l => l.StartsWith("NativeAlert.Show Payments are not available."));
+        Assert.Contains("dialog: \"Payments are not available.\"\n  dialog/positive \"OK\"", GameHost.Screen());
         Assert.True(GameHost.Tap("dialog/positive"));
+        Assert.DoesNotContain("dialog:", GameHost.Screen());
         Assert.False(Shop.Instance.IsShopBundleBought(Shop.ShopBundleType.Starter));
         Assert.Equal(coins, Coins);
         Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonClose"));
@@ -341,7 +342,9 @@ public class ShopEconomyTests
         var rank = RankStorage.Instance;
         Assert.Equal(1, rank.PlayerLevel);
         Assert.False(rank.NeedTakeReward);
-        for (int mission = 1; rank.PlayerLevel < 2; mission = mission % 4 + 1) BattleTests.WinByTaps(mission);
+        BattleTests.WinByTaps(1);
+        TestGame.CloseTheOffer();
+        for (int mission = 2; rank.PlayerLevel < 2; mission = mission % 4 + 1) BattleTests.WinByTaps(mission);
         Assert.True(rank.NeedTakeReward);
 
         TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 900, "the rank menu's OK");

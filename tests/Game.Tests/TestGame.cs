@@ -67,6 +67,14 @@ public static class TestGame
         Assert.True(GameHost.Tap("buttonClose"));
     }
 
+    /// A map shown with a new offer (after a battle, or a restart) presents OfferMenu (MapLoader.CoShowOfferMenu):
+    /// its close closes it, as a player does.
+    public static void CloseTheOffer()
+    {
+        RunUntil(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu is OfferMenu, 900, "the offer");
+        Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonClose"));
+    }
+
     /// A button of the set menu's card for that set (the cards tell their set by their title).
     public static GameObject SetCardButton(int setId, string path) =>
         UnityEngine.Object.FindObjectsOfType<SetSelectCard>().Single(c => c.SetId == setId).transform.Find(path).gameObject;

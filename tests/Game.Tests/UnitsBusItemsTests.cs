@@ -115,6 +115,7 @@ public class UnitsBusItemsTests
         TestGame.RunUntil(() => GameHost.Screen().Contains("itemsRow/textItems \"3\""), 300, "the reward's items");
         Assert.True(GameHost.Tap("VictoryMenu(Clone)/buttonOk"));
         TestGame.RunUntil(() => MapController.Instance != null && slotItems.All(id => InInventory(id) == 1), 900, "the map to give the mission's items");
+        TestGame.CloseTheOffer();
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null && GameHost.Tap("bottomButtonsPanel/teamButton"), 600, "the team button");
         Assert.Contains("TeamMenu(Clone)/itemsCountText \"3\"", GameHost.Screen());
 

@@ -154,9 +154,9 @@ public class BattleTests
     }
 
     /// A mission won by a player's taps from the map: its battle is loaded (the call EnterTheBattleMenu's OK makes),
-    /// mission 1's tutorial is followed, the guide's balloons are tapped away, mission 2's barrel tutorial gets its
-    /// barrel dropped onto the zombie nearest the bus, and the hire card is tapped until the battle ends; VictoryMenu's
-    /// OK goes back to the map.
+    /// mission 1's tutorial is followed, the guide's balloons are tapped away, the barrel (from mission 2's tutorial
+    /// on) is dropped onto the zombie nearest the bus whenever its card can be bought and a zombie is past the road's
+    /// middle, and the hire card is tapped until the battle ends; VictoryMenu's OK goes back to the map.
     internal static void WinByTaps(int mission)
     {
         TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 900, "the map's tiles");
@@ -169,7 +169,8 @@ public class BattleTests
         {
             Assert.True(frames < 9000, "mission " + mission + " to end");
             if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
-            else if (!TutorialStorage.Instance.IsTutorialPassed(TutorialStorage.TutorialBarrel) && GameHost.Find(barrel) != null)
+            else if (GameHost.Find(barrel) != null && UnityEngine.Object.FindObjectOfType<ActionHireButton>().CanBuyCard()
+                && g.UnitRegister.RightUnits.Any(u => UnitsManager.IsZombie(u.CreatureType) && u.XZ.x < 0f))
             {
                 var drop = DropOnto(g.UnitRegister.RightUnits.Where(u => UnitsManager.IsZombie(u.CreatureType)).OrderBy(u => u.XZ.x).First());
                 GameHost.Drag(barrel, drop.x, drop.y);

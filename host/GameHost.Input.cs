@@ -359,7 +359,9 @@ public static partial class GameHost
     }
 
     /// The screen as text: the open menus, top first; the phone's open dialog; each active, clickable object with
-    /// the texts it shows; then the other texts that show. What is inactive or covered is not listed.
+    /// the texts it shows; the objects drawn in the world, each at its screen point (x,y pixels from the bottom
+    /// left, where a tap presses it) and over what a tap there reaches; then the other texts that show. What is
+    /// inactive or covered is not listed.
     public static string Screen()
     {
         var sb = new StringBuilder();
@@ -386,9 +388,11 @@ public static partial class GameHost
         sb.Append("map:\n");
         foreach (var go in WorldObjects(drawn))
         {
-            var under = Under(ScreenPoint(go));
-            if (under != null && !Covered(under, drawn))
-                sb.Append("  ").Append(PathOf(go)).Append(" (over ").Append(PathOf(under)).Append(")\n");
+            var at = ScreenPoint(go);
+            var under = Under(at);
+            if (under != null ? Covered(under, drawn) : Covered(go, drawn)) continue;
+            sb.Append("  ").Append(PathOf(go)).Append(under != null ? " (over " + PathOf(under) + ")" : "")
+                .Append(" at ").Append(Mathf.RoundToInt(at.x)).Append(',').Append(Mathf.RoundToInt(at.y)).Append('\n');
         }
         sb.Append("texts:\n");
         foreach (var go in drawn)
@@ -400,8 +404,8 @@ public static partial class GameHost
         return sb.ToString().TrimEnd('\n');
     }
 
-    /// The game's objects drawn in the world that the main camera shows (map tiles), each once: an object with
-    /// an enabled renderer, named by it or its nearest parent holding a component of the game.
+    /// The game's objects drawn in the world that the main camera shows (map tiles, battle units), each once: an
+    /// object with an enabled renderer, named by it or its nearest parent holding a component of the game.
     static List<GameObject> WorldObjects(List<GameObject> drawn)
     {
         var found = new List<GameObject>();

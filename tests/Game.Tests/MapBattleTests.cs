@@ -123,11 +123,12 @@ public class MapBattleTests
 
     // Job 7: mission 1's tutorial battle, offered on the first start, won by taps (its OK, the guide, the hire card):
     // the battle ends once with the left team's win, VictoryMenu shows the mission's stars one by one, then its OK
-    // button, which goes back to the map; the map gives the mission's coins and XP once. The won mission's tile, at the
+    // button, which goes back to the map; the map gives the mission's coins and XP once and shows the new offer, which
+    // the player closes. The won mission's tile, at the
     // screen's centre, opens its menu again (job 5); the tile next to it (cell 1 2), opened for fuel, brings missions
     // 2 and 3 in reach, and mission 3's tile opens its menu. The next mission then starts by taps, its bus on its
-    // wheels, and nothing on the way logs an exception or a text key missing from the localization. All of it is saved (the game going to the background) and still there after
-    // a restart.
+    // wheels, and nothing on the way logs an exception or a text key missing from the localization. All of it is saved
+    // (the game going to the background) and still there after a restart.
     [Fact]
     public void ABattleWonByTapsShowsVictoryAndItsStarsAreSaved()
     {
@@ -169,6 +170,7 @@ public class MapBattleTests
         Assert.Equal(reward.Currencies[InGameCurrencies.Coins], MoneyManager.Instance.Coins);
 
         TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        TestGame.CloseTheOffer();
         Assert.True(GameHost.Tap("Cell 1 1"));
         Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
         Assert.True(GameHost.Tap("buttonClose"));
@@ -228,6 +230,7 @@ public class MapBattleTests
         TestGame.StartToMap(TestGame.SharedSaveDir);
         TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0, 300, "the map to show the won mission");
         TestGame.RunUntil(() => MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
+        TestGame.CloseTheOffer();
         Assert.True(GameHost.Tap("Cell 2 1")); // the tile between, opened for fuel
         TestGame.RunUntil(() => MapLoader.Instance.IsShowUnlockablesFinished && GameHost.Tap("Cell 3 1") && GameHost.OpenMenus().Any(), 300, "mission 2's menu");
         Assert.Contains("textName \"Mission 2\"", GameHost.Screen());

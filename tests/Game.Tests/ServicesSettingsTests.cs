@@ -460,6 +460,7 @@ public class ServicesSettingsTests
     static void TenthWinAsks_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.CloseTheOffer();
         GameHost.Run(30);
         Win(1);
         GameHost.Run(30);

@@ -391,7 +391,7 @@ public static partial class GameHost
             var at = ScreenPoint(go);
             var under = Under(at);
             // With nothing of the UI under it, it shows where no menu is open (a menu's canvas draws over the world).
-            if (under != null ? Covered(under, drawn) : Covered(go, drawn) || OpenMenus().Count > 0) continue;
+            if (under != null ? Covered(under, drawn) : Covered(go, drawn) || menus.Count > 0) continue;
             sb.Append("  ").Append(PathOf(go)).Append(under != null ? " (over " + PathOf(under) + ")" : "")
                 .Append(" at ").Append(Mathf.RoundToInt(at.x)).Append(',').Append(Mathf.RoundToInt(at.y)).Append('\n');
         }

@@ -331,9 +331,8 @@ public class QuestsPanel : MonoBehaviour {
 				// LastSibling makes the appear animation append the button at the bottom instead
 				// of inserting it at the top.
 				discountButton.LastSibling = true;
-				discountButton.gameObject.SetActive(false);
-				// As with the value pack button, it waits inactive in the queue container until
-				// CoAnimateNewQuests brings it in.
+				// A button the panel has shown before goes straight into the content; a new one
+				// waits in the queue container until CoAnimateNewQuests brings it in.
 				StartCoroutine(CoAnimateNewQuests());
 			}
 			else {

@@ -229,20 +229,38 @@ public class ShopEconomyTests
     // Job 21: with one shop bundle offer in the config, the map's load starts it (MapLoader ->
     // ProcessDiscounts) for its duration; the map shown after a battle won by taps presents its offer menu
     // (MapLoader.CoShowOfferMenu: the new offer asks for its banner); its buy button goes to the store, which
-    // answers unpaid in the phone's dialog, tapped away; the offer ends at its end, and after its cooldown comes back.
+    // answers unpaid in the phone's dialog, tapped away; while it runs, the right quests panel's offers button
+    // (after the close, and after a restart) opens it again; at its end (the game's date past it, the map shown
+    // again) the offer and its button go, and after its cooldown the offer comes back.
     [Fact]
-    public void AnOfferAppearsOnItsScheduleAndEnds() => TestGame.Fresh(Offer_);
+    public void AnOfferAppearsOnItsScheduleAndEnds()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(Offer_);
+        TestGame.Fresh(OfferAfterRestart_);
+    }
+
+    const string OffersButton = "rightQuestsPanel/scrollRect/Viewport/Content/offersButtonPrefab(Clone)/button";
+
+    /// The offers button shows on the map, and its tap opens the offer; its close closes it.
+    static void ReopenTheOfferByItsButton()
+    {
+        TestGame.RunUntil(() => GameHost.Screen().Contains(OffersButton), 300, "the offers button");
+        Assert.True(GameHost.Tap(OffersButton));
+        Assert.IsType<OfferMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonClose"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the offer to close");
+    }
 
     static void Offer_()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         var service = DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle];
         TestGame.RunUntil(() => service.Current != null, 300, "MapLoader.Start to process the discounts");
         Assert.Equal(Shop.ShopBundleType.Starter, Shop.Instance.ActiveShopBundle);
         Assert.Equal(50, DiscountsManager.Instance.GetDiscountPercent(Discount.ServiceTypes.ShopBundle));
         var left = DiscountsManager.Instance.GetTimeLeft(Discount.ServiceTypes.ShopBundle, Shop.ShopBundleType.Starter);
         Assert.InRange(left, TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
-        var end = service.Current.ExpectedEnd;
 
         BattleTests.WinByTaps(1);
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu is OfferMenu, 900, "the offer after the battle");
@@ -261,13 +279,24 @@ public class ShopEconomyTests
         Assert.Equal(coins, Coins);
         Assert.True(GameHost.Tap("OfferMenu(Clone)/buttonClose"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 60, "the offer to close");
+        ReopenTheOfferByItsButton();
+        LeaveAndStop();
+    }
 
-        // Before its end it stays; at its end it goes, and the cooldown (1 h) keeps the next one away.
-        service.Process(Discount.ProcessReasons.MapLoader, end.AddMinutes(-1));
-        Assert.Equal(Shop.ShopBundleType.Starter, Shop.Instance.ActiveShopBundle);
-        service.Process(Discount.ProcessReasons.MapLoader, end.AddSeconds(1));
+    static void OfferAfterRestart_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        ReopenTheOfferByItsButton();
+        var service = DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle];
+        var end = service.Current.ExpectedEnd;
+
+        // The game's date (the time request's answer, which DiscountsManager.Now follows) passes its end; the
+        // discounts' processing that a map's load makes ends it, and its button goes (a map loaded again asks the
+        // device's clock anew); the cooldown (1 h) keeps the next one away.
+        typeof(NTP).GetProperty("Date").SetValue(NTP.Instance, end.AddSeconds(1));
+        DiscountsManager.Instance.ProcessDiscounts(Discount.ProcessReasons.MapLoader);
         Assert.Equal(Shop.ShopBundleType.None, Shop.Instance.ActiveShopBundle);
-        Assert.Equal(TimeSpan.Zero, DiscountsManager.Instance.GetTimeLeft(Discount.ServiceTypes.ShopBundle));
+        TestGame.RunUntil(() => !GameHost.Screen().Contains("offersButtonPrefab"), 120, "the offers button to go");
         service.Process(Discount.ProcessReasons.MapLoader, end.AddMinutes(30));
         Assert.Null(service.Current);
         service.Process(Discount.ProcessReasons.MapLoader, end.AddHours(1).AddSeconds(1));

@@ -193,7 +193,9 @@ public static partial class GameHost
             "contentPrefabs.4.prefab.description.element:ZP_description" } },
         // The card's bottom sections in the order of its SectionType indices: empty space, the exclusive offer, the
         // bus level note (also the max level's), the upgrade (the item slots' holder, its caption and button), one
-        // the code never picks, the automatic upgrade.
+        // the code never picks, the automatic upgrade. The upgrade button is a green one, with the upgrade's cost
+        // nameplate (SetCostForButtonWithGlow, which shows it again after AnimateUpgrade hid it), as the hire button
+        // holds the hire's.
         { "UnitUpgradeContent", new[] {
             "smallCharPanels=3",
             "exclusiveSection.prefab:ExclusiveUnitSection",
@@ -208,6 +210,9 @@ public static partial class GameHost
             "upgradeSlotsHolder>sectionSelectorBottomParts.upgradable",
             "itemsGroup>upgradeSlotsHolder",
             "textUpgradeToLevel>sectionSelectorBottomParts.upgradable",
+            "hireButton>buttonHire",
+            "buttonUpgrade:GreenButton",
+            "upgradeCost>buttonUpgrade",
             "buttonUpgrade>sectionSelectorBottomParts.upgradable",
             "sectionSelectorBottomParts.unused:RectTransform",
             "automaticUpgradeSection>sectionSelectorBottomParts" } },

@@ -96,9 +96,9 @@ public class UnitsBusItemsTests
     }
 
     // Jobs 9 and 27: mission 1's first win (the tutorial, by taps) gives its reward items (the config's rewardItems:
-    // one for each of h_naked's slots) and its coins; the team menu counts the items; on the unit's card each empty
-    // slot's button lists them in PutItemMenu, a tap puts one in, and the upgrade button takes the price (mission 1's
-    // coins) and the items and adds the items' stats.
+    // one for each of h_naked's slots) and its coins; the team menu counts the items; after the barrel's upgrade in
+    // the same session, on the unit's card each empty slot's button lists them in PutItemMenu, a tap puts one in, and
+    // the upgrade button takes the price (mission 1's coins) and the items and adds the items' stats.
     [Fact]
     public void UnitUpgradeWithItemsEarnedByPlayTakesCostAndRaisesStats() => TestGame.Fresh(UnitUpgrade);
 
@@ -116,8 +116,16 @@ public class UnitsBusItemsTests
         Assert.True(GameHost.Tap("VictoryMenu(Clone)/buttonOk"));
         TestGame.RunUntil(() => MapController.Instance != null && slotItems.All(id => InInventory(id) == 1), 900, "the map to give the mission's items");
         TestGame.CloseTheOffer();
+        RankStorage.Instance.AddXP(40);   // rank 2 (as missions 2 and 3 give): the barrel and the rank's 50 coins
+        TestGame.RunUntil(() => GameHost.Tap("RankGainedMenu(Clone)/buttonOk"), 300, "the rank menu's button");
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null && GameHost.Tap("bottomButtonsPanel/teamButton"), 600, "the team button");
         Assert.Contains("TeamMenu(Clone)/itemsCountText \"3\"", GameHost.Screen());
+
+        // The barrel's upgrade (50 coins) comes first; the card the unit's button opens next still offers its own.
+        Assert.True(GameHost.Tap(DeckButton(Unit.item_barrel)));
+        Assert.True(GameHost.Tap(UpgradeButton));
+        TestGame.RunUntil(() => BattleItemUpgradeManager.Instance.GetCurrentLevel(Unit.item_barrel) == 1, 300, "the barrel's upgrade");
+        Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/closeButton"));
 
         // The battle deck's unit opens its card; each empty slot's button lists the items, a tap puts one in.
         Assert.True(GameHost.Tap(DeckButton(Unit.h_naked)));

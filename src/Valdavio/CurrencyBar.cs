@@ -57,9 +57,9 @@ namespace Valdavio {
         }
 
         private void OnCurrencyChanged(int newValue, int delta) {
-            // Only losses play the subtract effect; delta is passed still negative.
+            // Only losses play the subtract effect, with the amount taken.
             if (delta < 0 && subtractAnimation != null)
-                subtractAnimation.PlaySubtractAnimation(delta);
+                subtractAnimation.PlaySubtractAnimation(-delta);
 
             TweenUtils.KillAndNull(ref tween);
             // Changes of 1 or less are shown at once instead of tweened.

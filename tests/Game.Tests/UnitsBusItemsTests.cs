@@ -74,6 +74,7 @@ public class UnitsBusItemsTests
         Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonHire"));
 
         Assert.Equal(20, Coins);
+        Assert.Contains("coinsBar \"20\" \"-50\"", GameHost.Screen()); // the coins bar shows the amount taken
         Assert.Equal(UnitsManager.UnitUnlockState.Unlocked, UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).State);
         Assert.Equal("h_naked h_farmer", Names(UnitsManager.Instance.UnitsSelectedForBattle));
         Assert.DoesNotContain("currentContent/buttonHire", GameHost.Screen());

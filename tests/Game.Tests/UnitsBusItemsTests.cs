@@ -221,6 +221,9 @@ public class UnitsBusItemsTests
         Assert.Equal(CarPartId.Step1, CarPartsManager.Instance.GetPartInPosition(bus.CurrentBus, 10).Id);
         Assert.Equal(210 + partsDurability, bus.GetFeatureValue(BusManager.Feature.Durability));
         Assert.Contains("sectionSelectorButtons/buttonWithItem", GameHost.Screen());
+        // The paint slot's button lists the bus's paint by its name.
+        Assert.True(GameHost.Tap("slotBtnNoEmptyState(Clone)[1]/sectionSelectorButtons/buttonWithItem"));
+        Assert.Contains("itemNameText \"Yellow\"", GameHost.Screen());
         SaveAndQuit();
     }
 

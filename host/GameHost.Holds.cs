@@ -159,11 +159,17 @@ public static partial class GameHost
         { "ConflictSaveMenu", new[] {
             "saveLocalInstance.prefab:SaveView",
             "saveRemoteInstance.prefab:SaveView" } },
-        // Its OK button is a green one (the roulette quest turns its glow off).
+        // Its OK button is a green one (the roulette quest turns its glow off); its buttons' sections in the order of
+        // its Section indices: OK, watch video, support, progress bar, claim.
         { "QuestUnitMenu", new[] {
             "buttonWatchVideoInstance.prefab:WatchVideoButton",
             "rewardPanelInstance.prefab:RewardPanel",
-            "buttonOk:GreenButton" } },
+            "buttonOk:GreenButton",
+            "buttonOk>sectionSelectorButtons",
+            "buttonWatchVideoInstance>sectionSelectorButtons",
+            "buttonSupport>sectionSelectorButtons",
+            "progressBar>sectionSelectorButtons",
+            "buttonClaim>sectionSelectorButtons" } },
         { "RankGainedMenu", new[] {
             "rewardPanelInstance.prefab:RewardPanel",
             "buttonOk:PositionChanger" } },

@@ -210,7 +210,7 @@ public class ShopEconomyTests
             300, "the roulette's button");
         Assert.True(GameHost.Tap(button.Button.gameObject));
         Assert.IsType<QuestUnitMenu>(MenuManager.Instance.CurrentMenu);
-        Assert.True(GameHost.Tap("QuestUnitMenu(Clone)/buttonOk"));
+        Assert.True(GameHost.Tap("QuestUnitMenu(Clone)/sectionSelectorButtons/buttonOk"));
         Assert.IsType<RouletteMenu>(MenuManager.Instance.CurrentMenu);
         int coins = Coins;
         var lever = GameHost.ScreenPoint(GameHost.Find("leverPointerEvents"));

@@ -117,6 +117,8 @@ public static partial class GameHost
         { "FxLootItem", new[] { "animator.runtimeAnimatorController.animationClips=start_items,start_items_pickup:OnAnimationEvent@0.1:OnAnimationEvent@0.2:OnAnimationEvent@0.3" } },
         // A battle effect (blood, hits) plays its animator's Fx state.
         { "BaseBattleFx", new[] { "animator.runtimeAnimatorController.animationClips=Fx" } },
+        // A zombie's disintegration effect fades its one sprite (the cracks; it reads the first one's colour) and goes.
+        { "FxZombieMegaDamage", new[] { "spritesToHide=1" } },
         // A bus skin's door: its frames, and the frame whose event lets the driver out.
         { "BusSkin", new[] {
             "door.original.sprites=door0,door1,door2,door3",

@@ -28,6 +28,18 @@ public class BattleRunTests
         Assert.Contains(bus, g.UnitRegister.LeftUnits);
         Assert.Contains(barricade, g.UnitRegister.RightUnits);
         Assert.Equal(GameController.BattleStateEnum.InProgress, g.BattleState);
+
+        // A strong hit (more than three times its health) disintegrates the zombie into the mega-damage effect, which
+        // keeps its cracks 5 s, fades them over 2 s and goes, with no tween throwing.
+        int tweenThrew = 0;
+        UnityEngine.Application.logMessageReceived += (m, t, type) => { if (m.StartsWith("DOTween: a tween threw")) tweenThrew++; };
+        ZombieBehaviour zombie = null;
+        TestGame.RunUntil(() => (zombie = g.UnitRegister.RightUnits.OfType<ZombieBehaviour>().FirstOrDefault()) != null, 300, "the zombie");
+        AttackManager.DoAttack(null, zombie, zombie.Creature.HealthPoints.Current * 4, DamageType.Explosion, 1);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<FxZombieMegaDamage>());
+        GameHost.Run(300);
+        Assert.Equal(0, tweenThrew);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<FxZombieMegaDamage>());
         GameHost.Stop();
     }
 }

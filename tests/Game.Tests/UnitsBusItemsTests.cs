@@ -74,6 +74,7 @@ public class UnitsBusItemsTests
         Assert.True(GameHost.Tap("CardMenu(Clone)/currentContent/buttonHire"));
 
         Assert.Equal(20, Coins);
+        Assert.Contains("coinsBar \"20\" \"-50\"", GameHost.Screen()); // the coins bar shows the amount taken
         Assert.Equal(UnitsManager.UnitUnlockState.Unlocked, UnitsManager.Instance.GetUnitUnlockInfo(Unit.h_farmer).State);
         Assert.Equal("h_naked h_farmer", Names(UnitsManager.Instance.UnitsSelectedForBattle));
         Assert.DoesNotContain("currentContent/buttonHire", GameHost.Screen());
@@ -228,6 +229,9 @@ public class UnitsBusItemsTests
         Assert.Equal(CarPartId.Step1, CarPartsManager.Instance.GetPartInPosition(bus.CurrentBus, 10).Id);
         Assert.Equal(210 + partsDurability, bus.GetFeatureValue(BusManager.Feature.Durability));
         Assert.Contains("sectionSelectorButtons/buttonWithItem", GameHost.Screen());
+        // The paint slot's button lists the bus's paint by its name.
+        Assert.True(GameHost.Tap("slotBtnNoEmptyState(Clone)[1]/sectionSelectorButtons/buttonWithItem"));
+        Assert.Contains("itemNameText \"Yellow\"", GameHost.Screen());
         SaveAndQuit();
     }
 

@@ -260,45 +260,67 @@ public class MapBattleTests
         GameHost.Stop();
     }
 
-    // Job 26: a buff given to the player is stored and saved; with the stars that open buffs (BuffUnlockStars) the
-    // battle's buff panel shows its button, and a tap on it takes one from the stock and starts the buff
-    // (BuffActionsManager), whose time is counted down on the panel's timer until it ends.
+    // Job 26: rank 2's reward (rank_2: one of each of the config's buffs) is taken by RankGainedMenu's OK; with the
+    // stars that open buffs (BuffUnlockStars) EnterTheBattleMenu shows them with their counts, and so does the battle's
+    // buff panel: a tap on EnhancedTeam takes one from the stock and starts it (BuffActionsManager), which raises the
+    // hired unit's damage, its time counted down on the panel's timer until it ends. The stock is saved.
     [Fact]
-    public void ABuffIsStoredSavedAndUsedInBattleByATap()
+    public void ABuffFromTheRankRewardIsUsedInBattleByATapAndKept()
     {
         TestGame.NewSharedSaveDir();
-        TestGame.Fresh(BuffStored_);
         TestGame.Fresh(BuffUsed_);
+        TestGame.Fresh(BuffKept_);
     }
 
-    static void BuffStored_()
+    const string Buffs = "buffsViewerPrefab(Clone)/buttonsHolder/buffButtonPrefab(Clone)";
+
+    static void BuffUsed_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
         TestGame.CloseTheOfferedBattle();
         foreach (var id in new[] { 1, 2 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
         TutorialStorage.Instance.UpdateTutorial("TutorialStep1");
         TutorialStorage.Instance.UpdateTutorial(TutorialStorage.TutorialBarrel);
-        BuffManager.Instance.AddBuffToStorage(BuffManager.Type.EnhancedTeam, 2);
+        RankStorage.Instance.AddXP(60);
+        TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 300, "the rank menu's OK");
+        Assert.Contains("rewardPanelInstance/prefab(Clone)/buffsRow/textBuffs \"3\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("RankGainedMenu(Clone)/buttonOk"));
+        TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 300, "the rank menu to close");
+        Assert.True(GameHost.Tap("Cell 1 1"));
+        foreach (var i in new[] { 1, 2, 3 }) Assert.Contains("EnterTheBattleMenu(Clone)/buffsViewerHolder/" + Buffs + "[" + i + "]/buffCount \"1\"", GameHost.Screen());
+
+        Assert.True(GameHost.Tap("buttonOK"));
+        TestGame.RunUntil(() => GameController.Instance != null && GameHost.Find(Buffs + "[1]/buffButton") != null, 600, "the buff panel's buttons");
+        Assert.Contains("GameController/buffPanel/buffsViewerHolder/" + Buffs + "[1]/buffCount \"1\"", GameHost.Screen());
+        var g = GameController.Instance;
+        CommonUnitBehaviour unit = null;
+        for (int frames = 0; (unit = g.UnitRegister.LeftUnits.OfType<CommonUnitBehaviour>().FirstOrDefault()) == null; frames += 30)
+        {
+            Assert.True(frames < 600, "a hired unit");
+            if (!GameHost.Tap("commonHireBtnPrefab(Clone)/buttonToPress")) GameHost.Run(30);
+        }
+        int damage = unit.Creature.MeleeDamage.Value;
+        Assert.True(GameHost.Tap(Buffs + "[1]/buffButton"));
+        var used = g.BuffActionsManager;
+        Assert.Equal(BuffManager.Type.EnhancedTeam, used.ActiveBuff);
+        Assert.Equal(0, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        Assert.True(used.IsUnitBuffedWithEnhancedTeam(unit));
+        Assert.Equal(damage + 1, unit.Creature.MeleeDamage.Value);   // buff_EnhancedTeam's Value 1: 1% more, at least 1
+        TestGame.RunUntil(() => GameHost.Screen().Contains("buffPanel/timer "), 90, "the buff's timer");
+        TestGame.RunUntil(() => used.ActiveBuff == BuffManager.Type.None, 120, "the buff to end");
         PauseAndQuit();
     }
 
-    static void BuffUsed_()
+    static void BuffKept_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        var buffs = BuffManager.Instance;
-        Assert.Equal(2, buffs.GetBuffCount(BuffManager.Type.EnhancedTeam));
-        TestGame.RunUntil(() => MapLoader.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 600, "the map's tiles");
-        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[3]);
-        const string button = "buffsViewerPrefab(Clone)/buttonsHolder/buffButtonPrefab(Clone)/buffButton";
-        TestGame.RunUntil(() => GameController.Instance != null && GameHost.Find(button) != null, 600, "the buff panel's button");
-        Assert.Contains("buffButtonPrefab(Clone)/buffCount \"2\"", GameHost.Screen());
-        Assert.True(GameHost.Tap(button));
-        var used = GameController.Instance.BuffActionsManager;
-        Assert.Equal(BuffManager.Type.EnhancedTeam, used.ActiveBuff);
-        Assert.Equal(1, buffs.GetBuffCount(BuffManager.Type.EnhancedTeam));
-        TestGame.RunUntil(() => GameHost.Screen().Contains("buffPanel/timer "), 90, "the buff's timer");
-        TestGame.RunUntil(() => used.ActiveBuff == BuffManager.Type.None, 120, "the buff to end");
-        Assert.Contains(new System.Collections.Generic.KeyValuePair<BuffManager.Type, int>(BuffManager.Type.EnhancedTeam, 1), used.UsedBattleBuffs);
+        Assert.Equal(new[] { 0, 1, 1 }, new[] { BuffManager.Type.EnhancedTeam, BuffManager.Type.ImprovedGenerator, BuffManager.Type.EnergyDrink }
+            .Select(BuffManager.Instance.GetBuffCount));
+        TestGame.CloseTheOffer();
+        Assert.True(GameHost.Tap("Cell 1 1"));
+        var screen = GameHost.Screen();
+        Assert.Contains(Buffs + "[2]/buffCount \"1\"", screen);
+        Assert.DoesNotContain(Buffs + "[3]", screen);   // the two buffs left
         GameHost.Stop();
     }
 

@@ -287,7 +287,8 @@ public class MapBattleTests
         Assert.True(GameHost.Tap("RankGainedMenu(Clone)/buttonOk"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 300, "the rank menu to close");
         Assert.True(GameHost.Tap("Cell 1 1"));
-        foreach (var i in new[] { 1, 2, 3 }) Assert.Contains("EnterTheBattleMenu(Clone)/buffsViewerHolder/" + Buffs + "[" + i + "]/buffCount \"1\"", GameHost.Screen());
+        var screen = GameHost.Screen();
+        foreach (var i in new[] { 1, 2, 3 }) Assert.Contains("EnterTheBattleMenu(Clone)/buffsViewerHolder/" + Buffs + "[" + i + "]/buffCount \"1\"", screen);
 
         Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null && GameHost.Find(Buffs + "[1]/buffButton") != null, 600, "the buff panel's buttons");

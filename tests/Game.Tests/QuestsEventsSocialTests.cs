@@ -33,8 +33,9 @@ public class QuestsEventsSocialTests
 
         Assert.True(GameHost.Tap(QuestButton));
         Assert.IsType<QuestUnitMenu>(MenuManager.Instance.CurrentMenu);
-        Assert.Contains("\"0/3\"", GameHost.Screen());
-        Assert.DoesNotContain("buttonClaim", GameHost.Screen()); // no claim while the quest runs
+        var screen = GameHost.Screen();
+        Assert.Contains("\"0/3\"", screen);
+        Assert.DoesNotContain("buttonClaim", screen); // no claim while the quest runs
         Assert.True(GameHost.Tap("buttonClose"));
         TestGame.RunUntil(() => MenuManager.Instance.CurrentMenu == null, 120, "the menu to close");
 

@@ -393,7 +393,7 @@ public static partial class GameHost
             // With nothing of the UI under it, it shows where no menu is open (a menu's canvas draws over the world).
             if (under != null ? Covered(under, drawn) : Covered(go, drawn) || menus.Count > 0) continue;
             sb.Append("  ").Append(PathOf(go)).Append(under != null ? " (over " + PathOf(under) + ")" : "")
-                .Append(" at ").Append(Mathf.RoundToInt(at.x)).Append(',').Append(Mathf.RoundToInt(at.y)).Append('\n');
+                .Append(" at ").Append(Mathf.RoundToInt(at.x)).Append(',').Append(Mathf.RoundToInt(at.y)).Append(Look(go)).Append('\n');
         }
         sb.Append("texts:\n");
         foreach (var go in drawn)
@@ -452,6 +452,15 @@ public static partial class GameHost
             if (!found.Contains(named)) found.Add(named);
         }
         return found;
+    }
+
+    /// A sprite drawn with a material the game gave it, not its renderer's own default: that material's name (a map
+    /// tile's look: blackMaterial, preGreenMaterial, permanentlyBlockedMaterial; an open tile has none).
+    static string Look(GameObject go)
+    {
+        var r = go.GetComponentInChildren<SpriteRenderer>();
+        var m = r != null ? r.sharedMaterial : null;
+        return m == null || m.name.StartsWith("Sprites/Default") ? "" : " [" + m.name + "]";
     }
 
     static bool HoldsGameComponent(GameObject go)

@@ -159,6 +159,8 @@ public class Cell
         isRewardCollected = other.isRewardCollected;
         if (MapObject != null)
             MapObject.UpdateByColor(CellColor);
+        if (Viewer != null)
+            ShowOnViewer();
     }
 
     /// <summary>

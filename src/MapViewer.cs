@@ -458,6 +458,8 @@ public class MapViewer : MonoBehaviour
         var lastOpenedCell = cells.GetCell(lastOpenedCoord);
 
         clone.MakeCellCompleted(clone.TappedTiles.Last());
+        // The opened tile takes its new state at once; the others follow it in the wave below.
+        lastOpenedCell.CopyFrom(clone.GetCell(lastOpenedCoord));
 
         var animatedCells = GetAnimatedCells(cells.MainTiles, clone, lastOpenedCell);
 

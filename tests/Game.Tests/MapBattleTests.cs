@@ -7,19 +7,27 @@ using Xunit;
 
 public class MapBattleTests
 {
-    // Job 5: the map's cells are set 1's data (Resources/Sets/1: 36 tiles, missions 1..4); a first start offers
-    // mission 1 in EnterTheBattleMenu; tapping mission 1's tile (cell 1 1, next to the start) opens that menu, and
-    // its OK button takes the fuel and loads the Battle scene. Set 2 (unlocked by the stars of set 1's wins) opens
-    // onto its mission 5, whose tile opens it the same way.
+    // Job 5: the map's cells are set 1's data (Resources/Sets/1: 11 tiles on paths from the start, missions 1..4); a first
+    // start offers mission 1 in EnterTheBattleMenu; tapping mission 1's tile (cell 1 1, next to the start) opens that
+    // menu. Once it is won, the tile beside it (cell 2 1) is opened for fuel, once, and shows open: it brings mission 2
+    // in reach. Once that is won, the tile after it (cell 4 2), opened for fuel, brings mission 4, whose tile opens its
+    // menu; after a restart the opened tiles stay open. Set 2 (unlocked by the stars of set 1's wins) opens onto its
+    // mission 5, whose tile opens it the same way, and its OK button takes the fuel and loads the Battle scene.
     [Fact]
-    public void TappingAMissionTileOpensItsMenuAndItsOkButtonStartsTheBattle() => TestGame.Fresh(PickMission_);
+    public void TappingAMissionTileOpensItsMenuAndItsOkButtonStartsTheBattle()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(PickMission_);
+        TestGame.Fresh(OpenTileToMission2_);
+        TestGame.Fresh(OpenTileToMission4_);
+    }
 
     static void PickMission_()
     {
-        TestGame.StartToMap(TestGame.NewSaveDir());
+        TestGame.StartToMap(TestGame.SharedSaveDir);
         TestGame.RunUntil(() => GameHost.OpenMenus().Any(m => m is EnterTheBattleMenu), 600, "the first battle to be offered");
         var cells = TilesStorage.Instance.CellCollection;
-        Assert.Equal(36, cells.MainTiles.Count());
+        Assert.Equal(11, cells.MainTiles.Count());
         Assert.Equal(new[] { 1, 2, 3, 4 }, cells.MissionCoords.Select(p => p.Key));
         Assert.Equal(new Vector2(1, 1), cells.MissionCoords.First(p => p.Key == 1).Value);
         Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
@@ -32,6 +40,32 @@ public class MapBattleTests
         Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
         Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
         Assert.True(GameHost.Tap("buttonClose"));
+        MissionsStorage.Instance.AddMissionWin(1, 3, 100);
+        PauseAndQuit();
+    }
+
+    static void OpenTileToMission2_()
+    {
+        ShowMap(true);
+        Assert.Contains("map/cells/Cell 2 1 (over MapController/mapScroller) at 1120,780 [preGreenMaterial]", GameHost.Screen());
+        AssertOpensForFuelOnce("Cell 2 1");
+        Assert.Contains("map/cells/Cell 2 1 (over MapController/mapScroller) at 1120,780\n", GameHost.Screen());
+        AssertOpensMissionMenu("Cell 3 1", 2);
+        MissionsStorage.Instance.AddMissionWin(2, 3, 100);
+        PauseAndQuit();
+    }
+
+    static void OpenTileToMission4_()
+    {
+        ShowMap(false);
+        int fuel = StaminaManager.Instance.Stamina;
+        Assert.True(GameHost.Tap("Cell 2 1"));   // opened before the restart
+        Assert.Equal(fuel, StaminaManager.Instance.Stamina);
+        AssertOpensForFuelOnce("Cell 4 2");
+        GameHost.Run(60);
+        Assert.True(GameHost.Drag("mapScroller", 600, 300));   // the map dragged down and left shows the tiles above
+        AssertOpensMissionMenu("Cell 4 4", 4);
+        Assert.True(GameHost.Tap("buttonClose"));
 
         // Set 1 won with all its stars unlocks set 2; its card in the set menu changes the set.
         foreach (var id in new[] { 1, 2, 3, 4 }) MissionsStorage.Instance.AddMissionWin(id, 3, 100);
@@ -41,11 +75,9 @@ public class MapBattleTests
         Assert.True(GameHost.Tap(TestGame.SetCardButton(2, "bigEnterButton")));
         TestGame.RunUntil(() => SetManager.Instance.ActiveSet == 2 && MapController.Instance.MapGenerator.AreAllTilesInitialized, 300, "set 2's map");
         Assert.Equal(new[] { 5 }, TilesStorage.Instance.CellCollection.MissionCoords.Select(p => p.Key));
-        Assert.True(GameHost.Tap("Cell 1 1"));
-        Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
-        Assert.Contains("textName \"Mission 5\"", GameHost.Screen());
+        AssertOpensMissionMenu("Cell 1 1", 5);
 
-        int fuel = StaminaManager.Instance.Stamina;
+        fuel = StaminaManager.Instance.Stamina;
         Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
         Assert.Equal("Battle", GameHost.LoadedScenes.Last());
@@ -53,6 +85,36 @@ public class MapBattleTests
         Assert.Equal(GameController.Mode.Campaign, GameController.Settings.Mode);
         Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendBattle, StaminaManager.Instance.Stamina);
         GameHost.Stop();
+    }
+
+    /// A restart after a win: the map shows the won mission (and on the first restart, its new offer, which the player
+    /// closes) and takes taps.
+    static void ShowMap(bool offer)
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0 && MapController.Instance.MapGenerator.AreAllTilesInitialized
+            && MapLoader.Instance.IsShowUnlockablesFinished, 600, "the map to show the won mission");
+        if (offer) TestGame.CloseTheOffer();
+    }
+
+    /// A tile in reach takes the tile's fuel and opens (green); a second tap takes none.
+    static void AssertOpensForFuelOnce(string tile)
+    {
+        var cell = TilesStorage.Instance.CellCollection.MainTiles.Single(c => "Cell " + c.X + " " + c.Y == tile);
+        int fuel = StaminaManager.Instance.Stamina;
+        Assert.True(GameHost.Tap(tile));
+        Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendTile, StaminaManager.Instance.Stamina);
+        Assert.Equal(Cell.Color.Green, cell.CellColor);
+        GameHost.Run(30);
+        Assert.True(GameHost.Tap(tile));
+        Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendTile, StaminaManager.Instance.Stamina);
+    }
+
+    static void AssertOpensMissionMenu(string tile, int mission)
+    {
+        TestGame.RunUntil(() => GameHost.Tap(tile) && GameHost.OpenMenus().Any(), 20, "mission " + mission + "'s menu");
+        Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());
+        Assert.Contains("textName \"Mission " + mission + "\"", GameHost.Screen());
     }
 
     // Job 22: fuel below full refills one unit per StaminaManager.RefillPeriod of the game's clock (a long
@@ -125,8 +187,8 @@ public class MapBattleTests
     // the battle ends once with the left team's win, VictoryMenu shows the mission's stars one by one, then its OK
     // button, which goes back to the map; the map gives the mission's coins and XP once and shows the new offer, which
     // the player closes. The won mission's tile, at the
-    // screen's centre, opens its menu again (job 5); the tile next to it (cell 1 2), opened for fuel, brings missions
-    // 2 and 3 in reach, and mission 3's tile opens its menu. The next mission then starts by taps, its bus on its
+    // screen's centre, opens its menu again (job 5); the tiles next to it, opened for fuel, bring missions 3 (cell 0 2)
+    // and 2 (cell 2 1) in reach, and mission 3's tile opens its menu. The next mission then starts by taps, its bus on its
     // wheels, and nothing on the way logs an exception or a text key missing from the localization. All of it is saved
     // (the game going to the background) and still there after a restart.
     [Fact]
@@ -174,11 +236,12 @@ public class MapBattleTests
         Assert.True(GameHost.Tap("Cell 1 1"));
         Assert.Contains("textName \"Mission 1\"", GameHost.Screen());
         Assert.True(GameHost.Tap("buttonClose"));
-        // Cell 1 2, opened for fuel, brings missions 2 and 3 in reach; each tile opens its menu.
-        Assert.True(GameHost.Tap("Cell 1 2"));
+        // Cell 0 2, opened for fuel, brings mission 3 in reach, and cell 2 1 mission 2; each tile opens its menu.
+        Assert.True(GameHost.Tap("Cell 0 2"));
         TestGame.RunUntil(() => MapLoader.Instance.IsShowUnlockablesFinished && GameHost.Tap("Cell 1 4") && GameHost.OpenMenus().Any(), 300, "mission 3's menu");
         Assert.Contains("textName \"Mission 3\"", GameHost.Screen());
         Assert.True(GameHost.Tap("buttonClose"));
+        Assert.True(GameHost.Tap("Cell 2 1"));
         TestGame.RunUntil(() => GameHost.Tap("Cell 3 1") && GameHost.OpenMenus().Any(), 300, "mission 2's menu");
         Assert.True(GameHost.Tap("buttonOK"));
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the second battle");

@@ -117,6 +117,37 @@ public class MapBattleTests
         Assert.Contains("textName \"Mission " + mission + "\"", GameHost.Screen());
     }
 
+    // Job 5's rules (CellCollection, replaying the taps as a map's load does): whichever tile in reach is opened or
+    // mission in reach is won next, set 1's map never locks: every order ends with all its missions won and all its
+    // tiles open.
+    [Fact]
+    public void Set1sMapLeadsToEveryMissionWhicheverTileOpensFirst() => TestGame.Fresh(AnyOrder_);
+
+    static void AnyOrder_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var map = TilesStorage.Instance.CellCollection;
+        var seen = new System.Collections.Generic.HashSet<string>();
+        var plays = new System.Collections.Generic.Stack<CellCollection.TappedTileInfo[]>();
+        plays.Push(new CellCollection.TappedTileInfo[0]);
+        while (plays.Count > 0)
+        {
+            var taps = plays.Pop();
+            var cells = map.Clone();
+            cells.ClearCells();
+            cells.InitStartingCell();
+            foreach (var tap in taps) cells.MakeCellCompleted(tap);
+            if (!seen.Add(string.Join(" ", cells.MainTiles.Select(c => c.CellColor + "/" + c.CellStatus)))) continue;
+            var next = cells.MainTiles.Where(c => c.CellType == Cell.Type.Mission
+                    ? c.CellColor >= Cell.Color.PreGreen && !taps.Contains(new CellCollection.TappedTileInfo(map.GetMissionIdByCoord(c.Coord)))
+                    : c.CellColor == Cell.Color.PreGreen && c.CellStatus == Cell.Status.EnoughStamina)
+                .Select(c => c.CellType == Cell.Type.Mission ? new CellCollection.TappedTileInfo(map.GetMissionIdByCoord(c.Coord)) : new CellCollection.TappedTileInfo(c.Coord)).ToList();
+            Assert.True(next.Count > 0 || cells.MainTiles.All(c => c.CellColor == Cell.Color.Green), "the map locks after " + string.Join(" ", taps));
+            foreach (var tap in next) plays.Push(taps.Concat(new[] { tap }).ToArray());
+        }
+        GameHost.Stop();
+    }
+
     // Job 22: fuel below full refills one unit per StaminaManager.RefillPeriod of the game's clock (a long
     // frame moves it on), never above the full tank, and the amount is saved.
     [Fact]

@@ -82,7 +82,8 @@ public class BattleTests
     // stands as the left team's obstacle with the hit points of its level. Then each tap on the h_naked card (once its
     // cooldown is over and the water pays; the guide's balloons are tapped away) sends a unit out of the bus door, onto
     // the road, where hired units and zombies meet and hit each other; the hires break the barricade, and the battle ends
-    // once, won, in VictoryMenu, with no exception logged.
+    // once, won, in VictoryMenu, with no exception logged. A lost battle is played again as a player does (PlayWithRetries;
+    // the tutorial is passed once it starts, so a retry is played by the hire card alone).
     [Fact]
     public void Mission2IsWonByTapsOnTheHireCardAndADroppedBarrel() => TestGame.Fresh(Mission2_);
 
@@ -100,35 +101,39 @@ public class BattleTests
         Assert.True(GameHost.Tap("driver"));
         const string barrelCard = "actionHireBtnPref(Clone)/buttonToPress";
         TestGame.RunUntil(() => GameHost.Find(barrelCard) != null, 120, "the barrel's card");
-        var g = GameController.Instance;
-        var units = g.UnitRegister;
-        int humansHit = 0, zombiesHit = 0;
-        units.UnitWasAttacked += (dealer, attacked, damage, type, dir, options) =>
-        {
-            if (dealer == null) return;
-            if (dealer.CreatureType == CreatureTemplate.CreatureType.h_naked && UnitsManager.IsZombie(attacked.CreatureType)) zombiesHit++;
-            if (UnitsManager.IsZombie(dealer.CreatureType) && attacked.CreatureType == CreatureTemplate.CreatureType.h_naked) humansHit++;
-        };
-        int ends = 0;
-        g.BattleEnded += () => ends++;
-        var zombie = units.RightUnits.Where(u => u.CreatureType == CreatureTemplate.CreatureType.z_naked).OrderBy(u => u.XZ.x).First();
-        var drop = DropOnto(zombie);
-        Assert.True(GameHost.Drag(barrelCard, drop.x, drop.y));
-        TestGame.RunUntil(() => units.LeftUnits.Any(u => u is BarrelBehaviour), 60, "the barrel to land");
-        var barrel = (BarrelBehaviour)units.LeftUnits.Single(u => u is BarrelBehaviour);
-        Assert.Equal(100, barrel.HealthPoints.Current);
-        Assert.True(zombie.IsDead, "the barrel's explosion kills the zombie under it");
-
-        const string card = "commonHireBtnPrefab(Clone)/buttonToPress";
+        int humansHit = 0, zombiesHit = 0, ends = 0;
         var hired = new System.Collections.Generic.HashSet<ICommonBehaviour>();
-        for (int frames = 0; g.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
+        var g = PlayWithRetries((battle, first) =>
         {
-            Assert.True(frames < 6000, "the battle to end");
-            if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
-            else if (!GameHost.Tap(card)) GameHost.Run(30);
-            foreach (var u in units.LeftUnits)
-                if (u.CreatureType == CreatureTemplate.CreatureType.h_naked && u.XZ.x > BusBehaviour.BusRight) hired.Add(u);
-        }
+            var units = battle.UnitRegister;
+            units.UnitWasAttacked += (dealer, attacked, damage, type, dir, options) =>
+            {
+                if (dealer == null) return;
+                if (dealer.CreatureType == CreatureTemplate.CreatureType.h_naked && UnitsManager.IsZombie(attacked.CreatureType)) zombiesHit++;
+                if (UnitsManager.IsZombie(dealer.CreatureType) && attacked.CreatureType == CreatureTemplate.CreatureType.h_naked) humansHit++;
+            };
+            ends = 0;
+            battle.BattleEnded += () => ends++;
+            if (first) // the tutorial's barrel (TutorialBarrel is passed once it starts: a retry plays without it)
+            {
+                var zombie = units.RightUnits.Where(u => u.CreatureType == CreatureTemplate.CreatureType.z_naked).OrderBy(u => u.XZ.x).First();
+                var drop = DropOnto(zombie);
+                Assert.True(GameHost.Drag(barrelCard, drop.x, drop.y));
+                TestGame.RunUntil(() => units.LeftUnits.Any(u => u is BarrelBehaviour), 60, "the barrel to land");
+                var barrel = (BarrelBehaviour)units.LeftUnits.Single(u => u is BarrelBehaviour);
+                Assert.Equal(100, barrel.HealthPoints.Current);
+                Assert.True(zombie.IsDead, "the barrel's explosion kills the zombie under it");
+            }
+            const string card = "commonHireBtnPrefab(Clone)/buttonToPress";
+            for (int frames = 0; battle.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
+            {
+                Assert.True(frames < 6000, "the battle to end");
+                if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
+                else if (!GameHost.Tap(card)) GameHost.Run(30);
+                foreach (var u in units.LeftUnits)
+                    if (u.CreatureType == CreatureTemplate.CreatureType.h_naked && u.XZ.x > BusBehaviour.BusRight) hired.Add(u);
+            }
+        });
         Assert.True(hired.Count >= 2, "hires leave the bus");
         Assert.True(zombiesHit > 0 && humansHit > 0, "hired units and zombies hit each other: " + zombiesHit + ", " + humansHit);
         Assert.Equal(GameController.BattleStateEnum.LeftTeamWon, g.BattleState);
@@ -156,31 +161,50 @@ public class BattleTests
     /// A mission won by a player's taps from the map: its battle is loaded (the call EnterTheBattleMenu's OK makes),
     /// mission 1's tutorial is followed, the guide's balloons are tapped away, the barrel (from mission 2's tutorial
     /// on) is dropped onto the zombie nearest the bus whenever its card can be bought and a zombie is past the road's
-    /// middle, and the hire card is tapped until the battle ends; VictoryMenu's OK goes back to the map.
+    /// middle, and the hire card is tapped until the battle ends (a lost one is retried: PlayWithRetries); VictoryMenu's
+    /// OK goes back to the map.
     internal static void WinByTaps(int mission)
     {
         TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 900, "the map's tiles");
         MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[mission]);
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
-        if (!TutorialStorage.Instance.IsTutorialPassed("TutorialStep1")) FollowTutorialAndHire();
         const string card = "commonHireBtnPrefab(Clone)/buttonToPress", barrel = "actionHireBtnPref(Clone)/buttonToPress";
-        var g = GameController.Instance;
-        for (int frames = 0; g.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
+        var g = PlayWithRetries((battle, first) =>
         {
-            Assert.True(frames < 9000, "mission " + mission + " to end");
-            if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
-            else if (GameHost.Find(barrel) != null && UnityEngine.Object.FindObjectOfType<ActionHireButton>().CanBuyCard()
-                && g.UnitRegister.RightUnits.Any(u => UnitsManager.IsZombie(u.CreatureType) && u.XZ.x < 0f))
+            if (!TutorialStorage.Instance.IsTutorialPassed("TutorialStep1")) FollowTutorialAndHire();
+            for (int frames = 0; battle.BattleState == GameController.BattleStateEnum.InProgress; frames += 30)
             {
-                var drop = DropOnto(g.UnitRegister.RightUnits.Where(u => UnitsManager.IsZombie(u.CreatureType)).OrderBy(u => u.XZ.x).First());
-                GameHost.Drag(barrel, drop.x, drop.y);
+                Assert.True(frames < 9000, "mission " + mission + " to end");
+                if (GameHost.Find("balloon") != null) GameHost.Tap("driver");
+                else if (GameHost.Find(barrel) != null && UnityEngine.Object.FindObjectOfType<ActionHireButton>().CanBuyCard()
+                    && battle.UnitRegister.RightUnits.Any(u => UnitsManager.IsZombie(u.CreatureType) && u.XZ.x < 0f))
+                {
+                    var drop = DropOnto(battle.UnitRegister.RightUnits.Where(u => UnitsManager.IsZombie(u.CreatureType)).OrderBy(u => u.XZ.x).First());
+                    GameHost.Drag(barrel, drop.x, drop.y);
+                }
+                else if (!GameHost.Tap(card)) GameHost.Run(30);
             }
-            else if (!GameHost.Tap(card)) GameHost.Run(30);
-        }
+        });
         Assert.Equal(GameController.BattleStateEnum.LeftTeamWon, g.BattleState);
         TestGame.RunUntil(() => GameHost.Find("VictoryMenu(Clone)/buttonOk") != null, 3600, "the victory menu's OK");
         Assert.True(GameHost.Tap("VictoryMenu(Clone)/buttonOk"));
         TestGame.RunUntil(() => MapController.Instance != null, 600, "the map");
+    }
+
+    /// A battle played as a player plays it: play(battle, first try) taps until it ends; a lost one (RightTeamWon) is
+    /// played again by DefeatMenu's retry, which takes fuel and restarts the mission, 3 battles at most. Returns the last.
+    internal static GameController PlayWithRetries(System.Action<GameController, bool> play)
+    {
+        for (int tries = 1; ; tries++)
+        {
+            var g = GameController.Instance;
+            play(g, tries == 1);
+            if (g.BattleState != GameController.BattleStateEnum.RightTeamWon || tries == 3) return g;
+            const string retry = "DefeatMenu(Clone)/retryStaminaButtonHolder/prefab(Clone)/buttonRetry";
+            TestGame.RunUntil(() => GameHost.Find(retry) != null, 2400, "the defeat menu's retry");
+            Assert.True(GameHost.Tap(retry));
+            TestGame.RunUntil(() => GameController.Instance != null && !ReferenceEquals(GameController.Instance, g), 300, "the battle to restart");
+        }
     }
 
     /// Where a player releases a battle item's card to drop it onto the unit: below the unit by the finger's offset

@@ -307,10 +307,14 @@ public class MapBattleTests
         Assert.Equal(0, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
         Assert.True(used.IsUnitBuffedWithEnhancedTeam(unit));
         Assert.Equal(damage + 1, unit.Creature.MeleeDamage.Value);   // buff_EnhancedTeam's Value 1: 1% more, at least 1
-        TestGame.RunUntil(() => GameHost.Screen().Contains("buffPanel/timer "), 90, "the buff's timer");
-        TestGame.RunUntil(() => used.ActiveBuff == BuffManager.Type.None, 120, "the buff to end");
+        TestGame.RunUntil(() => !GuideTappedAway() && GameHost.Screen().Contains("buffPanel/timer "), 90, "the buff's timer");
+        TestGame.RunUntil(() => !GuideTappedAway() && used.ActiveBuff == BuffManager.Type.None, 120, "the buff to end");
         PauseAndQuit();
     }
+
+    /// A hint of TutorialManager (an elite hire's, 5% of hires; full rage's; ...) pauses the battle under the guide,
+    /// which a player taps away.
+    static bool GuideTappedAway() => GameHost.Find("balloon") != null && GameHost.Tap("driver");
 
     static void BuffKept_()
     {

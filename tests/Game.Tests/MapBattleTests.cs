@@ -138,10 +138,10 @@ public class MapBattleTests
             cells.InitStartingCell();
             foreach (var tap in taps) cells.MakeCellCompleted(tap);
             if (!seen.Add(string.Join(" ", cells.MainTiles.Select(c => c.CellColor + "/" + c.CellStatus)))) continue;
-            var next = cells.MainTiles.Where(c => c.CellType == Cell.Type.Mission
-                    ? c.CellColor >= Cell.Color.PreGreen && !taps.Contains(new CellCollection.TappedTileInfo(map.GetMissionIdByCoord(c.Coord)))
+            var next = cells.MainTiles.Where(c => c.CellType == Cell.Type.Mission ? c.CellColor >= Cell.Color.PreGreen
                     : c.CellColor == Cell.Color.PreGreen && c.CellStatus == Cell.Status.EnoughStamina)
-                .Select(c => c.CellType == Cell.Type.Mission ? new CellCollection.TappedTileInfo(map.GetMissionIdByCoord(c.Coord)) : new CellCollection.TappedTileInfo(c.Coord)).ToList();
+                .Select(c => c.CellType == Cell.Type.Mission ? new CellCollection.TappedTileInfo(map.GetMissionIdByCoord(c.Coord)) : new CellCollection.TappedTileInfo(c.Coord))
+                .Except(taps).ToList();
             Assert.True(next.Count > 0 || cells.MainTiles.All(c => c.CellColor == Cell.Color.Green), "the map locks after " + string.Join(" ", taps));
             foreach (var tap in next) plays.Push(taps.Concat(new[] { tap }).ToArray());
         }

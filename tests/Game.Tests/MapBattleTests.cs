@@ -100,7 +100,7 @@ public class MapBattleTests
     /// A tile in reach takes the tile's fuel and opens (green); a second tap takes none.
     static void AssertOpensForFuelOnce(string tile)
     {
-        var cell = TilesStorage.Instance.CellCollection.MainTiles.Single(c => "Cell " + c.X + " " + c.Y == tile);
+        var cell = GameHost.Find(tile).GetComponent<CellViewer>().Cell;
         int fuel = StaminaManager.Instance.Stamina;
         Assert.True(GameHost.Tap(tile));
         Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendTile, StaminaManager.Instance.Stamina);

@@ -414,9 +414,9 @@ public class ShopEconomyTests
         var sets = SetManager.Instance;
         Assert.True(sets.IsSetUnlocked(1));
         Assert.False(sets.IsSetUnlocked(2));
-        // Set 1 holds missions 1-4 (12 stars); set 2 needs 10.
+        // Set 1 holds missions 1-4 (12 stars); set 2 needs 8, 2 for each of them.
         for (int mission = 1; mission <= 3; mission++)
-            MissionsStorage.Instance.AddMissionWin(mission, 3, 100);
+            MissionsStorage.Instance.AddMissionWin(mission, 2, 100);
         Assert.False(sets.IsSetUnlocked(2));
         Assert.False(sets.IsHaveRewardForClaimNow(1));
         MissionsStorage.Instance.AddMissionWin(4, 2, 100);
@@ -424,7 +424,8 @@ public class ShopEconomyTests
         Assert.False(sets.IsSetUnlocked(3));
         Assert.Equal(2, sets.GetMaxUnlockedSet());
         Assert.False(sets.IsHaveRewardForClaimNow(1));
-        MissionsStorage.Instance.AddMissionWin(4, 3, 100);
+        for (int mission = 1; mission <= 4; mission++)
+            MissionsStorage.Instance.AddMissionWin(mission, 3, 100);
         Assert.True(sets.IsHaveRewardForClaimNow(1));
 
         Assert.True(GameHost.Tap("setChangeButton/smallButton"));
@@ -438,6 +439,24 @@ public class ShopEconomyTests
         TestGame.RunUntil(() => sets.ActiveSet == 2, 300, "set 2 chosen");
         Assert.Equal(coins + 10, Coins);
         LeaveAndStop();
+    }
+
+    // Job 25's rules over the bundled config (set_N.Stars) and the sets' files (Resources/Sets/N/missions): each set
+    // opens with no more stars than 2 for each mission of the sets before it, as a player who wins each with 2 has.
+    [Fact]
+    public void EachSetOpensWithTwoStarsForEachMissionOfTheSetsBeforeIt() => TestGame.Fresh(SetStars_);
+
+    static void SetStars_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        int missionsBefore = 0;
+        foreach (var set in SetManager.Instance.AllVisibleSetsIds)
+        {
+            Assert.True(SetManager.Instance.GetStarsNeeded(set) <= 2 * missionsBefore,
+                "set " + set + " needs " + SetManager.Instance.GetStarsNeeded(set) + " stars, more than 2 for each of " + missionsBefore + " missions");
+            missionsBefore += TilesStorage.Instance.GetMissions(set).Count();
+        }
+        GameHost.Stop();
     }
 
     static void SetsReload_()

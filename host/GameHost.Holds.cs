@@ -57,6 +57,9 @@ public static partial class GameHost
             "missionComplexityText.prefab:TextV2",
             "missionComplexityText.prefab:OutlineV2",
             "buttonOk:CanvasGroup" } },
+        // A map mission's stars each play their clip (EmptyStar.Animate); a boss mission's second shows the skull
+        // with its animator off (EmptyStar.ActivateStars).
+        { "EmptyStar", new[] { "star1:Animator", "star2:Animator", "star3:Animator" } },
         // A tile's menu: three star slots and its reward panel.
         { "EnterTheTileMenu", new[] {
             "stars=3",

@@ -162,11 +162,14 @@ public class BattleTests
     /// mission 1's tutorial is followed, the guide's balloons are tapped away, the barrel (from mission 2's tutorial
     /// on) is dropped onto the zombie nearest the bus whenever its card can be bought and a zombie is past the road's
     /// middle, and the hire card is tapped until the battle ends (a lost one is retried: PlayWithRetries); VictoryMenu's
-    /// OK goes back to the map.
-    internal static void WinByTaps(int mission)
+    /// OK goes back to the map. With loaded, the battle was started from EnterTheBattleMenu's OK already.
+    internal static void WinByTaps(int mission, bool loaded = false)
     {
-        TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 900, "the map's tiles");
-        MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[mission]);
+        if (!loaded)
+        {
+            TestGame.RunUntil(() => MapController.Instance != null && MapController.Instance.MapGenerator.AreAllTilesInitialized, 900, "the map's tiles");
+            MapController.Instance.LoadBattle(MissionsStorage.Instance.Missions[mission]);
+        }
         TestGame.RunUntil(() => GameController.Instance != null, 300, "the battle scene");
         const string card = "commonHireBtnPrefab(Clone)/buttonToPress", barrel = "actionHireBtnPref(Clone)/buttonToPress";
         var g = PlayWithRetries((battle, first) =>

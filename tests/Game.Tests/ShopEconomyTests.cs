@@ -441,6 +441,42 @@ public class ShopEconomyTests
         LeaveAndStop();
     }
 
+    // Job 25 by play: from a new save, set 1's missions 1 to 4 are won by taps, and those that gave fewer than 2 stars
+    // are won again (the map then shows mission 4, a boss mission, with its skull and stars); their stars open set 2,
+    // chosen from the set change button's menu, whose mission 5 opens its menu from its tile and is won by taps too.
+    [Fact]
+    public void Set1sMissionsWonByTapsOpenSet2WhoseMissionIsWonToo() => TestGame.Fresh(SetsByPlay_);
+
+    static void SetsByPlay_()
+    {
+        TestGame.StartToMap(TestGame.NewSaveDir());
+        var missions = MissionsStorage.Instance;
+        BattleTests.WinByTaps(1);
+        TestGame.CloseTheOffer();
+        foreach (var mission in new[] { 2, 3 }) BattleTests.WinByTaps(mission);
+        TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 900, "the rank menu's OK");
+        Assert.True(GameHost.Tap("RankGainedMenu(Clone)/buttonOk"));
+        BattleTests.WinByTaps(4);
+        for (int mission = 1, replays = 0; mission <= 4; mission++)
+            while (missions.GetMissionData(mission).Stars < 2)
+            {
+                Assert.True(++replays <= 4, "mission " + mission + " won with 2 stars");
+                BattleTests.WinByTaps(mission);
+            }
+        Assert.True(SetManager.Instance.IsSetUnlocked(2));
+
+        TestGame.RunUntil(() => MapLoader.Instance != null && MapLoader.Instance.IsShowUnlockablesFinished && MenuManager.Instance.CurrentMenu == null, 900, "the map");
+        Assert.True(GameHost.Tap("setChangeButton/smallButton"));
+        Assert.True(GameHost.Tap(TestGame.SetCardButton(2, "bigEnterButton")));
+        TestGame.RunUntil(() => SetManager.Instance.ActiveSet == 2 && MapController.Instance.MapGenerator.AreAllTilesInitialized, 300, "set 2's map");
+        TestGame.RunUntil(() => GameHost.Tap("Cell 1 1") && GameHost.OpenMenus().Any(), 20, "mission 5's menu");
+        Assert.Contains("textName \"Mission 5\"", GameHost.Screen());
+        Assert.True(GameHost.Tap("buttonOK"));
+        BattleTests.WinByTaps(5, true);
+        Assert.True(missions.IsMissionCompleted(5));
+        LeaveAndStop();
+    }
+
     // Job 25's rules over the bundled config (set_N.Stars) and the sets' files (Resources/Sets/N/missions): each set
     // opens with no more stars than 2 for each mission of the sets before it, as a player who wins each with 2 has.
     [Fact]

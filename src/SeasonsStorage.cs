@@ -1,8 +1,9 @@
 using System.Linq;
 
 /// <summary>
-/// Seasons of the campaign: each set of the map is one season, the first set being the base
-/// season. Selecting a season switches the map to its set.
+/// Seasons of the campaign: the map's sets all belong to the base season (MapLoader shows the base
+/// season's quests panel once a new set has loaded). Selecting a season switches the map to its
+/// first set unless the map already shows one of its sets.
 /// </summary>
 public class SeasonsStorage
 {
@@ -29,7 +30,7 @@ public class SeasonsStorage
 
     public int GetSeasonNumberBySetId(int setId)
     {
-        return setId;
+        return BaseSeasonNumber;
     }
 
     public int GetSetIdBySeasonNumber(int seasonNumber)
@@ -44,10 +45,9 @@ public class SeasonsStorage
 
     public void SelectSeason(int seasonNumber)
     {
-        var setId = GetSetIdBySeasonNumber(seasonNumber);
-        if (setId != SetManager.Instance.ActiveSet)
+        if (GetSeasonNumberBySetId(SetManager.Instance.ActiveSet) != seasonNumber)
         {
-            SetManager.Instance.ChangeSet(setId, null);
+            SetManager.Instance.ChangeSet(GetSetIdBySeasonNumber(seasonNumber), null);
         }
     }
 

@@ -52,6 +52,37 @@ public class BattleTests
         GameHost.Stop();
     }
 
+    // Job 7 with job 25: a first win whose stars open set 2 (set_2: 8 stars) gives its reward on the next map load all
+    // the same, and the map stays on the won mission's set until set 2 is chosen from the set menu.
+    [Fact]
+    public void AWinThatOpensTheNextSetGivesItsRewardOnItsOwnSet()
+    {
+        TestGame.NewSharedSaveDir();
+        TestGame.Fresh(WonOpeningSet2_);
+        TestGame.Fresh(RewardGivenOnSet1_);
+    }
+
+    static void WonOpeningSet2_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        MissionsStorage.Instance.AddMissionWin(1, 3, 100);
+        MissionsStorage.Instance.AddMissionWin(2, 3, 100);
+        MissionsStorage.Instance.AddMissionWin(3, 2, 60);
+        Assert.True(SetManager.Instance.IsSetUnlocked(2));
+        PauseAndQuit();
+    }
+
+    static void RewardGivenOnSet1_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        int coins = MoneyManager.Instance.Coins;
+        TestGame.RunUntil(() => MissionsStorage.Instance.MissionIdToGiveReward == 0 && MapLoader.Instance.IsShowUnlockablesFinished, 900, "the map to show the won mission");
+        GameHost.Run(5);
+        Assert.Equal(coins + MissionsStorage.Instance.GetMission(3).FirstCoins, MoneyManager.Instance.Coins);
+        Assert.Equal(1, SetManager.Instance.ActiveSet);
+        GameHost.Stop();
+    }
+
     // Job 6: mission 1 from a new save is the tutorial battle. The bus drives in, its door's frame event lets the
     // driver out, the driver menu's guide appears and a tap sends it away; a tap on the hire card sends h_naked out,
     // the guide explains the water bar (another tap), and the unit walks to the barricade and hits it (its melee

@@ -110,7 +110,7 @@ public class MapBattleTests
         Assert.Equal(fuel - WebConfigParams.Instance.StaminaSpendTile, StaminaManager.Instance.Stamina);
     }
 
-    static void AssertOpensMissionMenu(string tile, int mission)
+    internal static void AssertOpensMissionMenu(string tile, int mission)
     {
         TestGame.RunUntil(() => GameHost.Tap(tile) && GameHost.OpenMenus().Any(), 20, "mission " + mission + "'s menu");
         Assert.IsType<EnterTheBattleMenu>(GameHost.OpenMenus().Single());

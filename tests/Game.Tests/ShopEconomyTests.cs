@@ -441,6 +441,16 @@ public class ShopEconomyTests
         LeaveAndStop();
     }
 
+    static void SetsReload_()
+    {
+        TestGame.StartToMap(TestGame.SharedSaveDir);
+        Assert.True(SetManager.Instance.IsSetUnlocked(2));
+        Assert.True(SetManager.Instance.IsSetRewardClaimed(1));
+        Assert.False(SetManager.Instance.IsHaveRewardForClaimNow(1));
+        Assert.Equal(2, SetManager.Instance.ActiveSet);
+        GameHost.Stop();
+    }
+
     // Job 25 by play: from a new save, set 1's missions 1 to 4 are won by taps, and those that gave fewer than 2 stars
     // are won again (the map then shows mission 4, a boss mission, with its skull and stars); their stars open set 2,
     // chosen from the set change button's menu, whose mission 5 opens its menu from its tile and is won by taps too.
@@ -469,8 +479,7 @@ public class ShopEconomyTests
         Assert.True(GameHost.Tap("setChangeButton/smallButton"));
         Assert.True(GameHost.Tap(TestGame.SetCardButton(2, "bigEnterButton")));
         TestGame.RunUntil(() => SetManager.Instance.ActiveSet == 2 && MapController.Instance.MapGenerator.AreAllTilesInitialized, 300, "set 2's map");
-        TestGame.RunUntil(() => GameHost.Tap("Cell 1 1") && GameHost.OpenMenus().Any(), 20, "mission 5's menu");
-        Assert.Contains("textName \"Mission 5\"", GameHost.Screen());
+        MapBattleTests.AssertOpensMissionMenu("Cell 1 1", 5);
         Assert.True(GameHost.Tap("buttonOK"));
         BattleTests.WinByTaps(5, true);
         Assert.True(missions.IsMissionCompleted(5));
@@ -492,16 +501,6 @@ public class ShopEconomyTests
                 "set " + set + " needs " + SetManager.Instance.GetStarsNeeded(set) + " stars, more than 2 for each of " + missionsBefore + " missions");
             missionsBefore += TilesStorage.Instance.GetMissions(set).Count();
         }
-        GameHost.Stop();
-    }
-
-    static void SetsReload_()
-    {
-        TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.True(SetManager.Instance.IsSetUnlocked(2));
-        Assert.True(SetManager.Instance.IsSetRewardClaimed(1));
-        Assert.False(SetManager.Instance.IsHaveRewardForClaimNow(1));
-        Assert.Equal(2, SetManager.Instance.ActiveSet);
         GameHost.Stop();
     }
 }

@@ -669,7 +669,7 @@ public class AWSCognito : IDisposable, ISaveable
         if (context.DidRetry == false && e.Exception is AmazonServiceException)
         {
             AmazonServiceException awsException = (AmazonServiceException)e.Exception;
-            if ("ResourceNotFoundException:".Equals(awsException.ErrorCode, StringComparison.OrdinalIgnoreCase))
+            if ("ResourceNotFoundException".Equals(awsException.ErrorCode, StringComparison.OrdinalIgnoreCase))
             {
                 Debug.Log("OnSyncFailure, clearing credentials and retrying");
 

@@ -399,6 +399,7 @@ public class AssistantPackShopMenu : WindowMenu
             // replacement, if any, after the old holder is destroyed.
             StartCoroutine(CoHideContent(spawnedValuePack, valuePackContentHolder, valuePackContentCanvas, delegate
             {
+                this.spawnedValuePack = null;
                 this.SpawnValuePack();
             }));
         }

@@ -105,6 +105,9 @@ public class BalloonAppear : MonoBehaviour
 		{
 			base.gameObject.SetActive(true);
 		}
+		StopAllCoroutines();
+		canvasGroup.DOKill();
+		canvasGroup.transform.DOKill();
 		StartCoroutine(CoAppear(selection));
 		switch (selection)
 		{

@@ -299,6 +299,13 @@ namespace DG.Tweening
             return Targeted(DOTween.To(() => target.GetFloat(property), x => target.SetFloat(property, x), endValue, duration), target);
         }
 
+        // ---- Kill: the tweens whose target is this component ----
+
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         // ---- Tween ----
 
         public static Tweener DOTimeScale(this Tween target, float endValue, float duration)

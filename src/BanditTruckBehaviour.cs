@@ -145,7 +145,7 @@ public class BanditTruckBehaviour : CommonBaseBehaviour
 			yield return WaitFor.FixedUpdate;
 		// After the first blast the bill stops engaging and the truck reverses; later blasts
 		// follow it via the carcass position.
-		Truck.BanditBill.SetShouldEngage(false);
+		Truck.BanditBill?.SetShouldEngage(false);
 		Truck.CarState = CommonCar.State.MoveBack;
 		this.MakeExplosion(0, 10);
 		time = Time.fixedTime + interval;

@@ -292,10 +292,10 @@ public class BanditTruckController : CommonCar
 
     protected IEnumerator Moving()
     {
-        BanditBill.SetShouldEngage(false);
+        BanditBill?.SetShouldEngage(false);
         // Waits until the bandit is back in its state machine so the attack cannot start
         // mid-action.
-        while (BanditBill.State != AnimatedEnemyBehaviour.UnitState.Fsm)
+        while (BanditBill != null && BanditBill.State != AnimatedEnemyBehaviour.UnitState.Fsm)
             yield return WaitFor.FixedUpdate;
 
         UpdateCarcass();
@@ -365,7 +365,7 @@ public class BanditTruckController : CommonCar
             yield return WaitFor.FixedUpdate;
         }
 
-        BanditBill.SpawnBalloon(UnitReplics.ReplicType.BanditTruckSpawner);
+        BanditBill?.SpawnBalloon(UnitReplics.ReplicType.BanditTruckSpawner);
 
         Spawner.ActivateSpawner();
 
@@ -389,7 +389,7 @@ public class BanditTruckController : CommonCar
         SetWheelsSpeed(0f);
         LayerEffects.StopRolling();
 
-        BanditBill.SetShouldEngage(true);
+        BanditBill?.SetShouldEngage(true);
         CarState = State.Waiting;
     }
     
@@ -473,7 +473,7 @@ public class BanditTruckController : CommonCar
         if (SlowSequence != null)
             yield return SlowSequence.WaitForKill();
 
-        BanditBill.SetShouldEngage(true);
+        BanditBill?.SetShouldEngage(true);
         RaiseCarSlowsFinished();
         CarState = State.Waiting;
     }

@@ -25,7 +25,7 @@ public class BuffInfo
     public float GetRankDependentValue(BuffManager.RankDependentType type, int buffLevel)
     {
         var values = rankDependentValues[(int)type];
-        if (values == null)
+        if (values == null || values.Count == 0)
             return 0f;
         return values[buffLevel];
     }

@@ -59,12 +59,12 @@ public class BuffPanel_v2 : MonoBehaviour
             return;
         }
 
+        isHidden = false;
         CheckBuffButtons(null, true);
     }
 
     /// <summary>
-    /// Cleanup sets isHidden, and nothing here resets it, so after a disable this instance stays
-    /// hidden.
+    /// Cleanup sets isHidden; OnEnable clears it again when the panel is shown.
     /// </summary>
     private void OnDisable()
     {

@@ -142,6 +142,13 @@ public class BusPresenter : MonoBehaviour
 			spawnedParts.Clear();
 			wheels = null;
 
+		    if (partsLoadedByBundle != null)
+		    {
+		        foreach (var loadedPart in partsLoadedByBundle)
+		        {
+		            BusManager.Instance.CancelRequestPart(loadedPart.ToString());
+		        }
+		    }
 		    partsLoadedByBundle = new HashSet<CarPartId>();
 		    foreach (OwnedPart pvpPart in pvpParts)
 		    {
@@ -234,6 +241,13 @@ public class BusPresenter : MonoBehaviour
 		spawnedParts.Clear();
 		wheels = null;
 
+	    if (partsLoadedByBundle != null)
+	    {
+	        foreach (var loadedPart in partsLoadedByBundle)
+	        {
+	            BusManager.Instance.CancelRequestPart(loadedPart.ToString());
+	        }
+	    }
 	    partsLoadedByBundle = new HashSet<CarPartId>();
 		foreach (OwnedPart ownedPart in equippedParts)
 		{

@@ -12,9 +12,9 @@ public class CameraController : MonoBehaviour {
 
     public void ShakeOnGroundHit(float duration, int multiplier = 1) {
         if(shakeOnGroundHit != null) {
-            // Restarting drops the old shake without completing it, so the new one starts from the
-            // current offset.
-            TweenUtils.KillAndNull(ref shakeOnGroundHit, false);
+            // Restarting completes the old shake so its settled offset is applied before the new one
+            // starts.
+            TweenUtils.KillAndNull(ref shakeOnGroundHit, true);
         }
 
         shakeOnGroundHit = DOTween.Shake(() => currentGroundHitOffset, v => {

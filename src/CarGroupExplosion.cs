@@ -35,9 +35,15 @@ public class CarGroupExplosion : MonoBehaviour
 
     IEnumerator CoExplode()
     {
-        for(int i = 0; i < transform.childCount; ++i)
+        var cars = new Transform[transform.childCount];
+        for(int c = 0; c < cars.Length; ++c)
         {
-            var carGameObject = transform.GetChild(i).gameObject;
+            cars[c] = transform.GetChild(c);
+        }
+
+        for(int i = 0; i < cars.Length; ++i)
+        {
+            var carGameObject = cars[i].gameObject;
             var animator = carGameObject.GetComponent<Animator>();
             carGameObject.SetActive(true);
             animator.Play("Explosion");

@@ -104,6 +104,11 @@ public class Character : MonoBehaviour
                              .Insert(0f, characterImg.rectTransform.DORotate(Vector3.zero, 0.85f).SetEase(Ease.OutElastic));
         yield return activeTween.WaitForCompletion();
 
+        if (CurrentState != State.Appearing)
+        {
+            yield break;
+        }
+
         CurrentState = State.Active;
         CharacterAppeared();
     }

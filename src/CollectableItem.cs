@@ -157,7 +157,7 @@ public class CollectableItem : IComparable<CollectableItem>
     public UnitUpgradeManager.UpgradeType GetPrimaryStat()
     {
         // The checks run in a fixed order, so an item with several non-zero stats reports the
-        // first one. MoveSpeed is never checked, so an item with only speed throws.
+        // first one. MoveSpeed is checked last.
         if (HealthPoints != 0)
         {
             return UnitUpgradeManager.UpgradeType.Health;
@@ -173,6 +173,10 @@ public class CollectableItem : IComparable<CollectableItem>
         if (Fortune != 0)
         {
             return UnitUpgradeManager.UpgradeType.Fortune;
+        }
+        if (MoveSpeed != 0)
+        {
+            return UnitUpgradeManager.UpgradeType.Speed;
         }
         throw new Exception(); // We should never end up here.
     }

@@ -50,12 +50,11 @@ public abstract class CommonBehaviour : MonoBehaviour, ICommonBehaviour {
     public delegate void AnimationChangedDelegate(ICommonBehaviour behaviour, int animationHash);
 
     /// <summary>
-    /// Events start with empty handlers so raising them never needs a null check;
-    /// FreezeEffectChanged has none and throws if raised with no subscriber.
+    /// Events start with empty handlers so raising them never needs a null check.
     /// </summary>
     public event WasAttackedDelegate WasAttacked = delegate { };
     public event Action<ICommonBehaviour, bool> Died = (a, b) => { };
-    public event Action<ICommonBehaviour> FreezeEffectChanged;
+    public event Action<ICommonBehaviour> FreezeEffectChanged = a => { };
     public event AnimationChangedDelegate AnimationChanged = delegate { };
 
     public Vector3 XYZ {

@@ -68,7 +68,7 @@ public class ConflictResolver
 
 		// Remote wins on a tie or when the local record has no modified date. A missing remote
 		// record means only the local side exists.
-		if (remote == null || local.LastModifiedDate.Value.CompareTo(remote.LastModifiedDate) > 0)
+		if (remote == null || (local.LastModifiedDate.HasValue && local.LastModifiedDate.Value.CompareTo(remote.LastModifiedDate) > 0))
 		{
 			return conflict.ResolveWithLocalRecord();
 		}
@@ -163,7 +163,7 @@ public class ConflictResolver
 		}
 	}
 	
-	JValue ResolveConflictAsAccumulative(string key, JToken local, JToken remote)
+	JToken ResolveConflictAsAccumulative(string key, JToken local, JToken remote)
 	{
 		JToken lastSync = lastSyncAccData [key];
 		// Falls back to the default when this key was never synced. If neither holds the key,
@@ -171,7 +171,7 @@ public class ConflictResolver
 		if (lastSync == null) {
 			lastSync = defaults [key]; // get the default value
 		}
-		JValue jvalue;
+		JToken jvalue;
 		bool accepted = true;
 		// local >= lastSync and remote >= lastSync.
 		if (CheckTokensType (JTokenType.Integer, local, remote, lastSync)) {
@@ -187,7 +187,7 @@ public class ConflictResolver
 			// if type is not numeric, select remote, treat it as unchanged.
 			accepted = false;
 			// Mixed or non-numeric types are not merged; the remote token is kept as the result.
-			jvalue = new JValue ((object)remote);
+			jvalue = remote;
 		}
 		if (accepted) {
 			Debug.Log (string.Format(

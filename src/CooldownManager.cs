@@ -87,9 +87,9 @@ public class CooldownManager {
         float speedValue = 1.0f;
         if (active) {
             float value = BuffManager.Instance.GetBuffRankDependentValue(BuffManager.Type.EnergyDrink, BuffManager.RankDependentType.Value, -1);
-            // The buff value is a percentage added to the duration multiplier, e.g. 20 gives 1.2,
-            // so each cooldown gets 20 % longer.
-            speedValue += value * 0.01f;
+            // The buff value is a percentage taken off the duration multiplier, e.g. 20 gives 0.8,
+            // so each cooldown gets 20 % shorter.
+            speedValue -= value * 0.01f;
         }
 
         foreach (var pair in this.cooldownInfos) {

@@ -75,7 +75,7 @@ internal class DailyQuestManager : CommonReader, ISaveable
         get { return HasQuest ? dailyQuestsConfig[currentQuest] : new DailyQuestData(); }
     }
 
-    public bool HasQuest { get { return currentQuest != InvalidQuestId; } }
+    public bool HasQuest { get { return currentQuest != InvalidQuestId && dailyQuestsConfig.ContainsKey(currentQuest); } }
 
     public bool IsUpdated { get; private set; }
     public bool IsComplete { get { return HasQuest && doneTarget >= CurrentQuestConfig.Target; } }

@@ -72,6 +72,8 @@ public class DisplacementShader : MonoBehaviour
 
         // Detach so the camera stops rendering into the discarded texture.
         cameraInstance.targetTexture = null;
+        Destroy(cameraInstance.gameObject);
+        cameraInstance = null;
 
         if(Game.Instance != null)
         {

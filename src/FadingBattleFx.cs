@@ -16,7 +16,6 @@ public class FadingBattleFx : BaseBattleFx
     {
         base.Start();
         StartCoroutine(CoMain());
-        gameObject.SetActive(false);
     }
 
     /// <summary>

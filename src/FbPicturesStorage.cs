@@ -109,8 +109,11 @@ public class FbPicturesStorage : FbComponent
         string url = friend.picture.asset.url;
         using (request = UnityEngine.Networking.UnityWebRequestTexture.GetTexture(url))
         {
+            var ownRequest = request;
             request.timeout = 15;
             yield return request.SendWebRequest();
+            // A logout during the download replaces or clears the field, so this chain ends here.
+            if (request != ownRequest) yield break;
             
             if (!request.isNetworkError && !request.isHttpError)
             {
@@ -154,6 +157,7 @@ public class FbPicturesStorage : FbComponent
         {
             request.Abort();
             request = null;
+            currentlyLoadingPicture = null;
         }
 
         foreach (var pair in friendsPictures)

@@ -174,7 +174,17 @@ public class FbFriends : FbComponent
             }
 
             var responseJson = webRequest.downloadHandler.text;
-            var obj = JObject.Parse(responseJson);
+            JObject obj;
+            try
+            {
+                obj = JObject.Parse(responseJson);
+            }
+            catch (Newtonsoft.Json.JsonException e)
+            {
+                UnityEngine.Debug.LogErrorFormat("Failed to parse friends: {0}", e);
+                RaiseFriendListLoadingFailed();
+                yield break;
+            }
             var items = obj["data"];
 
             foreach (var item in items)

@@ -387,10 +387,11 @@ public class FbRequests : FbComponent, SaveGame.ISaveable {
             }
 
             string jsonStr = webRequest.downloadHandler.text;
-            // JObject.Parse is outside the try, so malformed JSON throws out of the coroutine
-            // instead of finishing the load.
-            var jsonObj = JObject.Parse(jsonStr);
+            // JObject.Parse is inside the try, so malformed JSON finishes the load instead of
+            // throwing out of the coroutine.
+            JObject jsonObj = null;
             try {
+                jsonObj = JObject.Parse(jsonStr);
                 var appRequests = jsonObj.ToObject <IncomingAppRequests>();
                 if (currentAppRequests == null) {
                     currentAppRequests = appRequests;
@@ -403,7 +404,7 @@ public class FbRequests : FbComponent, SaveGame.ISaveable {
                 if (appRequests.Paging != null) {
                     url = appRequests.Paging.Next;
                 }
-            } catch (JsonSerializationException e) {
+            } catch (JsonException e) {
                 Debug.LogException(e);
                 DebugUtils.ReportToDevelopment("Failed to parse inbox JSON response\n" + e + "\njson object:\n" + jsonObj);
 

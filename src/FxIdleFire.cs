@@ -23,10 +23,11 @@ public class FxIdleFire : MonoBehaviour
 
     void Start()
     {
-		// If Hide ran before Start, no smoke is created; smokeDestoyCalled then stays false, so
-		// IsHided never becomes true.
+		// If Hide ran before Start, no smoke is created, so the smoke counts as already destroyed.
 		if(hideCalled)
 		{
+			smokeDestoyCalled = true;
+			CheckHide();
 			return;
 		}
 

@@ -227,6 +227,10 @@ public class GrenaderBehaviour : HumanBehaviour
         if (GameController.Instance != null)
         {
             GameController.Instance.BattleEnded -= OnBattleEnded;
+            if (GameController.Instance.PVPBattleGui != null)
+            {
+                GameController.Instance.PVPBattleGui.BlockedSet -= OnPvpBlockSet;
+            }
         }
     }
 }

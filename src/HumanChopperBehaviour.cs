@@ -180,6 +180,9 @@ public class HumanChopperBehaviour : HumanBehaviour {
     private void OnDestroy() {
         if (GameController.Instance) {
             GameController.Instance.BattleEnded -= OnBattleEnded;
+            if (GameController.Instance.PVPBattleGui != null) {
+                GameController.Instance.PVPBattleGui.BlockedSet -= OnPvpBlockSet;
+            }
         }
     }
 }

@@ -214,24 +214,26 @@ public partial class KTPlayDeeplink
     void Instantiate()
     {
         currentProcess.SetStage(ProcessingStage.Instatiating);
+        var process = currentProcess;
         var ktp = manager.InstantiateKTP();
         ktp.Init();
         // Complete is subscribed after Init, so a completion raised synchronously inside Init
         // would be missed.
-        ktp.Complete += () => { LoginLeaderboard(); };
+        ktp.Complete += () => { if (process == currentProcess && process.IsProcessing(ProcessingStage.Instatiating)) { LoginLeaderboard(); } };
         ktp.gameObject.SetActive(true);
     }
 
     void LoginLeaderboard()
     {
         currentProcess.SetStage(ProcessingStage.LoggingIn);
+        var process = currentProcess;
 
         var leadSvc = LeaderboardService.Instance;
         // A sign-in UI is shown only when the user is signed out and a login view exists;
         // otherwise sign-in is skipped.
         if (!leadSvc.IsAuthenticated && leadSvc.GameCenterHasLoginView)
         {
-            leadSvc.AuthenticateWithUI(() => { WaitAvailableSDK(); });
+            leadSvc.AuthenticateWithUI(() => { if (process == currentProcess && process.IsProcessing(ProcessingStage.LoggingIn)) { WaitAvailableSDK(); } });
         }
         else
         {

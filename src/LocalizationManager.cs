@@ -540,7 +540,21 @@ public class LocalizationManager : ISaveable
 		byte[] bytes = www.downloadHandler.data;
 		// Applied before saving; if saving fails the new text is still in use for this session,
 		// but it is not marked as cached.
-		ApplyGzippedL10n(bytes);
+		bool applied = false;
+		try
+		{
+			ApplyGzippedL10n(bytes);
+			applied = true;
+		}
+		catch (Exception ex)
+		{
+			Debug.LogException(ex);
+		}
+		if (!applied)
+		{
+			callback(false, "Parse error");
+			yield break;
+		}
 		if (!SaveL10nToFile(l10nUrl, bytes))
 		{
 			callback(false, "File error");

@@ -551,6 +551,7 @@ public class MapController : SceneController
 		if(loadab.error!=null){
 			Debug.Log("loadab.error:::::::  ");
 			Debug.Log(loadab.error);
+			loadScreenPresenter.BeginLoading(isFirstStart);
 			
 		}else{
 			Debug.Log("LoadAsset:::::::::::::::");
@@ -571,8 +572,7 @@ public class MapController : SceneController
 		
 			loadScreen.SetLogo(sp);
 			
-			// The load screen starts only after the logo is set, and only when the bundle loaded
-			// without error.
+			// When the bundle loaded, the load screen starts only after the logo is set.
 			loadScreenPresenter.BeginLoading(isFirstStart);
 		}
 	}

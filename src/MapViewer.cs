@@ -168,6 +168,9 @@ public class MapViewer : MonoBehaviour
 
     public bool IsAnimatingReward { get; set; }
 
+    // Set when the mission reward already granted the tile experience for the next opening wave.
+    private bool skipWaveExp;
+
     public MapHighlighter Highlighter { get; private set; } = new MapHighlighter();
 
     private void Awake()
@@ -389,6 +392,7 @@ public class MapViewer : MonoBehaviour
 
         if (isFirstWin && lastOpenedCellViewer != null)
         {
+            this.skipWaveExp = mission != null;
             yield return StartCoroutine(CoAnimateLastOpenedTile());
         }
     }
@@ -451,6 +455,8 @@ public class MapViewer : MonoBehaviour
     /// </summary>
     public IEnumerator CoAnimateLastOpenedTile()
     {
+        var giveExp = !this.skipWaveExp;
+        this.skipWaveExp = false;
         var cells = TilesStorage.Instance.CellCollection;
         var clone = cells.Clone();
 
@@ -472,10 +478,13 @@ public class MapViewer : MonoBehaviour
         var animatedNeighbours = animatedCells.Where(
             c => TileUtils.AreNeighbours(c.Cell.Coord, lastOpenedCell.Coord)).ToList();
 
-        var firstAnimatedNeighbourIndex = FindNeighbourIndexToAnimateFirst(lastOpenedCell, animatedNeighbours);
-        var sortedNeighbours = SortNeighboursClockwise(lastOpenedCell, animatedNeighbours, firstAnimatedNeighbourIndex);
+        if (animatedNeighbours.Count > 0)
+        {
+            var firstAnimatedNeighbourIndex = FindNeighbourIndexToAnimateFirst(lastOpenedCell, animatedNeighbours);
+            var sortedNeighbours = SortNeighboursClockwise(lastOpenedCell, animatedNeighbours, firstAnimatedNeighbourIndex);
 
-        BeginOrdersWave(animatedCells, sortedNeighbours);
+            BeginOrdersWave(animatedCells, sortedNeighbours);
+        }
 
         var activeCells = animatedCells.ToList();
         var jumpedCells = 0;
@@ -487,7 +496,7 @@ public class MapViewer : MonoBehaviour
             foreach (var animatedCell in orderedSequence)
             {
                 // Experience is granted once, right when the first cell jumps.
-                if (jumpedCells == 0)
+                if (jumpedCells == 0 && giveExp)
                 {
                     this.GiveExpFromOpenedTiles();
                 }

@@ -128,6 +128,9 @@
             var abstractItem = ItemStorage.Instance.GetAbstractItem(itemId, true); // так получаем айтем из стэка предметов
             this.Items.Add(new PossibleRewardItem(abstractItem, realChance, configChance));
           }
+          else {
+            this.Items.Add(null);
+          }
         }
       }
 

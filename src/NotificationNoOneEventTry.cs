@@ -27,10 +27,10 @@ public class NotificationNoOneEventTry : Notification
             return;
         }
 
-        WillSchedule = true;
+        WillSchedule = WeeklyEventManager.Instance.Me == null || CanCompleteAction;
         AlertBody = LocalizationManager.Instance.Get("notification.WeeklyEventLeftTwelveHours");
-        // Scheduled whenever the feature is available; the attempt check happens only at cancel
-        // time.
+        // Scheduled unless the player is known to have made an attempt; the attempt check also
+        // happens at cancel time.
         FireAfter = WeeklyEventManager.Instance.EventData.TimeToSoonToBeCompletedNotification - ConfigAndDateLoader.Instance.NTPBasedDate;
     }
 }

@@ -121,9 +121,9 @@ namespace PRILEVIO.WeeklyEvent.Battle
             ++currentBarricadeLevel;
 
             RecreateBarricade();
-            // levelData was read before the increment, so the bill shows the stats of the level
-            // just destroyed, not of the new barricade.
-            billBehaviour.UpdateStats(levelData);
+            // The level data is read again after the increment, so the bill shows the stats of the
+            // new barricade.
+            billBehaviour.UpdateStats(GetCurrentLevelData());
         }
 
         private CornFarmReader.BarricadeLevelData GetCurrentLevelData()

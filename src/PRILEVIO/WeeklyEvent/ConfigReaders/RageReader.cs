@@ -29,11 +29,11 @@ namespace PRILEVIO.WeeklyEvent.ConfigReaders
         /// </summary>
         public override bool LoadItems(Dictionary<string, object> dict)
         {
-            HumanWaves = GetPrefixedValue(dict, "humanWaves", null, true).ToString();
+            HumanWaves = System.Convert.ToString(GetPrefixedValue(dict, "humanWaves", null, true));
             if (string.IsNullOrEmpty(HumanWaves))
                 return false;
 
-            StartWave = GetPrefixedValue(dict, "startWave", null, true).ToString();
+            StartWave = System.Convert.ToString(GetPrefixedValue(dict, "startWave", null, true));
             if (string.IsNullOrEmpty(StartWave))
                 return false;
 

@@ -34,11 +34,11 @@ namespace PRILEVIO.WeeklyEvent.ConfigReaders
             if (PersonalScoreForLootBox == -1)
                 return false;
 
-            StartWave = GetPrefixedValue(dict, "startWave", null, true).ToString();
+            StartWave = GetPrefixedValue(dict, "startWave", null, true)?.ToString();
             if (string.IsNullOrEmpty(StartWave))
                 return false;
 
-            FinalWave = GetPrefixedValue(dict, "finalWave", null, true).ToString();
+            FinalWave = GetPrefixedValue(dict, "finalWave", null, true)?.ToString();
             if (string.IsNullOrEmpty(FinalWave))
                 return false;
 

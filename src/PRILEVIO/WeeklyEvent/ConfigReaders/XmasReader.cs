@@ -21,11 +21,11 @@ namespace PRILEVIO.WeeklyEvent.ConfigReaders
 
         public override bool LoadItems(Dictionary<string, object> dict)
         {
-            StartWave = GetPrefixedValue(dict, "startWave", null, true).ToString();
+            StartWave = GetPrefixedValue(dict, "startWave", null, true)?.ToString();
             if (string.IsNullOrEmpty(StartWave))
                 return false;
 
-            FinalWave = GetPrefixedValue(dict, "finalWave", null, true).ToString();
+            FinalWave = GetPrefixedValue(dict, "finalWave", null, true)?.ToString();
             if (string.IsNullOrEmpty(FinalWave))
                 return false;
 

@@ -223,8 +223,6 @@ public class PushManager
         if (Mathf.Abs(push) < PushInfo.LeastFloatValue)
             return;
 
-        GameController.Instance.FreezeManager.PushFreeze(unit);
-
         var val = Vector3.zero;
         var oldVal = Vector3.zero;
         // The tween moves a zero-based offset, not the unit itself. Each update applies only the
@@ -232,7 +230,7 @@ public class PushManager
         var tweener = DOTween.To(() => val, (pos) =>
         {
             TryMoveByPush(unit, pos - oldVal);
-            oldVal = val;
+            oldVal = pos;
             val = pos;
         }, new Vector3(push * dmgDirX, 0, 0), pushTime);
         tweener.SetEase(ease);
@@ -242,6 +240,7 @@ public class PushManager
         tweener.SetAutoKill(false);
         tweener.SetUpdate(UpdateType.Fixed);
         SetPushTweener(unit, tweener);
+        GameController.Instance.FreezeManager.PushFreeze(unit);
     }
 
     private void CompletePush(ICommonBehaviour unit)

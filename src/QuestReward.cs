@@ -254,9 +254,9 @@ public partial class QuestReward
         result.CarParts = MultiplyDictionary(baseReward.CarParts, multiplier);
         result.Packs = MultiplyDictionary(baseReward.Packs, multiplier);
         result.Buffs = MultiplyDictionary(baseReward.Buffs, multiplier);
-        // Fixed paints cannot be scaled, so the base reward's set is passed on as it is, by
-        // reference, and a warning is logged when it is not empty.
-        result.Paints = baseReward.Paints;
+        // Fixed paints cannot be scaled, so the base reward's set is copied as it is, and a
+        // warning is logged when it is not empty.
+        result.Paints = new HashSet<PaintManager.Paint>(baseReward.Paints);
         if (result.Paints.Count != 0)
         {
             Debug.LogWarning("QuestReward operator '*' can't process non random paints");

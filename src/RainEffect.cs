@@ -41,6 +41,12 @@ public class RainEffect : IDisposable
     {
         rainEffectTransform.DestroyChilds();
 
+        if (Game.Instance != null)
+            Game.Instance.Updated -= OnGameUpdated;
+
+        if (GameController.Instance != null)
+            GameController.Instance.UnitRegister.UnitRemoved -= OnUnitRemoved;
+
         if (!isRain || GameController.Instance == null)
             return this;
 

@@ -70,9 +70,10 @@ public class RankStorage : CommonReader, SaveGame.ISaveable
     {
         get
         {
+            if (PlayerLevel == MaxPlayerLevel)
+                return 1f;
             var lastRequiredXP = ranks[PlayerLevel].RequiredXP;
-            // Ranks 1 and 2 at 0 and 100 with 40 shown gives 0.4; at the top rank the divisor is
-            // XP minus the rank threshold, which is zero when XP equals it.
+            // Ranks 1 and 2 at 0 and 100 with 40 shown gives 0.4; the top rank always reads full.
             return (float)(Instance.XP - lastRequiredXP) / (Instance.RequiredXP - lastRequiredXP);
         }
     }

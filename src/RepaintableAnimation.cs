@@ -293,7 +293,7 @@ public class RepaintableAnimation : MonoBehaviour {
 				lastFrameReached = true;
 				this.LastFrameReached();
 			}
-			if (onFrameEvents.Contains(frame)) {
+			if (onFrameEvents.Contains(loop ? frame % spritesCollection.Count : frame)) {
 				this.OnAnimationEvent(this);
 			}
 			if (loop) {

@@ -103,7 +103,7 @@ public class RepaintableSprite : MonoBehaviour
 
     // The new texture holds just the sprite region, so the rect starts at 0,0 while pivot and
     // scale are kept.
-    var newSprite = Sprite.Create(texture, new Rect(0, 0, width, height), originalSprite.pivot, originalSprite.pixelsPerUnit);
+    var newSprite = Sprite.Create(texture, new Rect(0, 0, width, height), new Vector2(originalSprite.pivot.x / spriteRect.width, originalSprite.pivot.y / spriteRect.height), originalSprite.pixelsPerUnit);
 
     cloneSprite = newSprite;
 

@@ -384,11 +384,12 @@ public class RewardPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// Units bypass their ResourceState, so their row is shown or hidden here rather than by the
-    /// count-up.
+    /// Units keep their plain text here, so their row is shown or hidden here; the count is also
+    /// stored as the target for the count-up.
     /// </summary>
     public void SetUnits(int count)
     {
+        resourceStates[(int)Resource.Units].TargetValue = count;
         textUnits.text = count.ToString();
         textUnits.transform.parent.gameObject.SetActive(count > 0);
     }
@@ -461,11 +462,16 @@ public class RewardPanel : MonoBehaviour
         // Start all animations.
         var statesNotEmpty = (from s in resourceStates where s.TargetValue != 0 select s);
         int count = statesNotEmpty.Count();
+        if (count == 1 && lastItemAppearedCallback != null)
+        {
+            lastItemAppearedCallback();
+        }
         foreach (var state in resourceStates)
         {
             bool startedAnimation = state.Animate();
-            if (startedAnimation)
-                yield return new WaitForSeconds(DelayBetweenNumbers);
+            if (!startedAnimation)
+                continue;
+            yield return new WaitForSeconds(DelayBetweenNumbers);
 
             if (--count == 1 && lastItemAppearedCallback != null)
             {

@@ -37,11 +37,11 @@ public class SawBehaviour : HumanBehaviour
         // other clip releases it.
         if (clip == clipSpecialStart)
         {
-            sawSoundController.SawStart();
+            sawSoundController?.SawStart();
         }
         else if (clip != clipSpecialIdle)
         {
-            sawSoundController.SawRelease();
+            sawSoundController?.SawRelease();
         }
     }
 		

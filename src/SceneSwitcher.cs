@@ -119,6 +119,13 @@ public class SceneSwitcher : MonoBehaviour
     Debug.Log("SceneManager.LoadScene " + sceneName);
     // Additive so the empty scene and the temporary camera stay until the new scene can draw.
     SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
+    yield return null;
+
+    var loadedScene = SceneManager.GetSceneByName(sceneName);
+    if (loadedScene.isLoaded)
+    {
+      SceneManager.SetActiveScene(loadedScene);
+    }
     
     Debug.Log("CoDestroyCamera");
     StartCoroutine(CoDestroyCamera(go));

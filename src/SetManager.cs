@@ -245,13 +245,13 @@ public class SetManager : CommonReader, ISaveable
 		// drawing starts.
 		yield return null;
 		
-		float timeStart = Time.unscaledTime;
+		float timeStart = Time.realtimeSinceStartup;
 		
 		IEnumerator<MapGenerator.DrawMapProgress> progress = MapController.Instance.MapGenerator.DrawMap(TilesStorage.Instance.CellCollection, newSet);
 		
 		while ( progress.MoveNext() )
 		{
-			float time = Time.unscaledTime;
+			float time = Time.realtimeSinceStartup;
 			
 			// Drains the draw enumerator without yielding until 0.1 s of unscaled time has passed,
 			// so the redraw yields about ten times a second instead of once per step, and pausing

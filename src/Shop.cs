@@ -978,6 +978,22 @@ public class Shop : CommonReader, ISaveable
       questReward3.Give(flag, true);
       questReward += questReward3;
     }
+    int legBoxes = shopBundleInfo.LegBoxes;
+    if (legBoxes > 0)
+    {
+      QuestReward questReward4 = new QuestReward
+      {
+        Packs = new SortedDictionary<Box, int>
+        {
+          {
+            Box.LegBox,
+            legBoxes
+          }
+        }
+      };
+      questReward4.Give(flag, true);
+      questReward += questReward4;
+    }
     PaintManager.Paint[] paints = ShopBundleRewards[shopBundle].Paints;
     // Paint-change events are held back only when a new paint gets unlocked while a shop or offer
     // menu is open. The events are resumed somewhere outside this class.

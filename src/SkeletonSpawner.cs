@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 
 public class SkeletonSpawner : MonoBehaviour
@@ -33,8 +34,8 @@ public class SkeletonSpawner : MonoBehaviour
         if (!CreatureTemplate.ParseUnit(creatureStr, out creature))
             throw new System.InvalidOperationException(string.Format("Can not parse {0} as creature", creatureStr));
 
-        // Parses with the current culture, so the decimal separator depends on locale.
-        if (!float.TryParse(delayStr, out delayBetweenSpawn))
+        // Parses with the invariant culture, so the decimal separator is always a dot.
+        if (!float.TryParse(delayStr, NumberStyles.Float, CultureInfo.InvariantCulture, out delayBetweenSpawn))
         {
             throw new System.InvalidOperationException(
                 string.Format("Failed to parse {0} as spawner delay time. Info: {1}", delayStr, info));
@@ -50,10 +51,10 @@ public class SkeletonSpawner : MonoBehaviour
             // Delays use fixed time, so they follow Time.timeScale; a delay of 0 or less spawns
             // once on every fixed step.
             var nextUpdateTime = Time.fixedTime + delayBetweenSpawn;
-            while (Time.fixedTime < nextUpdateTime)
+            do
             {
                 yield return WaitFor.FixedUpdate;
-            }
+            } while (Time.fixedTime < nextUpdateTime);
 
             GameController.Instance.ZombieSpawner.SpawnFromRoad(creature);
         }

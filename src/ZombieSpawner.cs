@@ -152,9 +152,9 @@ public partial class ZombieSpawner : Spawner
                 }
             }
 
-            var chance = Convert.ToSingle(tokens[1]);
-            var xPercent = Convert.ToSingle(tokens[2]);
-            var zPercent = Convert.ToSingle(tokens[3]);
+            var chance = Convert.ToSingle(tokens[1], System.Globalization.CultureInfo.InvariantCulture);
+            var xPercent = Convert.ToSingle(tokens[2], System.Globalization.CultureInfo.InvariantCulture);
+            var zPercent = Convert.ToSingle(tokens[3], System.Globalization.CultureInfo.InvariantCulture);
 
             // Range(0, 100) on ints yields 0 to 99, so a chance of 100 always spawns and 0 never
             // does.

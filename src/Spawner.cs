@@ -245,7 +245,10 @@ public abstract partial class Spawner : MonoBehaviour
             }
             // Returning to Stopped sends the outer loop back to waiting, so a later Restart starts
             // the main wave from its first card.
-            Stop();
+            if (state != SpawnerState.Starting)
+            {
+                Stop();
+            }
         }
     }
 

@@ -628,11 +628,13 @@ public class SyncManager : ISaveable
 
         Debug.Log("SyncManager.OnConflictResolutionByUser");
 
-        // Reached only when no "json" conflict was found above; GetJsonRoot is then given a null
-        // record.
+        // Reached only when no "json" conflict was found above; the other conflicting records are
+        // then resolved with their local values.
         if (remoteRoot == null)
         {
-            remoteRoot = GetJsonRoot(conflictJsonConflict.RemoteRecord);
+            dataset.Resolve(conflicts.Select(c => c.ResolveWithLocalRecord()).ToList());
+            onConflictResolved(true, false);
+            return;
         }
 
         // Check the value of forceDownload - if equal 1, the remote save is downloaded

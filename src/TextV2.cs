@@ -80,7 +80,7 @@ public class TextV2 : MaskableGraphic, ILayoutElement {
 				SetVerticesDirty();
 			} else if (m_Text != value) {
 				m_Text = value;
-				m_TruncatedText = GetTruncatedText(value);
+				m_TruncatedText = m_bmFont != null ? GetTruncatedText(value) : value;
 				SetVerticesDirty();
 				SetLayoutDirty();
 			}

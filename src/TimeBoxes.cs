@@ -21,7 +21,7 @@ public class TimeBoxes : CommonReader, ISaveable
 
     private int claimCounter;
 
-    private TimeBoxes.ClockBoxOpeningProgress clockBoxOpeningProgress;
+    private TimeBoxes.ClockBoxOpeningProgress clockBoxOpeningProgress = new TimeBoxes.ClockBoxOpeningProgress();
     private int clockBoxOpenCounter;
 
     public event System.Action TutorialCompleted = delegate { };

@@ -64,7 +64,7 @@ public class TipsManager : CommonReader, SaveGame.ISaveable
         }
         // The index passed to both lambdas chooses the pair, with Elem1 as the weight and Elem2 as
         // the item.
-        return "tip." + DropManager.GenerateDrop(tipPairs.Count, i => tipPairs[i].Elem2, i => tipPairs[i].Elem1);
+        return "tip." + DropManager.GenerateDrop(tipPairs.Count, i => tipPairs[i].Elem2.Id, i => tipPairs[i].Elem1);
     }
 
     public override void ClearLoadedItems()

@@ -35,13 +35,17 @@ internal class TolerantEnumConverter : JsonConverter
 		}
 
 		// For a non-nullable enum, an unknown or non-string value maps to a member named "Unknown"
-		// (any case) if the enum has one. Otherwise the result is null.
+		// (any case) if the enum has one. Otherwise the result is the first declared member.
 		if (!isNullable)
 		{
 			var foundName = names.Where(n => string.Equals(n, "Unknown", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 			if (foundName == null)
 			{
-				return null;
+				foundName = names.FirstOrDefault();
+				if (foundName == null)
+				{
+					return Activator.CreateInstance(enumType);
+				}
 			}
 
 			return Enum.Parse(enumType, foundName);

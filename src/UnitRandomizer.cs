@@ -22,14 +22,24 @@ public class UnitRandomizer
   // resources to be earned after this unit death
   public int DeathRage { get; private set; }
 
+  private Action undoApply;
+
   /// <summary>
-  /// Apply modifies the creature's stats in place, so every call stacks another random adjustment
-  /// on the current values.
+  /// Apply modifies the creature's stats in place, first undoing the adjustment made by any earlier
+  /// call.
   /// </summary>
   private void Apply()
   {
+    undoApply?.Invoke();
+    undoApply = null;
+
     // Any non-None bonus, Rage included, gets the fixed elite stat boosts here.
     var isElite = CurrentBonus != Bonus.None;
+
+    var agilityBefore = Creature.Agility;
+    var aggressionBefore = Creature.Aggression;
+    var critChanceBefore = Creature.MeleeDamage.CritChance;
+    var damageBefore = Creature.MeleeDamage.Value;
 
     Creature.Speed.SetRandomSpeedDelta(
       GetRandomizedMoveSpeedDelta(
@@ -65,6 +75,18 @@ public class UnitRandomizer
       default:
         throw new Exception("Can't apply unit bonus for: " + CurrentBonus);
     }
+
+    var agilityDelta = Creature.Agility - agilityBefore;
+    var aggressionDelta = Creature.Aggression - aggressionBefore;
+    var critChanceDelta = Creature.MeleeDamage.CritChance - critChanceBefore;
+    var damageDelta = Creature.MeleeDamage.Value - damageBefore;
+    undoApply = () =>
+    {
+      Creature.Agility -= agilityDelta;
+      Creature.Aggression -= aggressionDelta;
+      Creature.MeleeDamage.CritChance -= critChanceDelta;
+      Creature.MeleeDamage.Value -= damageDelta;
+    };
   }
 
   public void UpdateVisualBonusEffect()

@@ -41,6 +41,8 @@ public class UpgradeItemSlot<T> : MonoBehaviour where T : class
     private SpriteHolder spriteHolderItems;
     private GreenButton itemButtonGreen;
     private GreenButton emptyButtonGreen;
+    private Sprite buttonEmptyDefaultSprite;
+    private SpriteState buttonEmptyDefaultSpriteState;
 
     /// <summary>
     /// The empty button is optional and every use of it in SetEmpty is skipped when it is missing;
@@ -63,6 +65,11 @@ public class UpgradeItemSlot<T> : MonoBehaviour where T : class
         }
 
         emptyButtonGreen = buttonEmpty as GreenButton;
+        if (buttonEmpty != null)
+        {
+            buttonEmptyDefaultSprite = buttonEmpty.image.sprite;
+            buttonEmptyDefaultSpriteState = buttonEmpty.spriteState;
+        }
     }
 
     /// <summary>
@@ -153,10 +160,18 @@ public class UpgradeItemSlot<T> : MonoBehaviour where T : class
         sectionSelectorButtons.ActiveSectionIndex = 0;
         SetupGlow(isGreen);
 
-        buttonEmpty.image.sprite = spriteButtonGreen;
-        SpriteState spriteState = buttonEmpty.spriteState;
-        spriteState.pressedSprite = spriteButtonGreenDown;
-        buttonEmpty.spriteState = spriteState;
+        if (isGreen)
+        {
+            buttonEmpty.image.sprite = spriteButtonGreen;
+            SpriteState spriteState = buttonEmpty.spriteState;
+            spriteState.pressedSprite = spriteButtonGreenDown;
+            buttonEmpty.spriteState = spriteState;
+        }
+        else
+        {
+            buttonEmpty.image.sprite = buttonEmptyDefaultSprite;
+            buttonEmpty.spriteState = buttonEmptyDefaultSpriteState;
+        }
 
         if (emptyButtonImage != null)
         {

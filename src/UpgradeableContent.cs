@@ -317,8 +317,8 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 	#region Animation
 	/// <summary>
 	/// Locks the menu until OnUpgradeAnimationCompleted unlocks it. Items fly out one by one 0.15 s
-	/// apart; only the last slot's callback starts part two, so with zero slots part two never runs
-	/// and the menu stays locked.
+	/// apart; only the last slot's callback starts part two, so with zero slots part two starts at
+	/// once.
 	/// </summary>
 	protected void AnimateUpgrade(bool animateParamPanels, bool animateNextItemSlots, Dictionary<UnitUpgradeManager.UpgradeType, TextV2> nextValueTexts = null)
 	{
@@ -333,7 +333,7 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 
 		Sequence sequence = DOTween.Sequence();
 
-		if (itemsGroup.gameObject.activeInHierarchy)
+		if (itemsGroup.gameObject.activeInHierarchy && itemSlots.Count > 0)
 		{
 			for (int i = 0; i < itemSlots.Count; i++)
 			{
@@ -394,9 +394,9 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
 
 			List<UnitParamPanel> filteredPanels = panels.ToList();
 
-			// Countdown of panel callbacks; if no panel passes the filter, this flag is never set
-			// and onComplete never fires.
+			// Countdown of panel callbacks; if no panel passes the filter, this flag is set at once.
 			int completeWaitCount = filteredPanels.Count;
+			paramPanelsAnimCompleted = completeWaitCount == 0;
 
 			for (int i = 0; i < filteredPanels.Count; i++)
 			{

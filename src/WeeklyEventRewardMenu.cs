@@ -56,6 +56,8 @@ public class WeeklyEventRewardMenu : CommonMenu
     public override void Show()
     {
         base.Show();
+        mainContent.DOKill();
+        mainContent.alpha = 1;
         // Init must have been called before Show, because the reward shown and granted comes from
         // Init.
         rewardPanel.Set(rewardForEvent, true);

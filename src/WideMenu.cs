@@ -14,6 +14,10 @@ public class WideMenu : CommonMenu
 	[SerializeField]
 	private Button buttonClose;
 
+	private Tween showTween;
+	private Tween hideTween;
+	private Vector3 hideFrom;
+
 
 	public override RawImage FadeImage
 	{
@@ -58,12 +62,18 @@ public class WideMenu : CommonMenu
 
 		SoundManager.Instance.TryPlayOn<SoundsCommon>((m) => { m.MenuShow(); });
 
+		if (hideTween.IsActive())
+		{
+			hideTween.Kill();
+			movablePart.localPosition = hideFrom;
+		}
+
 		// Moves the panel one screen height down, then tweens it back to where it was laid out.
 		Vector3 pos = movablePart.localPosition;
 		Vector3 tPos = pos;
 		tPos.y -= Screen.height;
 		movablePart.localPosition = tPos;
-		movablePart.DOLocalMove(pos, ShowTime);
+		showTween = movablePart.DOLocalMove(pos, ShowTime);
 		ShowFade();
 	}
 
@@ -72,12 +82,17 @@ public class WideMenu : CommonMenu
 		base.Hide();
 
 		SoundManager.Instance.TryPlayOn<SoundsCommon>((m) => { m.MenuShow(); });
+		if (showTween.IsActive())
+		{
+			showTween.Kill(true);
+		}
 		Vector3 from = movablePart.localPosition;
+		hideFrom = from;
 		Vector3 tPos = from;
 		tPos.y -= Screen.height;
 		// The resting position is restored after the slide so the next Show starts from the right
 		// place.
-		movablePart.DOLocalMove(tPos, ShowTime).OnComplete(() => {
+		hideTween = movablePart.DOLocalMove(tPos, ShowTime).OnComplete(() => {
 			movablePart.localPosition = from;
 			gameObject.SetActive(false);
 			RaiseHideFinished();

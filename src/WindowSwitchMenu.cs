@@ -272,7 +272,7 @@ public class WindowSwitchMenu : WindowMenu
 			{
 				return;
 			}
-			float num3 = (63f - Mathf.Abs(content.localPosition.x)) / 100f;
+			float num3 = (63f + Mathf.Min(0f, content.localPosition.x)) / 100f;
 			num = Mathf.Min(0f, delta.x * num3);
 		}
 		content.localPosition += new Vector3(num, 0f, 0f);

@@ -135,7 +135,7 @@ namespace ZaltaTor.Battle {
 			const float chance0 = 100.0f;
 			const float chance1 = 10.0f;
 			float maxXDist = Creature.Weapon.RangeRadius;
-			float dist = Target.XZ.x - XYZ.x;
+			float dist = XYZ.x - Target.XZ.x;
 			const float linearityStartXDist = 30.0f;
 			// Clamp01 caps the chance at 10% beyond range and 100% for targets behind or close.
 			float distNormalized = Mathf.Clamp01((dist - linearityStartXDist) / (maxXDist - linearityStartXDist));

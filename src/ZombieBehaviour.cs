@@ -457,7 +457,7 @@ public class ZombieBehaviour : CommonUnitBehaviour
         const DamageType fatalDmgType = DamageType.Explosion;
         var shieldFatalDmg = target.Creature.HealthPoints.ShieldCurrent;
 
-        if (Creature.HealthPoints.ShieldCurrent > 0)
+        if (shieldFatalDmg > 0)
         {
             AttackManager.DoAttack(this, 
                 target, 

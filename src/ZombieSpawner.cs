@@ -228,7 +228,7 @@ public partial class ZombieSpawner : Spawner
 
     public override void AutoSpawn(CreatureTemplate.CreatureType type, bool fromFinalWave = false)
     {
-        this.RequestSpawn(type, this.StartX, this.GetRandomZ(), 1, Colors.DefaultUnitColor, CreatureTemplate.CreatureType.None, 0, false, fromFinalWave);
+        this.RequestSpawn(type, this.StartX, this.GetRandomZ(true), 1, Colors.DefaultUnitColor, CreatureTemplate.CreatureType.None, 0, false, fromFinalWave);
     }
 
     protected virtual void RequestSpawn(
@@ -459,8 +459,13 @@ public partial class ZombieSpawner : Spawner
         else
         {
             // On a bad length densityPairs is not replaced, so it keeps its previous value or
-            // stays null.
+            // falls back to a single pair with density 100.
             Debug.LogError("ZombieSpawnDensity has incorrect length");
+            if (this.densityPairs == null)
+            {
+                this.densityPairs = new List<Pair<int, int>>() { new Pair<int, int>(100, 100) };
+            }
+
             return false;
         }
     }

@@ -427,6 +427,8 @@ public class ZombiepediaMenu : WindowMenu
         {
             pageRenderers[i].SetTexture(null);
             pagesTextures[i].DiscardContents();
+            pagesTextures[i].Release();
+            Destroy(pagesTextures[i]);
             pagesTextures[i] = null;
         }
 

@@ -30,16 +30,21 @@ public class BattleRunTests
         Assert.Equal(GameController.BattleStateEnum.InProgress, g.BattleState);
 
         // A strong hit (more than three times its health) disintegrates the zombie into the mega-damage effect, which
-        // keeps its cracks 5 s, fades them over 2 s and goes, with no tween throwing.
+        // keeps its cracks 5 s, fades them over 2 s and goes, with no tween throwing; so does its blood.
         int tweenThrew = 0;
         UnityEngine.Application.logMessageReceived += (m, t, type) => { if (m.StartsWith("DOTween: a tween threw")) tweenThrew++; };
         ZombieBehaviour zombie = null;
         TestGame.RunUntil(() => (zombie = g.UnitRegister.RightUnits.OfType<ZombieBehaviour>().FirstOrDefault()) != null, 300, "the zombie");
         AttackManager.DoAttack(null, zombie, zombie.Creature.HealthPoints.Current * 4, DamageType.Explosion, 1);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<FxZombieMegaDamage>());
+        // Its blood (FadingBattleFx) shows once started, then fades and goes the same way.
+        GameHost.Run(1);
+        var blood = UnityEngine.Object.FindObjectsOfType<FadingBattleFx>();
+        Assert.NotEmpty(blood);
         GameHost.Run(300);
         Assert.Equal(0, tweenThrew);
         Assert.Null(UnityEngine.Object.FindObjectOfType<FxZombieMegaDamage>());
+        Assert.All(blood, b => Assert.True(b == null));
         GameHost.Stop();
     }
 }

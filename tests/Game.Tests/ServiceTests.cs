@@ -73,10 +73,10 @@ public class ServiceTests
         GameHost.Stop();
     }
 
-    // Job 41: the debug menu's actions by taps: its currency panel's "add many" gives 1000 coins, "open
-    // progress" (reload the map, then unlock every unit) leaves every human unit claimed in the player's
-    // profile. This production build hides the profile menu's debug button (Game.IsAppStore), so the menu
-    // opens by the call that button makes.
+    // Job 41: the debug menu's actions by taps: its currency panel's "add many" gives 1000 coins, "add rank" reaches
+    // the top rank, whose experience bar reads full, "open progress" (reload the map, then unlock every unit) leaves
+    // every human unit claimed in the player's profile. This production build hides the profile menu's debug button
+    // (Game.IsAppStore), so the menu opens by the call that button makes.
     [Fact]
     public void DebugActionsAddCoinsAndUnlockEveryUnit() => TestGame.Fresh(Debug_);
 
@@ -98,6 +98,19 @@ public class ServiceTests
         Assert.True(GameHost.Tap("currencyPanel/currencyAddMany"));
         Assert.Equal(coins + 1000, MoneyManager.Instance.Coins);
         Assert.Contains("currencyCount \"" + (coins + 1000) + "\"", GameHost.Screen());
+
+        // "Add rank" gives the XP that the next rank lacks (each rank's menu taken by its OK); at the top rank, with
+        // just its XP, the bar reads full.
+        var rank = RankStorage.Instance;
+        for (int taps = 0; rank.PlayerLevel < rank.MaxPlayerLevel; taps++)
+        {
+            Assert.True(taps < rank.MaxPlayerLevel, "the top rank");
+            Assert.True(GameHost.Tap("DebugMenu(Clone)/buttonAddRank"));
+            TestGame.RunUntil(() => GameHost.Find("RankGainedMenu(Clone)/buttonOk") != null, 300, "the rank menu's OK");
+            Assert.True(GameHost.Tap("RankGainedMenu(Clone)/buttonOk"));
+        }
+        Assert.Equal(rank.MaxXP, rank.XP);
+        Assert.Equal(1f, rank.PlayerExpPercentToNextRank);
 
         Assert.True(GameHost.Tap("DebugMenu(Clone)/openProgress"));
         TestGame.RunUntil(() => GameHost.LoadedScenes.Count(s => s == "Map") == 2 && MapController.Instance != null, 900, "the map to reload");

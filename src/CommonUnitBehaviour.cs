@@ -237,15 +237,15 @@ public class CommonUnitBehaviour : CommonBehaviour, MoraleV2Manager.IMoraleEntit
     }
 
     /// <summary>
-    /// Only the first hit that finds the unit already dead records the fatal direction, type and
+    /// Only the first hit that leaves the unit dead records the fatal direction, type and
     /// dealer team. A zero direction means "not recorded yet", so a hit with dmgDirX of 0 leaves
     /// the slot open for the next hit. Every hit is still forwarded to the base class.
     /// </summary>
     public override bool Attacked(ICommonBehaviour dealer, int damage, DamageType dmgType,
         int dmgDirX, AttackOptions options)
     {
-        // IsDead is read before base.Attacked applies this hit's damage, so the fatal fields are
-        // filled by a hit that arrives after the health is already empty.
+        // The subclasses apply this hit's damage before calling here, so IsDead already counts it
+        // and the fatal fields are filled by the hit that empties the health.
         if (IsDead && (FatalDamageDirectionX == 0))
         {
             FatalDamageDirectionX = dmgDirX;

@@ -124,7 +124,7 @@ public partial class GameController : SceneController {
 
     /// <summary>
     /// Assumes the right team's spawner is a ZombieSpawner. In the bandit truck mission it is a
-    /// BanditSpawner, and this cast throws.
+    /// BanditSpawner, which is a ZombieSpawner too.
     /// </summary>
     public ZombieSpawner ZombieSpawner {
         get {

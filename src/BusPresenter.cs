@@ -97,6 +97,14 @@ public class BusPresenter : MonoBehaviour
             return;
         }
 
+        CancelRequestedParts();
+	}
+
+	/// <summary>
+	/// Cancels the bundle request of every part spawned so far.
+	/// </summary>
+	private void CancelRequestedParts()
+	{
         foreach (var part in partsLoadedByBundle)
         {
             BusManager.Instance.CancelRequestPart(part.ToString());
@@ -144,10 +152,7 @@ public class BusPresenter : MonoBehaviour
 
 		    if (partsLoadedByBundle != null)
 		    {
-		        foreach (var loadedPart in partsLoadedByBundle)
-		        {
-		            BusManager.Instance.CancelRequestPart(loadedPart.ToString());
-		        }
+		        CancelRequestedParts();
 		    }
 		    partsLoadedByBundle = new HashSet<CarPartId>();
 		    foreach (OwnedPart pvpPart in pvpParts)
@@ -243,10 +248,7 @@ public class BusPresenter : MonoBehaviour
 
 	    if (partsLoadedByBundle != null)
 	    {
-	        foreach (var loadedPart in partsLoadedByBundle)
-	        {
-	            BusManager.Instance.CancelRequestPart(loadedPart.ToString());
-	        }
+	        CancelRequestedParts();
 	    }
 	    partsLoadedByBundle = new HashSet<CarPartId>();
 		foreach (OwnedPart ownedPart in equippedParts)

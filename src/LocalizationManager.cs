@@ -540,18 +540,13 @@ public class LocalizationManager : ISaveable
 		byte[] bytes = www.downloadHandler.data;
 		// Applied before saving; if saving fails the new text is still in use for this session,
 		// but it is not marked as cached.
-		bool applied = false;
 		try
 		{
 			ApplyGzippedL10n(bytes);
-			applied = true;
 		}
 		catch (Exception ex)
 		{
 			Debug.LogException(ex);
-		}
-		if (!applied)
-		{
 			callback(false, "Parse error");
 			yield break;
 		}

@@ -55,9 +55,9 @@ public class BarrelDrop : MonoBehaviour
             transform.position, 
             Quaternion.identity);
 
-        // The upgrade parameter for explosion radius is passed as the explosion's damage value.
+        // The explosion deals the item's upgraded explosion damage (the barrel card's damage stat).
         var dmg = (int)BattleItemUpgradeManager.Instance.GetParameterValue(
-            Type, BattleItemUpgradeManager.UpgradeType.ExplosionRadius);
+            Type, BattleItemUpgradeManager.UpgradeType.ExplosionDamageIn);
 
         explosion.Init(Type, dmg);
     }

@@ -147,6 +147,14 @@ public class BattleTests
             battle.BattleEnded += () => ends++;
             if (first) // the tutorial's barrel (TutorialBarrel is passed once it starts: a retry plays without it)
             {
+                // The blast deals the barrel's ExplosionDamageIn (50), not its ExplosionRadius, which the config gives
+                // the same numbers: the radius is set apart here.
+                var items = (System.Collections.IDictionary)typeof(BattleItemUpgradeManager).GetField("webconfig",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(BattleItemUpgradeManager.Instance);
+                var entry = items[CreatureTemplate.CreatureType.item_barrel];
+                var parameters = (System.Collections.Generic.Dictionary<BattleItemUpgradeManager.UpgradeType, System.Collections.Generic.List<float>>)
+                    entry.GetType().GetProperty("Parameters").GetValue(entry);
+                parameters[BattleItemUpgradeManager.UpgradeType.ExplosionRadius] = new System.Collections.Generic.List<float> { 1, 1, 1, 1 };
                 var zombie = units.RightUnits.Where(u => u.CreatureType == CreatureTemplate.CreatureType.z_naked).OrderBy(u => u.XZ.x).First();
                 var drop = DropOnto(zombie);
                 Assert.True(GameHost.Drag(barrelCard, drop.x, drop.y));

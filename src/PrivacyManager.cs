@@ -34,11 +34,11 @@ public class PrivacyManager : SaveGame.ISaveable
         }
         else
         {
-            loadedState = PrivacyManager.State.NeedAccept;
+            // Nothing asks a player without a saved state, so consent starts as given; a saved
+            // withdrawal is kept.
+            loadedState = State.AcceptedByUser;
         }
 
-        // Every load ends as AcceptedByUser, whatever was read.
-        loadedState = State.AcceptedByUser;
         PrivacyState = loadedState;
     }
 
@@ -54,7 +54,7 @@ public class PrivacyManager : SaveGame.ISaveable
 
     public void WithdrawConsent()
     {
-        // Raises no event and stays in effect only until the next load.
+        // Raises no event; the withdrawal is saved and kept by the next load.
         PrivacyState = State.NeedAccept;
     }
 

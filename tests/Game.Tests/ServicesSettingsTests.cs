@@ -349,9 +349,9 @@ public class ServicesSettingsTests
     }
 
     // Job 37: consent withdrawn (the privacy menu's withdraw button, then Yes) and given again (the toggle,
-    // then OK) by taps is saved with the player's data; PrivacyManager.OnLoad reads every save back as
-    // accepted. The profile menu hides its privacy button in this build (ProfileMenu.Awake), so the
-    // privacy menu opens by the call that button makes.
+    // then OK) by taps is saved with the player's data, and a withdrawal saved is still withdrawn at the
+    // next start (a first start, with nothing saved, begins accepted). The profile menu hides its privacy
+    // button in this build (ProfileMenu.Awake), so the privacy menu opens by the call that button makes.
     [Fact]
     public void ConsentIsWithdrawnGivenAndSaved()
     {
@@ -395,7 +395,7 @@ public class ServicesSettingsTests
     static void ConsentReloaded_()
     {
         TestGame.StartToMap(TestGame.SharedSaveDir);
-        Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState);
+        Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
         GameHost.Stop();
     }
 

@@ -192,9 +192,9 @@ public class BuffActionsManager : IDisposable {
     }
 
     private IEnumerator BuffUnits() {
-        IEnumerable<ICommonBehaviour> enemyUnits = GameController.Instance.UnitRegister.LeftUnits;
-        // Buffs one unit every 1/30 s. It iterates the live LeftUnits list, so the list changing
-        // during the waits can break the enumeration.
+        IEnumerable<ICommonBehaviour> enemyUnits = GameController.Instance.UnitRegister.LeftUnits.ToList();
+        // Buffs one unit every 1/30 s. It iterates a copy of LeftUnits, since units spawn and die
+        // during the waits; a unit destroyed meanwhile reads as null and is skipped.
         foreach(ICommonBehaviour beh in enemyUnits) {
             CommonUnitBehaviour enemy = beh as CommonUnitBehaviour;
             if(enemy == null) {

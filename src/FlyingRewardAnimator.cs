@@ -84,8 +84,6 @@ public class FlyingRewardAnimator : ScriptableObject
         {
 			// анимация коинов
             RewardType rewardType = GetRewardTypeFromCurrency(currency);
-            // Without a delegate the positions are not reset and keep whatever the previous step
-            // left.
             GetPositions(rewardType, getPositions, positions);
             completedStepsCounter++;
 
@@ -223,8 +221,7 @@ public class FlyingRewardAnimator : ScriptableObject
     bool AnimateBuff(RewardType rewardType, BuffManager.Type buffType, GetPositionsDelegate getPositions, Vector2 localShift, QuestReward reward, ref int completedStepsCounter, System.Action onStepComplete, FlyingMoney.Options options)
     {
         GetPositions(rewardType, getPositions, positions);
-        // A default destination is set even for buff types the reward lacks, and is reused by the
-        // next call if no delegate is given.
+        // A default destination is set even for buff types the reward lacks.
         if (positions.EndPosition == null)
 			positions.EndPosition = new FlyingMoney.AnimPosition(MenuManager.Instance.BottomButtonsPanel.BuffsDestination.image, localShift);
 
@@ -247,13 +244,13 @@ public class FlyingRewardAnimator : ScriptableObject
 
 	/// <summary>
 	/// Shares one Positions object across all steps, so each caller must read it before the next
-	/// call overwrites it.
+	/// call overwrites it. Each step starts from reset positions, with or without a delegate.
 	/// </summary>
 	void GetPositions(RewardType rewardType, GetPositionsDelegate getPositions, Positions positions)
     {
+        positions.Reset();
         if (getPositions != null)
         {
-            positions.Reset();
             getPositions(rewardType, positions);
         }
     }

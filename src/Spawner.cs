@@ -433,7 +433,7 @@ public abstract partial class Spawner : MonoBehaviour
                 case GameController.Mode.Campaign:
                     if (GameController.Settings.Mission.MainWaveHasBandits)
                     {
-                        team = Team;
+                        team = UnitTeam.Neutral;
                     }
                     break;
             }

@@ -41,15 +41,13 @@ public class FxEarnedItem : MonoBehaviour
     void Start()
     {   
         SetIcon();
+        icon.SetNativeSize();
 
         transform.DOLocalMoveY(transform.localPosition.y + 36, crackLifeTime / 1000f).OnComplete(OnCompleteMove);
     }
 
     private void SetIcon()
     {
-        // Sized before the sprite is picked, so it uses whatever sprite the Image held before.
-        icon.SetNativeSize();
-
         Sprite sprite;
 
         // Holders are tried in order and the first match wins, so a name present in two holders
